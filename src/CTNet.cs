@@ -1,0 +1,212 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using UnityEngine;
+
+/// <summary>
+/// Static network session state, request building, and JSON debug logs under persistentDataPath.
+/// </summary>
+internal class CTNet
+{
+	public class Status
+	{
+		private const int first = 0;
+
+		public const int OK = 0;
+
+		public const int BadHandshake = 1;
+
+		public const int NotEnoughCurrency = 2;
+
+		public const int UnsupportedVersion = 3;
+
+		public const int PlayerStateConflict = 4;
+
+		public const int NotFound = 5;
+
+		public const int ClaimedByMe = 6;
+
+		public const int ClaimedByOther = 7;
+	}
+
+	public const int Version = 16;
+
+	private static string m_authenticationToken;
+
+	private static long m_localPlayerId = -1L;
+
+	private static bool m_useClientCompression = true;
+
+	private static string m_dumpFile = "/ctnet_log.txt";
+
+	public static string BaseURL
+	{
+		get
+		{
+			return ServerURLs.MainServer;
+		}
+	}
+
+	public static string AuthenticationToken
+	{
+		get
+		{
+			return m_authenticationToken;
+		}
+		set
+		{
+			m_authenticationToken = value;
+		}
+	}
+
+	public static long LocalPlayerId
+	{
+		get
+		{
+			return m_localPlayerId;
+		}
+		set
+		{
+			m_localPlayerId = value;
+		}
+	}
+
+	/// <summary>
+	/// Logged in means only that a token has been set.
+	/// </summary>
+	public static bool IsLoggedIn
+	{
+		get
+		{
+			return m_authenticationToken != null;
+		}
+	}
+
+	public static bool UseClientCompression
+	{
+		get
+		{
+			return m_useClientCompression;
+		}
+		set
+		{
+			m_useClientCompression = value;
+		}
+	}
+
+	/// <summary>
+	/// Overwrites the log at session start and makes sure the json folder exists. All logging is
+	/// skipped in Distribution builds, and file errors are swallowed.
+	/// </summary>
+	public static void InitLogJSON()
+	{
+		if (HLBuildConfiguration.Current == HLBuildConfiguration.Build.Distribution)
+		{
+			return;
+		}
+		try
+		{
+			string text = UnityEngine.Application.persistentDataPath + m_dumpFile;
+			using (StreamWriter streamWriter = new StreamWriter(text, append: false))
+			{
+				streamWriter.WriteLine("Log started at " + DateTime.Now.ToLongTimeString());
+				streamWriter.WriteLine("BaseURL: " + ServerURLs.MainServer);
+				streamWriter.Close();
+			}
+			string text2 = UnityEngine.Application.persistentDataPath + "/json/";
+			if (!Directory.Exists(text2))
+			{
+				Directory.CreateDirectory(text2);
+			}
+		}
+		catch (Exception)
+		{
+		}
+	}
+
+	public static void LogJSON(string Op, string jsonText)
+	{
+		if (HLBuildConfiguration.Current == HLBuildConfiguration.Build.Distribution)
+		{
+			return;
+		}
+		try
+		{
+			string path = UnityEngine.Application.persistentDataPath + m_dumpFile;
+			using (StreamWriter streamWriter = new StreamWriter(path, append: true))
+			{
+				// The op tag replaces the start of the '=' rule, so every header line has the
+				// rule's width.
+				string text = $"[{Op}] ";
+				streamWriter.WriteLine("\n" + text + "=========================================================================".Substring(text.Length));
+				streamWriter.WriteLine(jsonText);
+				streamWriter.Close();
+			}
+		}
+		catch (Exception)
+		{
+		}
+	}
+
+	public static void RecordJSON(string requestName, string jsonText)
+	{
+		if (HLBuildConfiguration.Current == HLBuildConfiguration.Build.Distribution)
+		{
+			return;
+		}
+		try
+		{
+			// One file per request name, overwritten on each call.
+			string path = UnityEngine.Application.persistentDataPath + "/json/" + requestName + ".json";
+			using (StreamWriter streamWriter = new StreamWriter(path, append: false))
+			{
+				streamWriter.WriteLine(jsonText);
+				streamWriter.Close();
+			}
+		}
+		catch (Exception)
+		{
+		}
+	}
+
+	public static string GetLogFileAsWholeString()
+	{
+		// Distribution builds return placeholder text instead of reading the file.
+		if (HLBuildConfiguration.Current == HLBuildConfiguration.Build.Distribution)
+		{
+			return "Use BUILD_DEVELOPMENT";
+		}
+		string path = UnityEngine.Application.persistentDataPath + m_dumpFile;
+		using (TextReader textReader = File.OpenText(path))
+		{
+			return textReader.ReadToEnd();
+		}
+	}
+
+	public static HLNetHTTPRequest CreatePostRequest(string url, string jsonString, bool authHeader)
+	{
+		bool flag = false;
+		int length = jsonString.Length;
+		jsonString = HLNetCrypto.Encode(jsonString, out flag);
+		Dictionary<string, string> dictionary = new Dictionary<string, string>();
+		if (authHeader)
+		{
+			dictionary["HL-Auth"] = AuthenticationToken;
+		}
+		// HL-Ctrl carries the length from before encoding and is sent only when Encode sets its
+		// flag.
+		if (flag)
+		{
+			dictionary["HL-Ctrl"] = length.ToString();
+		}
+		return HLNetHTTPRequest.CreatePostRequest(url, jsonString, dictionary);
+	}
+
+	public static HLNetHTTPRequest CreateGetRequest(string url)
+	{
+		Dictionary<string, string> dictionary = new Dictionary<string, string>();
+		// GET requests always carry HL-Auth.
+		dictionary["HL-Auth"] = AuthenticationToken;
+		return HLNetHTTPRequest.CreateGetRequest(url, dictionary);
+	}
+}

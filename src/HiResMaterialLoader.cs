@@ -1,0 +1,11 @@
+using UnityEngine;
+
+public class HiResMaterialLoader : MonoBehaviour 
+{	
+	private void Awake()
+	{
+	}
+	
+	private void Update() 
+	{}
+}

@@ -1,0 +1,30 @@
+using System;
+using UnityEngine;
+
+/// <summary>
+/// Plays the opening cutscene each time a run starts: the full version on the first run, the short
+/// version after that.
+/// </summary>
+public class IntroCutscene : MonoSingleton<IntroCutscene>
+{
+    protected override void Awake()
+    {
+        base.Awake();
+        HLEventDispatch.RegisterInterest("StartRunning", this);
+    }
+
+    private void Event_StartRunning()
+    {
+        GameObject gameObject = (UnityEngine.Object.Instantiate(this.m_cutscenePrefab.gameObject) as GameObject);
+        Cutscene component = gameObject.GetComponent<Cutscene>();
+        component.Play(this.m_shortVersion);
+
+        // Set after the first Play, so every later run in this instance gets the short version.
+        this.m_shortVersion = true;
+    }
+
+    [SerializeField]
+    private Cutscene m_cutscenePrefab;
+
+    private bool m_shortVersion;
+}

@@ -1,0 +1,45 @@
+using AlleLor;
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace SonicDash.DebugMenu
+{
+	[RequireComponent(typeof(Button))]
+	public class DebugEmailLogs : MonoBehaviour
+	{
+		public string m_emailAddress = "debuglogs@studio.example";
+
+		protected void Awake()
+		{
+			GetComponent<Button>().onClick.AddListener(Click);
+		}
+
+		public void Click()
+		{
+			EmailLogs();
+		}
+
+		/// <summary>
+		/// EscapeURL turns spaces into '+', which mailto bodies show literally, so %20 is used
+		/// instead.
+		/// </summary>
+		private string MyEscapeURL(string url)
+		{
+			return WWW.EscapeURL(url).Replace("+", "%20");
+		}
+
+		/// <summary>
+		/// Builds a mailto link whose body holds the player and device IDs, the save file and the
+		/// network log. Each part is escaped separately.
+		/// </summary>
+		private void EmailLogs()
+		{
+			string subject = MyEscapeURL("SonicBoom IDs and Logs");
+			string text = MyEscapeURL(string.Format("Player ID: {0}\nDevice ID: {1}\n\n", ServerDispatch.SafeLocalPlayerID.ToString(), AlleLor.Utils.GetDeviceId()));
+			string text2 = MyEscapeURL("SAVE FILE: \n" + HLPropertyStore.GetSaveFileAsWholeString());
+			string text3 = MyEscapeURL("\nCTNet LOG: \n" + CTNet.GetLogFileAsWholeString());
+			string text4 = "mailto:" + m_emailAddress + "?subject=" + subject + "&body=" + text + text2 + text3;
+			Application.OpenURL(text4);
+		}
+	}
+}

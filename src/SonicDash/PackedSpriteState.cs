@@ -1,0 +1,19 @@
+using SonicDash.Attributes;
+using SonicDash.Constants;
+using SonicDash.Game.Events;
+using SonicDash.Player;
+using SonicDash.Player.Events;
+using SonicDash.Sprites;
+
+namespace SonicDash
+{
+    /// <summary>
+    /// PackedData is a bare int, and this struct does not define how it is packed.
+    /// </summary>
+    [PlayerStateStruct]
+    public struct PackedSpriteState
+    {
+        public SonicDash.Sprites.SpriteDefinition Sprite { get; set; }
+        public int PackedData { get; set; }
+    }
+}

@@ -1,0 +1,19 @@
+using CnControls;
+using SonicDash.Player.Components;
+using SonicDash.Player.Input;
+using UnityEngine;
+using Lorsalio.Input;
+
+namespace SonicDash.Player.Components
+{
+	/// <summary>
+	/// Holds InvincibilityParameters set in the inspector. The component has no behaviour of its
+	/// own.
+	/// </summary>
+	public class InvincibilityParametersOverride : MonoBehaviour
+	{
+        [SerializeField]
+        public InvincibilityParameters m_invincibilityParameters;
+	}
+
+}

@@ -1,0 +1,15 @@
+using UnityEngine;
+using Lorsalio.EventDispatch;
+using SonicDash.Constants;
+using SonicDash.Javelin;
+using SonicDash.Player;
+
+namespace SonicDash.SpriteBehaviour
+{
+	/// <summary>
+	/// Marker component with no behaviour of its own.
+	/// </summary>
+	public class SmashDurationBehaviour : SpriteBehaviour
+	{
+	}
+}

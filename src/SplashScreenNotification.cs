@@ -1,0 +1,19 @@
+using UnityEngine;
+
+using Lorsalio.SwrveNotifications;
+
+using SonicDash.UI;
+
+/// <summary>
+/// Hook for the splash screen. It does nothing when no BootNotificationHandler exists.
+/// </summary>
+public class SplashScreenNotification : MonoBehaviour
+{
+    public void EnteredSplashScreen()
+    {
+        if (BootNotificationHandler.Instance != null)
+        {
+            BootNotificationHandler.Instance.EnteredSplashScreen();
+        }
+    }
+}

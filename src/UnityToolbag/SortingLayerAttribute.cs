@@ -1,0 +1,8 @@
+namespace UnityToolbag
+{
+    using UnityEngine;
+
+    public class SortingLayerAttribute : PropertyAttribute
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace UnityToolbag
+{
+    using UnityEngine;
+
+    [AddComponentMenu("UnityToolbag/Sorting Layer Exposed")]
+    public class SortingLayerExposed : MonoBehaviour
+    {
+    }
+}
