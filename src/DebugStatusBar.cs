@@ -4,11 +4,9 @@ using UnityEngine.UI;
 using SonicDash;
 using SonicDash.Gameplay;
 using SonicDash.Events;
-using SonicDash.Level;
 using SonicDash.Player;
 using SonicDash.UI;
 using SonicDash.UI.Content;
-using SonicDash.UI.Content.DebugMenu;
 using SonicDash.Utils;
 
 /// <summary>

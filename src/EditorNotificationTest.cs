@@ -1,4 +1,3 @@
-using Lorsalio.SwrveNotifications;
 
 using UnityEngine;
 

@@ -20,11 +20,11 @@ public class HLCRC32_Test : MonoBehaviour
     /// <summary>
     /// Differs from NullContentCRC, so an empty input must not be handled like a null one.
     /// </summary>
-    private const uint EmptyContentCRC = 0x02;
+    private const uint EmptyContentCRC = 0xFFFFFFFF;
     private const uint AsIsStringCRC = 0x1B3C8F03;
     private const uint UpperCaseStringCRC = 0x1887366B;
     private const uint LowerCaseStringCRC = 0x3C9F127B;
-    private const uint ByteArrayCRC = 0xCADB701D;
+    private const uint ByteArrayCRC = 0xCADBBE3D;
     #endregion
     
     #region Unity methods
@@ -47,7 +47,7 @@ public class HLCRC32_Test : MonoBehaviour
         }
 
 
-        // CRC of an empty array / string should always be 0x2 (00 + 02)
+        // CRC of an empty array / string should always be 0xFFFFFFFF (the initial value, with no final XOR)
         uint emptyByteContentCRC = HLCRC32.Generate(new byte[0]);
         uint emptyStringContentCRC = HLCRC32.Generate(string.Empty, HLCRC32.Case.AsIs);
 

@@ -4,7 +4,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 
-using Lorsalio.SwrveNotifications;
 
 using SonicDash;
 using SonicDash.UI;

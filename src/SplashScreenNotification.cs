@@ -1,6 +1,5 @@
 using UnityEngine;
 
-using Lorsalio.SwrveNotifications;
 
 using SonicDash.UI;
 

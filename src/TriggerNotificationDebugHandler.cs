@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using Lorsalio.SwrveNotifications;
 
 using SonicDash;
 using SonicDash.UI;

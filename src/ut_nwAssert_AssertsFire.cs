@@ -23,16 +23,20 @@ public class ut_nwAssert_AssertsFire
         // the run order.
         m_assertCount = 0;
 		m_assertMessage = string.Empty;
+        nwAssert.SetConditionalDelegate(OnConditionalFailed);
     }
 
 	[TearDown]
 	public void TearDown()
 	{
+        nwAssert.SetConditionalDelegate(null);
 	}
 
 	[Test]
     public void AssertFiresWithoutOwner()
     {
+        nwAssert.True(false, ExpectedAssertMessage);
+
         // m_assertMessage should have been updated with the expected assert message
         Assert.AreEqual(m_assertCount, 1);
         Assert.AreEqual(ut_nwAssert_AssertsFire.ExpectedAssertMessage, m_assertMessage);
@@ -41,6 +45,8 @@ public class ut_nwAssert_AssertsFire
     [Test]
     public void AssertFiresWithOwner()
     {
+        nwAssert.True(false, ExpectedAssertMessage, new GameObject("Owner"));
+
         // m_assertMessage should have been updated with the expected assert message
         Assert.AreEqual(m_assertCount, 1);
         Assert.AreEqual(ut_nwAssert_AssertsFire.ExpectedAssertMessage, m_assertMessage);
@@ -49,6 +55,8 @@ public class ut_nwAssert_AssertsFire
     [Test]
     public void AssertPassesWithValidData()
     {
+        nwAssert.True(true, ExpectedAssertMessage);
+
         // No asserts should have fired, so the message should have been left empty.
         Assert.AreEqual(m_assertCount, 0);
         Assert.AreEqual(string.Empty, m_assertMessage);

@@ -1,5 +1,4 @@
 using UnityEngine;
-using SonicDash.Inventory.Registry;
 
 namespace SonicDash
 {

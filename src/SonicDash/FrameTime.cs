@@ -1,7 +1,6 @@
 using UnityEngine;
 
 using Lorsalio;
-using Lorsalio.EventDispatch;
 using SonicDash.Utils;
 
 namespace SonicDash

@@ -1,8 +1,5 @@
-using SonicDash.Attributes;
 using SonicDash.Constants;
-using SonicDash.Game.Events;
 using SonicDash.Player;
-using SonicDash.Player.Events;
 using SonicDash.Sprites;
 
 namespace SonicDash

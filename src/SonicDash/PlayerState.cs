@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using SonicDash.Constants;
 using SonicDash.Sprites;
 using SonicDash.Inventory;
-using HLTime;
 
 namespace SonicDash
 {

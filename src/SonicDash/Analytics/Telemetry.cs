@@ -1,7 +1,6 @@
 using UnityEngine;
 using System;
 using System.Collections;
-using SerializedTypes;
 using SonicDash.Constants;
 using SonicDash.Events;
 using SonicDash.Player;
@@ -18,8 +17,6 @@ using SonicDash.Missions;
 using AlleLor;
 
 using CTNetTypes;
-using Resources;
-using ProtocolTypes.Website.RestMessages;
 
 using Event = SonicDash.Events.Event;
 

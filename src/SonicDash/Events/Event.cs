@@ -10,7 +10,6 @@ using SonicDash.UI;
 using SonicDash.UI.Content;
 using SonicDash.Player;
 using SonicDash.Track;
-using SonicDash.Tutorial;
 using SonicDash.Inventory;
 
 namespace SonicDash.Events {

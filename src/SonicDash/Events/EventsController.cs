@@ -1,5 +1,4 @@
 using UnityEngine;
-using SonicDash.Vo;
 using System;
 using System.Collections.Generic;
 using SonicDash.Analytics;

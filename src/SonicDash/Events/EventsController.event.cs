@@ -1,13 +1,10 @@
 using UnityEngine;
-using SonicDash.Vo;
 using System;
 using System.Collections;
 using System.Collections.Generic;
 using SonicDash.UI;
-using SonicDash.UI.Animations;
 using SonicDash.Analytics;
 using SonicDash.UI.Content;
-using HeavyDutyInspector;
 
 namespace SonicDash.Events
 {

@@ -263,7 +263,7 @@ namespace SonicDash.FTUE
         {
             if ( m_CurrentPhase.Length > 0 )
             {
-                FentaNo.GenerateEvent( OnPhaseStartEventName, m_CurrentPhase );
+                HLEventDispatch.GenerateEvent( OnPhaseStartEventName, m_CurrentPhase );
             }
         }
 
@@ -279,10 +279,10 @@ namespace SonicDash.FTUE
             // later on load.
             GotoPhase( m_FirstPhaseName, null );
 
-            FentaNo.RegisterInterest("EndRunning", this);
-            FentaNo.RegisterInterest("PlayerStateCreated", this);
-            FentaNo.RegisterInterest("PlayerStateLoadComplete", this);
-            FentaNo.RegisterInterest("OnUnlockCharacter", this);
+            HLEventDispatch.RegisterInterest("EndRunning", this);
+            HLEventDispatch.RegisterInterest("PlayerStateCreated", this);
+            HLEventDispatch.RegisterInterest("PlayerStateLoadComplete", this);
+            HLEventDispatch.RegisterInterest("OnUnlockCharacter", this);
         }
         
         void Event_PlayerStateCreated(PlayerStateWriter writer)
@@ -352,7 +352,7 @@ namespace SonicDash.FTUE
         {
             // The end event fires even when the current phase is still empty, before the new phase
             // is assigned.
-            FentaNo.GenerateEvent( OnPhaseEndEventName, m_CurrentPhase );
+            HLEventDispatch.GenerateEvent( OnPhaseEndEventName, m_CurrentPhase );
 
             m_CurrentPhase = phase;
 
@@ -362,7 +362,7 @@ namespace SonicDash.FTUE
                 SaveCheck( phase, writer );
             }
 
-            FentaNo.GenerateEvent( OnPhaseStartEventName, m_CurrentPhase );
+            HLEventDispatch.GenerateEvent( OnPhaseStartEventName, m_CurrentPhase );
         }
 
         /// <summary>

@@ -1,4 +1,3 @@
-using SonicDash.Gameplay.AwardingEvents;
 using UnityEngine;
 
 namespace SonicDash.FTUE

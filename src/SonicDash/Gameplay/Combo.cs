@@ -1,7 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
 using System;
-using CTMiniGames.Constants;
 using UnityEngine;
 
 namespace SonicDash.Gameplay {

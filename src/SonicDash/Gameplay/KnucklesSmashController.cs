@@ -1,4 +1,5 @@
 using SonicDash.Objects;
+using SonicDash.Player;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;

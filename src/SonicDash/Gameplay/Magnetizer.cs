@@ -1,7 +1,6 @@
 using Lorsalio.Localisation;
 using SonicDash.Constants;
 using SonicDash.Objects;
-using SonicDash.Persistence;
 using SonicDash.Player;
 using System;
 using SonicDash.Player.Components;

@@ -1,4 +1,3 @@
-using CTMiniGames.Constants;
 using Lorsalio.Localisation;
 using UnityEngine;
 

@@ -5,7 +5,6 @@ using Lorsalio.Localisation;
 
 using SonicDash.Constants;
 using SonicDash.UI;
-using SonicDash.Localisation;
 
 namespace SonicDash.Gameplay
 {

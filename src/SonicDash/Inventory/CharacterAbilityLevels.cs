@@ -6,7 +6,7 @@ using Lorsalio.Localisation;
 using SonicDash.Inventory;
 using SonicDash.Constants;
 using SonicDash.Gameplay;
-using SonicDash.Gameplay.Scoring;
+using static SonicDash.Gameplay.Scoring;
 using SonicDash.UI;
 using SonicDash.UI.Content;
 using SonicDash.XP;

@@ -1,8 +1,6 @@
 using UnityEngine;
-using Lorsalio.SaveStates;
 using SonicDash.Utils;
 using SonicDash.Constants;
-using Lorsalio.IAP;
 using SonicDash.FTUE;
 
 namespace SonicDash.Inventory

@@ -1,7 +1,5 @@
 using System;
 using UnityEngine;
-using SonicDash.Serialisation;
-using CTMiniGames.Constants;
 
 namespace SonicDash.Inventory
 {

@@ -4,12 +4,7 @@ using Lorsalio.Localisation;
 using SonicDash.Constants;
 using Lorsalio;
 using SonicDash.Inventory;
-using SonicDash.AbuseAvoidance;
 using SonicDash.FTUE;
-using SonicDash.Leaderboard;
-using SonicDash.Analytics.Events;
-using SonicDash.Inventory.Registry;
-using Thinksquirrel.Plugins.HLEvents;
 using SonicDash.Player;
 using SonicDash.Objects;
 

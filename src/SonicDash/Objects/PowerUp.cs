@@ -4,7 +4,6 @@ using SonicDash.Utils;
 using SonicDash.Inventory;
 using SonicDash.Sprites;
 using SonicDash.SpriteBehaviour;
-using Game.Util;
 
 namespace SonicDash.Objects
 {

@@ -1,8 +1,6 @@
 using Lorsalio.Localisation;
-using HLTime;
 using SonicDash.FTUE;
 using SonicDash.Inventory;
-using SonicDash.LoadingScreen;
 using SonicDash.UI;
 using System;
 using System.Collections;
@@ -83,7 +81,7 @@ namespace SonicDash.Player
 			}
 			using (PlayerStateWriter playerStateWriter = new PlayerStateWriter("DailyLoginBonusClaimBonus"))
 			{
-				HLDateTime currentTime = HLTime.HLTime.GetCurrentTime();
+				HLDateTime currentTime = HLTime.GetCurrentTime();
 				playerStateWriter.PlayerState.SetLastClaimDetails(num, currentTime);
 			}
 		}
@@ -178,7 +176,7 @@ namespace SonicDash.Player
 		/// </summary>
 		public static IEnumerator WaitOnHLTime()
 		{
-			while (!HLTime.HLTime.ServerContacted)
+			while (!HLTime.ServerContacted)
 			{
 				yield return null;
 			}
@@ -195,7 +193,7 @@ namespace SonicDash.Player
 
 		private void Event_PlayerStateCreated(PlayerStateWriter writer)
 		{
-			m_bootTime = HLTime.HLTime.GetCurrentTime();
+			m_bootTime = HLTime.GetCurrentTime();
 			HLDateTime timeOnBoot = m_bootTime;
 			TimeSpan span = TimeSpan.FromDays(1.0);
 			timeOnBoot.CurrentTime.Subtract(span);
@@ -210,7 +208,7 @@ namespace SonicDash.Player
 
 		private void HLTimeInitialised()
 		{
-			m_bootTime = HLTime.HLTime.GetCurrentTime();
+			m_bootTime = HLTime.GetCurrentTime();
 			m_bootTimeValid = true;
 			UpdateTrustedClaimDay();
 		}

@@ -1,7 +1,5 @@
 using SonicDash.Constants;
 using SonicDash.Sprites;
-using SonicDash.Text;
-using SonicDash.Text.Enums;
 using UnityEngine;
 
 namespace SonicDash.SpriteBehaviour

@@ -1,7 +1,5 @@
 using UnityEngine;
-using Lorsalio.EventDispatch;
 using SonicDash.Constants;
-using SonicDash.Javelin;
 using SonicDash.Player;
 
 namespace SonicDash.SpriteBehaviour

@@ -1,8 +1,6 @@
 using System;
 using UnityEngine;
-using Lorsalio.EventDispatch;
 using SonicDash.Constants;
-using SonicDash.Javelin;
 using SonicDash.Player;
 using SonicDash.Sprites;
 

@@ -1,7 +1,6 @@
 namespace SonicDash.Sprites
 {
 	using UnityEngine;
-	using CTMiniGames.Constants;
 	
 	/// ConsumableSprite
 	/// A sprite that doesn't have any data on the actual object

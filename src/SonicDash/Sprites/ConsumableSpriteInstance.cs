@@ -1,13 +1,10 @@
-using CTAPIs.Constants;
 
 using SonicDash.Constants;
-using SonicDash.Serialisation;
 using System.Runtime.CompilerServices;
 
 namespace SonicDash.Sprites
 {
 	using UnityEngine;
-	using CTMiniGames.Constants;
 	
 
 /// Instance of a particular consumable sprite

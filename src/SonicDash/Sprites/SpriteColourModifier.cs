@@ -3,8 +3,6 @@ using UnityEngine;
 using SonicDash;
 using SonicDash.Constants;
 using SonicDash.Player;
-using SonicDash.Scripts;
-using SonicDash.Javelin;
 using SonicDash.UI;
 using SonicDash.Utils;
 

@@ -1,7 +1,6 @@
 using System;
 using SonicDash.Constants;
 using SonicDash.Player;
-using SonicDash.Scripts;
 using SonicDash.SpriteBehaviour;
 using SonicDash.Sprites;
 using UnityEngine;

@@ -1,14 +1,11 @@
 using UnityEngine;
 
 using Lorsalio;
-using Lorsalio.EventDispatch;
 
 using SonicDash;
 using SonicDash.UI;
-using SonicDash.Javelin;
 using SonicDash.Player;
 using SonicDash.Constants;
-using SonicDash.Scripts;
 using SonicDash.Sprites;
 using SonicDash.Utils;
 

@@ -172,9 +172,9 @@ namespace SonicDash.Sprites
 
         private void Start()
         {
-            HLEventDispatch.RegisterInterest(EventConstants.StartRunning, this);
-            HLEventDispatch.RegisterInterest(EventConstants.OnDashEnded, this);
-            HLEventDispatch.RegisterInterest(EventConstants.CutsceneFinished, this);
+            HLEventDispatch.RegisterInterest(EventNames.StartRunning, this);
+            HLEventDispatch.RegisterInterest(EventNames.OnDashEnded, this);
+            HLEventDispatch.RegisterInterest(EventNames.CutsceneFinished, this);
         }
 
         #endregion

@@ -1,13 +1,10 @@
 using UnityEngine;
 
 using Lorsalio;
-using Lorsalio.EventDispatch;
 
 using SonicDash;
 using SonicDash.UI;
-using SonicDash.Javelin;
 using SonicDash.Constants;
-using SonicDash.Scripts;
 
 using SonicDash.Sprites;
 

@@ -3,9 +3,6 @@ using UnityEngine;
 using SonicDash;
 using SonicDash.Constants;
 using SonicDash.Player;
-using SonicDash.Scripts;
-using STLib_Unity_Classes;
-using EvolveData;
 
 namespace SonicDash.Sprites
 {

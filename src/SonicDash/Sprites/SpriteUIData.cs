@@ -4,7 +4,6 @@ using SonicDash;
 using SonicDash.Constants;
 using Lorsalio.Localisation;
 using SonicDash.Player;
-using SonicDash.Scripts;
 
 using SonicDash.Utils;
 

@@ -1,4 +1,3 @@
-using nw.Util;
 using UnityEngine;
 
 

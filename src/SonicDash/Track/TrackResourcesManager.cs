@@ -1,7 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
 using SonicDash.Audio;
-using SonicDash.Pooling;
 using SonicDash.Skybox;
 using SonicDash.Sprites;
 using UnityEngine;

@@ -2,10 +2,7 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using SonicDash.Objects;
-using SonicDash.Serialisation.Track;
-using SonicDash.Weather;
 using SonicDash.Constants;
-using SonicDash.Serialisation;
 
 namespace SonicDash.Track {
 	/// <summary>

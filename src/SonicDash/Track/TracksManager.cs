@@ -11,7 +11,6 @@ using SonicDash.Utils;
 using SonicDash.FTUE;
 using SonicDash;
 using SonicDash.Constants;
-using SonicDash.Debugging.IngameDebug;
 using SonicDash.Gameplay;
 using SonicDash.Objects;
 

@@ -1,8 +1,5 @@
-using CnControls;
 using SonicDash.Player.Components;
-using SonicDash.Player.Input;
 using UnityEngine;
-using Lorsalio.Input;
 
 namespace SonicDash.Player.Components
 {

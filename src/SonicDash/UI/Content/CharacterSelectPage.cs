@@ -6,12 +6,8 @@ using UnityEngine.UI;
 using SonicDash.Player;
 using SonicDash.Track;
 using SonicDash.Inventory;
-using Lorsalio.IAP;
-using Lorsalio.Sound;
-using Lorsalio.Analytics;
 using Lorsalio.Localisation;
 using SonicDash.FTUE;
-using Lorsalio.SaveStates;
 
 namespace SonicDash.UI.Content
 {

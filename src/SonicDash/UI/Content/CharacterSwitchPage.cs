@@ -2,7 +2,6 @@ using System.Collections;
 using SonicDash.Constants;
 using SonicDash.FTUE;
 using SonicDash.Player;
-using SonicDash.Posters;
 using UnityEngine.Events;
 using UnityEngine;
 

@@ -1,6 +1,6 @@
 using System.Collections;
 using SonicDash.Gameplay;
-using SonicDash.Gameplay.Scoring;
+using static SonicDash.Gameplay.Scoring;
 using UnityEngine.Events;
 using UnityEngine;
 using Lorsalio.Localisation;

@@ -4,7 +4,6 @@ using UnityEngine;
 using UnityEngine.Analytics;
 using UnityEngine.UI;
 
-using SonicDash.Backend;
 using SonicDash.Events;
 using SonicDash.Inventory;
 using SonicDash.Player;

@@ -3,7 +3,6 @@ using Lorsalio.Localisation;
 using SonicDash.Inventory;
 using SonicDash.Events;
 using UnityEngine.UI;
-using WhiteCat;
 
 namespace SonicDash.UI.Content
 {

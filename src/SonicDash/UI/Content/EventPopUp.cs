@@ -1,9 +1,5 @@
 using UnityEngine;
-using SonicDash.Vo;
 using SonicDash.Events;
-using SonicDash.UI.Animations;
-using HeavyDutyInspector;
-using TVParticlePlayer;
 using SonicDash.Analytics;
 
 namespace SonicDash.UI.Content

@@ -1,5 +1,5 @@
 using UnityEngine;
-using SonicDash.Gameplay.Scoring;
+using static SonicDash.Gameplay.Scoring;
 
 namespace SonicDash.UI.Content
 {

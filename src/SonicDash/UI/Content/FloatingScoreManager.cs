@@ -6,7 +6,7 @@ using SonicDash.Player;
 using SonicDash.Track;
 using SonicDash.Cameras;
 using SonicDash.Gameplay;
-using SonicDash.Gameplay.Scoring;
+using static SonicDash.Gameplay.Scoring;
 
 namespace SonicDash.UI.Content
 {

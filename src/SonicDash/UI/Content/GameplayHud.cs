@@ -1,15 +1,9 @@
-using Fabric;
-using SonicDash.Achievements;
-using SonicDash.Characters;
 using SonicDash.Constants;
 using SonicDash.Events;
 using SonicDash.Gameplay;
 using SonicDash.Inventory;
-using SonicDash.Level;
 using SonicDash.Player;
-using SonicDash.PowerUps;
 using SonicDash.Missions;
-using SonicDash.MysteryBox;
 using UnityEngine;
 using UnityEngine.UI;
 using System.Text;

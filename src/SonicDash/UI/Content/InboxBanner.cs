@@ -6,12 +6,11 @@ using UnityEngine.UI;
 using UnityEngine.Events;
 
 using SonicDash.Analytics;
-using SonicDash.Backend;
-using SonicDash.Complication;
 using SonicDash.Inventory;
 using SonicDash.Player;
 using Lorsalio.Localisation;
 using SonicDash.Sprites;
+using Sprite = UnityEngine.Sprite;
 
 namespace SonicDash.UI.Content
 {

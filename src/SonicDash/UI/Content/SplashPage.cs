@@ -2,6 +2,7 @@ namespace SonicDash.UI.Content
 {
     using Lorsalio;
     using Lorsalio.Localisation;
+    using SonicDash.FTUE;
     using System.Collections.Generic;
     using UnityEngine;
 

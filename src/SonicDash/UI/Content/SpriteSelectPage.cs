@@ -9,7 +9,6 @@ using Lorsalio.Localisation;
 using SonicDash.Analytics;
 using SonicDash.Inventory;
 using SonicDash.Sprites;
-using SonicDash.Weighting;
 using SonicDash.Constants;
 
 namespace SonicDash.UI.Content

@@ -1,0 +1,120 @@
+// Stand-in for UnityEngine.AudioClip and AudioSource (the engine is not available here): no sound is
+// made. A source keeps its settings and its play state: it plays for the clip's length (in unscaled
+// time, times pitch) and then stops unless it loops; playOnAwake starts it when it is enabled, and
+// disabling it stops it, as in Unity.
+using System;
+
+namespace UnityEngine
+{
+    public sealed class AudioClip : Object
+    {
+        [SerializeField] private float m_Length;
+        [SerializeField] private int m_Frequency = 44100;
+        [SerializeField] private int m_Channels = 2;
+
+        /// <summary>Length in seconds. Settable here, as there is no sample data to measure.</summary>
+        public float length { get { return m_Length; } set { m_Length = Mathf.Max(0f, value); } }
+        public int frequency { get { return m_Frequency; } }
+        public int channels { get { return m_Channels; } }
+        public int samples { get { return (int)(m_Length * m_Frequency); } }
+    }
+
+    public sealed class AudioSource : Behaviour
+    {
+        [SerializeField] private AudioClip m_audioClip;
+        [SerializeField] private bool m_PlayOnAwake = true;
+        [SerializeField] private bool m_Loop;
+        [SerializeField] private bool m_Mute;
+        [SerializeField] private float m_Volume = 1f;
+        [SerializeField] private float m_Pitch = 1f;
+        [NonSerialized] private bool m_playing, m_paused;
+        [NonSerialized] private float m_time, m_stamp, m_oneShotEnd;
+
+        public AudioClip clip { get { return m_audioClip; } set { m_audioClip = value; } }
+        public bool playOnAwake { get { return m_PlayOnAwake; } set { m_PlayOnAwake = value; } }
+        public bool loop { get { return m_Loop; } set { m_Loop = value; } }
+        public bool mute { get { return m_Mute; } set { m_Mute = value; } }
+        public float volume { get { return m_Volume; } set { m_Volume = Mathf.Clamp01(value); } }
+        public float pitch { get { return m_Pitch; } set { m_Pitch = value; } }
+
+        public bool isPlaying
+        {
+            get
+            {
+                Advance();
+                return (m_playing && !m_paused) || Time.unscaledTime < m_oneShotEnd;
+            }
+        }
+
+        public float time
+        {
+            get { Advance(); return m_time; }
+            set
+            {
+                Advance();
+                float len = m_audioClip != null ? m_audioClip.length : 0f;
+                m_time = Mathf.Clamp(value, 0f, len);
+            }
+        }
+
+        public void Play()
+        {
+            if (m_audioClip == null || !isActiveAndEnabled) { return; }
+            m_playing = true;
+            m_paused = false;
+            m_time = 0f;
+            m_stamp = Time.unscaledTime;
+        }
+
+        public void Play(ulong delay) { Play(); }
+
+        public void Pause()
+        {
+            Advance();
+            if (m_playing) { m_paused = true; }
+        }
+
+        public void UnPause()
+        {
+            Advance();
+            m_paused = false;
+        }
+
+        public void Stop()
+        {
+            m_playing = m_paused = false;
+            m_time = 0f;
+            m_oneShotEnd = 0f;
+        }
+
+        public void PlayOneShot(AudioClip clip) { PlayOneShot(clip, 1f); }
+
+        public void PlayOneShot(AudioClip clip, float volumeScale)
+        {
+            if (clip == null || !isActiveAndEnabled) { return; }
+            float end = Time.unscaledTime + clip.length / Mathf.Max(Mathf.Abs(m_Pitch), 0.0001f);
+            m_oneShotEnd = Mathf.Max(m_oneShotEnd, end);
+        }
+
+        /// <summary>Brings the play time up to now; a non-looping clip that has run its length stops.</summary>
+        private void Advance()
+        {
+            float now = Time.unscaledTime;
+            float elapsed = Mathf.Max(0f, now - m_stamp);
+            m_stamp = now;
+            if (!m_playing || m_paused || elapsed <= 0f) { return; }
+            float len = m_audioClip != null ? m_audioClip.length : 0f;
+            m_time += elapsed * Mathf.Abs(m_Pitch);
+            if (m_time < len) { return; }
+            if (m_Loop && len > 0f) { m_time = Mathf.Repeat(m_time, len); }
+            else { m_playing = false; m_time = 0f; }
+        }
+
+        private void OnEnable()
+        {
+            if (m_PlayOnAwake) { Play(); }
+        }
+
+        private void OnDisable() { Stop(); }
+    }
+}
