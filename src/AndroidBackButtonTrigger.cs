@@ -34,7 +34,7 @@ public class AndroidBackButtonTrigger : MonoBehaviour
 		OverlayPage overlay = GetComponent<OverlayPage>();
 		if(overlay != null)
 		{
-			if(overlay.Target == OverlayPage.OverlayTarget.Debug || overlay.name == "Debug Display")
+			if(overlay.name == "Debug Display")
 				return;
 		}
 

@@ -14,7 +14,11 @@ public class AssetManager : MonoSingleton<AssetManager>
     {
         UpdateToLatest = (1 << 0),
         UnloadAssetBundleOnComplete = (1 << 1),
-        Async = (1 << 2)
+        Async = (1 << 2),
+        AddToScene = (1 << 3),
+        BundleAsset = (1 << 4),
+        KeepLoaded = (1 << 5),
+        SetAssetSceneInactive = (1 << 6)
     }
 
     public class AssetRef

@@ -31,6 +31,18 @@ internal class CTNet
 
 	public const int Version = 16;
 
+	// Client failures and HTTP failures sit in their own ranges, above the server's own statuses.
+	public const int STATUS_SUCCESS = Status.OK;
+	public const int CLIENT_EXCEPTION = 0x10000000;
+	public const int NETWORK_EXCEPTION = 0x20000000;
+	public const int CTE_EXCEPTION = CLIENT_EXCEPTION + CTNetConstants.CLIENT_EXCEPTION;
+	public const int CTE_NO_RESPONSE = CLIENT_EXCEPTION + CTNetConstants.CLIENT_NO_RESPONSE;
+	public const int CTE_FAILED_TO_DESERIALIZE_RESPONSE_JSON = CLIENT_EXCEPTION + CTNetConstants.CLIENT_RESPONSE_PARSE_ERROR;
+	public const int CTE_FAILED_TO_FIND_STATUS_CODE = CLIENT_EXCEPTION + CTNetConstants.CLIENT_NO_STATUS;
+	public const int CTE_FAILED_TO_CONVERT_REQUEST_OBJECT = CLIENT_EXCEPTION + CTNetConstants.CLIENT_REQUEST_SERIALIZE_ERROR;
+	public const int CTE_FAILED_TO_CONVERT_RESPONSE_OBJECT = CLIENT_EXCEPTION + CTNetConstants.CLIENT_RESPONSE_SERIALIZE_ERROR;
+	public const int CTE_APP_NOT_AUTHENTICATED = CLIENT_EXCEPTION + CTNetConstants.CLIENT_NO_AUTHENTICATION_TOKEN;
+
 	private static string m_authenticationToken;
 
 	private static long m_localPlayerId = -1L;

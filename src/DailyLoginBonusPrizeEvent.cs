@@ -30,7 +30,7 @@ public class DailyLoginBonusPrizeEvent : MonoBehaviour
 		{
 			PrizeManager.Type type = PrizeManager.Instance.ProductIdToRewardType (rewardProductIds[productIndex]);
 			// Set events depending on the type of the prize.
-			if (type == PrizeManager.Type.GoldRing) 
+			if (type == PrizeManager.Type.Ring) 
 			{
 				m_OnEnableRings.Invoke();
 			}

@@ -13,7 +13,7 @@ public class DialogConfirmedPurchase : MonoBehaviour
     public class DisplayProperties
     {
         public bool m_evolve = false;
-        public SonicDash.Constants.CharacterDefines.Type m_character = CharacterDefines.Type.SONIC;
+        public SonicDash.Constants.CharacterDefines.Type m_character = CharacterDefines.Type.Sonic;
         public Localisation.LanguageStringIdentifier m_characterSpriteLabelID = Localisation.LanguageStringIdentifier.NAME_SONIC;
         public Localisation.LanguageStringIdentifier m_subTitleID = Localisation.LanguageStringIdentifier.LABEL_UPGRADE_INFO;
         public Localisation.LanguageStringIdentifier m_Ability1NameID = Localisation.LanguageStringIdentifier.LABEL_UPGRADE_INFO;
@@ -26,7 +26,7 @@ public class DialogConfirmedPurchase : MonoBehaviour
         public float m_upgradeNumber = -1.0f;
     }
 
-    private SonicDash.Constants.CharacterDefines.Type m_character = CharacterDefines.Type.SONIC;
+    private SonicDash.Constants.CharacterDefines.Type m_character = CharacterDefines.Type.Sonic;
 
     public GameObject m_title;
     public GameObject m_subTitle;

@@ -42,7 +42,7 @@ namespace SonicDash
 			{
 				NotificationUtilities.RegisterForPushNotifications();
 			}
-			NotificationUtilities.HandleReceivedNotifications(App_is_fresh: true);
+			NotificationUtilities.HandleReceivedNotifications(booting: true);
 		}
 
 		/// <summary>
@@ -53,7 +53,7 @@ namespace SonicDash
 		{
 			if (!paused)
 			{
-				NotificationUtilities.HandleReceivedNotifications(App_is_fresh: false);
+				NotificationUtilities.HandleReceivedNotifications(booting: false);
 			}
 		}
 

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using SonicDash.Constants;
 using SonicDash.Sprites;
 using SonicDash.Inventory;
+using static HLTime;
 
 namespace SonicDash
 {

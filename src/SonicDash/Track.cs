@@ -23,6 +23,7 @@ namespace SonicDash
 				Main,
 				Rails,
 				Enerbeam,
+				Invalid = -1,
 			}
 
 			public List<TrackSection> m_sections = new List<TrackSection>();

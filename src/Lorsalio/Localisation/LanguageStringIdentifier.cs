@@ -981,6 +981,10 @@ namespace Lorsalio.Localisation
 		LABEL_CHARACTERS_USED = 463004113,
 		LABEL_SPRITES_USED = -1803589768,
 		ACTION_NAME_SET = -1962423403,
+		AgeGateScreen = 1108475421,
+		INVALID_STRING_IDENTIFIER = 654463287,
+		RED_STAR_RING_CONTENT_FORMAT_STRING = 1914440097,
+		RING_CONTENT_FORMAT_STRING = -984577308,
 		/// <summary>
 		/// This is the last member. Its position gives it no special meaning, because every value
 		/// here is written out explicitly.

@@ -259,7 +259,7 @@ namespace SonicDash.Events {
 			}
 
 			m_currentCharacterType = Team.Instance.CurrentCharacterType;
-			if (RequiredCharacter != CharacterDefines.Type.Null)
+			if (RequiredCharacter != CharacterDefines.Type.None)
 			{
 				// A swap handler is only needed when a character is required, because it drives
 				// the stored-score bookkeeping.
@@ -276,7 +276,7 @@ namespace SonicDash.Events {
 
 		public bool IsEligible()
 		{
-			if (RequiredCharacter != CharacterDefines.Type.Null)
+			if (RequiredCharacter != CharacterDefines.Type.None)
 			{
 				// Slot 1 is what is checked for the required character. The XP requirement applies
 				// only when a character is required.
@@ -1086,7 +1086,7 @@ namespace SonicDash.Events {
 
 		void Event_TeamSwapCharacterSelected()
 		{
-			if (RequiredCharacter != CharacterDefines.Type.Null)
+			if (RequiredCharacter != CharacterDefines.Type.None)
 			{
 				// Handle change of character
 				if (m_currentCharacterType == RequiredCharacter && m_definition.Criteria != null)

@@ -94,7 +94,7 @@ namespace SonicDash.Inventory
         /// </summary>
         public bool CanUpgrade(CharacterDefines.Type character)
         {
-            if (character == CharacterDefines.Type.NONE)
+            if (character == CharacterDefines.Type.None)
                 return false;
 
             int currentLevel = GetUpgradableLevel(character) + 1;
@@ -118,7 +118,7 @@ namespace SonicDash.Inventory
             // Upgrading the character
             CharacterSlotSpecificContent content = (CharacterSlotSpecificContent)context.Metadata;
 
-            if (content.GetCharacter() != CharacterDefines.Type.NONE)
+            if (content.GetCharacter() != CharacterDefines.Type.None)
             {
                 // The level is raised first, so the CanUpgrade check and the GetUpgradableLevel
                 // read below both see the new level. This is what counts a character as fully

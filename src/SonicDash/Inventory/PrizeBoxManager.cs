@@ -17,6 +17,11 @@ namespace SonicDash.Inventory
 		Stack<Reward> m_prizeStack = new Stack<Reward>();
 		Dictionary<string, PrizeBox> m_PrizeBoxes = new Dictionary<string, PrizeBox>();
 		private bool m_showPopup;
+
+		void Start()
+		{
+			SetupPrizeBoxes();
+		}
 		
 		public bool IsProductPrizeBox(string productId)
 		{

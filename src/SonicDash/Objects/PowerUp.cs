@@ -34,6 +34,14 @@ namespace SonicDash.Objects
             RedStarRing = 10,
         }
 
+        /// <summary>
+        /// Pickups that other code names but no Type carries any more, so nothing matches them.
+        /// </summary>
+        public static class PowerUpNames
+        {
+            public const Type Bumper = (Type)(-1);
+        }
+
         [SerializeField]
         private Type m_powerUpType;
 

@@ -1,4 +1,5 @@
 using Lorsalio.Localisation;
+using static HLTime;
 using SonicDash.FTUE;
 using SonicDash.Inventory;
 using SonicDash.UI;
@@ -55,7 +56,7 @@ namespace SonicDash.Player
 			displayProperties.m_positiveButtonLabelID = LanguageStringIdentifier.ACTION_OK;
 			displayProperties.m_negativeButtonEnabled = false;
 			displayProperties.m_closeButtonEnabled = false;
-			DialogGeneralInformationHelper.OpenDialogGeneralInformation(displayProperties, DisplayImmediate: false);
+			DialogGeneralInformationHelper.OpenDialogGeneralInformation(displayProperties, enqueue: true);
 		}
 
 		/// <summary>

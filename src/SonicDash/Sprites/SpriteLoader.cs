@@ -20,7 +20,7 @@ namespace SonicDash.Sprites
             public GameObject           m_gameObject;
         };
 
-        private LoadedSpriteData[]      m_currentSprites = new LoadedSpriteData[InventoryConstants.NumSpritesCanBeEquippedAtOnce];
+        private LoadedSpriteData[]      m_currentSprites = new LoadedSpriteData[SpriteDefines.MaxLoadedSprites];
 
         #region Overridden Functions
 
@@ -28,7 +28,7 @@ namespace SonicDash.Sprites
         {
             base.Awake();
 
-            for (int i=0; i<InventoryConstants.NumSpritesCanBeEquippedAtOnce; ++i)
+            for (int i=0; i<SpriteDefines.MaxLoadedSprites; ++i)
             {
                 m_currentSprites[i].m_spriteInstance = null;
                 m_currentSprites[i].m_gameObject     = null;
@@ -46,7 +46,7 @@ namespace SonicDash.Sprites
         public IEnumerator PerformSpriteLoading()
         {
             // load all the equipped sprites
-            for (int i=0; i<InventoryConstants.NumSpritesCanBeEquippedAtOnce; ++i)
+            for (int i=0; i<SpriteDefines.MaxLoadedSprites; ++i)
             {
                 int inventoryIndex = PlayerState.Instance.GetSpriteInventoryIndexInSlot(i);
 
@@ -62,7 +62,7 @@ namespace SonicDash.Sprites
             }
 
             // Handle any colour changes after we've finished all the sprite loading
-            for (int i=0; i<InventoryConstants.NumSpritesCanBeEquippedAtOnce; ++i)
+            for (int i=0; i<SpriteDefines.MaxLoadedSprites; ++i)
             {
                 SpriteInstance spriteInstance = m_currentSprites[i].m_spriteInstance;
 
@@ -83,7 +83,7 @@ namespace SonicDash.Sprites
         public IEnumerator PerformSpriteUnloading()
         {
             // unload all the equipped sprites
-            for (int i=0; i<InventoryConstants.NumSpritesCanBeEquippedAtOnce; ++i)
+            for (int i=0; i<SpriteDefines.MaxLoadedSprites; ++i)
             {
                 // Every slot is unloaded, even empty ones, and each takes one frame.
                 yield return StartCoroutine(UnloadSprite(i));
@@ -140,7 +140,7 @@ namespace SonicDash.Sprites
 
                     SpriteFollow follow = instance.GetComponent<SpriteFollow>();
                     // Slot 0 maps to Left and slot 1 to Middle. Every other slot maps to Right.
-                    follow.SetTarget((slot == 0) ? SpriteFollow.Target.Left : (slot == 1) ? SpriteFollow.Target.Middle : SpriteFollow.Target.Right);
+                    follow.SetTarget((slot == 0) ? SpriteFollow.Target.Left : (slot == 1) ? SpriteFollow.Target.Center : SpriteFollow.Target.Right);
                 }
             }
         }

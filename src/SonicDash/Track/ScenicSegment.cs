@@ -13,7 +13,9 @@ namespace SonicDash.Track
 			TurnLeft,
 			TurnRight,
 			Fork,
-			Start
+			Start,
+			Floor,
+			Normal
 		}
 
 		/// <summary>

@@ -164,7 +164,7 @@ public class TrackPlaceable : MonoBehaviour
             Vector3 position = Vector3.zero;
             Quaternion rotation = Quaternion.identity;
 
-            Spline.GetTransform(ref position, ref rotation, splinePosition);
+            Spline.GetTransform(ref position, ref rotation, splinePosition, false);
             transform.position = position;
             transform.rotation = rotation;
         }

@@ -164,7 +164,7 @@ namespace SonicDash.Track
             CreateZoneObstaclesPools();
             CreateScenicsPool();
             // The scenic pools must exist before segments are generated.
-            ScenicGenerator.Instance.GenerateCurrentSegments(true, true);
+            ScenicGenerator.Instance.GenerateCurrentSegments(true, true, null);
 
             // This waits on ObjectPools, even though every pool above is added to TrackPools.
             while (!ObjectPools.AreAllPrefabPoolsPrepared())

@@ -45,7 +45,7 @@ namespace SonicDash.UI
 			{
 				bool showIt = false;
 
-				if ( m_product.PurchaseType == VendorProduct.ProductType.GetFromVendorItems )
+				if ( m_product.PurchaseType == VendorProduct.ProductType.InGame )
 				{
 					int outCost;
 					VendorProduct.ProductCost.Type outType;

@@ -97,7 +97,7 @@ namespace UnityEngine
             JToken root;
             using (JsonTextReader reader = new JsonTextReader(new StringReader(json)) { DateParseHandling = DateParseHandling.None })
             {
-                root = JToken.ReadFrom(reader);
+                root = JToken.ReadFrom(reader, new JsonLoadSettings { CommentHandling = CommentHandling.Ignore });
             }
             JToken entries = root;
             string main = null;

@@ -8,8 +8,6 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public enum PlayMode { StopSameLayer = 0, StopAll = 4 }
-
     public sealed class AnimationState
     {
         internal readonly ClipPlayback m_playback = new ClipPlayback();
@@ -27,8 +25,6 @@ namespace UnityEngine
         public float length { get { return m_playback.length; } }
         public float time { get { return m_playback.time; } set { m_playback.time = value; } }
         public float speed { get { return m_playback.speed; } set { m_playback.speed = value; } }
-        public float weight { get; set; } = 1f;
-        public int layer { get; set; }
         public WrapMode wrapMode { get; set; }
 
         public float normalizedTime
@@ -40,7 +36,11 @@ namespace UnityEngine
         public bool enabled
         {
             get { return m_playback.playing; }
-            set { m_playback.playing = value; }
+            set
+            {
+                m_playback.playing = value;
+                if (value && m_owner != null) { ComponentTicker.Register(m_owner); }
+            }
         }
 
         internal WrapMode EffectiveWrap
@@ -74,7 +74,6 @@ namespace UnityEngine
 
         public bool playAutomatically { get { return m_PlayAutomatically; } set { m_PlayAutomatically = value; } }
         public WrapMode wrapMode { get { return m_WrapMode; } set { m_WrapMode = value; } }
-        public int GetClipCount() { return States.Count; }
 
         private List<AnimationState> States
         {
@@ -106,27 +105,16 @@ namespace UnityEngine
         public void AddClip(AnimationClip clip, string newName)
         {
             if (clip == null) { return; }
-            RemoveClip(newName);
+            States.RemoveAll(s => s.name == newName);
             States.Add(new AnimationState(this, clip, newName));
         }
 
-        public void RemoveClip(string clipName) { States.RemoveAll(s => s.name == clipName); }
-
         public bool isPlaying { get { return States.Exists(s => s.enabled); } }
 
-        public bool IsPlaying(string name)
-        {
-            AnimationState s = this[name];
-            return s != null && s.enabled;
-        }
+        public bool Play() { return m_Animation != null && Play(m_Animation.name); }
 
-        public bool Play() { return Play(PlayMode.StopSameLayer); }
-
-        public bool Play(PlayMode mode) { return m_Animation != null && Play(m_Animation.name, mode); }
-
-        public bool Play(string animation) { return Play(animation, PlayMode.StopSameLayer); }
-
-        public bool Play(string animation, PlayMode mode)
+        /// <summary>Plays the named state (continuing it if it is playing) and stops the others.</summary>
+        public bool Play(string animation)
         {
             AnimationState state = this[animation];
             if (state == null)
@@ -137,7 +125,7 @@ namespace UnityEngine
             if (!isActiveAndEnabled) { return false; }
             foreach (AnimationState s in States)
             {
-                if (s != state && (mode == PlayMode.StopAll || s.layer == state.layer)) { StopState(s); }
+                if (s != state) { StopState(s); }
             }
             if (!state.enabled) { state.m_playback.Start(state.time); }
             ComponentTicker.Register(this);

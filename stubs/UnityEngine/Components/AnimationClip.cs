@@ -14,13 +14,11 @@ namespace UnityEngine
     public sealed class AnimationClip : Motion
     {
         [SerializeField] private float m_Length;
-        [SerializeField] private float m_FrameRate = 60f;
         [SerializeField] private WrapMode m_WrapMode = WrapMode.Default;
         [SerializeField] private List<AnimationEvent> m_Events = new List<AnimationEvent>();
 
         /// <summary>Length in seconds. Settable here, as there are no curves to measure it from.</summary>
         public float length { get { return m_Length; } set { m_Length = Mathf.Max(0f, value); } }
-        public float frameRate { get { return m_FrameRate; } set { m_FrameRate = value; } }
         public WrapMode wrapMode { get { return m_WrapMode; } set { m_WrapMode = value; } }
         public bool isLooping { get { return m_WrapMode == WrapMode.Loop || m_WrapMode == WrapMode.PingPong; } }
 
@@ -92,38 +90,38 @@ namespace UnityEngine
             m_fresh = true;
         }
 
-        /// <summary>Advances the time, delivering the events it passes; returns false once a non-looping clip has ended.</summary>
+        /// <summary>Advances the time, delivering the events it passes (from the old time, inclusive, to the new,
+        /// exclusive; the end of the clip inclusive); returns false once a non-looping clip has ended.</summary>
         public bool Advance(float delta, WrapMode wrap, GameObject target, AnimationState state)
         {
             if (!playing) { return false; }
             float len = length;
             float from = time, to = time + delta * speed;
-            bool inclusiveStart = m_fresh;
+            bool fresh = m_fresh;
             m_fresh = false;
             bool loop = wrap == WrapMode.Loop || wrap == WrapMode.PingPong;
             if (len <= 0f)
             {
-                if (inclusiveStart) { Fire(from, from, true, true, target, state); }
+                if (fresh) { Fire(0f, 0f, true, target, state); }
                 time = 0f;
                 return loop || wrap == WrapMode.ClampForever;
             }
             if (to >= from)
             {
-                if (to < len) { Fire(from, to, inclusiveStart, false, target, state); time = to; return true; }
-                Fire(from, len, inclusiveStart, true, target, state);
+                if (to < len) { Fire(from, to, false, target, state); time = to; return true; }
+                if (from < len || fresh) { Fire(from, len, true, target, state); }
                 if (loop)
                 {
                     float rest = to - len;
-                    int laps = 0;
-                    while (rest >= len && laps++ < 100) { Fire(0f, len, true, true, target, state); rest -= len; }
-                    Fire(0f, rest, true, false, target, state);
+                    for (int laps = 0; rest >= len && laps < 100; ++laps) { Fire(0f, len, true, target, state); rest -= len; }
+                    Fire(0f, rest, false, target, state);
                     time = rest;
                     return true;
                 }
                 time = len;
                 return wrap == WrapMode.ClampForever;
             }
-            // Playing backwards (negative speed): events between to and from, latest first.
+            // Playing backwards (negative speed): events between the new time and the old, latest first.
             if (to > 0f) { FireBackwards(to, from, target, state); time = to; return true; }
             FireBackwards(0f, from, target, state);
             if (loop) { time = Mathf.Repeat(to, len); return true; }
@@ -131,14 +129,12 @@ namespace UnityEngine
             return wrap == WrapMode.ClampForever;
         }
 
-        private void Fire(float from, float to, bool inclusiveFrom, bool inclusiveTo, GameObject target, AnimationState state)
+        private void Fire(float from, float to, bool inclusiveTo, GameObject target, AnimationState state)
         {
             if (clip == null) { return; }
             foreach (AnimationEvent e in clip.EventList.ToArray())
             {
-                bool afterFrom = inclusiveFrom ? e.time >= from : e.time > from;
-                bool beforeTo = inclusiveTo ? e.time <= to : e.time < to;
-                if (afterFrom && beforeTo) { Deliver(e, target, state); }
+                if (e.time >= from && (inclusiveTo ? e.time <= to : e.time < to)) { Deliver(e, target, state); }
             }
         }
 

@@ -1,7 +1,7 @@
 // Stand-in for UnityEngine.AudioClip and AudioSource (the engine is not available here): no sound is
 // made. A source keeps its settings and its play state: it plays for the clip's length (in unscaled
-// time, times pitch) and then stops unless it loops; playOnAwake starts it when it is enabled, and
-// disabling it stops it, as in Unity.
+// time, times pitch) and then stops unless it loops; Play after Pause resumes; playOnAwake starts it
+// when it is enabled, and disabling it stops it, as in Unity.
 using System;
 
 namespace UnityEngine
@@ -9,14 +9,9 @@ namespace UnityEngine
     public sealed class AudioClip : Object
     {
         [SerializeField] private float m_Length;
-        [SerializeField] private int m_Frequency = 44100;
-        [SerializeField] private int m_Channels = 2;
 
         /// <summary>Length in seconds. Settable here, as there is no sample data to measure.</summary>
         public float length { get { return m_Length; } set { m_Length = Mathf.Max(0f, value); } }
-        public int frequency { get { return m_Frequency; } }
-        public int channels { get { return m_Channels; } }
-        public int samples { get { return (int)(m_Length * m_Frequency); } }
     }
 
     public sealed class AudioSource : Behaviour
@@ -57,27 +52,22 @@ namespace UnityEngine
             }
         }
 
+        /// <summary>Starts the clip from the beginning; on a paused source, resumes it (as Unity does).</summary>
         public void Play()
         {
             if (m_audioClip == null || !isActiveAndEnabled) { return; }
+            Advance();
+            if (m_playing && m_paused) { m_paused = false; return; }
             m_playing = true;
             m_paused = false;
             m_time = 0f;
             m_stamp = Time.unscaledTime;
         }
 
-        public void Play(ulong delay) { Play(); }
-
         public void Pause()
         {
             Advance();
             if (m_playing) { m_paused = true; }
-        }
-
-        public void UnPause()
-        {
-            Advance();
-            m_paused = false;
         }
 
         public void Stop()

@@ -7,13 +7,10 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public enum CameraClearFlags { Skybox = 1, Color = 2, SolidColor = 2, Depth = 3, Nothing = 4 }
-
     public sealed class Camera : Behaviour
     {
         private static readonly List<Camera> s_enabled = new List<Camera>();
 
-        [SerializeField] private CameraClearFlags m_ClearFlags = CameraClearFlags.Skybox;
         [SerializeField] private Color m_BackGroundColor = new Color(0.192157f, 0.301961f, 0.474510f, 0.019608f);
         [SerializeField] private Rect m_NormalizedViewPortRect = new Rect(0f, 0f, 1f, 1f);
         [SerializeField] private float m_NearClipPlane = 0.3f;
@@ -21,7 +18,6 @@ namespace UnityEngine
         [SerializeField] private float m_FieldOfView = 60f;
         [SerializeField] private bool m_Orthographic;
         [SerializeField] private float m_OrthographicSize = 5f;
-        [SerializeField] private float m_Depth;
         [SerializeField] private int m_CullingMask = -1;
         [SerializeField] private float[] m_LayerCullDistances = new float[32];
         [NonSerialized] private float m_aspect = -1f;
@@ -42,7 +38,6 @@ namespace UnityEngine
 
         public static Camera[] allCameras { get { return s_enabled.FindAll(c => c != null && c.isActiveAndEnabled).ToArray(); } }
 
-        public CameraClearFlags clearFlags { get { return m_ClearFlags; } set { m_ClearFlags = value; } }
         public Color backgroundColor { get { return m_BackGroundColor; } set { m_BackGroundColor = value; } }
         public Rect rect { get { return m_NormalizedViewPortRect; } set { m_NormalizedViewPortRect = value; } }
         public float nearClipPlane { get { return m_NearClipPlane; } set { m_NearClipPlane = value; } }
@@ -51,7 +46,6 @@ namespace UnityEngine
         public bool orthographic { get { return m_Orthographic; } set { m_Orthographic = value; } }
         [Obsolete("use orthographic")] public bool isOrthoGraphic { get { return m_Orthographic; } set { m_Orthographic = value; } }
         public float orthographicSize { get { return m_OrthographicSize; } set { m_OrthographicSize = value; } }
-        public float depth { get { return m_Depth; } set { m_Depth = value; } }
         public int cullingMask { get { return m_CullingMask; } set { m_CullingMask = value; } }
 
         /// <summary>Per-layer far distances (0 = farClipPlane); Unity copies the 32 values in and out.</summary>

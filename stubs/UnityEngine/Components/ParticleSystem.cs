@@ -32,13 +32,9 @@ namespace UnityEngine
         public float emissionRate { get { return m_EmissionRate; } set { m_EmissionRate = value; } }
         public int particleCount { get { return 0; } }
 
-        public float time { get { Advance(); return m_Looping || m_Duration <= 0f ? Mathf.Repeat(m_elapsed, Mathf.Max(m_Duration, 0.0001f)) : Mathf.Min(m_elapsed, m_Duration); } }
         public bool isPlaying { get { Advance(); return m_playing && !m_paused; } }
         public bool isPaused { get { Advance(); return m_playing && m_paused; } }
         public bool isStopped { get { Advance(); return !m_playing; } }
-
-        public bool IsAlive() { return IsAlive(true); }
-        public bool IsAlive(bool withChildren) { return Each(withChildren, ps => ps.isPlaying || ps.isPaused, true); }
 
         public void Play() { Play(true); }
         public void Play(bool withChildren) { Each(withChildren, ps => ps.PlayOne()); }
@@ -88,16 +84,6 @@ namespace UnityEngine
         {
             if (!withChildren || m_gameObject == null) { action(this); return; }
             foreach (ParticleSystem ps in m_gameObject.GetComponentsInChildren<ParticleSystem>(true)) { action(ps); }
-        }
-
-        private bool Each(bool withChildren, Func<ParticleSystem, bool> test, bool any)
-        {
-            if (!withChildren || m_gameObject == null) { return test(this); }
-            foreach (ParticleSystem ps in m_gameObject.GetComponentsInChildren<ParticleSystem>(true))
-            {
-                if (test(ps)) { return true; }
-            }
-            return false;
         }
 
         private void Awake()

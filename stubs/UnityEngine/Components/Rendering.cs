@@ -25,7 +25,6 @@ namespace UnityEngine
             return s;
         }
 
-        public bool isSupported { get { return true; } }
         public int maximumLOD { get { return m_MaximumLOD; } set { m_MaximumLOD = value; } }
         public static int globalMaximumLOD { get; set; } = int.MaxValue;
 
@@ -57,7 +56,6 @@ namespace UnityEngine
         [SerializeField] private Shader m_Shader;
         [SerializeField] private List<Property> m_SavedProperties = new List<Property>();
         [SerializeField] private List<string> m_ShaderKeywords = new List<string>();
-        [SerializeField] private int m_RenderQueue = -1;
 
         private Material() { }
 
@@ -72,7 +70,6 @@ namespace UnityEngine
             if (source == null) { throw new ArgumentNullException("source"); }
             name = source.name;
             m_Shader = source.m_Shader;
-            m_RenderQueue = source.m_RenderQueue;
             m_ShaderKeywords = new List<string>(source.m_ShaderKeywords);
             foreach (Property p in source.m_SavedProperties)
             {
@@ -81,10 +78,8 @@ namespace UnityEngine
         }
 
         public Shader shader { get { return m_Shader; } set { m_Shader = value; } }
-        public int renderQueue { get { return m_RenderQueue; } set { m_RenderQueue = value; } }
         public Color color { get { return GetColor("_Color"); } set { SetColor("_Color", value); } }
         public Texture mainTexture { get { return GetTexture("_MainTex"); } set { SetTexture("_MainTex", value); } }
-        public string[] shaderKeywords { get { return m_ShaderKeywords.ToArray(); } set { m_ShaderKeywords = new List<string>(value ?? new string[0]); } }
 
         private Property Find(string name, bool create)
         {
@@ -101,8 +96,6 @@ namespace UnityEngine
         public Vector4 GetVector(string propertyName) { Property p = Find(propertyName, false); return p != null ? p.vector : Vector4.zero; }
         public void SetFloat(string propertyName, float value) { Find(propertyName, true).value = value; }
         public float GetFloat(string propertyName) { Property p = Find(propertyName, false); return p != null ? p.value : 0f; }
-        public void SetInt(string propertyName, int value) { SetFloat(propertyName, value); }
-        public int GetInt(string propertyName) { return (int)GetFloat(propertyName); }
         public void SetTexture(string propertyName, Texture texture) { Find(propertyName, true).texture = texture; }
         public Texture GetTexture(string propertyName) { Property p = Find(propertyName, false); return p != null ? p.texture : null; }
 
@@ -112,13 +105,6 @@ namespace UnityEngine
 
         /// <summary>Nothing is drawn: the pass is "set" if the material has a shader.</summary>
         public bool SetPass(int pass) { return m_Shader != null; }
-
-        public void CopyPropertiesFromMaterial(Material mat)
-        {
-            Material copy = new Material(mat);
-            m_SavedProperties = copy.m_SavedProperties;
-            m_ShaderKeywords = copy.m_ShaderKeywords;
-        }
     }
 
     public sealed class Mesh : Object
@@ -135,7 +121,6 @@ namespace UnityEngine
 
         private static T[] Copy<T>(T[] a) { return a != null ? (T[])a.Clone() : new T[0]; }
 
-        public int vertexCount { get { return m_Vertices.Length; } }
         public Vector3[] vertices { get { return Copy(m_Vertices); } set { m_Vertices = Copy(value); } }
         public Vector2[] uv { get { return Copy(m_UV); } set { m_UV = Copy(value); } }
         public Vector3[] normals { get { return Copy(m_Normals); } set { m_Normals = Copy(value); } }
@@ -169,17 +154,6 @@ namespace UnityEngine
             Bounds b = new Bounds(m_Vertices[0], Vector3.zero);
             foreach (Vector3 v in m_Vertices) { b.Encapsulate(v); }
             m_LocalAABB = b;
-        }
-
-        public void Clear()
-        {
-            m_Vertices = new Vector3[0];
-            m_Triangles = new int[0];
-            m_UV = new Vector2[0];
-            m_Normals = new Vector3[0];
-            m_Tangents = new Vector4[0];
-            m_Colors = new Color[0];
-            m_LocalAABB = new Bounds();
         }
     }
 
@@ -316,15 +290,12 @@ namespace UnityEngine
     {
         public static void DrawMesh(Mesh mesh, Matrix4x4 matrix, Material material, int layer) { }
         public static void DrawMesh(Mesh mesh, Matrix4x4 matrix, Material material, int layer, Camera camera) { }
-        public static void DrawMesh(Mesh mesh, Vector3 position, Quaternion rotation, Material material, int layer) { }
         public static void DrawMeshNow(Mesh mesh, Matrix4x4 matrix) { }
-        public static void DrawMeshNow(Mesh mesh, Vector3 position, Quaternion rotation) { }
     }
 
     public static class Gizmos
     {
         public static Color color { get; set; } = Color.white;
-        public static Matrix4x4 matrix { get; set; } = Matrix4x4.identity;
 
         public static void DrawLine(Vector3 from, Vector3 to) { }
         public static void DrawWireSphere(Vector3 center, float radius) { }
@@ -352,29 +323,15 @@ namespace UnityEngine
         }
     }
 
-    public enum FogMode { Linear = 1, Exponential = 2, ExponentialSquared = 3 }
-
     public sealed class RenderSettings : Object
     {
         public static Color ambientLight { get; set; } = new Color(0.2f, 0.2f, 0.2f, 1f);
         public static bool fog { get; set; }
         public static Color fogColor { get; set; } = new Color(0.5f, 0.5f, 0.5f, 1f);
         public static float fogDensity { get; set; } = 0.01f;
-        public static FogMode fogMode { get; set; } = FogMode.ExponentialSquared;
-        public static float fogStartDistance { get; set; }
-        public static float fogEndDistance { get; set; } = 300f;
     }
 
     public class GUIElement : Behaviour { }
 
-    public sealed class GUITexture : GUIElement
-    {
-        [SerializeField] private Texture m_Texture;
-        [SerializeField] private Color m_Color = new Color(0.5f, 0.5f, 0.5f, 0.5f);
-        [SerializeField] private Rect m_PixelInset;
-
-        public Texture texture { get { return m_Texture; } set { m_Texture = value; } }
-        public Color color { get { return m_Color; } set { m_Color = value; } }
-        public Rect pixelInset { get { return m_PixelInset; } set { m_PixelInset = value; } }
-    }
+    public sealed class GUITexture : GUIElement { }
 }

@@ -3,33 +3,24 @@
 // pixels per unit, from which its bounds follow as in Unity.
 namespace UnityEngine
 {
-    public enum TextureFormat { Alpha8 = 1, RGB24 = 3, RGBA32 = 4, ARGB32 = 5 }
-
     public class Texture : Object
     {
         [SerializeField] internal int m_Width;
         [SerializeField] internal int m_Height;
 
-        public virtual int width { get { return m_Width; } set { throw new UnityException("not implemented"); } }
-        public virtual int height { get { return m_Height; } set { throw new UnityException("not implemented"); } }
+        public int width { get { return m_Width; } }
+        public int height { get { return m_Height; } }
     }
 
     public sealed class Texture2D : Texture
     {
-        [SerializeField] private TextureFormat m_TextureFormat = TextureFormat.RGBA32;
-
         private Texture2D() { }
 
-        public Texture2D(int width, int height) : this(width, height, TextureFormat.RGBA32, true) { }
-
-        public Texture2D(int width, int height, TextureFormat format, bool mipmap)
+        public Texture2D(int width, int height)
         {
             m_Width = width;
             m_Height = height;
-            m_TextureFormat = format;
         }
-
-        public TextureFormat format { get { return m_TextureFormat; } }
     }
 
     public sealed class Sprite : Object
@@ -41,10 +32,7 @@ namespace UnityEngine
 
         public Texture2D texture { get { return m_Texture; } }
         public Rect rect { get { return m_Rect; } }
-        public Rect textureRect { get { return m_Rect; } }
         public float pixelsPerUnit { get { return m_PixelsToUnits; } }
-        /// <summary>The pivot in pixels from the rectangle's bottom-left corner, as Unity gives it.</summary>
-        public Vector2 pivot { get { return new Vector2(m_Pivot.x * m_Rect.width, m_Pivot.y * m_Rect.height); } }
 
         public Bounds bounds
         {

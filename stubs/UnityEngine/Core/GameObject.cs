@@ -91,6 +91,7 @@ namespace UnityEngine
                 }
             }
             Component c = (Component)Activator.CreateInstance(componentType, true);
+            Serializer.FillDefaults(c);
             c.m_gameObject = this;
             m_components.Add(c);
             Engine.ComponentAdded(c);

@@ -130,6 +130,25 @@ namespace UnityEngine
             return copy;
         }
 
+        /// <summary>
+        /// As Unity's serializer leaves them: no serialized string, array, list or [Serializable]
+        /// class field is null (object references stay null).
+        /// </summary>
+        internal static void FillDefaults(object target, int depth = 0)
+        {
+            if (depth > 7) { return; }
+            foreach (FieldInfo f in SerializedFields(target.GetType()))
+            {
+                Type t = f.FieldType;
+                if (f.GetValue(target) != null || typeof(Object).IsAssignableFrom(t) || t.IsValueType) { continue; }
+                object value = t == typeof(string) ? string.Empty
+                    : t.IsArray ? Array.CreateInstance(t.GetElementType(), 0)
+                    : CreateInstance(t);
+                if (!t.IsArray && !(value is string) && !(value is IList)) { FillDefaults(value, depth + 1); }
+                f.SetValue(target, value);
+            }
+        }
+
         internal static object CreateInstance(Type t)
         {
             return t.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null

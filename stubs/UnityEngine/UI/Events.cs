@@ -120,11 +120,6 @@ namespace UnityEngine.Events
         public Object GetPersistentTarget(int index) { return index >= 0 && index < Calls.Count ? Calls[index].m_Target : null; }
         public string GetPersistentMethodName(int index) { return index >= 0 && index < Calls.Count ? Calls[index].m_MethodName : null; }
 
-        public void SetPersistentListenerState(int index, UnityEventCallState state)
-        {
-            if (index >= 0 && index < Calls.Count) { Calls[index].m_CallState = state; }
-        }
-
         public void RemoveAllListeners() { RuntimeCalls.Clear(); }
 
         protected void AddCall(Delegate call)

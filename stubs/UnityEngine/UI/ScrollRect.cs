@@ -18,7 +18,6 @@ namespace UnityEngine.UI
         [SerializeField] private float m_Elasticity = 0.1f;
         [SerializeField] private bool m_Inertia = true;
         [SerializeField] private float m_DecelerationRate = 0.135f;
-        [SerializeField] private float m_ScrollSensitivity = 1f;
 
         private Vector2 m_PointerStartCursor, m_ContentStartPosition, m_Velocity, m_PrevPosition;
         private bool m_Dragging;
@@ -33,7 +32,6 @@ namespace UnityEngine.UI
         public float elasticity { get { return m_Elasticity; } set { m_Elasticity = value; } }
         public bool inertia { get { return m_Inertia; } set { m_Inertia = value; } }
         public float decelerationRate { get { return m_DecelerationRate; } set { m_DecelerationRate = value; } }
-        public float scrollSensitivity { get { return m_ScrollSensitivity; } set { m_ScrollSensitivity = value; } }
         public Vector2 velocity { get { return m_Velocity; } set { m_Velocity = value; } }
 
         private RectTransform viewRect { get { return transform as RectTransform; } }
@@ -79,8 +77,6 @@ namespace UnityEngine.UI
                 UpdateBounds();
             }
         }
-
-        public void StopMovement() { m_Velocity = Vector2.zero; }
 
         public virtual void OnBeginDrag(PointerEventData eventData)
         {

@@ -1,6 +1,6 @@
 // Stand-in for UnityEngine.UI.Selectable, ColorBlock, Button and Toggle (the engine is not available
 // here): interactable state as Unity computes it (the component's flag and the CanvasGroups above it),
-// pointer state, Button.onClick invoked by a left click on an active, interactable button, and Toggle
+// Button.onClick invoked by a left click on an active, interactable button, and Toggle
 // isOn invoking onValueChanged when it changes. Colour transitions are not drawn.
 using System;
 using UnityEngine.Events;
@@ -47,7 +47,6 @@ namespace UnityEngine.UI
     {
         [FormerlySerializedAs("colors")] [SerializeField] private ColorBlock m_Colors = ColorBlock.defaultColorBlock;
         [SerializeField] private bool m_Interactable = true;
-        [NonSerialized] private bool m_pointerDown, m_pointerInside;
 
         protected Selectable() { }
 
@@ -71,28 +70,11 @@ namespace UnityEngine.UI
             return true;
         }
 
-        protected bool IsPressed() { return IsActive() && m_pointerDown && m_pointerInside; }
-
-        public virtual void OnPointerDown(PointerEventData eventData)
-        {
-            if (eventData.button != PointerEventData.InputButton.Left) { return; }
-            m_pointerDown = true;
-        }
-
-        public virtual void OnPointerUp(PointerEventData eventData)
-        {
-            if (eventData.button != PointerEventData.InputButton.Left) { return; }
-            m_pointerDown = false;
-        }
-
-        public virtual void OnPointerEnter(PointerEventData eventData) { m_pointerInside = true; }
-        public virtual void OnPointerExit(PointerEventData eventData) { m_pointerInside = false; }
-
-        protected override void OnDisable()
-        {
-            m_pointerDown = m_pointerInside = false;
-            base.OnDisable();
-        }
+        // Press and hover only change how a selectable is drawn (its transition): nothing to keep here.
+        public virtual void OnPointerDown(PointerEventData eventData) { }
+        public virtual void OnPointerUp(PointerEventData eventData) { }
+        public virtual void OnPointerEnter(PointerEventData eventData) { }
+        public virtual void OnPointerExit(PointerEventData eventData) { }
     }
 
     public class Button : Selectable, IPointerClickHandler

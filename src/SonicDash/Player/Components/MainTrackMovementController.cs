@@ -1400,7 +1400,7 @@ namespace SonicDash.Player.Components
 					
 					Team.Instance.FreeRevive( "Sprite Ability" );
 
-					var spriteBehaviourPage = GuiPageRegistry.Instance.GetGuiPage<SpriteBehaviourOverlay>( OverlayPageIdentifier.ingame_spritebehaviourcommon );
+					var spriteBehaviourPage = GuiPageRegistry.Instance.GetGuiPage<SpriteBehaviourOverlay>( (int)OverlayPageIdentifier.ingame_spritebehaviourcommon );
 					spriteBehaviourPage.SetUpFreeReviveOverlay( spriteInstance.DisplayImage, spriteInstance.Parent.PrimaryColour, freeReviveBehaviour.RevivesRemaining, freeReviveBehaviour.InitialNumRevives );
 					OverlaySystem.Instance.ShowPage( spriteBehaviourPage );
 				}

@@ -210,8 +210,8 @@ namespace SonicDash.Player.Components
 
             m_lastSpring = spring;
 
-            Scoring.Instance.AddScore(Scoring.ScoreCriteria.SpringHit);
-            PlayerStats.Instance.IncreaseStatBy(PlayerStats.GenericStat.UsedSpring);
+            Scoring.Instance.AddScore(Scoring.ScoreCriteria.SpringHit, 1);
+            PlayerStats.Instance.IncreaseStatBy(PlayerStats.GenericStat.UsedSpring, 1);
 
             if (targetLevel == Track.Track.Type.Rails)
             {
@@ -239,13 +239,13 @@ namespace SonicDash.Player.Components
             if (pickup.PowerUpType == PowerUp.Type.Enerbeam)
             {
                 m_character.MainTrackMovementController.TriggerJumpToEnerbeam();
-                PlayerStats.Instance.IncreaseStatBy(PlayerStats.GenericStat.UsedEnerbeam);
+                PlayerStats.Instance.IncreaseStatBy(PlayerStats.GenericStat.UsedEnerbeam, 1);
                 trackCollectible = true;
             }
             else if (pickup.PowerUpType == PowerUp.Type.Magnet)
             {
                 m_character.SetMagnetMode(true, SonicDash.Gameplay.Magnetizer.MagneticObject.Rings);
-                PlayerStats.Instance.IncreaseStatBy(PlayerStats.GenericStat.CollectedMagnet);
+                PlayerStats.Instance.IncreaseStatBy(PlayerStats.GenericStat.CollectedMagnet, 1);
                 trackCollectible = true;
             }
             else if (pickup.PowerUpType == PowerUp.Type.RingsSmall)
@@ -253,18 +253,18 @@ namespace SonicDash.Player.Components
                 m_character.AnimationController.SmallRingsCollect();
                 // A small bundle adds 10 to the ring score and a large bundle adds 20.
                 Scoring.Instance.AddScore(Scoring.ScoreCriteria.RingsCollected, 10 );
-                PlayerStats.Instance.IncreaseStatBy(PlayerStats.GenericStat.RingsBundleSmallCollected);
+                PlayerStats.Instance.IncreaseStatBy(PlayerStats.GenericStat.RingsBundleSmallCollected, 1);
             }
             else if (pickup.PowerUpType == PowerUp.Type.RingsLarge)
             {
                 m_character.AnimationController.LargeRingsCollect();
                 Scoring.Instance.AddScore(Scoring.ScoreCriteria.RingsCollected, 20);
-                PlayerStats.Instance.IncreaseStatBy(PlayerStats.GenericStat.RingsBundleBigCollected);
+                PlayerStats.Instance.IncreaseStatBy(PlayerStats.GenericStat.RingsBundleBigCollected, 1);
             }
             else if (pickup.PowerUpType == PowerUp.Type.Shield)
             {
                 m_character.SetShieldMode(true);
-                PlayerStats.Instance.IncreaseStatBy(PlayerStats.GenericStat.CollectedShield);
+                PlayerStats.Instance.IncreaseStatBy(PlayerStats.GenericStat.CollectedShield, 1);
                 trackCollectible = true;
             }
             else if (pickup.PowerUpType == PowerUp.Type.RedStarRing)
@@ -275,13 +275,13 @@ namespace SonicDash.Player.Components
             else if (pickup.PowerUpType == PowerUp.Type.ScoreDoubler)
             {
                 m_character.SetScoreDoublerMode(true);
-                PlayerStats.Instance.IncreaseStatBy(PlayerStats.GenericStat.CollectedScoreDoubler);
+                PlayerStats.Instance.IncreaseStatBy(PlayerStats.GenericStat.CollectedScoreDoubler, 1);
                 trackCollectible = true;
             }
 
             if (trackCollectible)
             {
-                PlayerStats.Instance.IncreaseStatBy(PlayerStats.GenericStat.CollectedPowerup);
+                PlayerStats.Instance.IncreaseStatBy(PlayerStats.GenericStat.CollectedPowerup, 1);
             }
 
             // Every pickup is collected, whatever its type, including types matched by no branch.
@@ -290,18 +290,18 @@ namespace SonicDash.Player.Components
 
         private void OnTriggerEnter_Dashpad(Visitable element, Visitor visitor)
         {
-            Scoring.Instance.AddScore(Scoring.ScoreCriteria.DashPadHit);
+            Scoring.Instance.AddScore(Scoring.ScoreCriteria.DashPadHit, 1);
             m_character.MainTrackMovementController.TriggerDashpadding();
 
-            PlayerStats.Instance.IncreaseStatBy(PlayerStats.GenericStat.UsedDashpad);
+            PlayerStats.Instance.IncreaseStatBy(PlayerStats.GenericStat.UsedDashpad, 1);
         }
 
         private void OnTriggerEnter_Hoop(Visitable element, Visitor visitor)
         {
-            Scoring.Instance.AddScore(Scoring.ScoreCriteria.Hoop);
+            Scoring.Instance.AddScore(Scoring.ScoreCriteria.Hoop, 1);
             m_character.AnimationController.Hooped();
 
-            PlayerStats.Instance.IncreaseStatBy(PlayerStats.GenericStat.EnteredHoop);
+            PlayerStats.Instance.IncreaseStatBy(PlayerStats.GenericStat.EnteredHoop, 1);
         }
 
         private void OnTriggerEnter_Enemy(Visitable element, Visitor visitor)
@@ -336,7 +336,7 @@ namespace SonicDash.Player.Components
                 // it instead of being hit.
                 if (m_character.MainTrackMovementController.isVulnerabletoEnemies() && !m_character.ProtectedAgainst(enemy))
                 {
-                    m_character.TakeSoftHit();
+                    m_character.TakeSoftHit(true);
                 }
                 else
                 {                    
@@ -431,7 +431,7 @@ namespace SonicDash.Player.Components
                 TrackObstacle trackObstacle = obstacle.gameObject.GetComponentInParent<TrackObstacle>();
                 if (trackObstacle == null || !m_character.ProtectedAgainst(trackObstacle.m_type))
                 {
-                    m_character.TakeSoftHit();
+                    m_character.TakeSoftHit(true);
                 }
                 // A mine is destroyed on a soft hit even when the character is protected from it.
                 if (trackObstacle != null && trackObstacle.m_type == TrackObstacle.Type.Mine)
@@ -479,7 +479,7 @@ namespace SonicDash.Player.Components
 
             if (false == m_character.IsDebugInvincible() && false == m_character.Invincibility.Invincible && false == m_character.IsInSmashMode() && false == Gameplay.Dashing.Instance.IsDashing && !m_character.ProtectedAgainst(ProtectionAbility.ThreatType.BuzzBomber))
             {
-                m_character.TakeSoftHit();
+                m_character.TakeSoftHit(true);
             }
         }
     }

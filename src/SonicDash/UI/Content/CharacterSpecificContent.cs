@@ -37,7 +37,7 @@ namespace SonicDash.UI.Content
 		/// </summary>
 		public GameObject GetCharacterContent()
 		{
-			if ( m_character == CharacterDefines.Type.NONE )
+			if ( m_character == CharacterDefines.Type.None )
 			{
 				return null;
 			}

@@ -53,7 +53,7 @@ namespace SonicDash.UI.Content
             // Lane 0 holding Sonic is treated as lane 2 for the selection.
             if (lane == 0)
             {
-                if (MonoSingleton<Team>.Instance.GetCharacterType(0) == CharacterDefines.Type.SONIC)
+                if (MonoSingleton<Team>.Instance.GetCharacterType(0) == CharacterDefines.Type.Sonic)
                 {
                     // lane zero since this is an early ftue case 
                     // (There will never be a situation where you switched lane 0 to Sonic because Sonic should always be in middle)

@@ -57,7 +57,7 @@ namespace SonicDash.UI.Content
 
         public override void Hide() {
 
-            OverlayPage overlayPage = GuiPageRegistry.Instance.GetGuiPage<OverlayPage>(GuiPageRegistry.GuiPageID.cs_overlay);
+            OverlayPage overlayPage = GuiPageRegistry.Instance.GetGuiPage<OverlayPage>((int)OverlayPageIdentifier.menu_hud);
 
             if (overlayPage != null) {
                 MenuHud menuHud = overlayPage.gameObject.GetComponent<MenuHud>();
@@ -234,7 +234,7 @@ namespace SonicDash.UI.Content
         /// </summary>
         private void ShowTickets() {
             if (m_showTickets) {
-                OverlayPage overlayPage = GuiPageRegistry.Instance.GetGuiPage<OverlayPage>(GuiPageRegistry.GuiPageID.cs_overlay);
+                OverlayPage overlayPage = GuiPageRegistry.Instance.GetGuiPage<OverlayPage>((int)OverlayPageIdentifier.menu_hud);
 
                 if (overlayPage != null) {
                     MenuHud menuHud = overlayPage.gameObject.GetComponent<MenuHud>();

@@ -237,9 +237,9 @@ namespace SonicDash.UI.Content
 		
 		public void ShowMessage()
 		{
-			if( m_myItem.MenuPage != MenuPageIdentifier.None )
+			if( (MenuPageIdentifier)m_myItem.MenuPage != MenuPageIdentifier.None )
 			{
-				MenuSystem.Instance.MoveToPage( m_myItem.MenuPage );
+				MenuSystem.Instance.MoveToPage( (MenuPageIdentifier)m_myItem.MenuPage );
 			}
 			else
 			{

@@ -44,7 +44,7 @@ namespace SonicDash.UI.Content
             DurableSpriteInstance durable = null;	// needed in both paths
 			System.Collections.Generic.List< SpriteEvolveIngredient > evolveRecipe = null;
 			
-			if (spriteInstance.Parent.Type == SpriteDefinition.SpriteType.DURABLE)
+			if (spriteInstance.Parent.Type == Constants.SpriteDefines.SpriteType.Durable)
 			{
 				durable = (DurableSpriteInstance)spriteInstance;
                 evolveRecipe = durable.GetEvolveRecipe();
@@ -125,7 +125,7 @@ namespace SonicDash.UI.Content
                                 m_evolveText[i].gameObject.SetActive(true);
                                 // Text is only written while the slot is empty, so a filled slot
                                 // keeps its last hint hidden instead of cleared.
-                                if (evolveRecipe[i].RequiredType == SpriteDefinition.SpriteType.DURABLE)
+                                if (evolveRecipe[i].RequiredType == Constants.SpriteDefines.SpriteType.Durable)
                                 {
                                     // A required level of zero means any durable will do, so the
                                     // generic hint is used.

@@ -23,6 +23,7 @@ namespace SonicDash.UI.Content
             OnSelect,
             OnEmpty,
             OnEquipped, 
+            OnUnequipped,
             OnIsDurable,
             OnIsConsumable,
             OnAddSlot,
@@ -51,6 +52,8 @@ namespace SonicDash.UI.Content
         UnityEvent m_OnEmpty;
         [SerializeField]
         UnityEvent m_OnEquipped;
+        [SerializeField]
+        UnityEvent m_OnUnequipped;
         [SerializeField]
         UnityEvent m_OnIsDurable;
         [SerializeField]
@@ -98,6 +101,9 @@ namespace SonicDash.UI.Content
                     break;
                 case Event.OnEquipped:
                     m_OnEquipped.Invoke();
+                    break;
+                case Event.OnUnequipped:
+                    m_OnUnequipped.Invoke();
                     break;
 
                 case Event.OnIsDurable:

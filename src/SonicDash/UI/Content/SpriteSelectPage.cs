@@ -1028,7 +1028,7 @@ namespace SonicDash.UI.Content
 
         void GridItemSetEquip(int buttonIndex, bool equip)
         {
-            GridItemTriggerEvent(buttonIndex, equip ? SpriteGridItemEvents.Event.OnEquip : SpriteGridItemEvents.Event.OnUnequip);
+            GridItemTriggerEvent(buttonIndex, equip ? SpriteGridItemEvents.Event.OnEquipped : SpriteGridItemEvents.Event.OnUnequipped);
             GridItemSetInRoster(buttonIndex, equip);
 
             if (equip)

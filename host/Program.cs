@@ -1,0 +1,86 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using UnityEngine;
+
+/// <summary>
+/// The start: does the engine's part at launch. Sets the persistent data folder (--data DIR, else
+/// PERSISTENT_DATA_PATH, else ./persistent), loads the boot scene and steps frames at 60 per second,
+/// printing what the game logs. Lines on standard input stand in for the touch screen:
+///   tap Component.Method   calls that public handler on the live component, as its button would
+///   tap | swipe left|right|up|down | back   a touch, a swipe or the back key, for the game's input
+///   frames N   steps N frames;   quit   ends.
+/// Each touch or tap is followed by half a second of frames. At the end of the input it steps the
+/// frames given on the command line (default 600) and exits.
+/// </summary>
+public static class Program
+{
+    private const int c_touchFrames = 30;
+
+    public static int Main(string[] args)
+    {
+        int frames = 600;
+        string data = Environment.GetEnvironmentVariable("PERSISTENT_DATA_PATH") ?? Path.Combine(Environment.CurrentDirectory, "persistent");
+        for (int i = 0; i < args.Length; ++i)
+        {
+            if (args[i] == "--data" && i + 1 < args.Length) { data = args[++i]; }
+            else if (!int.TryParse(args[i], out frames)) { Console.Error.WriteLine("usage: Host [frames] [--data folder]"); return 2; }
+        }
+        Application.persistentDataPath = data;
+
+        Monitor monitor = new Monitor();
+        Scenes.Boot();
+        monitor.StepUntil(() => monitor.Booted, 3600);
+
+        for (string line; (line = Console.ReadLine()) != null;)
+        {
+            string[] words = line.Trim().Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+            if (words.Length == 0) { continue; }
+            if (words[0] == "quit") { return 0; }
+            if (words[0] == "frames" && words.Length == 2 && int.TryParse(words[1], out int n)) { monitor.Step(n); continue; }
+            if (!Feed(words)) { Console.WriteLine("? " + line); continue; }
+            monitor.Step(c_touchFrames);
+        }
+        monitor.Step(frames);
+        return 0;
+    }
+
+    /// <summary>Hands a typed touch to the game; false if the line is not a command.</summary>
+    private static bool Feed(string[] words)
+    {
+        Vector2 centre = new Vector2(Screen.width / 2f, Screen.height / 2f);
+        Vector2 swipe = new Vector2(0f, Screen.height / 4f);
+        switch (words.Length == 2 ? words[0] + " " + words[1] : words[0])
+        {
+            case "tap": UnityEngine.Input.QueueTap(centre); return true;
+            case "back": UnityEngine.Input.QueueKeys(KeyCode.Escape); return true;
+            case "swipe left": UnityEngine.Input.QueueSwipe(centre, centre - new Vector2(swipe.y, 0f)); return true;
+            case "swipe right": UnityEngine.Input.QueueSwipe(centre, centre + new Vector2(swipe.y, 0f)); return true;
+            case "swipe up": UnityEngine.Input.QueueSwipe(centre, centre + swipe); return true;
+            case "swipe down": UnityEngine.Input.QueueSwipe(centre, centre - swipe); return true;
+        }
+        return words.Length == 2 && words[0] == "tap" && Tap(words[1]);
+    }
+
+    /// <summary>`tap Component.Method`: calls the handler on the live component, as the scene's button does.</summary>
+    private static bool Tap(string target)
+    {
+        int dot = target.LastIndexOf('.');
+        if (dot <= 0) { return false; }
+        string typeName = target.Substring(0, dot), methodName = target.Substring(dot + 1);
+        Type type = typeof(SonicDash.Loaders.EntryPoint).Assembly.GetTypes()
+            .FirstOrDefault(t => (t.Name == typeName || t.FullName == typeName) && typeof(Component).IsAssignableFrom(t));
+        Component component = type == null ? null : (Component)UnityEngine.Object.FindObjectOfType(type);
+        MethodInfo method = type == null ? null : type.GetMethod(methodName, BindingFlags.Public | BindingFlags.Instance, null, Type.EmptyTypes, null);
+        if (component == null || method == null)
+        {
+            Console.WriteLine(string.Format("tap: no live {0} with a public {1}()", typeName, methodName));
+            return true;
+        }
+        Console.WriteLine("tap: " + target);
+        try { method.Invoke(component, null); }
+        catch (TargetInvocationException e) { Debug.LogException(e.InnerException ?? e); }
+        return true;
+    }
+}

@@ -1,0 +1,100 @@
+using System.Collections;
+using UnityEngine;
+using SonicDash;
+using SonicDash.Constants;
+using SonicDash.Player;
+using SonicDash.Track;
+using SonicDash.UI;
+using SonicDash.UI.Content;
+using SonicDash.Analytics;
+
+/// <summary>
+/// Starts and ends runs. A start plays the game swipe; its animation events call back here: the
+/// first (GameSwipe.TriggerLoading) once the swipe covers the screen, when the swipe is held while
+/// the team loads and the track gets ready, and the second (GameSwipe.TriggerStartRunning) as it
+/// clears, when the run starts.
+/// </summary>
+public class GameFlow : MonoSingleton<GameFlow>
+{
+    [SerializeField]
+    private GameSwipe m_gameSwipe;
+
+    public bool RunInProgress { get; private set; }
+    public bool HasQuitFromRun { get; private set; }
+
+    protected override void Awake()
+    {
+        base.Awake();
+        HLEventDispatch.RegisterInterest("EndRunning", this);
+    }
+
+    private void OnDestroy()
+    {
+        HLEventDispatch.UnregisterAllInterests(this);
+    }
+
+    public void GameStartSelected(RunType runType)
+    {
+        if (RunInProgress)
+        {
+            return;
+        }
+
+        RunInProgress = true;
+        HasQuitFromRun = false;
+        if (Telemetry.Instance != null)
+        {
+            Telemetry.SetRunType(runType);
+        }
+
+        m_gameSwipe.gameObject.SetActive(true);
+        Animation swipe = m_gameSwipe.GetComponent<Animation>();
+        swipe.Rewind();
+        swipe[swipe.clip.name].speed = 1.0f;
+        swipe.Play();
+    }
+
+    /// <summary>
+    /// The swipe covers the screen: it waits there while the run is made ready.
+    /// </summary>
+    public void OnGameSwipeComplete()
+    {
+        Animation swipe = m_gameSwipe.GetComponent<Animation>();
+        swipe[swipe.clip.name].speed = 0.0f;
+        StartCoroutine(PrepareRun(swipe));
+    }
+
+    private IEnumerator PrepareRun(Animation swipe)
+    {
+        if (MenuSystem.Instance.CurrentPage != null)
+        {
+            MenuSystem.Instance.CloseAllPages();
+        }
+
+        yield return StartCoroutine(CharacterLoader.Instance.PerformCharacterLoading());
+
+        while (!TracksManager.Instance.IsReadyForRun)
+        {
+            yield return null;
+        }
+
+        swipe[swipe.clip.name].speed = 1.0f;
+    }
+
+    public void OnGameSwipeRemoved()
+    {
+        HLEventDispatch.GenerateEvent("StartRunning");
+    }
+
+    private void Event_EndRunning(PlayerStateWriter writer, string reason)
+    {
+        RunInProgress = false;
+        HasQuitFromRun = (reason == "Cancelled");
+
+        ResultsPage resultsPage = GuiPageRegistry.Instance.GetGuiPage<ResultsPage>();
+        if (resultsPage != null)
+        {
+            MenuSystem.Instance.MoveToPage(resultsPage);
+        }
+    }
+}

@@ -1,0 +1,71 @@
+using System.IO;
+using System.Reflection;
+using NUnit.Framework;
+using SonicDash;
+using SonicDash.Audio;
+using UnityEngine;
+
+/// <summary>
+/// J06 / J20: the profile and the property store saved and loaded again in a fresh start.
+/// </summary>
+public class ProfileTests : GameTest
+{
+    /// <summary>Builds the managers the boot scenes hold, lets them start, then loads as EntryPoint.NotifyGame does.</summary>
+    private static void StartGame()
+    {
+        Engine.Batch(() =>
+        {
+            GameObject managers = new GameObject("managers");
+            managers.AddComponent<PlayerStateManager>();
+            managers.AddComponent<PlayerStats>();
+            managers.AddComponent<GlobalSettings>();
+            MusicManager music = new GameObject("music").AddComponent<MusicManager>();
+            typeof(MusicManager).GetField("m_audioPlayer", BindingFlags.Instance | BindingFlags.NonPublic)
+                .SetValue(music, music.gameObject.AddComponent<AudioSource>());
+        });
+        Engine.Step();
+        HLPropertyStore.Key = "PROPERTY_STORE_KEY";
+        HLPropertyStore.Load();
+    }
+
+    [Test]
+    public void J06_NewProfileIsSetUp_AndAWritersChangeIsThereAfterAFreshStart()
+    {
+        StartGame();
+        Assert.That(PlayerState.Instance.ProfileAPIVersion, Is.EqualTo(1));
+        Assert.That(PlayerState.Instance.MusicVolume, Is.EqualTo(1f));
+        Assert.That(PlayerState.Instance.TicketNotificationEnabled, Is.True);
+        Assert.That(PlayerState.Instance.PlayersAge, Is.EqualTo(-1));
+
+        using (PlayerStateWriter writer = new PlayerStateWriter("test rings"))
+        {
+            writer.PlayerState.AddRings(250);
+        }
+        Assert.That(File.ReadAllText(Path.Combine(PersistentPath, "PROPERTY_STORE_KEY")), Does.Contain("Rings"));
+
+        Engine.Reset();
+        StartGame();
+        Assert.That(PlayerState.Instance.Rings, Is.EqualTo(250));
+        Assert.That(PlayerState.Instance.PlayersAge, Is.EqualTo(-1));
+        Assert.That(PlayerState.Instance.PlayersAgeDateSet.IsTrustedTime, Is.True);
+        Assert.That(GlobalSettings.Instance.MusicVolume, Is.EqualTo(1f));
+    }
+
+    [Test]
+    public void J20_PlayerStatsSurviveAFreshStartThroughThePropertyStore()
+    {
+        StartGame();
+        PlayerStats.Instance.IncreaseStatBy(PlayerStats.GenericStat.RingsCollected, 120);
+        using (PlayerStateWriter writer = new PlayerStateWriter("test stats"))
+        {
+            PlayerStats.Instance.WriteValuesToPlayerState(writer);
+        }
+        PlayerStats.Instance.IncreaseStatBy(PlayerStats.GenericStat.RingsCollected, 5);
+        Engine.SendApplicationPause(true);
+
+        Engine.Reset();
+        StartGame();
+        Assert.That(PlayerStats.Instance.GetStat(PlayerStats.Stat.RingsCollected_TotalDevice), Is.EqualTo(125));
+        Assert.That(PlayerStats.Instance.GetStat(PlayerStats.Stat.RingsCollected_TotalProfile), Is.EqualTo(120));
+    }
+}

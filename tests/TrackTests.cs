@@ -1,0 +1,116 @@
+using System.Collections;
+using System.IO;
+using System.Reflection;
+using NUnit.Framework;
+using SonicDash.FTUE;
+using SonicDash.Player;
+using SonicDash.Splines;
+using SonicDash.Track;
+using UnityEngine;
+
+/// <summary>
+/// J12 track generation and J13 rings: the s_tracks scene (Assets/Scenes/s_tracks.json) over the
+/// template bundles and zone data under Assets/.
+/// </summary>
+public class TrackTests : GameTest
+{
+    /// <summary>
+    /// Loads a scene kept as a plain-format file under Assets/Scenes: its main object is the scene's
+    /// root, instantiated into the scene.
+    /// </summary>
+    public static void LoadScene(string sceneName)
+    {
+        WWW file = new WWW(Path.Combine(Application.dataPath, "Scenes", sceneName + ".json"));
+        Object.Instantiate(file.assetBundle.mainAsset);
+    }
+
+    /// <summary>
+    /// The loaders and the track generators keep state in statics for the app's lifetime; each
+    /// test is a fresh launch.
+    /// </summary>
+    [SetUp]
+    public void FreshLaunch()
+    {
+        foreach (System.Type type in new[] { typeof(AssetBundleManager), typeof(AssetManager), typeof(TrackGenerator), typeof(TrackSegment), typeof(SonicDash.Objects.RingStreak) })
+        {
+            foreach (FieldInfo field in type.GetFields(BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public))
+            {
+                if (field.IsInitOnly || field.IsLiteral) { continue; }
+                IDictionary dictionary = field.GetValue(null) as IDictionary;
+                IList list = field.GetValue(null) as IList;
+                if (dictionary != null) { dictionary.Clear(); }
+                else if (list != null) { list.Clear(); }
+                else if (field.FieldType == typeof(float)) { field.SetValue(null, 1.0f); }
+                else { field.SetValue(null, field.FieldType.IsValueType ? System.Activator.CreateInstance(field.FieldType) : null); }
+            }
+        }
+    }
+
+    /// <summary>
+    /// The boot scene's asset loaders and tutorial manager, then s_tracks; steps until the
+    /// generators have their templates and the zone is pooled.
+    /// </summary>
+    protected static TracksManager Boot()
+    {
+        Engine.Batch(() =>
+        {
+            GameObject assets = new GameObject("AssetManager");
+            assets.AddComponent<AssetBundleManager>();
+            assets.AddComponent<AssetManager>();
+            new GameObject("FTUEManager").AddComponent<FTUEManager>();
+            new GameObject("Team").AddComponent<Team>();
+            new GameObject("PlayerStats").AddComponent<SonicDash.PlayerStats>();
+            LoadScene("s_tracks");
+        });
+        Assert.IsTrue(Engine.RunUntil(() => TrackResourcesManager.IsLoaded && TracksManager.Instance != null, 600));
+        return TracksManager.Instance;
+    }
+
+    [Test]
+    public void InitialGameLoadComplete_SpawnsMainTrackAheadOfStart()
+    {
+        TracksManager tracks = Boot();
+
+        HLEventDispatch.GenerateEvent("InitialGameLoadComplete");
+        Assert.IsTrue(Engine.RunUntil(() => tracks.IsReadyForRun, 600));
+
+        // The start section's 3 segments, then 7 more: the visible count of 8 counted on top of it.
+        Track main = tracks.GetTrack(Track.Type.Main);
+        Assert.AreEqual(3 + 7, main.m_segments.Count);
+        for (int i = 0; i < main.m_segments.Count; i++)
+        {
+            Assert.AreEqual(i, main.m_segments[i].SegmentNumber);
+            Assert.AreEqual(20.0f * i, main.m_segments[i].transform.position.z, 0.001f);
+            Assert.AreEqual(3, System.Array.FindAll(main.m_segments[i].Pieces, p => p != null && p.Spline != null).Length);
+        }
+        StringAssert.Contains("Start", main.m_segments[0].name);
+    }
+
+    /// <summary>
+    /// A tracker walking a spawned piece's spline: the distance travelled along the baked knot
+    /// lengths and arc-length table lands on the point of the cubic at that distance.
+    /// </summary>
+    [Test]
+    public void Tracker_PointAlongSegmentAtKnownDistance()
+    {
+        TracksManager tracks = Boot();
+        HLEventDispatch.GenerateEvent("InitialGameLoadComplete");
+        Assert.IsTrue(Engine.RunUntil(() => tracks.IsReadyForRun, 600));
+        TrackSegment segment = tracks.GetTrack(Track.Type.Main).m_segments[2];
+        Spline spline = segment.GetPiece(TrackPiece.Lane.Left).Spline;
+
+        Spline.TrafficSplinePosition start = spline.FindNearestPointOnSpline(segment.transform.position + new Vector3(-1.5f, 0.0f, 0.2f));
+        Assert.AreEqual(0, start.m_knotIndex);
+        Assert.AreEqual(40.2f, start.m_position.z, 0.01f);
+
+        Tracker tracker = new Tracker(new Spline.TrafficSplinePosition { m_valid = true, m_spline = spline });
+        Engine.Step(0.25f);
+        tracker.AdvanceAlongSpline(30.0f, null);    // 7.5 along the 10-long first knot segment
+        Vector3 position = Vector3.zero;
+        Quaternion rotation = Quaternion.identity;
+        tracker.GetTransform(ref position, ref rotation);
+        Assert.AreEqual(new Vector3(-2.0f, 0.0f, 47.5f).ToString(), position.ToString());
+        Assert.AreEqual(Vector3.forward.ToString(), (rotation * Vector3.forward).ToString());
+        Assert.AreEqual(45.0f, spline.PointOnSpline(0.25f).z, 0.001f);    // a quarter of the 20 long spline
+    }
+}
