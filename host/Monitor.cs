@@ -3,6 +3,7 @@ using UnityEngine;
 using SonicDash;
 using SonicDash.Gameplay;
 using SonicDash.Loaders;
+using SonicDash.Player;
 using SonicDash.UI;
 
 /// <summary>
@@ -16,6 +17,7 @@ public class Monitor
     private int m_progress = -1;
     private string m_page, m_dialog;
     private float m_nextRunReport;
+    private bool m_running;
 
     public bool Booted { get; private set; }
 
@@ -70,11 +72,13 @@ public class Monitor
             m_dialog = dialog;
             Console.WriteLine("[host] dialog: " + (dialog ?? "(none)"));
         }
-        if (GameFlow.Instance != null && GameFlow.Instance.RunInProgress && Scoring.Instance != null && Time.time >= m_nextRunReport)
+        if (m_running && Time.time >= m_nextRunReport)
         {
             m_nextRunReport = Time.time + 1f;
-            Console.WriteLine(string.Format("[host] run: distance {0} m, score {1}, rings {2}",
-                PlayerStats.Instance.GetStat(PlayerStats.Stat.DistanceRun_Run), Scoring.Instance.GetTotalScore(), Scoring.Instance.CurrentHeldRings));
+            Character runner = Team.Instance.CurrentCharacter;
+            Console.WriteLine(string.Format("[host] run: distance {0} m, score {1}, rings {2}, lane {3}",
+                PlayerStats.Instance.GetStat(PlayerStats.Stat.DistanceRun_Run), Scoring.Instance.GetTotalScore(), Scoring.Instance.CurrentHeldRings,
+                runner != null ? runner.CurrentLane.ToString() : "-"));
         }
     }
 
@@ -88,9 +92,18 @@ public class Monitor
 
     private void Event_CharacterLoadingComplete() { Console.WriteLine("[host] event: CharacterLoadingComplete"); }
 
-    private void Event_StartRunning() { Console.WriteLine("[host] event: StartRunning"); }
+    private void Event_StartRunning()
+    {
+        Console.WriteLine("[host] event: StartRunning");
+        m_running = true;
+        m_nextRunReport = Time.time + 1f;
+    }
 
-    private void Event_EndRunning(PlayerStateWriter writer, string reason) { Console.WriteLine("[host] event: EndRunning (" + reason + ")"); }
+    private void Event_EndRunning(PlayerStateWriter writer, string reason)
+    {
+        Console.WriteLine("[host] event: EndRunning (" + reason + ")");
+        m_running = false;
+    }
 
     private void Event_ResetRunning() { Console.WriteLine("[host] event: ResetRunning"); }
 

@@ -23,7 +23,7 @@ public static partial class Scenes
                 { "pause", new[] { typeof(MenuPage), typeof(PauseScreenContent) } },
                 { "settings", new[] { typeof(SettingsPage) } },
                 { "events", new[] { typeof(EventsMenu) } },
-                { "Events_Info", new[] { typeof(EventInfo) } },
+                { "Events_Info", new[] { typeof(SonicDash.UI.Content.EventInfo) } },
                 { "mission_prize", new[] { typeof(MenuPage), typeof(MissionPrize) } },
                 { "sprite_drop", new[] { typeof(SpriteDropScreenController) } },
                 { "character_select", new[] { typeof(CharacterSelectPage) } },
@@ -86,24 +86,37 @@ public static partial class Scenes
     };
 
     /// <summary>The children a page's code looks for among its own (slots, counters).</summary>
-    private static readonly Dictionary<string, Action<GameObject>> s_pageContent = new Dictionary<string, Action<GameObject>>
+    private static readonly Dictionary<string, Action<Transform>> s_pageContent = new Dictionary<string, Action<Transform>>
     {
         { "landing", LandingContent },
+        { "ingameHUD", content => MakeUI<DistanceRunLabel>("Distance Label", content) },
+        { "ingame_floating_score", FloatingScoreContent },
+        { "character_select", content => MakeUI<CharacterSelectedInfo>("Selected Character Info", content) },
     };
 
     /// <summary>The landing page's three team slots and its companion slots (the first is the tutorial's).</summary>
-    private static void LandingContent(GameObject page)
+    private static void LandingContent(Transform content)
     {
         for (int slot = 0; slot < 3; ++slot)
         {
-            Set(Make<CharacterSlotSpecificContent>("Character Slot " + slot, page.transform), "m_slot", slot);
+            Set(MakeUI<CharacterSlotSpecificContent>("Character Slot " + slot, content), "m_slot", slot);
         }
-        GameObject ftueSlot = Make("Sprite Slot FTUE", page.transform);
+        GameObject ftueSlot = MakeUI("Sprite Slot FTUE", content);
         ftueSlot.AddComponent<SpriteSlotImageSelector>();
         ftueSlot.AddComponent<SonicDash.FTUE.FTUEHelper>();
         for (int slot = 0; slot < 3; ++slot)
         {
-            Set(Make<SpriteSlotImageSelector>("Sprite Slot " + slot, page.transform), "m_slot", slot);
+            Set(MakeUI<SpriteSlotImageSelector>("Sprite Slot " + slot, content), "m_slot", slot);
+        }
+    }
+
+    /// <summary>The in-run score labels: the manager and the labels it cycles through.</summary>
+    private static void FloatingScoreContent(Transform content)
+    {
+        MakeUI<FloatingScoreManager>("Floating Scores", content);
+        for (int i = 0; i < 3; ++i)
+        {
+            MakeUI<FloatingScoreLabel>("Floating Score Label " + i, content);
         }
     }
 
@@ -154,41 +167,91 @@ public static partial class Scenes
         return false;
     }
 
+    /// <summary>
+    /// A page: the page component with its Identifier, and its content under an inactive "Content"
+    /// child that the page activates when shown (as a page scene is saved).
+    /// </summary>
     private static GuiPage BuildPage(PageType type, string identifier, Transform root)
     {
         Type[] components = s_pages[type][identifier];
-        GameObject go = Make(GuiList.IdentifierToSceneName(identifier, type), root);
-        Action<GameObject> content;
-        if (s_pageContent.TryGetValue(identifier, out content))
+        GameObject go = MakeUI(GuiList.IdentifierToSceneName(identifier, type), root);
+        GameObject content = MakeUI("Content", go.transform);
+        content.SetActive(false);
+        Action<Transform> build;
+        if (s_pageContent.TryGetValue(identifier, out build))
         {
-            content(go);
+            build(content.transform);
         }
         GuiPage page = (GuiPage)go.AddComponent(components[0]);
         page.Identifier = identifier;
-        Wire(page);
+        page.m_objectsToActivate.Add(content);
+        List<Component> wired = new List<Component> { page };
         for (int i = 1; i < components.Length; ++i)
         {
-            Wire(go.AddComponent(components[i]));
+            wired.Add(go.AddComponent(components[i]));
+        }
+        wired.AddRange(content.GetComponentsInChildren<MonoBehaviour>(true));
+        foreach (Component component in wired)
+        {
+            Wire(component, content.transform);
         }
         return page;
     }
 
+    /// <summary>A UI object (laid out by a RectTransform) under a parent.</summary>
+    private static GameObject MakeUI(string name, Transform parent)
+    {
+        GameObject go = new GameObject(name, typeof(RectTransform));
+        if (parent != null)
+        {
+            go.transform.SetParent(parent, false);
+        }
+        return go;
+    }
+
+    /// <summary>A UI object holding one component.</summary>
+    private static T MakeUI<T>(string name, Transform parent) where T : Component
+    {
+        return MakeUI(name, parent).AddComponent<T>();
+    }
+
     /// <summary>
-    /// Points a page component's unset UI references (a GameObject, or a Unity UI component such as
-    /// Text, Image, Button) at placeholder children, as the page's scene wires them to its widgets.
+    /// Points a page component's unset references as the page's scene wires them: to the object of
+    /// that type under the page's content, else (a GameObject or a Unity UI widget such as Text,
+    /// Image, Button) to a placeholder child; an empty array of a game component type gets the
+    /// content's components of that type.
     /// </summary>
-    private static void Wire(Component component)
+    private static void Wire(Component component, Transform content)
     {
         for (Type t = component.GetType(); t != typeof(GuiPage) && t != typeof(MonoBehaviour); t = t.BaseType)
         {
             foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
             {
-                bool serialized = f.IsPublic || f.IsDefined(typeof(SerializeField), false);
-                bool widget = f.FieldType == typeof(GameObject) || (typeof(Component).IsAssignableFrom(f.FieldType) && f.FieldType.Assembly == typeof(Component).Assembly && !f.FieldType.IsAbstract);
-                if (serialized && widget && f.GetValue(component) as UnityEngine.Object == null)
+                if (!f.IsPublic && !f.IsDefined(typeof(SerializeField), false))
                 {
-                    GameObject child = Make(f.Name, component.transform);
-                    f.SetValue(component, f.FieldType == typeof(GameObject) ? (object)child : child.GetComponent(f.FieldType) ?? child.AddComponent(f.FieldType));
+                    continue;
+                }
+                Type type = f.FieldType;
+                if (type.IsArray && typeof(Component).IsAssignableFrom(type.GetElementType()) && (f.GetValue(component) == null || ((Array)f.GetValue(component)).Length == 0))
+                {
+                    Component[] found = content.gameObject.GetComponentsInChildren(type.GetElementType(), true);
+                    Array entries = Array.CreateInstance(type.GetElementType(), found.Length);
+                    Array.Copy(found, entries, found.Length);
+                    f.SetValue(component, entries);
+                }
+                if (type != typeof(GameObject) && !typeof(Component).IsAssignableFrom(type) || f.GetValue(component) as UnityEngine.Object != null)
+                {
+                    continue;
+                }
+                Component existing = type == typeof(GameObject) ? null : content.gameObject.GetComponentInChildren(type, true);
+                if (existing != null)
+                {
+                    f.SetValue(component, existing);
+                }
+                else if (type == typeof(GameObject) || (type.Assembly == typeof(Component).Assembly && !type.IsAbstract))
+                {
+                    GameObject child = MakeUI(f.Name, content);
+                    f.SetValue(component, type == typeof(GameObject) ? (object)child : child.GetComponent(type) ?? child.AddComponent(type));
                 }
             }
         }

@@ -1,3 +1,4 @@
+using System.IO;
 using UnityEngine;
 using Lorsalio.Localisation;
 using SonicDash;
@@ -5,6 +6,7 @@ using SonicDash.AgeLimit;
 using SonicDash.Analytics;
 using SonicDash.Audio;
 using SonicDash.Cameras;
+using SonicDash.Constants;
 using SonicDash.DebugToggle;
 using SonicDash.Events;
 using SonicDash.Flow;
@@ -16,6 +18,7 @@ using SonicDash.Missions;
 using SonicDash.Objects;
 using SonicDash.Particles;
 using SonicDash.Player;
+using SonicDash.Player.Components;
 using SonicDash.Rings;
 using SonicDash.Skybox;
 using SonicDash.Sprites;
@@ -79,14 +82,19 @@ public static partial class Scenes
 
         GameObject music = Make("MusicManager");
         Set(music.AddComponent<MusicManager>(), "m_audioPlayer", music.AddComponent<AudioSource>());
-        CommonAudio commonAudio = Make<CommonAudio>();
-        Set(commonAudio, "m_audio", new[] { new AudioClip { name = "ButtonPositive" }, new AudioClip { name = "ButtonNegative" } });
-        AddPool(commonAudio.gameObject.AddComponent<nwPrefabPool>(), "AudioSource", 4, typeof(AudioSource));
+        nwPrefabPool audioSources = Make<nwPrefabPool>("CommonAudio");
+        AddPool(audioSources, Prefab("AudioSource", typeof(AudioSource)), 4);
+        Set(audioSources.gameObject.AddComponent<CommonAudio>(), "m_audio", new[] { new AudioClip { name = "ButtonPositive" }, new AudioClip { name = "ButtonNegative" } });
 
         Make<Currency>();
         Make<CharacterUnLocks>();
-        Make<CharacterAbilityLevels>();
-        Make<CharacterUnLockCosts>();
+        CharacterAbilities(Set(Make<CharacterAbilityLevels>(), "m_characterUpgradeProductIDs", Vendor.Constants.CharacterUpgradeName));
+        string[] unlockProducts = new string[System.Enum.GetValues(typeof(CharacterDefines.Type)).Length];
+        unlockProducts[(int)CharacterDefines.Type.Tails] = Vendor.Constants.CharacterTailsName;
+        unlockProducts[(int)CharacterDefines.Type.Knuckles] = Vendor.Constants.CharacterKnucklesName;
+        unlockProducts[(int)CharacterDefines.Type.Amy] = Vendor.Constants.CharacterAmyName;
+        unlockProducts[(int)CharacterDefines.Type.Sticks] = Vendor.Constants.CharacterSticksName;
+        Set(Make<CharacterUnLockCosts>(), "CharacterUnlockProducts", unlockProducts);
         Make<SpriteInventory>();
         Make<SpritePackManager>();
         Make<SpriteDropManager>();
@@ -101,13 +109,34 @@ public static partial class Scenes
         Make<DebugToggleManager>();
     }
 
-    /// <summary>The track: its manager, generators, resources, scenery, lighting and power-ups.</summary>
+    /// <summary>
+    /// Each character's upgradable ability, beside the levels that read them: a score multiplier
+    /// on one criterion, one value per upgrade level.
+    /// </summary>
+    private static void CharacterAbilities(CharacterAbilityLevels levels)
+    {
+        CharacterDefines.Type[] characters = { CharacterDefines.Type.Sonic, CharacterDefines.Type.Tails, CharacterDefines.Type.Knuckles, CharacterDefines.Type.Amy, CharacterDefines.Type.Sticks };
+        Scoring.ScoreCriteria[] criteria = { Scoring.ScoreCriteria.DistanceCovered, Scoring.ScoreCriteria.RingsCollected, Scoring.ScoreCriteria.EnemiesDestroyed, Scoring.ScoreCriteria.Combo, Scoring.ScoreCriteria.NearMiss };
+        for (int i = 0; i < characters.Length; ++i)
+        {
+            ScoreMultiplier ability = levels.gameObject.AddComponent<ScoreMultiplier>();
+            ability.AffectsCharacterType = characters[i];
+            Set(ability, "m_affectsScoreModifier", criteria[i]);
+            Set(ability, "m_multipliers", new[] { 1.0f, 1.1f, 1.2f, 1.3f, 1.4f, 1.5f, 1.6f, 1.7f, 1.8f, 1.9f });
+            Set(ability, "m_abilityMultiplierStringID", "SCORE_MULTIPLIER_" + characters[i].ToString().ToUpperInvariant());
+        }
+    }
+
+    /// <summary>
+    /// The track: the track owner's scene file (Assets/Scenes/s_tracks.json: pools, resources,
+    /// generators, TracksManager and the sections its fields name), whose root is instantiated, and
+    /// the zone's lighting and the track bend.
+    /// </summary>
     private static void BuildTracks()
     {
-        Make<TrackResourcesManager>();
-        Make<TracksManager>();
-        Make<ScenicGenerator>();
-        Make<SkyboxController>();
+        WWW file = new WWW(Path.Combine(Application.dataPath, "Scenes", "s_tracks.json"));
+        Object.Instantiate(file.assetBundle.mainAsset).name = "s_tracks";
+
         LightingManager lighting = Make<LightingManager>();
         ZoneLighting tunnelLight = Make<ZoneLighting>("Tunnel Lighting", lighting.transform);
         SetEntries(tunnelLight, "m_lightingData", 1);
@@ -121,20 +150,12 @@ public static partial class Scenes
             bend.clip = new AnimationClip { name = "Bend_" + difficulty, length = 8f };
         }
         bend.gameObject.AddComponent<GlobalBendShader>();
-        Make<PowerUpManager>();
         Make<BoundsExtenderManager>();
     }
 
-    /// <summary>The vendor and the products it sells (found by Vendor.Load with FindObjectsOfType).</summary>
-    private static void BuildVendor()
-    {
-        Make<Vendor>();
-        Make<CurrencyShop>();
-    }
-
     /// <summary>
-    /// The run: the flow that starts and ends it (with the game swipe), the team and its loader,
-    /// scoring, gameplay controllers, the camera and the cutscene.
+    /// The run: the flow that starts and ends it (with the game swipe), the team, its loader and
+    /// the characters' default tuning, scoring, the gameplay controllers, the camera and the cutscene.
     /// </summary>
     private static void BuildGame()
     {
@@ -142,14 +163,14 @@ public static partial class Scenes
         Animation animation = swipe.gameObject.AddComponent<Animation>();
         animation.playAutomatically = false;
         animation.clip = SwipeClip();
-        swipe.gameObject.SetActive(false);
         Set(Make<GameFlow>(), "m_gameSwipe", swipe);
 
         GameObject team = Make("Team");
-        Set(team.AddComponent<Team>(), "m_cameraDummy", Make("Camera Dummy", team.transform).transform);
+        Set(team.AddComponent<Team>(), "m_cameraDummy", Make("Camera Dummy").transform);
         Make<CharacterLoader>();
-        Make<CharacterDefaultParameters>();
-        Make<Scoring>();
+        DefaultTuning(Make<CharacterDefaultParameters>());
+        // Points per metre, ring, orb, enemy, obstacle, dash pad, spring, near miss, combo, hoop.
+        Set(Make<Scoring>(), "m_baseScoreValues", new float[] { 1f, 10f, 10f, 100f, 50f, 10f, 10f, 25f, 0f, 50f });
         Make<Combo>();
         Make<StageScoreMultiplier>();
         Make<Magnetizer>();
@@ -160,13 +181,62 @@ public static partial class Scenes
         Make<RingExplosion>();
         Make<SpriteLoader>();
         Make<PauseSystem>();
-        Make<IntroCutscene>();
+        Set(Make<IntroCutscene>(), "m_cutscenePrefab", CutscenePrefab());
         Make<InputController>();
         Make("ParticleManager").AddComponent(typeof(EntryPoint).Assembly.GetType("SonicDash.Particles.ParticleManager"));
 
         GameObject camera = Make("Main Camera", null, "MainCamera");
         Set(camera.AddComponent<CameraController>(), "m_mainCamera", camera.AddComponent<Camera>());
         Make<CameraStateMachine>();
+    }
+
+    /// <summary>
+    /// The run's opening cutscene: a camera shot from one proxy, the camera and Eggman animators,
+    /// 3 seconds long (the short version skips the first 2).
+    /// </summary>
+    private static Cutscene CutscenePrefab()
+    {
+        GameObject prefab = Prefab("Intro Cutscene", typeof(Cutscene));
+        Cutscene cutscene = prefab.GetComponent<Cutscene>();
+        Set(cutscene, "m_cameraProxies", new[] { PrefabChild<CameraProxy>(prefab, "Camera Proxy") });
+        Set(cutscene, "m_cameraAnimators", new[] { PrefabChild<Animator>(prefab, "Cutscene Camera") });
+        Set(cutscene, "m_eggmanAnimator", PrefabChild<Animator>(prefab, "Eggman"));
+        return cutscene;
+    }
+
+    /// <summary>
+    /// The characters' shared tuning, as the runner's owner set it: lane change, jump, slam, roll,
+    /// dash pad and death curves, the animation's lean and gradient curves, the team swap's curves and the enerbeam whip.
+    /// </summary>
+    private static void DefaultTuning(CharacterDefaultParameters defaults)
+    {
+        MainTrackMovementControllerParameters movement = defaults.m_mainTrackMovementControllerParameters;
+        movement.m_laneChangeRatio = Curve(0f, 0f, 0.25f, 1f);
+        movement.m_laneChangeRatioRails = Curve(0f, 0f, 0.25f, 1f);
+        movement.m_jumpingHeight = Curve(0f, 0f, 0.3f, 1f, 0.6f, 0f);
+        movement.m_slamSpeed = Curve(0f, 1f, 0.3f, 1f);
+        movement.m_rollingSpeedMultiplier = Curve(0f, 1f, 0.8f, 1f);
+        movement.m_dashpaddingSpeedMultiplier = Curve(0f, 1.5f, 1f, 1f);
+        movement.m_postEventAcceleration = Curve(0f, 0f, 1f, 1f);
+        movement.m_deathReboundVelocityY = Curve(0f, 2f, 0.5f, -4f);
+        movement.m_deathTripVelocityY = Curve(0f, 1f, 0.5f, -4f);
+        movement.m_deathReboundZVelocity = -2f;
+        defaults.m_animationControllerParameters.m_leanCurve = Curve(0f, 0f, 1f, 0f);
+        defaults.m_animationControllerParameters.m_gradientAnimationMultiplier = Curve(0f, 1f, 360f, 1f);
+        defaults.m_characterSwapControllerParameters.m_leavingCurve = Curve(0f, 0f, 0.5f, 1f);
+        defaults.m_characterSwapControllerParameters.m_arrivingCurve = Curve(0f, 0f, 0.5f, 1f);
+        defaults.m_enerbeamControllerParameters.m_enerbeamWhipModel = Make("Enerbeam Whip", defaults.transform);
+    }
+
+    /// <summary>A curve through (time, value) pairs.</summary>
+    private static AnimationCurve Curve(params float[] timeValues)
+    {
+        Keyframe[] keys = new Keyframe[timeValues.Length / 2];
+        for (int i = 0; i < keys.Length; i++)
+        {
+            keys[i] = new Keyframe(timeValues[i * 2], timeValues[i * 2 + 1]);
+        }
+        return new AnimationCurve(keys);
     }
 
     /// <summary>
@@ -182,25 +252,5 @@ public static partial class Scenes
         clip.AddEvent(new AnimationEvent { time = 0.5f, functionName = "TriggerLoading" });
         clip.AddEvent(new AnimationEvent { time = 1.0f, functionName = "TriggerStartRunning" });
         return clip;
-    }
-
-    /// <summary>The missions: children of the "MissionManager" object (Mission.cs finds it by name).</summary>
-    private static void BuildMissions()
-    {
-        Make<MissionManager>("MissionManager");
-    }
-
-    /// <summary>The daily login bonus manager and its days, "DLV_&lt;day&gt;" objects carrying Rewards.</summary>
-    private static void BuildDailyLoginBonuses()
-    {
-        Make<DailyLoginBonusManager>();
-    }
-
-    /// <summary>The prize managers and the prize boxes they award.</summary>
-    private static void BuildPrizes()
-    {
-        Make<PrizeManager>();
-        Make<PrizeBoxManager>();
-        Make<DistancePrizeManager>();
     }
 }

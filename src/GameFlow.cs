@@ -12,12 +12,15 @@ using SonicDash.Analytics;
 /// Starts and ends runs. A start plays the game swipe; its animation events call back here: the
 /// first (GameSwipe.TriggerLoading) once the swipe covers the screen, when the swipe is held while
 /// the team loads and the track gets ready, and the second (GameSwipe.TriggerStartRunning) as it
-/// clears, when the run starts.
+/// clears, when the run starts. A run leaves the track used, so the next start resets it
+/// (ResetRunning) unless a reset has come since.
 /// </summary>
 public class GameFlow : MonoSingleton<GameFlow>
 {
     [SerializeField]
     private GameSwipe m_gameSwipe;
+
+    private bool m_trackUsed = false;
 
     public bool RunInProgress { get; private set; }
     public bool HasQuitFromRun { get; private set; }
@@ -26,6 +29,7 @@ public class GameFlow : MonoSingleton<GameFlow>
     {
         base.Awake();
         HLEventDispatch.RegisterInterest("EndRunning", this);
+        HLEventDispatch.RegisterInterest("ResetRunning", this);
     }
 
     private void OnDestroy()
@@ -71,6 +75,11 @@ public class GameFlow : MonoSingleton<GameFlow>
             MenuSystem.Instance.CloseAllPages();
         }
 
+        if (m_trackUsed)
+        {
+            HLEventDispatch.GenerateEvent("ResetRunning");
+        }
+
         yield return StartCoroutine(CharacterLoader.Instance.PerformCharacterLoading());
 
         while (!TracksManager.Instance.IsReadyForRun)
@@ -83,7 +92,13 @@ public class GameFlow : MonoSingleton<GameFlow>
 
     public void OnGameSwipeRemoved()
     {
+        m_trackUsed = true;
         HLEventDispatch.GenerateEvent("StartRunning");
+    }
+
+    private void Event_ResetRunning()
+    {
+        m_trackUsed = false;
     }
 
     private void Event_EndRunning(PlayerStateWriter writer, string reason)

@@ -35,7 +35,7 @@ public class ut_nwAssert_AssertsFire
 	[Test]
     public void AssertFiresWithoutOwner()
     {
-        nwAssert.True(false, ExpectedAssertMessage);
+        nwAssert.True(false, ExpectedAssertMessage, null);
 
         // m_assertMessage should have been updated with the expected assert message
         Assert.AreEqual(m_assertCount, 1);

@@ -1,9 +1,15 @@
 using System.Reflection;
 using NUnit.Framework;
+using Lorsalio.Localisation;
 using SonicDash;
+using SonicDash.Constants;
+using SonicDash.Gameplay;
 using SonicDash.Inventory;
 using SonicDash.Missions;
 using SonicDash.Player;
+using SonicDash.Sprites;
+using SonicDash.UI;
+using SonicDash.UI.Content;
 using UnityEngine;
 
 /// <summary>
@@ -23,8 +29,26 @@ public class MetaTests : GameTest
         info.SetValue(target, value);
     }
 
-    /// <summary>The profile managers the boot scene holds, then the profile load (a new player).</summary>
-    private static void StartProfile()
+    /// <summary>The string table and the dialog queue are statics: empty them for the next test.</summary>
+    [TearDown]
+    public void ClearStatics()
+    {
+        HLLanguage.Strings = null;
+        ((System.Collections.Generic.LinkedList<DialogPage>)GetField(DialogSystem.Instance, "m_dialogQueue")).Clear();
+        Set(DialogSystem.Instance, "m_pending", null);
+        Set(DialogSystem.Instance, "m_state", DialogSystem.State.Empty);
+    }
+
+    private static object GetField(object target, string field)
+    {
+        return target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(target);
+    }
+
+    /// <summary>
+    /// The profile managers the boot scene holds and the job's own objects, then the profile load
+    /// (a new player).
+    /// </summary>
+    private static void StartProfile(System.Action buildScene = null)
     {
         Engine.Batch(() =>
         {
@@ -32,6 +56,10 @@ public class MetaTests : GameTest
             managers.AddComponent<PlayerStateManager>();
             managers.AddComponent<PlayerStats>();
             managers.AddComponent<ServerDispatchEvents>();
+            if (buildScene != null)
+            {
+                buildScene();
+            }
         });
         Engine.Step();
         HLPropertyStore.Key = "PROPERTY_STORE_KEY";
@@ -168,6 +196,234 @@ public class MetaTests : GameTest
 
     #endregion
 
+    #region J21 characters
+
+    /// <summary>
+    /// The character page's scene: Tails for sale at 75 red star rings and a red star ring pack
+    /// the shortfall prompt can offer, the unlock and ability managers, and the page with Tails
+    /// selected in its centre slot; the player has finished the tutorial.
+    /// </summary>
+    private static CharacterSelectPage BuildCharacterPage()
+    {
+        CharacterSelectPage page = null;
+        StartProfile(() =>
+        {
+            GameObject store = BuildStore();
+            AddProduct(store, "CharacterTails", "CharacterTails", 1, VendorProduct.ProductCost.Type.RedStarRings, 75);
+            VendorProduct pack = AddProduct(store, "RedStarRingPack", Vendor.Constants.RedStarRingsItemName, 100);
+            Set(pack, "m_productType", VendorProduct.ProductType.InAppPurchase);
+            Set(pack, "m_considerWhenShortOfFunds", true);
+
+            GameObject characters = new GameObject("Characters");
+            string[] unlockProducts = new string[System.Enum.GetValues(typeof(CharacterDefines.Type)).Length];
+            unlockProducts[(int)CharacterDefines.Type.Tails] = "CharacterTails";
+            Set(characters.AddComponent<CharacterUnLockCosts>(), "CharacterUnlockProducts", unlockProducts);
+            characters.AddComponent<CharacterUnLocks>();
+            characters.AddComponent<CharacterAbilityLevels>();
+            ScoreMultiplier tailsAbility = characters.AddComponent<ScoreMultiplier>();
+            Set(tailsAbility, "m_affectsCharacterType", CharacterDefines.Type.Tails);
+            Set(tailsAbility, "m_abilityMultiplierStringID", "SCORE_MULTIPLIER_TAILS_PERCENT");
+            new GameObject("MissionManager").AddComponent<MissionManager>();
+            GameObject abilities = new GameObject("SignatureAbilities");
+            abilities.AddComponent<BonusReviveController>();
+            abilities.AddComponent<DashAttackController>();
+            abilities.AddComponent<Magnetizer>();
+            abilities.AddComponent<UnbreakableComboController>();
+
+            GameObject language = new GameObject("Language");
+            HLStrings strings = language.AddComponent<HLStrings>();
+            HLStrings.Entry entry = new HLStrings.Entry();
+            entry.m_name = "SCORE_MULTIPLIER_TAILS_PERCENT";
+            entry.m_text = "+{0}% rings";
+            Set(strings, "m_strings", new System.Collections.Generic.List<HLStrings.Entry> { entry });
+            HLLanguage.Strings = language.AddComponent<HLLanguageStrings>();
+            Set(HLLanguage.Strings, "m_hlStrings", strings);
+
+            page = new GameObject("character_select").AddComponent<CharacterSelectPage>();
+            Set(page, "m_characterSlots", new[] { CharacterDefines.Type.Sonic, CharacterDefines.Type.Tails, CharacterDefines.Type.None });
+            Set(page, "m_abilityUpgradeInteractive", page.gameObject.AddComponent<UnityEngine.UI.Button>());
+            GameObject upgradeCost = new GameObject("UpgradeCost");
+            upgradeCost.transform.parent = page.transform;
+            ((PropertyReference)GetField(page, "m_abilityUpgradeCost")).target = upgradeCost.AddComponent<UnityEngine.UI.Text>();
+        });
+        Engine.Batch(() => new GameObject("FTUE").AddComponent<SonicDash.FTUE.FTUEManager>());
+        Engine.Step();
+        SonicDash.FTUE.FTUEManager.Instance.GotoPhase("FTUE_Final", null);
+        return page;
+    }
+
+    [Test]
+    public void J21_BuyingACharacterWithEnoughRedStarRingsUnlocksIt()
+    {
+        BuildCharacterPage();
+        using (PlayerStateWriter writer = new PlayerStateWriter("red star rings"))
+        {
+            writer.PlayerState.AddFreeRedStarRings(80);
+        }
+        UnlockListener listener = Create<UnlockListener>();
+
+        // The purchase dialog's buy button for the character the page offered.
+        CharacterUnLocks.Instance.CurrentPurchaseCharacter = CharacterDefines.Type.Tails;
+        new GameObject("purchase").AddComponent<CharacterPurchase>().PurchaseCharacter();
+        Engine.Step(2);
+
+        Assert.That(CharacterUnLocks.Instance.GetIsUnlocked(CharacterDefines.Type.Tails), Is.True);
+        Assert.That(listener.Count, Is.EqualTo(1));
+        Assert.That(PlayerState.Instance.RedStarRings, Is.EqualTo(5));
+    }
+
+    [Test]
+    public void J21_BuyingACharacterWithTooFewRedStarRingsOpensTheShortfallDialog()
+    {
+        BuildCharacterPage();
+        CurrencyShortfallDialog shortfall = null;
+        Engine.Batch(() =>
+        {
+            shortfall = new GameObject("currency_shortfall").AddComponent<CurrencyShortfallDialog>();
+            shortfall.Identifier = DialogPageIdentifier.currency_shortfall.ToString();
+        });
+        using (PlayerStateWriter writer = new PlayerStateWriter("red star rings"))
+        {
+            writer.PlayerState.AddFreeRedStarRings(20);
+        }
+
+        CharacterUnLocks.Instance.PurchaseCharacter(CharacterDefines.Type.Tails, false);
+        Engine.Step(2);
+
+        Assert.That(CharacterUnLocks.Instance.GetIsUnlocked(CharacterDefines.Type.Tails), Is.False);
+        Assert.That(DialogSystem.Instance.CurrentPage, Is.SameAs(shortfall));
+        Assert.That(((VendorProduct)GetField(shortfall, "m_product")).ProductID, Is.EqualTo("RedStarRingPack"));
+        Assert.That(PlayerState.Instance.RedStarRings, Is.EqualTo(20));
+    }
+
+    /// <summary>Counts OnUnlockCharacter as the game's listeners (achievements, FTUE) receive it.</summary>
+    public class UnlockListener : MonoBehaviour
+    {
+        public int Count;
+        private void Awake() { HLEventDispatch.RegisterInterest("OnUnlockCharacter", this); }
+        private void Event_OnUnlockCharacter(PlayerStateWriter writer) { ++Count; }
+    }
+
+    [Test]
+    public void J21_AnAbilityUpgradeRaisesTheLevelAndTheNextCost()
+    {
+        CharacterSlotSpecificContent slot = null;
+        StartProfile(() =>
+        {
+            AddProduct(BuildStore(), "CharacterUpgrade", "CharacterUpgrade", 1, VendorProduct.ProductCost.Type.GoldRings, 100, 250, 500);
+            GameObject abilities = new GameObject("CharacterAbilityLevels");
+            Set(abilities.AddComponent<CharacterAbilityLevels>(), "m_characterUpgradeProductIDs", "CharacterUpgrade");
+            ScoreMultiplier multiplier = abilities.AddComponent<ScoreMultiplier>();
+            Set(multiplier, "m_affectsCharacterType", CharacterDefines.Type.Sonic);
+            Set(multiplier, "m_multipliers", new[] { 1.0f, 1.1f, 1.2f, 1.3f });
+            GameObject slotObject = new GameObject("CharacterSlot");
+            slotObject.SetActive(false);
+            slot = slotObject.AddComponent<CharacterSlotSpecificContent>();
+        });
+        Set(slot, "m_character", CharacterDefines.Type.Sonic);
+        using (PlayerStateWriter writer = new PlayerStateWriter("rings"))
+        {
+            writer.PlayerState.AddRings(300);
+        }
+        Assert.That(CharacterAbilityLevels.Instance.CalcNextAbilityLevelCost(CharacterDefines.Type.Sonic), Is.EqualTo(100));
+
+        bool confirmed = false;
+        // The character page's upgrade button, for the character in the selected slot.
+        CharacterAbilityLevels.Instance.UpgradeAbility(CharacterDefines.Type.Sonic, slot, () => confirmed = true);
+        Engine.Step(2);
+
+        Assert.That(confirmed, Is.True);
+        Assert.That(CharacterAbilityLevels.Instance.GetUpgradableLevel(CharacterDefines.Type.Sonic), Is.EqualTo(1));
+        Assert.That(CharacterAbilityLevels.Instance.GetUpgradableMultiplier(CharacterDefines.Type.Sonic, Scoring.ScoreCriteria.DistanceCovered), Is.EqualTo(1.1f));
+        Assert.That(CharacterAbilityLevels.Instance.CalcNextAbilityLevelCost(CharacterDefines.Type.Sonic), Is.EqualTo(250));
+        Assert.That(PlayerState.Instance.Rings, Is.EqualTo(200));
+    }
+
+    #endregion
+
+    #region J22 sprites
+
+    /// <summary>The asset loaders keep their state in statics for the app's lifetime: reset for a fresh launch.</summary>
+    private static void ResetAssetLoaders()
+    {
+        foreach (System.Type type in new[] { typeof(AssetBundleManager), typeof(AssetManager) })
+        {
+            foreach (FieldInfo field in type.GetFields(BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public))
+            {
+                if (field.IsInitOnly || field.IsLiteral) { continue; }
+                System.Collections.IDictionary dictionary = field.GetValue(null) as System.Collections.IDictionary;
+                if (dictionary != null) { dictionary.Clear(); }
+                else { field.SetValue(null, field.FieldType.IsValueType ? System.Activator.CreateInstance(field.FieldType) : null); }
+            }
+        }
+    }
+
+    [Test]
+    public void J22_ASpriteIsAddedEquippedEvolvedAndSoldWithTheRightCurrencyChanges()
+    {
+        ResetAssetLoaders();
+        StartProfile(() =>
+        {
+            GameObject store = BuildStore();
+            AddProduct(store, "DurableSprite", Vendor.Constants.SpriteItemName, 1);
+            AddProduct(store, "SpriteUpgrade", "SpriteUpgrade", 1, VendorProduct.ProductCost.Type.GoldRings, 100, 200, 300, 400, 500, 600);
+            new GameObject("SpriteInventory").AddComponent<SpriteInventory>();
+            GameObject assets = new GameObject("AssetManager");
+            assets.AddComponent<AssetBundleManager>();
+            assets.AddComponent<AssetManager>();
+            GameObject database = new GameObject("SpriteDatabase");
+            database.AddComponent<SpriteDatabase>();
+            SpriteSellPrices sellPrices = database.AddComponent<SpriteSellPrices>();
+            Set(sellPrices, "m_durableSellPrices", new[] { 10, 20, 30, 40, 50, 60 });
+            Set(sellPrices, "m_consumableSellPrices", new int[0]);
+            SpriteSelectPage page = new GameObject("sprite_select").AddComponent<SpriteSelectPage>();
+            Set(page, "m_spriteGrid", new GameObject("Grid").AddComponent<UnityEngine.UI.GridLayoutGroup>());
+            Set(page, "m_addRowButton", new GameObject("AddRow"));
+        });
+        Assert.That(Engine.RunUntil(() => SpriteDatabase.Instance.IsLoaded, 600), Is.True);
+        using (PlayerStateWriter writer = new PlayerStateWriter("rings"))
+        {
+            writer.PlayerState.AddRings(1000);
+        }
+
+        // Added: a sprite prize, at the level before its first evolution.
+        using (PlayerStateWriter writer = new PlayerStateWriter("prize"))
+        {
+            PrizeManager.Instance.AwardPrize(Vendor.Constants.DurableSpriteProductName, (int)DurableSprite.Level.Level4, false, writer);
+        }
+        DurableSpriteInstance sprite = SpriteInventory.Instance.GetSpriteAsDurable(0);
+        Assert.That(sprite.IsInEvolveLevel(), Is.True);
+
+        // Equipped in the first run slot, as the sprite page saves its team.
+        using (PlayerStateWriter writer = new PlayerStateWriter("team"))
+        {
+            SpriteInventory.Instance.SetSpriteSlots(new[] { 0, -1, -1 }, writer);
+        }
+        Assert.That(SpriteInventory.Instance.GetSpriteInSlot(0), Is.SameAs(sprite));
+
+        // Evolved, paying the upgrade price of its level in rings.
+        sprite.EvolvePayInRings(sprite.CompleteUpgrade);
+        Engine.Step(2);
+        Assert.That(sprite.GetLevel(), Is.EqualTo(DurableSprite.Level.Level5));
+        Assert.That(sprite.HasEvolved(), Is.True);
+        Assert.That(PlayerState.Instance.Rings, Is.EqualTo(600));
+        Assert.That(PlayerState.Instance.SpriteInventoryState[0].PackedData, Is.EqualTo(sprite.PackData()));
+
+        // Sold for its ring value, as the sprite page's sell confirmation does.
+        using (PlayerStateWriter writer = new PlayerStateWriter("sell"))
+        {
+            Vendor.RewardContext sale = new Vendor.RewardContext(Vendor.Constants.GoldRingProductName);
+            sale.Quantity = sprite.RingBreakdownValue;
+            Vendor.Instance.RewardContent(sale, writer, null, "SellSprite");
+            SpriteInventory.Instance.Remove(0, writer);
+        }
+        Assert.That(PlayerState.Instance.Rings, Is.EqualTo(650));
+        Assert.That(SpriteInventory.Instance.GetNumSprites(), Is.EqualTo(0));
+        Assert.That(PlayerState.Instance.SpriteSlots[0], Is.EqualTo(-1));
+    }
+
+    #endregion
+
     #region J27 prize boxes
 
     [Test]
@@ -191,7 +447,7 @@ public class MetaTests : GameTest
         });
         Engine.Step();
 
-        InboxManager.Instance.AddItem(Lorsalio.Localisation.LanguageStringIdentifier.INBOX_DEFAULT_TITLE, Lorsalio.Localisation.LanguageStringIdentifier.INBOX_DEFAULT_MESSAGE, "BronzeBox", 1);
+        InboxManager.Instance.AddItem(LanguageStringIdentifier.INBOX_DEFAULT_TITLE, LanguageStringIdentifier.INBOX_DEFAULT_MESSAGE, "BronzeBox", 1);
         InboxManager.Instance.ClaimPrize(PlayerState.Instance.LocalInboxItems[0]);
 
         Assert.That(PlayerState.Instance.LocalInboxItems.Count, Is.EqualTo(0));

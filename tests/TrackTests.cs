@@ -1,4 +1,5 @@
 using System.Collections;
+using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
 using NUnit.Framework;
@@ -14,6 +15,13 @@ using UnityEngine;
 /// </summary>
 public class TrackTests : GameTest
 {
+    private readonly List<string> m_events = new List<string>();
+
+    private void Event_StartBankRings() { m_events.Add("StartBankRings"); }
+    private void Event_EnterTunnel() { m_events.Add("EnterTunnel"); }
+    private void Event_StartTeamSwap() { m_events.Add("StartTeamSwap"); }
+    private void Event_ExitTunnel() { m_events.Add("ExitTunnel"); }
+
     /// <summary>
     /// Loads a scene kept as a plain-format file under Assets/Scenes: its main object is the scene's
     /// root, instantiated into the scene.
@@ -40,7 +48,7 @@ public class TrackTests : GameTest
                 IList list = field.GetValue(null) as IList;
                 if (dictionary != null) { dictionary.Clear(); }
                 else if (list != null) { list.Clear(); }
-                else if (field.FieldType == typeof(float)) { field.SetValue(null, 1.0f); }
+                else if (field.FieldType == typeof(float)) { field.SetValue(null, 1.0f); }    // the generators' difficulty starts at 1
                 else { field.SetValue(null, field.FieldType.IsValueType ? System.Activator.CreateInstance(field.FieldType) : null); }
             }
         }
@@ -50,7 +58,7 @@ public class TrackTests : GameTest
     /// The boot scene's asset loaders and tutorial manager, then s_tracks; steps until the
     /// generators have their templates and the zone is pooled.
     /// </summary>
-    protected static TracksManager Boot()
+    private static TracksManager Boot()
     {
         Engine.Batch(() =>
         {
@@ -112,5 +120,66 @@ public class TrackTests : GameTest
         Assert.AreEqual(new Vector3(-2.0f, 0.0f, 47.5f).ToString(), position.ToString());
         Assert.AreEqual(Vector3.forward.ToString(), (rotation * Vector3.forward).ToString());
         Assert.AreEqual(45.0f, spline.PointOnSpline(0.25f).z, 0.001f);    // a quarter of the 20 long spline
+    }
+
+    /// <summary>
+    /// A run on this track as RunnerTests starts one (the game scene, Sonic, GameStartSelected).
+    /// </summary>
+    private static Character StartRun()
+    {
+        RunnerTests runner = new RunnerTests();
+        runner.FreshLaunch();
+        return (Character)typeof(RunnerTests).GetMethod("StartRun", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(runner, null);
+    }
+
+    [Test]
+    public void Running_GeneratesSegmentsAheadAndDespawnsPassedOnes()
+    {
+        Character sonic = StartRun();
+        Track main = TracksManager.Instance.GetTrack(Track.Type.Main);
+        int lastNumber = main.GetLastSegment().SegmentNumber;
+
+        Assert.IsTrue(Engine.RunUntil(() => sonic.CurrentSegment.SegmentNumber >= 6 && sonic.CurrentSegmentProgression > 0.6f, 1200));
+        Engine.Step(10);
+
+        // Despawned one a frame down to the runner's segment; topped up to 8 ahead of it.
+        Assert.AreSame(sonic.CurrentSegment, main.m_segments[0]);
+        Assert.AreEqual(8, main.m_segments.Count);
+        Assert.That(main.GetLastSegment().SegmentNumber, Is.GreaterThan(lastNumber));
+        Assert.AreEqual(main.m_segments[0].EndPoints[1].Location.ToString(), main.m_segments[1].transform.position.ToString());
+    }
+
+    /// <summary>
+    /// With a team of two the junction timer brings a fork; the runner takes its left lane into
+    /// the tunnel, and once the swap has chosen, the tunnel exit leads out again.
+    /// </summary>
+    [Test]
+    public void JunctionSideLane_RaisesTunnelEventsInOrder()
+    {
+        Character sonic = StartRun();
+        CharacterLoader.Instance.SetCharacterToLoad(SonicDash.Constants.CharacterDefines.Type.Tails, 0);
+        foreach (string name in new[] { "StartBankRings", "EnterTunnel", "StartTeamSwap", "ExitTunnel" })
+        {
+            HLEventDispatch.RegisterInterest(name, this);
+        }
+        Track main = TracksManager.Instance.GetTrack(Track.Type.Main);
+
+        Assert.IsTrue(Engine.RunUntil(() => main.m_segments.Exists(s => s.IsFork()), 60 * 40));
+        Vector2 centre = new Vector2(Screen.width * 0.5f, Screen.height * 0.5f);
+        Input.QueueSwipe(centre, centre + Vector2.left * 200f);
+        Assert.IsTrue(Engine.RunUntil(() => m_events.Contains("StartTeamSwap"), 60 * 30));
+        CollectionAssert.AreEqual(new[] { "StartBankRings", "EnterTunnel", "StartTeamSwap" }, m_events);
+        Assert.AreEqual(TrackSegment.Type.Tunnel, sonic.CurrentSegment.SegmentType);
+
+        // The team swap holds the runner in the tunnel while the player picks; its part once a
+        // character is picked (Team.PerformTeamSwap): the zone change, the tunnel exit, the runner on.
+        Assert.IsTrue(Engine.RunUntil(() => sonic.MainTrackMovementController.TrackerPaused, 300));
+        HLEventDispatch.GenerateEvent("ChangeZone");
+        Assert.IsTrue(Engine.RunUntil(() => !TracksManager.Instance.IsLoading, 600));
+        Assert.AreEqual("Zone3", TrackResourcesManager.Instance.CurrentZoneID);
+        TracksManager.Instance.GenerateTunnelExit(sonic.TrackRunner.GetCurrentSegment(), false);
+        sonic.MainTrackMovementController.TrackerPaused = false;
+        Assert.IsTrue(Engine.RunUntil(() => m_events.Contains("ExitTunnel"), 60 * 30));
+        CollectionAssert.AreEqual(new[] { "StartBankRings", "EnterTunnel", "StartTeamSwap", "ExitTunnel" }, m_events);
     }
 }

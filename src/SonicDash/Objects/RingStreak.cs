@@ -16,7 +16,7 @@ namespace SonicDash.Objects
     {
         private static nwPrefabPool.PoolIdentifier s_streakPool = null;
         private static List<RingStreak> s_activeStreaks = new List<RingStreak>();
-        private static int s_positionFrame = -1;
+        private static int s_positionFrame = int.MinValue;
         private static Vector3 s_previousCharacterPosition;
         private static Vector3 s_currentCharacterPosition;
 
@@ -172,11 +172,13 @@ namespace SonicDash.Objects
                 return;
             }
 
-            Character character = (Team.Instance != null) ? Team.Instance.CurrentCharacter : null;
+            // Rings are collected by the current character during a run only.
+            Character character = (Team.Instance != null && TracksManager.Instance != null && TracksManager.Instance.IsRunning) ? Team.Instance.CurrentCharacter : null;
             if (character != null && s_positionFrame != Time.frameCount)
             {
-                // The first sample of a run has no earlier one, so both start at the same place.
-                s_previousCharacterPosition = (s_positionFrame < 0) ? character.CurrentPosition : s_currentCharacterPosition;
+                // Without a sample from the frame before there is no path to test, so both start
+                // at the same place.
+                s_previousCharacterPosition = (s_positionFrame == Time.frameCount - 1) ? s_currentCharacterPosition : character.CurrentPosition;
                 s_currentCharacterPosition = character.CurrentPosition;
                 s_positionFrame = Time.frameCount;
             }
@@ -223,7 +225,7 @@ namespace SonicDash.Objects
                 m_rings[r].OriginalPosition = resetTransform.MultiplyPoint3x4(m_rings[r].OriginalPosition);
             }
             // The character jumps with the world; its next sample starts afresh.
-            s_positionFrame = -1;
+            s_positionFrame = int.MinValue;
         }
     }
 }

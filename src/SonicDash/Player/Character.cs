@@ -665,7 +665,7 @@ namespace SonicDash.Player
             // listeners react to a new run.
             HLEventDispatch.RegisterInterest("StartRunning", this, HLEventDispatch.Priority.Highest);
             HLEventDispatch.RegisterInterest("EndRunning", this, HLEventDispatch.Priority.Lowest);
-            HLEventDispatch.RegisterInterest("FinishTeamSwap", this);
+            HLEventDispatch.RegisterInterest("EndTeamSwap", this);
             HLEventDispatch.RegisterInterest("EnterTunnel", this);
             HLEventDispatch.RegisterInterest("ExitTunnel", this);
             HLEventDispatch.RegisterInterest("ResetToOrigin", this);
@@ -1026,7 +1026,7 @@ namespace SonicDash.Player
             RemoveConsumableSprites(writer);
         }
 
-        private void Event_FinishTeamSwap()
+        private void Event_EndTeamSwap()
         {
             EnableInput = true;
             m_MainTrackMovementController.TrackRunner.IncreaseSpeed = true;

@@ -155,7 +155,7 @@ namespace SonicDash.Player
 			{
 				HLDateTime theTime = m_bootTime;
 				TimeSpan span = TimeSpan.FromDays(1.0);
-				theTime.CurrentTime.Subtract(span);
+				theTime.CurrentTime = theTime.CurrentTime.Subtract(span);
 				playerStateWriter.PlayerState.SetLastClaimDetails(PlayerState.Instance.LastClaimedDay, theTime);
 			}
 			m_bonusClaimedToday = false;

@@ -46,8 +46,9 @@ namespace SonicDash.Utils
         }
 
         /// <summary>
-        /// Asks for a change to the state. Setting the current state again is ignored unless
-        /// reenter is true, which exits and enters it anew.
+        /// Asks for a change to the state; the last request before UpdateStateChanges wins. Asking
+        /// for the current state drops a pending change, unless reenter is true, which exits and
+        /// enters it anew.
         /// </summary>
         public void SetState(T state, bool reenter = false)
         {

@@ -83,6 +83,7 @@ namespace UnityEngine
             }
 
             CallAll("FixedUpdate");
+            Triggers.Step();
             CallAll("Update");
             RunInvokes();
             RunCoroutines(false);
@@ -154,7 +155,7 @@ namespace UnityEngine
         }
 
         /// <summary>Objects created inside this call are assets (prefabs): outside the scene, never woken.</summary>
-        internal static T AsAssets<T>(Func<T> build)
+        public static T AsAssets<T>(Func<T> build)
         {
             s_assetDepth++;
             try { return build(); }
@@ -369,6 +370,7 @@ namespace UnityEngine
             LastOpenedURL = null;
             Time.Reset();
             Input.Reset();
+            Triggers.Reset();
         }
 
         #endregion

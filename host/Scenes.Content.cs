@@ -1,0 +1,147 @@
+using UnityEngine;
+using SonicDash;
+using SonicDash.Inventory;
+using SonicDash.Missions;
+using SonicDash.Player;
+using Constants = Vendor.Constants;
+using Cost = VendorProduct.ProductCost.Type;
+
+/// <summary>
+/// The content scenes: what the vendor sells, the missions, the daily login bonus days and the
+/// prizes, each with only the fields their jobs read. Prices and amounts are placeholders.
+/// </summary>
+public static partial class Scenes
+{
+    /// <summary>The vendor and the products it sells (Vendor.Load finds them with FindObjectsOfType).</summary>
+    private static void BuildVendor()
+    {
+        Transform products = Make<Vendor>().transform;
+        Make<CurrencyShop>();
+        Product(products, Constants.GoldRingProductName, Constants.GoldRingsItemName, 1, Cost.GoldRings);
+        Product(products, Constants.RedStarRingProductName, Constants.RedStarRingsItemName, 1, Cost.RedStarRings);
+        Product(products, Constants.TicketProductName, Constants.TicketsItemName, 1, Cost.RedStarRings, 1);
+        Product(products, Constants.ReviveProductName, null, 0, Cost.RedStarRings, 1, 2, 4, 8);
+        Product(products, Constants.SpriteDropProductName, Constants.SpriteItemName, 1, Cost.RedStarRings, 1, 2, 3);
+        Product(products, Constants.SpriteUpgradeProductName, null, 0, Cost.GoldRings, 500, 1000, 2000, 4000);
+        Product(products, Constants.SpriteInventorySlotProductName, null, 0, Cost.RedStarRings, 5);
+        Product(products, Constants.SpriteInventoryRowProductName, null, 0, Cost.RedStarRings, 20);
+        Product(products, Constants.VIPModeRSRProductName, Constants.VIPModeItemName, 1, Cost.RedStarRings, 50);
+        Product(products, Constants.CharacterUpgradeName, null, 0, Cost.GoldRings, 1000, 2000, 4000, 8000, 16000, 32000, 64000, 128000, 256000);
+        foreach (string character in new[] { Constants.CharacterTailsName, Constants.CharacterKnucklesName, Constants.CharacterAmyName, Constants.CharacterSticksName })
+        {
+            Product(products, character, character, 1, Cost.RedStarRings, 75);
+        }
+        int[] boxPrices = { 5, 10, 20, 40 };
+        string[] boxes = { Constants.BronzeBoxProductName, Constants.SilverBoxProductName, Constants.GoldBoxProductName, Constants.PlatinumBoxProductName };
+        for (int i = 0; i < boxes.Length; ++i)
+        {
+            Product(products, boxes[i], Constants.PrizeBoxItemName, 1, Cost.RedStarRings, boxPrices[i]);
+        }
+        Set(Set(Product(products, "RedStarRingPack", Constants.RedStarRingsItemName, 100, Cost.RedStarRings), "m_productType", VendorProduct.ProductType.InAppPurchase), "m_considerWhenShortOfFunds", true);
+        Set(Set(Product(products, "GoldRingPack", Constants.GoldRingsItemName, 5000, Cost.GoldRings), "m_productType", VendorProduct.ProductType.InAppPurchase), "m_considerWhenShortOfFunds", true);
+    }
+
+    /// <summary>A product: its id, the item it holds (if any) and its price by purchase index.</summary>
+    private static VendorProduct Product(Transform parent, string id, string item, int quantity, Cost costType, params int[] costs)
+    {
+        GameObject go = Make(id, parent);
+        go.AddComponent<ABTesting>();
+        VendorProduct product = go.AddComponent<VendorProduct>();
+        Set(product, "m_id", id);
+        if (item != null)
+        {
+            VendorProduct.ProductItem entry = new VendorProduct.ProductItem();
+            Set(entry, "m_inventoryId", item);
+            Set(entry, "m_quantity", quantity);
+            Set(product, "m_items", new[] { entry });
+        }
+        VendorProduct.ProductCost[] prices = new VendorProduct.ProductCost[costs.Length];
+        for (int i = 0; i < costs.Length; ++i)
+        {
+            prices[i] = new VendorProduct.ProductCost { m_type = costType, m_cost = costs[i] };
+        }
+        return Set(product, "m_cost", prices);
+    }
+
+    /// <summary>A reward a mission, day or prize set gives: a product id and its amount.</summary>
+    private static Reward Reward(GameObject owner, string productId, int quantity)
+    {
+        Reward reward = owner.AddComponent<Reward>();
+        reward.ProductID = productId;
+        reward.RewardInteger = quantity;
+        return reward;
+    }
+
+    /// <summary>
+    /// The missions: the "MissionManager" object (Mission.cs finds it by name) with the criteria
+    /// they track, and two chains of missions, each mission rewarding on completion.
+    /// </summary>
+    private static void BuildMissions()
+    {
+        MissionManager manager = Make<MissionManager>("MissionManager");
+        MissionCriteria distance = new MissionCriteria("Distance") { Type = MissionCriteria.CriteriaType.CriteriaDistance, PlayerStat = PlayerStats.Stat.DistanceRun_Run };
+        MissionCriteria rings = new MissionCriteria("Rings") { Type = MissionCriteria.CriteriaType.CriteriaCollectRings, PlayerStat = PlayerStats.Stat.RingsCollected_Run };
+        Set(manager, "m_criteria", new[] { distance, rings });
+        for (int i = 0; i < 4; ++i)
+        {
+            Mission mission = Make<Mission>("Mission" + (i + 1), manager.transform);
+            mission.m_ID = i / 2 + 1;
+            mission.m_IsChainA = i % 2 == 0;
+            mission.m_NumericalTarget = mission.m_IsChainA ? 500 * mission.m_ID : 50 * mission.m_ID;
+            Set(mission, "m_primaryCriteria", mission.m_IsChainA ? distance.Type : rings.Type);
+            Reward(mission.gameObject, Constants.RedStarRingProductName, mission.m_ID);
+        }
+    }
+
+    /// <summary>The daily login bonus manager and its week of days, "DLV_&lt;day&gt;" objects carrying Rewards.</summary>
+    private static void BuildDailyLoginBonuses()
+    {
+        Transform days = Make<DailyLoginBonusManager>().transform;
+        for (int day = 1; day <= 7; ++day)
+        {
+            GameObject bonus = Make("DLV_" + day, days);
+            bonus.AddComponent<DailyLoginBonus>();
+            if (day == 7)
+            {
+                Reward(bonus, Constants.BronzeBoxProductName, 1);
+            }
+            else if (day == 5)
+            {
+                Reward(bonus, Constants.RedStarRingProductName, 2);
+            }
+            else
+            {
+                Reward(bonus, Constants.GoldRingProductName, 100 * day);
+            }
+        }
+    }
+
+    /// <summary>
+    /// The prizes: the prize manager, the four prize boxes (each child a prize set of Rewards) and
+    /// the prizes for distances run.
+    /// </summary>
+    private static void BuildPrizes()
+    {
+        Make<PrizeManager>();
+        Transform boxes = Make<PrizeBoxManager>().transform;
+        string[] names = { Constants.BronzeBoxProductName, Constants.SilverBoxProductName, Constants.GoldBoxProductName, Constants.PlatinumBoxProductName };
+        for (int i = 0; i < names.Length; ++i)
+        {
+            PrizeBox box = Make<PrizeBox>(names[i], boxes);
+            Set(box, "m_productId", names[i]);
+            int scale = 1 << i;
+            Reward(Make("Rings", box.transform), Constants.GoldRingProductName, 250 * scale);
+            Reward(Make("Red Star Rings", box.transform), Constants.RedStarRingProductName, 2 * scale);
+            Reward(Make("Sprite", box.transform), Constants.ConsumeableProductName, 1);
+        }
+
+        GameObject distancePrizes = Make("DistancePrizeManager");
+        Set(distancePrizes.AddComponent<DistancePrizeManager>(), "m_distanceThresholds", new[] { 1000, 2500, 5000 });
+        Set(distancePrizes.GetComponent<DistancePrizeManager>(), "m_distancePrizes", new[]
+        {
+            Reward(distancePrizes, Constants.GoldRingProductName, 250),
+            Reward(distancePrizes, Constants.RedStarRingProductName, 2),
+            Reward(distancePrizes, Constants.BronzeBoxProductName, 1),
+        });
+    }
+}
