@@ -1,9 +1,5 @@
 using System;
-using System.Collections;
-using System.Linq;
 using System.Reflection;
-using System.Runtime.CompilerServices;
-using System.Runtime.Loader;
 using NUnit.Framework;
 using SonicDash;
 using SonicDash.Loaders;
@@ -22,61 +18,21 @@ public class BootTests : GameTest
     private string m_endReason;
 
     /// <summary>
-    /// A fresh launch: the game keeps state in statics for the app's lifetime (loaders, page
-    /// systems, the event dispatch), so each test puts them back as launch leaves them.
+    /// A fresh launch: GameTest puts the game's statics back; the page systems are single instances
+    /// made at launch, so they are renewed too.
     /// </summary>
     [SetUp]
     public void FreshLaunch()
     {
-        //ResetStatics();
+        foreach (object system in new object[] { MenuSystem.Instance, DialogSystem.Instance, OverlaySystem.Instance, GuiPageRegistry.Instance })
+        {
+            Renew(system);
+        }
         m_gameLoadComplete = m_startRunning = 0;
         m_endReason = null;
         HLEventDispatch.RegisterInterest("InitialGameLoadComplete", this);
         HLEventDispatch.RegisterInterest("StartRunning", this);
         HLEventDispatch.RegisterInterest("EndRunning", this);
-    }
-
-    /// <summary>
-    /// Sets the game's statics to their values at launch, read from a second, freshly initialised
-    /// copy of the game's assembly: values, null and empty collections are put back, single
-    /// instances (MenuSystem, ...) renewed; tables filled at launch are left as they are.
-    /// </summary>
-    private static void ResetStatics()
-    {
-        Assembly game = typeof(EntryPoint).Assembly;
-        AssemblyLoadContext launch = new AssemblyLoadContext("launch", true);
-        Assembly copy = launch.LoadFromAssemblyPath(game.Location);
-        BindingFlags statics = BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
-        foreach (Type type in game.GetTypes().Where(t => !t.ContainsGenericParameters))
-        {
-            Type fresh = copy.GetType(type.FullName);
-            RuntimeHelpers.RunClassConstructor(fresh.TypeHandle);
-            foreach (FieldInfo field in type.GetFields(statics).Where(f => !f.IsLiteral))
-            {
-                object initial = fresh.GetField(field.Name, statics).GetValue(null), current = field.GetValue(null);
-                Type kind = initial != null ? initial.GetType() : null;
-                if (initial is ICollection && !(initial is Array))
-                {
-                    if (((ICollection)initial).Count > 0) { continue; }
-                    if (current is IList) { ((IList)current).Clear(); }
-                    else if (current is IDictionary) { ((IDictionary)current).Clear(); }
-                    else if (!field.IsInitOnly) { field.SetValue(null, Activator.CreateInstance(field.FieldType)); }
-                }
-                else if (field.IsInitOnly)
-                {
-                    if (current != null && current.GetType().Assembly == game && current.GetType().IsClass) { Renew(current); }
-                }
-                else if (initial == null || kind.IsPrimitive || kind == typeof(string) || (kind.IsValueType && !kind.IsEnum && kind.Assembly != copy))
-                {
-                    field.SetValue(null, initial);
-                }
-                else if (kind.IsEnum)
-                {
-                    field.SetValue(null, Enum.ToObject(field.FieldType, Convert.ToInt64(initial)));
-                }
-            }
-        }
-        launch.Unload();
     }
 
     /// <summary>Gives a single instance the fields of a new one.</summary>
