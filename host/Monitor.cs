@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using UnityEngine;
 using SonicDash;
 using SonicDash.Gameplay;
@@ -9,21 +10,27 @@ using SonicDash.UI;
 /// <summary>
 /// Steps frames and prints, besides what the game logs, what a player would see: the scenes
 /// loading, the boot's progress, the game events that mark the boot and a run, the page shown, and
-/// once a second in a run the distance, score and rings.
+/// in a run the runner's state and power-ups as they change and once a second the distance, score and rings.
 /// </summary>
 public class Monitor
 {
     private int m_scenes;
     private int m_progress = -1;
-    private string m_page, m_dialog;
+    private string m_page, m_dialog, m_wallet;
+    private string m_overlays;
+    private bool m_forkAhead;
     private float m_nextRunReport;
     private bool m_running;
+    private string m_runner;
 
     public bool Booted { get; private set; }
 
+    private readonly ServiceMonitor m_services = new ServiceMonitor();
+
     public Monitor()
     {
-        foreach (string name in new[] { "InitialGameLoadCompletePreGui", "InitialGameLoadComplete", "CharacterLoadingComplete", "StartRunning", "EndRunning", "ResetRunning", "CutsceneFinished" })
+        foreach (string name in new[] { "InitialGameLoadCompletePreGui", "InitialGameLoadComplete", "CharacterLoadingComplete", "StartRunning", "EndRunning", "ResetRunning", "CutsceneFinished", "OnGamePause", "OnGameUnpause", "EventDataUpdated", "OnEventCompleted",
+            "StartTeamSwap", "TeamSwapCharacterSelected", "EndTeamSwap", "EnterTunnel", "ExitTunnel", "OnPlayerDeath", "OnRevive", "OnPhaseStart", "OnPhaseEnd" })
         {
             HLEventDispatch.RegisterInterest(name, this, HLEventDispatch.Priority.Lowest);
         }
@@ -50,6 +57,7 @@ public class Monitor
 
     private void Report()
     {
+        m_services.Report();
         for (; m_scenes < Engine.LoadedScenes.Count; ++m_scenes)
         {
             Console.WriteLine("[host] scene loaded: " + Engine.LoadedScenes[m_scenes]);
@@ -71,6 +79,36 @@ public class Monitor
         {
             m_dialog = dialog;
             Console.WriteLine("[host] dialog: " + (dialog ?? "(none)"));
+        }
+        SonicDash.Track.TrackSegment fork = m_running ? SonicDash.Track.TracksManager.Instance.GetTrack(SonicDash.Track.Track.Type.Main).m_segments.Find(s => s.IsFork()) : null;
+        if ((fork != null) != m_forkAhead)
+        {
+            m_forkAhead = fork != null;
+            if (fork != null)
+            {
+                Console.WriteLine("[host] track: junction ahead, the tunnel is to the " + (fork.GoingToTunnel[0] ? "left" : "") + (fork.GoingToTunnel[0] && fork.GoingToTunnel[2] ? " and " : "") + (fork.GoingToTunnel[2] ? "right" : ""));
+            }
+        }
+        string overlays = string.Join(", ", ((OverlayPageIdentifier[])Enum.GetValues(typeof(OverlayPageIdentifier))).Distinct().Where(o => o != OverlayPageIdentifier.None && OverlaySystem.Instance.IsOpen(o)));
+        if (overlays != m_overlays)
+        {
+            m_overlays = overlays;
+            Console.WriteLine("[host] overlays: " + (overlays.Length > 0 ? overlays : "(none)"));
+        }
+        Character character = m_running ? Team.Instance.CurrentCharacter : null;
+        string state = character == null ? null : character.StateText + (character.IsInMagnetMode() ? ", magnet" : "")
+            + (character.IsInShieldMode() ? ", shield" : "") + (character.IsInScoreDoublerMode() ? ", score doubler" : "");
+        if (state != null && state != m_runner)
+        {
+            m_runner = state;
+            Console.WriteLine("[host] runner: " + state);
+        }
+        string wallet = Booted ? string.Format("rings {0}, red star rings {1}, tickets {2}, inbox {3}", PlayerState.Instance.Rings,
+            PlayerState.Instance.RedStarRings, PlayerState.Instance.Tickets, SonicDash.Inventory.InboxManager.Instance.NumItems) : null;
+        if (wallet != m_wallet && !m_running)
+        {
+            m_wallet = wallet;
+            Console.WriteLine("[host] player: " + wallet);
         }
         if (m_running && Time.time >= m_nextRunReport)
         {
@@ -108,4 +146,38 @@ public class Monitor
     private void Event_ResetRunning() { Console.WriteLine("[host] event: ResetRunning"); }
 
     private void Event_CutsceneFinished() { Console.WriteLine("[host] event: CutsceneFinished"); }
+
+    private void Event_StartTeamSwap() { Console.WriteLine("[host] event: StartTeamSwap"); }
+
+    private void Event_TeamSwapCharacterSelected() { Console.WriteLine("[host] event: TeamSwapCharacterSelected (" + Team.Instance.CurrentCharacterType + ")"); }
+
+    private void Event_EndTeamSwap() { Console.WriteLine("[host] event: EndTeamSwap"); }
+
+    private void Event_EnterTunnel() { Console.WriteLine("[host] event: EnterTunnel"); }
+
+    private void Event_ExitTunnel() { Console.WriteLine("[host] event: ExitTunnel"); }
+
+    private void Event_OnPlayerDeath(PlayerStateWriter writer) { Console.WriteLine("[host] event: OnPlayerDeath"); }
+
+    private void Event_OnRevive() { Console.WriteLine("[host] event: OnRevive"); }
+
+    private void Event_OnPhaseStart(string phase) { Console.WriteLine("[host] event: OnPhaseStart (" + phase + ")"); }
+
+    private void Event_OnPhaseEnd(string phase) { Console.WriteLine("[host] event: OnPhaseEnd (" + phase + ")"); }
+
+    private void Event_OnGamePause() { Console.WriteLine("[host] event: OnGamePause"); }
+
+    private void Event_OnGameUnpause() { Console.WriteLine("[host] event: OnGameUnpause"); }
+
+    private void Event_OnEventCompleted() { Console.WriteLine("[host] event: OnEventCompleted"); }
+
+    /// <summary>The server's leaderboard of each live event fetched (player id: score).</summary>
+    private void Event_EventDataUpdated(CTNetTypes.EventDataResponse response)
+    {
+        foreach (CTNetTypes.EventData data in response.EventDatas)
+        {
+            Console.WriteLine(string.Format("[host] server event {0}: leaderboard [{1}]", data.EventId,
+                string.Join(", ", System.Linq.Enumerable.Select(data.Entries ?? new CTNetTypes.EventLeaderboardEntry[0], e => e.PlayerId + ": " + e.Score))));
+        }
+    }
 }

@@ -8,8 +8,10 @@ using UnityEngine;
 /// The start: does the engine's part at launch. Sets the persistent data folder (--data DIR, else
 /// PERSISTENT_DATA_PATH, else ./persistent), loads the boot scene and steps frames at 60 per second,
 /// printing what the game logs. Lines on standard input stand in for the touch screen:
-///   tap Component.Method   calls that public handler on the live component, as its button would
+///   tap [Object/]Component.Method [argument]   calls that public handler on the live component (on that object), as its button would
 ///   tap | swipe left|right|up|down | back   a touch, a swipe or the back key, for the game's input
+///   background | foreground   the app sent to the background and back (OnApplicationPause)
+///   press, drag, send, deeplink, look   one named control, the native side, what shows (ScreenCommands)
 ///   frames N   steps N frames;   quit   ends.
 /// Each touch or tap is followed by half a second of frames. At the end of the input it steps the
 /// frames given on the command line (default 600) and exits.
@@ -53,34 +55,46 @@ public static class Program
         Vector2 swipe = new Vector2(0f, Screen.height / 4f);
         switch (words.Length == 2 ? words[0] + " " + words[1] : words[0])
         {
-            case "tap": UnityEngine.Input.QueueTap(centre); return true;
+            case "tap" when words.Length == 1: UnityEngine.Input.QueueTap(centre); return true;
             case "back": UnityEngine.Input.QueueKeys(KeyCode.Escape); return true;
+            case "background": Engine.SendApplicationPause(true); return true;
+            case "foreground": Engine.SendApplicationPause(false); return true;
             case "swipe left": UnityEngine.Input.QueueSwipe(centre, centre - new Vector2(swipe.y, 0f)); return true;
             case "swipe right": UnityEngine.Input.QueueSwipe(centre, centre + new Vector2(swipe.y, 0f)); return true;
             case "swipe up": UnityEngine.Input.QueueSwipe(centre, centre + swipe); return true;
             case "swipe down": UnityEngine.Input.QueueSwipe(centre, centre - swipe); return true;
         }
-        return words.Length == 2 && words[0] == "tap" && Tap(words[1]);
+        if (ScreenCommands.Feed(words)) { return true; }
+        return (words.Length == 2 || words.Length == 3) && words[0] == "tap" && Tap(words[1], words.Length == 3 ? words[2] : null);
     }
 
-    /// <summary>`tap Component.Method`: calls the handler on the live component, as the scene's button does.</summary>
-    private static bool Tap(string target)
+    /// <summary>`tap [Object/]Component.Method [argument]`: calls the handler on the live component (on the named object), as the scene's button does (a button's event may pass one number, name or word).</summary>
+    private static bool Tap(string target, string argument)
     {
+        int slash = target.IndexOf('/');
+        string objectName = slash > 0 ? target.Substring(0, slash) : null;
+        target = target.Substring(slash + 1);
         int dot = target.LastIndexOf('.');
         if (dot <= 0) { return false; }
         string typeName = target.Substring(0, dot), methodName = target.Substring(dot + 1);
         Type type = typeof(SonicDash.Loaders.EntryPoint).Assembly.GetTypes()
             .FirstOrDefault(t => (t.Name == typeName || t.FullName == typeName) && typeof(Component).IsAssignableFrom(t));
-        Component component = type == null ? null : (Component)UnityEngine.Object.FindObjectOfType(type);
-        MethodInfo method = type == null ? null : type.GetMethod(methodName, BindingFlags.Public | BindingFlags.Instance, null, Type.EmptyTypes, null);
+        Component component = type == null ? null : UnityEngine.Object.FindObjectsOfType(type).Cast<Component>().FirstOrDefault(c => objectName == null || c.gameObject.name == objectName);
+        MethodInfo method = type == null ? null : type.GetMethods(BindingFlags.Public | BindingFlags.Instance).FirstOrDefault(m => m.Name == methodName && m.GetParameters().Length == (argument == null ? 0 : 1));
         if (component == null || method == null)
         {
             Console.WriteLine(string.Format("tap: no live {0} with a public {1}()", typeName, methodName));
             return true;
         }
         Console.WriteLine("tap: " + target);
-        try { method.Invoke(component, null); }
+        try { method.Invoke(component, argument == null ? null : new[] { Argument(argument, method.GetParameters()[0].ParameterType) }); }
         catch (TargetInvocationException e) { Debug.LogException(e.InnerException ?? e); }
         return true;
+    }
+
+    /// <summary>A typed argument as a button's event passes it: an enum value by name, else the text converted.</summary>
+    private static object Argument(string text, Type type)
+    {
+        return type.IsEnum ? Enum.Parse(type, text, true) : Convert.ChangeType(text, type, System.Globalization.CultureInfo.InvariantCulture);
     }
 }

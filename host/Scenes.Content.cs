@@ -37,8 +37,9 @@ public static partial class Scenes
         {
             Product(products, boxes[i], Constants.PrizeBoxItemName, 1, Cost.RedStarRings, boxPrices[i]);
         }
-        Set(Set(Product(products, "RedStarRingPack", Constants.RedStarRingsItemName, 100, Cost.RedStarRings), "m_productType", VendorProduct.ProductType.InAppPurchase), "m_considerWhenShortOfFunds", true);
-        Set(Set(Product(products, "GoldRingPack", Constants.GoldRingsItemName, 5000, Cost.GoldRings), "m_productType", VendorProduct.ProductType.InAppPurchase), "m_considerWhenShortOfFunds", true);
+        // The real-money packs, sold through the store under their store ids.
+        Set(Set(Set(Product(products, "RedStarRingPack", Constants.RedStarRingsItemName, 100, Cost.RedStarRings), "m_productType", VendorProduct.ProductType.InAppPurchase), "m_considerWhenShortOfFunds", true), "m_appStoreId", "redstarrings_100");
+        Set(Set(Set(Product(products, "GoldRingPack", Constants.GoldRingsItemName, 5000, Cost.GoldRings), "m_productType", VendorProduct.ProductType.InAppPurchase), "m_considerWhenShortOfFunds", true), "m_appStoreId", "goldrings_5000");
     }
 
     /// <summary>A product: its id, the item it holds (if any) and its price by purchase index.</summary>
@@ -74,19 +75,24 @@ public static partial class Scenes
 
     /// <summary>
     /// The missions: the "MissionManager" object (Mission.cs finds it by name) with the criteria
-    /// they track, and two chains of missions, each mission rewarding on completion.
+    /// they and the events (by key) track, and two chains of missions, each mission rewarding on
+    /// completion.
     /// </summary>
     private static void BuildMissions()
     {
         MissionManager manager = Make<MissionManager>("MissionManager");
         MissionCriteria distance = new MissionCriteria("Distance") { Type = MissionCriteria.CriteriaType.CriteriaDistance, PlayerStat = PlayerStats.Stat.DistanceRun_Run };
         MissionCriteria rings = new MissionCriteria("Rings") { Type = MissionCriteria.CriteriaType.CriteriaCollectRings, PlayerStat = PlayerStats.Stat.RingsCollected_Run };
-        Set(manager, "m_criteria", new[] { distance, rings });
+        MissionCriteria score = new MissionCriteria("Score") { Type = MissionCriteria.CriteriaType.CriteriaScore, UsePlayerStat = false };
+        Set(manager, "m_criteria", new[] { distance, rings, score });
         for (int i = 0; i < 4; ++i)
         {
             Mission mission = Make<Mission>("Mission" + (i + 1), manager.transform);
             mission.m_ID = i / 2 + 1;
             mission.m_IsChainA = i % 2 == 0;
+            // Chain A's missions are done within one run, chain B's add up over runs (the run's
+            // telemetry reports one of each kind).
+            mission.m_InOneRun = mission.m_IsChainA;
             mission.m_NumericalTarget = mission.m_IsChainA ? 500 * mission.m_ID : 50 * mission.m_ID;
             Set(mission, "m_primaryCriteria", mission.m_IsChainA ? distance.Type : rings.Type);
             Reward(mission.gameObject, Constants.RedStarRingProductName, mission.m_ID);
@@ -136,7 +142,8 @@ public static partial class Scenes
         }
 
         GameObject distancePrizes = Make("DistancePrizeManager");
-        Set(distancePrizes.AddComponent<DistancePrizeManager>(), "m_distanceThresholds", new[] { 1000, 2500, 5000 });
+        // In kilometres of a character's total distance (DistanceBarHandler scales them by 1000).
+        Set(distancePrizes.AddComponent<DistancePrizeManager>(), "m_distanceThresholds", new[] { 1, 3, 5 });
         Set(distancePrizes.GetComponent<DistancePrizeManager>(), "m_distancePrizes", new[]
         {
             Reward(distancePrizes, Constants.GoldRingProductName, 250),

@@ -18,7 +18,7 @@ public static partial class Scenes
     {
         { PageType.Menu, new Dictionary<string, Type[]>
             {
-                { "landing", new[] { typeof(SplashPage), typeof(LandingScreen) } },
+                { "landing", new[] { typeof(SplashPage), typeof(LandingScreen), typeof(AndroidBackButtonTrigger) } },
                 { "results", new[] { typeof(ResultsPage) } },
                 { "pause", new[] { typeof(MenuPage), typeof(PauseScreenContent) } },
                 { "settings", new[] { typeof(SettingsPage) } },
@@ -41,7 +41,7 @@ public static partial class Scenes
                 { "general_information", new[] { typeof(DialogPage), typeof(DialogGeneralInformation) } },
                 { "inbox_message", new[] { typeof(DialogPage), typeof(InboxMessageBox) } },
                 { "purchaseconfirmation", new[] { typeof(PurchaseDialog) } },
-                { "revive", new[] { typeof(DialogPage) } },
+                { "revive", new[] { typeof(ReviveDialog) } },
                 { "sprite_drop_dialog", new[] { typeof(DialogPage), typeof(SpriteDropDialog) } },
                 { "sprite_evolve_results", new[] { typeof(DialogPage), typeof(SpriteEvolveDialog) } },
                 { "sprite_inventory_popups", new[] { typeof(DialogPage), typeof(DialogSpriteInventory) } },
@@ -59,7 +59,7 @@ public static partial class Scenes
                 { "menu_hud", new[] { typeof(MenuHud) } },
                 { "ingameHUD", new[] { typeof(GameplayHud) } },
                 { "combo", new[] { typeof(ComboOverlay) } },
-                { "ingame_switch", new[] { typeof(CharacterSwitchPage) } },
+                { "ingame_switch", new[] { typeof(CharacterSwitchPage), typeof(CharacterSwitchEvents) } },
                 { "ingame_ringsbanked", new[] { typeof(RingsBanked) } },
                 { "ingame_spritebehaviourcommon", new[] { typeof(SpriteBehaviourOverlay) } },
                 { "ftue_text_box", new[] { typeof(GenericTextBox) } },
@@ -89,12 +89,145 @@ public static partial class Scenes
     private static readonly Dictionary<string, Action<Transform>> s_pageContent = new Dictionary<string, Action<Transform>>
     {
         { "landing", LandingContent },
-        { "ingameHUD", content => MakeUI<DistanceRunLabel>("Distance Label", content) },
+        { "ingameHUD", content => { MakeUI<DistanceRunLabel>("Distance Label", content); MakeUI<UnityEngine.UI.Button>("Pause Button", content).gameObject.AddComponent<PauseButton>(); } },
         { "ingame_floating_score", FloatingScoreContent },
         { "character_select", content => MakeUI<CharacterSelectedInfo>("Selected Character Info", content) },
+        { "tickets", content => { foreach (string label in new[] { "m_nextTicket", "m_ticketCountdownText", "m_buyTicketsText" }) { MakeUI<UnityEngine.UI.Text>(label, content).gameObject.AddComponent<Lorsalio.Localisation.HLLocalisedString>(); } } },
+        { "pause", content => MakeUI<RequestPause>("Pause Buttons", content) },
+        { "menu_hud", MenuHudContent },
+        { "inbox", content => ListContent(content, "Inbox Panel", "InboxBanner", typeof(InboxBanner), typeof(InboxPrizeIcon)) },
+        { "events", content => { Transform banner = ListContent(content, "Events Panel", "Event Banner", typeof(EventBanner), null).transform; Set(banner.GetComponent<EventBanner>(), "m_progressLabel", PercentageLabel(banner)); } },
+        { "results", ResultsContent },
     };
 
-    /// <summary>The landing page's three team slots and its companion slots (the first is the tutorial's).</summary>
+    /// <summary>The references and events a page's scene points at objects under its content.</summary>
+    private static readonly Dictionary<string, Action<GuiPage, Transform>> s_pageWiring = new Dictionary<string, Action<GuiPage, Transform>>
+    {
+        { "inbox", (page, content) => { ((InboxMenu)page).m_inboxPanel = content.Find("Inbox Panel").gameObject; ((InboxMenu)page).m_inboxBanner = content.Find("Inbox Panel").GetChild(0).gameObject; } },
+        { "events", (page, content) => { ((EventsMenu)page).m_eventsPanel = content.Find("Events Panel").gameObject; ((EventsMenu)page).m_eventBanner = content.Find("Events Panel").GetChild(0).gameObject; } },
+        { "results", ResultsWiring },
+        { "ingame_switch", SwitchWiring },
+        { "Events_Info", LeaderboardContent },
+        { "landing", (page, content) => OpenerButton<OpenMenuPage>("Settings Button", content, MenuPageIdentifier.settings) },
+        { "settings", SettingsControls },
+        { "age_gate", AgeGateControls },
+    };
+
+    /// <summary>
+    /// The team swap's page: a pick freezes the game while the next zone loads; left to time out,
+    /// the runner in the middle lane runs on.
+    /// </summary>
+    private static void SwitchWiring(GuiPage page, Transform content)
+    {
+        CharacterSwitchPage switchPage = (CharacterSwitchPage)page;
+        ((UnityEngine.Events.UnityEvent)Field(page, "m_onCharacterSelected").GetValue(page)).AddListener(page.GetComponent<CharacterSwitchEvents>().StartLoadingNextZone);
+        foreach (string timeOut in new[] { "m_on2SlotSelectionTimeOut", "m_on3SlotSelectionTimeOut" })
+        {
+            ((UnityEngine.Events.UnityEvent)Field(page, timeOut).GetValue(page)).AddListener(() => switchPage.SelectCharacterInLane(1));
+        }
+    }
+
+    /// <summary>The menu bar's inbox and events buttons (`tap InboxButton/OpenMenuPage.OpenPage`).</summary>
+    private static void MenuHudContent(Transform content)
+    {
+        Set(MakeUI<OpenMenuPage>("InboxButton", content), "m_pageToOpen", (MenuPageIdentifier)GuiList.IdentifierToCRC("inbox"));
+        Set(MakeUI<OpenMenuPage>("EventsButton", content), "m_pageToOpen", MenuPageIdentifier.events);
+    }
+
+    /// <summary>A scrolling list: the panel and its first, tagged banner (the template the page copies), with five prize icons if it has them.</summary>
+    private static GameObject ListContent(Transform content, string panel, string tag, Type banner, Type icon)
+    {
+        GameObject template = MakeUI(tag, MakeUI(panel, content).transform);
+        template.tag = tag;
+        template.AddComponent(banner);
+        for (int i = 0; icon != null && i < 5; ++i)
+        {
+            MakeUI("Prize Icon " + i, template.transform).AddComponent(icon);
+        }
+        return template;
+    }
+
+    /// <summary>A progress label: a text showing the localised percentage format.</summary>
+    private static GameObject PercentageLabel(Transform parent)
+    {
+        GameObject label = MakeUI<UnityEngine.UI.Text>("Progress Label", parent).gameObject;
+        Set(label.AddComponent<Lorsalio.Localisation.HLLocalisedString>(), "m_stringID", Lorsalio.Localisation.LanguageStringIdentifier.LABEL_PROGRESS_PERCENTAGE);
+        return label;
+    }
+
+    /// <summary>
+    /// An event's page: the ranking leaderboard, the progress tab's leaderboard (the tab's target),
+    /// and the progress panel in its scroll area (prize boxes would sit in it); the page sets itself
+    /// up as it shows. Made after the page, which lays the rows out before they update.
+    /// </summary>
+    private static void LeaderboardContent(GuiPage page, Transform content)
+    {
+        GameObject ranking = Leaderboard(content, "Ranking");
+        Set(Set(page, "m_rankingScrollPanel", ranking.transform.parent.gameObject), "m_ranking", ranking);
+        Set(page, "m_tabProgressEvent", new PropertyReference { target = Leaderboard(content, "Progress Leaderboard").transform });
+        GameObject progressScroll = MakeUI("Progress Scroll", MakeUI("Progress Area", content).transform);
+        progressScroll.AddComponent<UnityEngine.UI.ScrollRect>();
+        Set(Set(page, "m_progressScrollPanel", progressScroll), "m_progress", MakeUI("Progress Panel", progressScroll.transform));
+        page.m_onShow.AddListener(((SonicDash.UI.Content.EventInfo)page).Setup);
+    }
+
+    /// <summary>
+    /// A leaderboard: an area, its scroll view and the panel of rows, whose first, tagged row (the
+    /// template, shown once the page lays it out) picks one of its four layouts by rank and player.
+    /// Returns the panel.
+    /// </summary>
+    private static GameObject Leaderboard(Transform content, string name)
+    {
+        GameObject panel = MakeUI(name + " Panel", MakeUI(name + " Scroll", MakeUI(name + " Area", content).transform).transform);
+        GameObject row = MakeUI("Ranking Leaderboard Entry", panel.transform);
+        ((RectTransform)panel.transform.parent).sizeDelta = new Vector2(600f, 600f);
+        ((RectTransform)row.transform).sizeDelta = new Vector2(600f, 100f);
+        row.tag = "Ranking Leaderboard Entry";
+        RankingEventEntryPicker picker = row.AddComponent<RankingEventEntryPicker>();
+        foreach (string layout in new[] { "m_normalLayout", "m_promotionLayout", "m_normalPlayerLayout", "m_promotionPlayerLayout" })
+        {
+            Set(picker, layout, MakeUI<RankingEventEntry>(layout, row.transform).gameObject);
+        }
+        row.SetActive(false);
+        return panel;
+    }
+
+    /// <summary>
+    /// The results page: per team slot, the distance bar of the slot's character (Sonic has no
+    /// distance prizes, an empty slot shows none), its fill bound to an image; and, as the page
+    /// shows, the in-run HUD closed.
+    /// </summary>
+    private static void ResultsContent(Transform content)
+    {
+        for (int slot = 0; slot < 3; ++slot)
+        {
+            CharacterSlotSpecificContent slotContent = Set(MakeUI<CharacterSlotSpecificContent>("Slot " + slot, content), "m_slot", slot);
+            GameObject[] bars = new GameObject[Enum.GetValues(typeof(SonicDash.Constants.CharacterDefines.Type)).Length];
+            for (int character = (int)SonicDash.Constants.CharacterDefines.Type.Tails; character < bars.Length; ++character)
+            {
+                DistanceBarHandler bar = Set(MakeUI<DistanceBarHandler>("Distance Bar " + (SonicDash.Constants.CharacterDefines.Type)character, slotContent.transform), "m_slot", slot);
+                Set(bar, "m_progressBar", Set(new PropertyReference { target = MakeUI<UnityEngine.UI.Image>("Fill", bar.transform) }, "m_propertyName", "fillAmount"));
+                bars[character] = bar.gameObject;
+            }
+            Set(slotContent, "m_characterContent", bars);
+        }
+        GameObject hideHud = MakeUI("Hide Gameplay HUD", content);
+        CloseOverlayPage close = Set(hideHud.AddComponent<CloseOverlayPage>(), "m_pageToClose", OverlayPageIdentifier.ingameHUD);
+        ((UnityEngine.Events.UnityEvent)Field(hideHud.AddComponent<MonoBehaviourEvents>(), "m_onEnable").GetValue(hideHud.GetComponent<MonoBehaviourEvents>())).AddListener(close.ClosePage);
+    }
+
+    /// <summary>StartCounters starts the distance bars; each bar's end tells the page.</summary>
+    private static void ResultsWiring(GuiPage page, Transform content)
+    {
+        ResultsPage results = (ResultsPage)page;
+        foreach (DistanceBarHandler bar in content.GetComponentsInChildren<DistanceBarHandler>(true))
+        {
+            ((UnityEngine.Events.UnityEvent)Field(results, "m_onStartCounters").GetValue(results)).AddListener(bar.StartCounter);
+            ((UnityEngine.Events.UnityEvent)Field(bar, "m_onFinished").GetValue(bar)).AddListener(results.OnDistanceCounterFinished);
+        }
+    }
+
+    /// <summary>The landing page's three team slots, its companion slots (the first is the tutorial's) and the tutorial's pointer.</summary>
     private static void LandingContent(Transform content)
     {
         for (int slot = 0; slot < 3; ++slot)
@@ -108,6 +241,10 @@ public static partial class Scenes
         {
             Set(MakeUI<SpriteSlotImageSelector>("Sprite Slot " + slot, content), "m_slot", slot);
         }
+        // The tutorial's pointer at the start button: shown while the first phase (FTUE_Start) runs.
+        UnityEngine.UI.Image pointer = MakeUI<UnityEngine.UI.Image>("FTUE Start Pointer", content);
+        pointer.enabled = false;
+        Set(pointer.gameObject.AddComponent<SonicDash.FTUE.FTUEUIComponent>(), "m_PropertyToModify", Set(new PropertyReference { target = pointer }, "m_propertyName", "enabled"));
     }
 
     /// <summary>The in-run score labels: the manager and the labels it cycles through.</summary>
@@ -140,6 +277,17 @@ public static partial class Scenes
 
         GameObject bloom = Make("Menu Bloom Transition");
         Set(bloom.AddComponent<MenuBloomTransition>(), "m_whiteOut", bloom.AddComponent<CanvasGroup>());
+
+        // The development build's debug menu: one button per handler (`tap DebugGainRingsHandler.Click`).
+        Transform debugMenu = MakeUI("Debug Display", null).transform;
+        foreach (Type handler in new[] { typeof(SonicDash.DebugMenu.DebugGainRingsHandler), typeof(SonicDash.DebugMenu.DebugUnlockCharsHandler), typeof(SonicDash.DebugMenu.DebugUnlockSpritesHandler),
+            typeof(SonicDash.DebugMenu.DebugAddInboxRewards), typeof(SonicDash.DebugMenu.ResetSaveButtonHandler), typeof(SonicDash.DebugMenu.DebugShowAdHandler) })
+        {
+            MakeUI(handler.Name, debugMenu).AddComponent(handler);
+        }
+        Set(debugMenu.GetComponentInChildren<SonicDash.DebugMenu.DebugShowAdHandler>(), "m_adType", SonicDash.DebugMenu.DebugShowAdHandler.AdType.Rewarded);
+        GameObject fakeLogin = MakeUI("Fake Login Yesterday", debugMenu);
+        Set(fakeLogin.AddComponent<DebugDailyLoginHandler>(), "m_fakeLoginYesterday", fakeLogin.AddComponent<UnityEngine.UI.Button>());
 
         foreach (KeyValuePair<PageType, Dictionary<string, Type[]>> pages in s_pages)
         {
@@ -190,6 +338,11 @@ public static partial class Scenes
         {
             wired.Add(go.AddComponent(components[i]));
         }
+        Action<GuiPage, Transform> wire;
+        if (s_pageWiring.TryGetValue(identifier, out wire))
+        {
+            wire(page, content.transform);
+        }
         wired.AddRange(content.GetComponentsInChildren<MonoBehaviour>(true));
         foreach (Component component in wired)
         {
@@ -219,7 +372,7 @@ public static partial class Scenes
     /// Points a page component's unset references as the page's scene wires them: to the object of
     /// that type under the page's content, else (a GameObject or a Unity UI widget such as Text,
     /// Image, Button) to a placeholder child; an empty array of a game component type gets the
-    /// content's components of that type.
+    /// content's components of that type; a PropertyReference, to the localised label named after it.
     /// </summary>
     private static void Wire(Component component, Transform content)
     {
@@ -232,6 +385,10 @@ public static partial class Scenes
                     continue;
                 }
                 Type type = f.FieldType;
+                if (type == typeof(PropertyReference) && f.GetValue(component) is PropertyReference reference && reference.target == null && content.Find(f.Name) != null)
+                {
+                    reference.target = content.Find(f.Name).GetComponent<Lorsalio.Localisation.HLLocalisedString>();
+                }
                 if (type.IsArray && typeof(Component).IsAssignableFrom(type.GetElementType()) && (f.GetValue(component) == null || ((Array)f.GetValue(component)).Length == 0))
                 {
                     Component[] found = content.gameObject.GetComponentsInChildren(type.GetElementType(), true);

@@ -60,7 +60,50 @@ public static partial class Scenes
 
         Make<AlleLorController>();
         Make<SupportedDevices>();
-        Make<SupportedFeatures>();
+        DeviceFeatures(Make<SupportedFeatures>());
+        // Shader LOD per SupportedDevices.Type: 300 for the iOS types and AndroidHi, 200 mid, 100 low.
+        int[] shaderLods = new int[System.Enum.GetValues(typeof(SupportedDevices.Type)).Length];
+        for (int i = 0; i < shaderLods.Length; ++i)
+        {
+            shaderLods[i] = i == (int)SupportedDevices.Type.AndroidLo ? 100 : i == (int)SupportedDevices.Type.AndroidMid ? 200 : 300;
+        }
+        Set(Make<SupportedShaderLOD>(), "m_shaderLods", shaderLods);
+    }
+
+    /// <summary>
+    /// The device tiers' features: each feature with the Android tiers that have it (Hi, Mid, Lo).
+    /// </summary>
+    private static void DeviceFeatures(SupportedFeatures features)
+    {
+        const string H = "H", M = "M", L = "L";
+        var table = new (SupportedFeatures.FeatureType, string[])[]
+        {
+            (SupportedFeatures.FeatureType.HiResTextures, new[] { H }),
+            (SupportedFeatures.FeatureType.Target60FPS, new[] { H }),
+            (SupportedFeatures.FeatureType.ProjectorShadows, new[] { H }),
+            (SupportedFeatures.FeatureType.DenseScenics, new[] { H, M }),
+            (SupportedFeatures.FeatureType.AmbientLighting, new[] { H, M }),
+            (SupportedFeatures.FeatureType.LowEndParticles, new[] { L }),
+            (SupportedFeatures.FeatureType.HighEndParticles, new[] { H }),
+            (SupportedFeatures.FeatureType.TrackBendShader, new[] { H, M, L }),
+            (SupportedFeatures.FeatureType.MediumQualitySetting, new[] { M }),
+            (SupportedFeatures.FeatureType.HighQualitySetting, new[] { H }),
+            (SupportedFeatures.FeatureType.Ads, new[] { H, M, L }),
+            (SupportedFeatures.FeatureType.SkyboxEnabled, new[] { H, M }),
+        };
+        System.Collections.IList list = (System.Collections.IList)Field(features, "m_features").GetValue(features);
+        System.Type entryType = Field(features, "m_features").FieldType.GetGenericArguments()[0];
+        foreach (var (feature, tiers) in table)
+        {
+            BitFlags32 devices = new BitFlags32();
+            devices.setIndex((int)SupportedDevices.Type.AndroidHi, System.Array.IndexOf(tiers, H) >= 0);
+            devices.setIndex((int)SupportedDevices.Type.AndroidMid, System.Array.IndexOf(tiers, M) >= 0);
+            devices.setIndex((int)SupportedDevices.Type.AndroidLo, System.Array.IndexOf(tiers, L) >= 0);
+            object entry = System.Activator.CreateInstance(entryType, true);
+            Set(entry, "m_featureType", feature);
+            Set(entry, "m_supportedDevices", devices);
+            list.Add(entry);
+        }
     }
 
     /// <summary>
@@ -81,7 +124,9 @@ public static partial class Scenes
         Make<TimeScaler>();
 
         GameObject music = Make("MusicManager");
-        Set(music.AddComponent<MusicManager>(), "m_audioPlayer", music.AddComponent<AudioSource>());
+        MusicManager musicManager = Set(music.AddComponent<MusicManager>(), "m_audioPlayer", music.AddComponent<AudioSource>());
+        Set(musicManager, "m_menuClip", new AudioClip { name = "MenuMusic", length = 90f });
+        Set(musicManager, "m_junctionClip", new AudioClip { name = "JunctionMusic", length = 30f });
         nwPrefabPool audioSources = Make<nwPrefabPool>("CommonAudio");
         AddPool(audioSources, Prefab("AudioSource", typeof(AudioSource)), 4);
         Set(audioSources.gameObject.AddComponent<CommonAudio>(), "m_audio", new[] { new AudioClip { name = "ButtonPositive" }, new AudioClip { name = "ButtonNegative" } });
@@ -97,7 +142,8 @@ public static partial class Scenes
         Set(Make<CharacterUnLockCosts>(), "CharacterUnlockProducts", unlockProducts);
         Make<SpriteInventory>();
         Make<SpritePackManager>();
-        Make<SpriteDropManager>();
+        // Buying the drop early costs by the minutes left: the SpriteDrop product's price 0 from 0, 1 from 2, 2 from 4 minutes.
+        Set(Make<SpriteDropManager>(), "m_priceThresholdsInMinutes", new[] { 0, 2, 4 });
         Make<InboxManager>();
         Make<TicketManager>();
         Make<VipManager>();
@@ -105,7 +151,8 @@ public static partial class Scenes
         Make<EventsController>();
         Make<PlayerStats>();
         Make<AchievementsManager>();
-        Make<FTUEManager>();
+        // The tutorial's end is saved when reached (a finished or skipped tutorial stays finished on the next launch).
+        Set(Make<FTUEManager>(), "m_SaveOnPhaseStart", new[] { "FTUE_Final" });
         Make<DebugToggleManager>();
     }
 
@@ -140,6 +187,8 @@ public static partial class Scenes
         LightingManager lighting = Make<LightingManager>();
         ZoneLighting tunnelLight = Make<ZoneLighting>("Tunnel Lighting", lighting.transform);
         SetEntries(tunnelLight, "m_lightingData", 1);
+        // One entry, for shader LOD 100 and up (ZoneLighting picks the nearest LOD at or below the maximum).
+        Set(((System.Array)Field(tunnelLight, "m_lightingData").GetValue(tunnelLight)).GetValue(0), "m_shaderLOD", 100);
         tunnelLight.gameObject.SetActive(false);
         Set(lighting, "m_tunnelLight", tunnelLight);
 
@@ -163,6 +212,8 @@ public static partial class Scenes
         Animation animation = swipe.gameObject.AddComponent<Animation>();
         animation.playAutomatically = false;
         animation.clip = SwipeClip();
+        Set(swipe.gameObject.AddComponent<MusicChangeController>(), "targetVolume", 1f);
+        Set(swipe.gameObject.AddComponent<SonicDash.UI.OpenOverlayPage>(), "m_pageToOpen", OverlayPageIdentifier.ingameHUD);
         Set(Make<GameFlow>(), "m_gameSwipe", swipe);
 
         GameObject team = Make("Team");
@@ -175,7 +226,9 @@ public static partial class Scenes
         Make<StageScoreMultiplier>();
         Make<Magnetizer>();
         Make<Dashing>();
-        Make<DashAttackController>();
+        // Sonic's signature ability: while he dashes, enemies ahead are smashed and pay rings.
+        Set(Make<DashAttackController>(), "m_characterSetups", new[] { new DashAttackController.DashAttackCharacterSetup
+            { m_character = CharacterDefines.Type.Sonic, m_abilityNameStringID = "SIGNATURE_ABILITY_SONIC" } });
         Make<UnbreakableComboController>();
         Make<BonusReviveController>();
         Make<RingExplosion>();
@@ -206,7 +259,8 @@ public static partial class Scenes
 
     /// <summary>
     /// The characters' shared tuning, as the runner's owner set it: lane change, jump, slam, roll,
-    /// dash pad and death curves, the animation's lean and gradient curves, the team swap's curves and the enerbeam whip.
+    /// dash pad, death and revive curves, the animation's lean and gradient curves, the team swap's curves, the enerbeam whip
+    /// and the runner's colliders.
     /// </summary>
     private static void DefaultTuning(CharacterDefaultParameters defaults)
     {
@@ -221,11 +275,23 @@ public static partial class Scenes
         movement.m_deathReboundVelocityY = Curve(0f, 2f, 0.5f, -4f);
         movement.m_deathTripVelocityY = Curve(0f, 1f, 0.5f, -4f);
         movement.m_deathReboundZVelocity = -2f;
+        // After a revive the runner picks up from half speed to full over two seconds.
+        movement.m_speedMultiplierOnRevive = new SonicDash.Utils.SpeedDescriptor.SpeedHolder { m_ProgressCurve = Curve(0f, 0f, 1f, 1f), m_minSpeed = 0.5f, m_MaxSpeed = 1f, m_Duration = 2f };
         defaults.m_animationControllerParameters.m_leanCurve = Curve(0f, 0f, 1f, 0f);
         defaults.m_animationControllerParameters.m_gradientAnimationMultiplier = Curve(0f, 1f, 360f, 1f);
         defaults.m_characterSwapControllerParameters.m_leavingCurve = Curve(0f, 0f, 0.5f, 1f);
         defaults.m_characterSwapControllerParameters.m_arrivingCurve = Curve(0f, 0f, 0.5f, 1f);
         defaults.m_enerbeamControllerParameters.m_enerbeamWhipModel = Make("Enerbeam Whip", defaults.transform);
+        // The runner's body as the track's triggers meet it: standing (capsule) and rolling (sphere).
+        GameObject collidables = Prefab("Character Collidables", typeof(CapsuleCollider), typeof(SphereCollider));
+        CapsuleCollider standing = collidables.GetComponent<CapsuleCollider>();
+        standing.center = new Vector3(0f, 0.5f, 0f);
+        standing.radius = 0.3f;
+        standing.height = 1f;
+        SphereCollider rolling = collidables.GetComponent<SphereCollider>();
+        rolling.center = new Vector3(0f, 0.3f, 0f);
+        rolling.radius = 0.3f;
+        defaults.m_characterCollidables = collidables;
     }
 
     /// <summary>A curve through (time, value) pairs.</summary>
@@ -242,7 +308,7 @@ public static partial class Scenes
     /// <summary>
     /// The swipe across the screen between menu and run: it covers the screen at its middle
     /// (TriggerLoading, where GameFlow holds it while the run is made ready) and starts the run as
-    /// it clears (TriggerStartRunning).
+    /// it clears (the in-run HUD opened, then TriggerStartRunning).
     /// </summary>
     private static AnimationClip SwipeClip()
     {
@@ -250,7 +316,10 @@ public static partial class Scenes
         clip.name = "GameSwipe";
         clip.length = 1.0f;
         clip.AddEvent(new AnimationEvent { time = 0.5f, functionName = "TriggerLoading" });
+        clip.AddEvent(new AnimationEvent { time = 0.95f, functionName = "OpenPage" });
         clip.AddEvent(new AnimationEvent { time = 1.0f, functionName = "TriggerStartRunning" });
+        // As the swipe clears, the zone's music takes over (MusicChangeController, beside GameSwipe).
+        clip.AddEvent(new AnimationEvent { time = 1.0f, functionName = "TransitionCurrentMusicToZoneMusic" });
         return clip;
     }
 }

@@ -90,7 +90,7 @@ public class AndroidBackButtonTrigger : MonoBehaviour
 			}
 		}
 
-		if(MenuSystem.Instance.CurrentPage && MenuSystem.Instance.CurrentPage.Identifier == "splash")
+		if(MenuSystem.Instance.CurrentPage && MenuSystem.Instance.CurrentPage.Identifier == "landing")
 		{
 			DialogGeneralInformation.DisplayProperties info = new DialogGeneralInformation.DisplayProperties();
 			info.m_confirmationCallback					= DialogGeneralInformationConfirmQuit;

@@ -6,7 +6,7 @@ namespace SonicDash
     /// A position and orientation without a GameObject, as track end points and virtual track
     /// positions are held.
     /// </summary>
-    public class LightweightTransform
+    public struct LightweightTransform
     {
         public Vector3 Location { get; set; }
         public Quaternion Orientation { get; set; }

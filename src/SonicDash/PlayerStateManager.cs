@@ -6,8 +6,9 @@ namespace SonicDash
     /// <summary>
     /// Keeps the player state on disk. At property store load it submits the saved profile (an
     /// empty one for a new player) to PlayerState; each PlayerStateWriter posts its change here as
-    /// a transaction against the saved profile, and the property store is saved. The profile
-    /// travels inside the property store under SaveProperty_PlayerState.
+    /// a transaction against the saved profile, and the property store is saved; an event score
+    /// on it is posted to the server. The profile travels inside the property store under
+    /// SaveProperty_PlayerState.
     /// </summary>
     public class PlayerStateManager : MonoSingleton<PlayerStateManager>
     {
@@ -70,6 +71,13 @@ namespace SonicDash
 
             m_savedState.ApplyTransaction(transaction);
             HLPropertyStore.Save();
+
+            // With no cloud profile to carry it, a run's event score goes to the server as an
+            // event entry (EventEnter.hl takes the same EventScoreReport).
+            if (transaction.EventScore != null)
+            {
+                StartCoroutine(CTNetEventEnter.send(transaction.EventScore, (status, value) => { }));
+            }
         }
 
         /// <summary>

@@ -85,6 +85,16 @@ public class GameServer : IDisposable
         }
     }
 
+    /// <summary>Sends a message from the game's operator (sender 0); recipient 0 sends it to every player.</summary>
+    public void AddMessage(MessageItem message)
+    {
+        lock (m_lock)
+        {
+            message.MessageId = m_nextMessageId++;
+            m_messages.Add(message);
+        }
+    }
+
     public void AddPromoCode(string code)
     {
         lock (m_lock)
@@ -105,12 +115,14 @@ public class GameServer : IDisposable
             eventDef.Title = "Ranking event";
             eventDef.Info = "Score as much as you can this week";
             eventDef.BannerImage = string.Empty;
+            eventDef.Cost = 1;
             eventDef.ScoringStat = "Score";
             eventDef.StartTimeUTC = now;
             eventDef.EndTimeUTC = now + 7 * 24 * 3600;
             eventDef.ProgressRewards = new EventRewardDef[0];
             eventDef.Rewards = new EventRewardDef[0];
             server.AddEvent(eventDef);
+            server.AddMessage(new MessageItem { MessageType = 3, Flags = 1, Caption = "Welcome", Body = "A gift to start with", GiftProductId = "RedStarRing", GiftQuantity = 5 });
             server.Start();
             Console.WriteLine("Game server stand-in on " + server.BaseURL + " (run the game with GAME_SERVER_URL=" + server.BaseURL + ")");
             Thread.Sleep(Timeout.Infinite);
@@ -374,7 +386,11 @@ public class GameServer : IDisposable
         return response;
     }
 
-    /// <summary>Keeps the best score a player posted while the event is open.</summary>
+    /// <summary>
+    /// Takes a score posted while the event is open: a ranking event keeps the player's best, the
+    /// others add it to the player's progress, and each progress reward reached by it is sent to the
+    /// player as a gift message.
+    /// </summary>
     private EventEnterResponse EnterEvent(Player player, EventScoreReport report)
     {
         EventEnterResponse response = new EventEnterResponse();
@@ -385,8 +401,14 @@ public class GameServer : IDisposable
             return response;
         }
         Dictionary<long, long> scores = Scores(report.EventId);
-        long best;
-        scores[player.Id] = scores.TryGetValue(player.Id, out best) ? Math.Max(best, report.Score) : report.Score;
+        long before;
+        scores.TryGetValue(player.Id, out before);
+        scores[player.Id] = eventDef.Type == 1 ? Math.Max(before, report.Score) : before + report.Score;
+        foreach (EventRewardDef reward in (eventDef.ProgressRewards ?? new EventRewardDef[0]).Where(r => before < r.Threshold && r.Threshold <= scores[player.Id]))
+        {
+            m_messages.Add(new MessageItem { MessageId = m_nextMessageId++, RecipientId = player.Id, EventId = eventDef.EventId, Flags = 1,
+                Caption = eventDef.Title, Body = "Event reward", GiftProductId = reward.ProductId, GiftQuantity = reward.Quantity });
+        }
         response.EnterStatus = (int)EventEnterResponse.EnterType.Entered;
         return response;
     }
@@ -457,7 +479,7 @@ public class GameServer : IDisposable
 
     private List<MessageItem> Inbox(Player player)
     {
-        return m_messages.Where(m => m.RecipientId == player.Id).ToList();
+        return m_messages.Where(m => m.RecipientId == player.Id || m.RecipientId == 0).ToList();
     }
 
     private GetMessagesResponse GetMessages(Player player)

@@ -477,7 +477,7 @@ namespace SonicDash.Analytics
                 data.Price = product.GetFormattedCost(0);
                 data.CurrencyLeft = "0";
             }
-            else if (product.GetCostIndexCount() == 0 || context.GetType() != typeof(Vendor.PurchaseContext))
+            else if (product.GetCostIndexCount() == 0 || context == null || context.GetType() != typeof(Vendor.PurchaseContext))
             {
                 data.Currency = "Free";
                 data.Price = "0";

@@ -318,11 +318,13 @@ namespace SonicDash.Inventory
 		void Event_OnInboxMessagesFetched()
 		{
             Refresh();
+            IsUpdated = true;
         }
 
         void Event_OnInboxMessagesHasNewMessage()
         {
             Refresh();
+            IsUpdated = true;
         }
 
         /// <summary>

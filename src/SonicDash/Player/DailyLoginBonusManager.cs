@@ -197,7 +197,7 @@ namespace SonicDash.Player
 			m_bootTime = HLTime.GetCurrentTime();
 			HLDateTime timeOnBoot = m_bootTime;
 			TimeSpan span = TimeSpan.FromDays(1.0);
-			timeOnBoot.CurrentTime.Subtract(span);
+			timeOnBoot.CurrentTime = timeOnBoot.CurrentTime.Subtract(span);
 			writer.PlayerState.SetLastClaimDetails(0, timeOnBoot);
 		}
 

@@ -371,6 +371,11 @@ namespace SonicDash.Track
             {
                 return Hoop.Spawn(hoop, pool, transform).gameObject;
             }
+            Enemy enemy = source.GetComponent<Enemy>();
+            if (enemy != null)
+            {
+                return Enemy.Spawn(enemy, pool, transform).gameObject;
+            }
             Reference reference = source.GetComponent<Reference>();
             if (reference != null)
             {

@@ -103,9 +103,9 @@ namespace SonicDash.Vip
             //Only set if player isn't vip... otherwise 'stack'
             if( !IsVip ) 
             {
-                // Not VIP: the start date is reset to now, but the new hours are still added to
-                // the old VipDurationHours total.
+                // Not VIP: a new subscription starts now, with only the new hours.
                 writer.PlayerState.SetVipSubscriptionDate( HLTime.GetCurrentTime( ).CurrentTime );
+                writer.PlayerState.SetVipDurationHours( 0 );
             }
 
             // Read from PlayerState.Instance rather than the writer, so it assumes earlier writes

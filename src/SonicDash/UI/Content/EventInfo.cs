@@ -829,6 +829,10 @@ namespace SonicDash.UI.Content
 				}
 			}
 
+			// A board whose first row was never set up (its data came after the page opened) gets
+			// its first layout instead of a refresh.
+			refresh = refresh && entryPrefab.GetComponent<RankingEventEntryPicker>().LeaderboardIndex >= 0;
+
 			RectTransform parentContainer = rankingRect.parent as RectTransform;
 
 			// Figure out how many leaderboard entries fit in the container

@@ -1,0 +1,284 @@
+using System;
+using System.Diagnostics;
+using System.Linq;
+using System.Threading;
+using NUnit.Framework;
+using SonicDash;
+using SonicDash.Events;
+using SonicDash.Inventory;
+using SonicDash.Loaders;
+using SonicDash.Player;
+using SonicDash.UI;
+using SonicDash.UI.Content;
+using UnityEngine;
+using Lorsalio.Localisation;
+using Object = UnityEngine.Object;
+
+/// <summary>
+/// J18 pause, J19 in-run HUD and results, J23 live events, J26 inbox: each from where the player
+/// starts it, in the game booted through the host's scene loader (with the game server stand-in
+/// for the online parts).
+/// </summary>
+public class OnlineAndRunFlowTests : GameTest
+{
+    private readonly System.Collections.Generic.List<string> m_events = new System.Collections.Generic.List<string>();
+    private CTNetTypes.EventDataResponse m_eventData;
+    private GameServer m_server;
+
+    [SetUp]
+    public void FreshLaunch()
+    {
+        new TrackTests().FreshLaunch();
+        new BootTests().FreshLaunch();
+        m_events.Clear();
+        foreach (string name in new[] { "StartRunning", "EndRunning", "OnGamePause", "OnGameUnpause", "ShowEventCompleted", "OnEventCompleted", "EventDataUpdated" })
+        {
+            HLEventDispatch.RegisterInterest(name, this, HLEventDispatch.Priority.Lowest);
+        }
+    }
+
+    [TearDown]
+    public void StopServer()
+    {
+        Environment.SetEnvironmentVariable("GAME_SERVER_URL", null);
+        if (m_server != null)
+        {
+            m_server.Dispose();
+        }
+    }
+
+    private void Event_StartRunning() { m_events.Add("StartRunning"); }
+    private void Event_EndRunning(PlayerStateWriter writer, string reason) { m_events.Add("EndRunning " + reason); }
+    private void Event_OnGamePause() { m_events.Add("OnGamePause"); }
+    private void Event_OnGameUnpause() { m_events.Add("OnGameUnpause"); }
+    private void Event_ShowEventCompleted(string message) { m_events.Add("ShowEventCompleted"); }
+    private void Event_OnEventCompleted() { m_events.Add("OnEventCompleted"); }
+    private void Event_EventDataUpdated(CTNetTypes.EventDataResponse response) { m_eventData = response; }
+
+    /// <summary>The game server stand-in on a free port, named to the game as GAME_SERVER_URL.</summary>
+    private GameServer StartServer()
+    {
+        m_server = new GameServer();
+        m_server.Start();
+        Environment.SetEnvironmentVariable("GAME_SERVER_URL", m_server.BaseURL);
+        return m_server;
+    }
+
+    /// <summary>Boots to the landing page; online, until the session and its first fetches are in.</summary>
+    private void Boot()
+    {
+        Scenes.Boot();
+        Assert.IsTrue(Engine.RunUntil(() => EntryPoint.LoadingComplete && MenuSystem.Instance.IsOpen, 1500), "landing page");
+        if (m_server != null)
+        {
+            Assert.IsTrue(StepUntil(() => ServerDispatchMessages.Messages != null), ServerDispatch.GetDebugStatusString());
+        }
+    }
+
+    /// <summary>Steps frames while HTTP replies come in, for at most 10 s of real time.</summary>
+    private static bool StepUntil(Func<bool> condition)
+    {
+        Stopwatch clock = Stopwatch.StartNew();
+        while (!condition() && clock.Elapsed.TotalSeconds < 10)
+        {
+            Engine.Step();
+            Thread.Sleep(1);
+        }
+        return condition();
+    }
+
+    /// <summary>The live component (on the named object) whose handler a button calls.</summary>
+    private static T Live<T>(string objectName = null) where T : Component
+    {
+        return Object.FindObjectsOfType<T>().First(c => objectName == null || c.gameObject.name == objectName);
+    }
+
+    private T OpenPage<T>(string button) where T : MenuPage
+    {
+        Live<OpenMenuPage>(button).OpenPage();
+        Assert.IsTrue(Engine.RunUntil(() => MenuSystem.Instance.CurrentPage is T, 120), button);
+        return (T)MenuSystem.Instance.CurrentPage;
+    }
+
+    private void StartRunAndRun(Action start, int metres)
+    {
+        start();
+        Assert.IsTrue(Engine.RunUntil(() => m_events.Contains("StartRunning"), 1200), "StartRunning");
+        Assert.IsTrue(Engine.RunUntil(() => PlayerStats.Instance.GetStat(PlayerStats.Stat.DistanceRun_Run) >= metres, 3000), "distance");
+    }
+
+    // J18: the HUD's pause button stops the run behind the pause page; resume counts down before
+    // play goes on; the pause page's quit ends the run as cancelled.
+    [Test]
+    public void J18_PauseButton_ResumeCountdown_AndQuit()
+    {
+        Boot();
+        StartRunAndRun(() => Live<SplashPage>().StartGame(), 10);
+
+        Live<PauseButton>().Press();
+        Engine.Step(30);
+        long distance = PlayerStats.Instance.GetStat(PlayerStats.Stat.DistanceRun_Run);
+        Assert.AreEqual("pause", MenuSystem.Instance.CurrentPage.Identifier);
+        Assert.AreEqual(0f, Time.timeScale);
+        Assert.AreEqual(distance, PlayerStats.Instance.GetStat(PlayerStats.Stat.DistanceRun_Run));
+
+        Live<RequestPause>().Unpause();
+        Engine.Step(6);
+        Assert.IsTrue(PauseSystem.Instance.IsUnpausing);
+        Assert.IsTrue(OverlaySystem.Instance.IsOpen(OverlayPageIdentifier.ingame_countdown));
+        Assert.IsFalse(m_events.Contains("OnGameUnpause"));
+        Assert.IsTrue(Engine.RunUntil(() => m_events.Contains("OnGameUnpause"), 120));
+        Engine.Step(30);
+        Assert.AreEqual(1f, Time.timeScale);
+        Assert.Greater(PlayerStats.Instance.GetStat(PlayerStats.Stat.DistanceRun_Run), distance);
+
+        Live<PauseButton>().Press();
+        Engine.Step(10);
+        Live<RequestPause>().Quit();
+        Assert.Contains("EndRunning Cancelled", m_events);
+        Assert.IsFalse(PauseSystem.Instance.IsPaused);
+        Assert.IsTrue(Engine.RunUntil(() => MenuSystem.Instance.CurrentPage is ResultsPage, 120));
+    }
+
+    // J18: sent to the background mid-run, the game pauses itself with no quit option.
+    [Test]
+    public void J18_BackgroundedMidRun_Pauses()
+    {
+        Boot();
+        StartRunAndRun(() => Live<SplashPage>().StartGame(), 5);
+
+        Engine.SendApplicationPause(true);
+        Engine.Step(10);
+
+        Assert.IsTrue(PauseSystem.Instance.IsPaused);
+        Assert.IsFalse(PauseSystem.Instance.ShowQuitButton);
+        Assert.AreEqual(new[] { "OnGamePause" }, m_events.Where(e => e.StartsWith("OnGame")).ToArray());
+        Assert.AreEqual("pause", MenuSystem.Instance.CurrentPage.Identifier);
+    }
+
+    // J19: the HUD shows in the run; after it the results page replaces it, its counters run the
+    // distance bars, and Tails passing 1 km of total distance wins the first distance prize.
+    [Test]
+    public void J19_ResultsAfterARun_AwardTheDistancePrizePassed()
+    {
+        Boot();
+        using (PlayerStateWriter writer = new PlayerStateWriter("Tails has run 990 m"))
+        {
+            writer.PlayerState.SetStat("Tails_DistanceRun_TotalProfile", 990);
+        }
+        HLPropertyStore.Load();
+        CharacterLoader.Instance.SetCharacterToLoad(SonicDash.Constants.CharacterDefines.Type.Tails, 1);
+        StartRunAndRun(() => Live<SplashPage>().StartGame(), 20);
+        Assert.IsTrue(OverlaySystem.Instance.IsOpen(OverlayPageIdentifier.ingameHUD));
+
+        Team.Instance.CurrentCharacter.KillPlayer();
+        Assert.IsTrue(Engine.RunUntil(() => MenuSystem.Instance.CurrentPage is ResultsPage, 120));
+        Engine.Step(30);
+        Assert.IsFalse(OverlaySystem.Instance.IsOpen(OverlayPageIdentifier.ingameHUD));
+        int rings = PlayerState.Instance.Rings, inbox = InboxManager.Instance.NumItems;
+
+        ResultsPage results = (ResultsPage)MenuSystem.Instance.CurrentPage;
+        results.StartCounters();
+        Engine.Step(120);
+
+        Assert.AreEqual(rings + 250, PlayerState.Instance.Rings);
+        Assert.AreEqual(inbox + 1, InboxManager.Instance.NumItems);
+        Assert.AreEqual("GoldRing", PrizeManager.Instance.PrizeLog.Last().ProductId);
+        Assert.IsTrue(OverlaySystem.Instance.IsOpen(GuiPageRegistry.Instance.GetGuiPage<AwardDialog>()));
+
+        results.GotoNextScreen();
+        Assert.IsTrue(Engine.RunUntil(() => MenuSystem.Instance.CurrentPage is SplashPage, 120));
+    }
+
+    // J23: an event from the server is listed, entered for a ticket and run; the run's score goes
+    // to the server, into the local leaderboard and, past a progress reward, brings its message.
+    [Test]
+    public void J23_ServerEvent_EnteredRunAndScored_ReachesTheServerLeaderboard()
+    {
+        long now = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
+        StartServer().AddEvent(new CTNetTypes.EventDef
+        {
+            EventId = 7, Type = (int)EventDefinition.Classification.Progress, Title = "Seven", Info = string.Empty, BannerImage = string.Empty,
+            ScoringStat = "Score", Cost = 1, StartTimeUTC = now - 60, EndTimeUTC = now + 3 * 24 * 3600,
+            ProgressRewards = new[] { new CTNetTypes.EventRewardDef { Threshold = 10, ProductId = "RedStarRing", Quantity = 3 } },
+            Rewards = new CTNetTypes.EventRewardDef[0],
+        });
+        Boot();
+        Assert.IsTrue(StepUntil(() => EventsController.Instance.HasEvent(7)));
+
+        OpenPage<EventsMenu>("EventsButton");
+        Live<EventBanner>().ShowEventInfo();
+        Assert.IsTrue(Engine.RunUntil(() => MenuSystem.Instance.CurrentPage is EventInfo, 120));
+        int tickets = PlayerState.Instance.Tickets;
+        StartRunAndRun(() => EventInfo.Instance.StartEvent(), 20);
+        Assert.AreEqual(tickets - 1, PlayerState.Instance.Tickets);
+        Assert.Contains("ShowEventCompleted", m_events);
+
+        Team.Instance.CurrentCharacter.KillPlayer();
+        Event run = EventsController.Instance.EventRunEnded;
+        Assert.AreEqual(7, run.EventId);
+        Assert.Contains("OnEventCompleted", m_events);
+        long score = run.GetUserScore(0);
+        Assert.Greater(score, 10);
+        Assert.AreEqual(ServerDispatch.SafeLocalPlayerID, run.GetPlayerId(0));
+        Assert.IsTrue(Engine.RunUntil(() => MenuSystem.Instance.CurrentPage is ResultsPage, 120));
+        ((ResultsPage)MenuSystem.Instance.CurrentPage).GotoNextScreen();
+        Assert.IsTrue(Engine.RunUntil(() => MenuSystem.Instance.CurrentPage is EventInfo, 120));
+
+        // The delayed refresh (4 to 8 s) brings back the server's leaderboard with the posted score.
+        Assert.IsTrue(StepUntil(() => m_eventData != null && m_eventData.EventDatas.Any(d => d.EventId == 7 && d.EventProgress > 0)));
+        CTNetTypes.EventData data = m_eventData.EventDatas.First(d => d.EventId == 7);
+        Assert.AreEqual(score, data.EventProgress);
+        Assert.AreEqual(score, data.Entries.Single(e => e.PlayerId == ServerDispatch.SafeLocalPlayerID).Score);
+
+        ServerDispatch.ForceKeepAlive();
+        Assert.IsTrue(StepUntil(() => ServerDispatchMessages.Messages.Any(m => m.EventId == 7 && m.GiftProductId == "RedStarRing")));
+    }
+
+    // J26: a server message and a local prize are listed on the inbox page, each claimed from its
+    // banner: the prizes land, the items leave the inbox, and the claimed message stays gone.
+    [Test]
+    public void J26_LocalAndServerItems_ListedClaimedAndGone()
+    {
+        StartServer().AddMessage(new CTNetTypes.MessageItem { MessageType = 3, Flags = 1, Caption = "Welcome", Body = "A gift", GiftProductId = "RedStarRing", GiftQuantity = 5 });
+        Boot();
+        InboxManager.Instance.AddItem(LanguageStringIdentifier.INBOX_DEFAULT_TITLE, LanguageStringIdentifier.INBOX_DISTANCE_PRIZE, "GoldRing", 100);
+        int rings = PlayerState.Instance.Rings, redStarRings = PlayerState.Instance.RedStarRings;
+
+        InboxMenu inbox = OpenPage<InboxMenu>("InboxButton");
+        InboxBanner[] banners = Object.FindObjectsOfType<InboxBanner>();
+        Assert.AreEqual(2, inbox.TotalInboxMessages);
+        Assert.AreEqual(2, banners.Length);
+        Assert.AreEqual("Welcome", banners[1].TitleString);
+
+        foreach (InboxBanner banner in banners)
+        {
+            banner.ClaimPrize();
+        }
+        Assert.AreEqual(0, InboxManager.Instance.NumItems);
+        Assert.AreEqual(rings + 100, PlayerState.Instance.Rings);
+        Assert.AreEqual(redStarRings + 5, PlayerState.Instance.RedStarRings);
+
+        inbox.Refresh();
+        Assert.AreEqual(0, inbox.TotalInboxMessages);
+        Assert.AreEqual(1, ServerDispatchMessages.Messages.Count);
+    }
+
+    // J26: the inbox page finds the menu bar's inbox icon by the menu HUD's page identifier.
+    [Test]
+    public void InboxIcon_IsTurnedOffAndOnOnTheMenuHud()
+    {
+        Boot();
+        MenuHud hud = GuiPageRegistry.Instance.GetGuiPage<MenuHud>();
+        int disabled = 0, enabled = 0;
+        ((UnityEngine.Events.UnityEvent)typeof(MenuHud).GetField("m_disableInbox", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(hud)).AddListener(() => disabled++);
+        ((UnityEngine.Events.UnityEvent)typeof(MenuHud).GetField("m_enableInbox", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(hud)).AddListener(() => enabled++);
+
+        InboxMenu inbox = GuiPageRegistry.Instance.GetGuiPage<InboxMenu>();
+        inbox.HideInboxIcon();
+        inbox.ShowInboxIcon();
+
+        Assert.AreEqual(1, disabled);
+        Assert.AreEqual(1, enabled);
+    }
+}

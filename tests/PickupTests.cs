@@ -1,0 +1,167 @@
+using NUnit.Framework;
+using SonicDash;
+using SonicDash.FTUE;
+using SonicDash.Gameplay;
+using SonicDash.Objects;
+using SonicDash.Player;
+using SonicDash.Track;
+using SonicDash.UI;
+using SonicDash.UI.Content;
+using UnityEngine;
+
+/// <summary>
+/// J13 pickups and the track objects of J11/J15, met as the program meets them: the host's scenes
+/// boot, the landing page's start begins a run, and the main track's generator places the
+/// "Pickups" section (TrackTemplatesMain part 1: a magnet, a random power-up, a dash pad, a spring,
+/// a crab, then a gap in the right lane) among the others; the runner keeps to the middle lane and
+/// the engine's trigger messages hand each object to TrackCollisionController.
+/// </summary>
+public class PickupTests : GameTest
+{
+    // The Pickups section comes within the first pass over the main sections.
+    private const int c_maxFramesToContent = 3600;
+
+    private int m_startRunning, m_magnetActivated, m_magnetEnded, m_playerDeaths;
+    private float m_magnetActivatedAt;
+
+    [SetUp]
+    public void FreshLaunch()
+    {
+        new BootTests().FreshLaunch();
+        m_startRunning = m_magnetActivated = m_magnetEnded = m_playerDeaths = 0;
+        foreach (string name in new[] { "StartRunning", "OnMagnetActivated", "OnMagnetEnded", "OnPlayerDeath" })
+        {
+            HLEventDispatch.RegisterInterest(name, this);
+        }
+    }
+
+    private void Event_StartRunning() { m_startRunning++; }
+
+    private void Event_OnMagnetActivated(Magnetizer.MagneticObject magnetType)
+    {
+        m_magnetActivated++;
+        m_magnetActivatedAt = Time.time;
+    }
+
+    private void Event_OnMagnetEnded() { m_magnetEnded++; }
+
+    private void Event_OnPlayerDeath(PlayerStateWriter writer) { m_playerDeaths++; }
+
+    private void Boot()
+    {
+        Scenes.Boot();
+        Assert.IsTrue(Engine.RunUntil(() => MenuSystem.Instance.IsOpen && Team.Instance != null, 1800), "boot");
+    }
+
+    /// <summary>
+    /// A player who skipped the tutorials (so the run is a free run with every control open) presses
+    /// start; steps until the run is under way.
+    /// </summary>
+    private Character StartRun()
+    {
+        Boot();
+        FTUEManager.Instance.SkipFTUETutorials();
+        Object.FindObjectOfType<SplashPage>().StartGame();
+        Assert.IsTrue(Engine.RunUntil(() => m_startRunning > 0, 1200), "StartRunning");
+        return Team.Instance.CurrentCharacter;
+    }
+
+    private static float Stat(PlayerStats.Stat stat)
+    {
+        return (float)PlayerStats.Instance.GetStat(stat);
+    }
+
+    // J13: the magnet pickup starts the magnet: the Magnetizer pulls in the side lanes' rings, and
+    // the magnet ends when its time runs out (counted from the last magnet picked up: the random
+    // power-up or the section's next pass may bring another).
+    [Test]
+    public void MagnetPickup_PullsSideLaneRingsUntilItsTimerEnds()
+    {
+        Character sonic = StartRun();
+        Assert.IsTrue(Engine.RunUntil(() => m_magnetActivated > 0, c_maxFramesToContent), "magnet picked up");
+        int held = Scoring.Instance.CurrentHeldRings;
+        Assert.IsTrue(sonic.IsInMagnetMode());
+        Assert.AreEqual(1f, Stat(PlayerStats.Stat.CollectedMagnet_Run));
+
+        // Half a second to reach the runner; the 16 rings beside the middle lane come in.
+        Engine.Step(45);
+        Assert.AreEqual(TrackPiece.Lane.Middle, sonic.CurrentLane);
+        Assert.That(Scoring.Instance.CurrentHeldRings, Is.GreaterThanOrEqualTo(held + 16));
+
+        Assert.IsTrue(Engine.RunUntil(() => m_magnetEnded > 0, 60 * 40), "magnet ended");
+        Assert.IsFalse(sonic.IsInMagnetMode());
+        Assert.That(Time.time - m_magnetActivatedAt, Is.EqualTo(CharacterDefaultParameters.Instance.m_characterParameters.m_magnetModeDuration).Within(0.1f));
+    }
+
+    // J11/J14: a spring launches the runner in an arc to its apex height; it lands running further
+    // on, and the spring scores.
+    [Test]
+    public void Spring_LaunchesTheRunnerWhichLandsRunning()
+    {
+        Character sonic = StartRun();
+        Assert.IsTrue(Engine.RunUntil(() => sonic.MainTrackMovementController.IsSpringJumping, c_maxFramesToContent), "spring");
+        float groundY = sonic.TrackRunner.Position.y, highest = groundY;
+        int springSegment = sonic.CurrentSegment.SegmentNumber;
+        Assert.AreEqual(1f, Stat(PlayerStats.Stat.UsedSpring_Run));
+
+        Assert.IsTrue(Engine.RunUntil(() =>
+        {
+            highest = Mathf.Max(highest, sonic.transform.position.y);
+            return !sonic.MainTrackMovementController.IsSpringJumping;
+        }, 300), "landed");
+
+        Assert.AreEqual("Running", sonic.StateText);
+        Assert.That(highest - groundY, Is.EqualTo(sonic.MainTrackMovementController.SpringJumpHeight).Within(1f));
+        Assert.That(sonic.transform.position.y, Is.EqualTo(groundY).Within(0.01f));
+        Assert.That(sonic.CurrentSegment.SegmentNumber, Is.GreaterThan(springSegment));
+    }
+
+    // J15: dashing, Sonic's dash attack smashes the crab ahead before he reaches it and pays rings.
+    [Test]
+    public void DashAttack_KillsTheEnemyAheadAndPaysRings()
+    {
+        Character sonic = StartRun();
+        Enemy crab = null;
+        Assert.IsTrue(Engine.RunUntil(() =>
+        {
+            crab = Object.FindObjectOfType<Enemy>();
+            return crab != null && crab.transform.position.z - sonic.transform.position.z < 40f && sonic.StateText == "Running";
+        }, c_maxFramesToContent), "crab ahead");
+
+        Dashing.Instance.FillDashMeter();
+        Engine.Step();
+        Vector2 centre = new Vector2(Screen.width * 0.5f, Screen.height * 0.5f);
+        Input.QueueTap(centre);
+        Input.QueueTap(centre);
+        Assert.IsTrue(Engine.RunUntil(() => Dashing.Instance.IsDashing, 20), "dashing");
+        int held = Scoring.Instance.CurrentHeldRings;
+
+        Assert.IsTrue(Engine.RunUntil(() => !crab.gameObject.activeSelf, 120), "crab smashed");
+        Assert.That(crab.transform.position.z - sonic.transform.position.z, Is.GreaterThan(5f));
+        Assert.AreEqual(1f, Stat(PlayerStats.Stat.CrabDestroyed_Run));
+        Assert.That(Scoring.Instance.CurrentHeldRings, Is.GreaterThanOrEqualTo(held + 5));
+    }
+
+    // J11/J17: a swipe into the lane where the track stops: the runner runs into the gap and dies,
+    // and the run stops there while the revive is offered.
+    [Test]
+    public void SwipeIntoAGap_RunnerFallsAndTheRunStops()
+    {
+        Character sonic = StartRun();
+        Assert.IsTrue(Engine.RunUntil(() => sonic.CurrentSegment.GetPiece(TrackPiece.Lane.Right).PieceType == TrackPiece.Type.Gap
+            && sonic.StateText == "Running", c_maxFramesToContent), "gap ahead");
+        Vector2 centre = new Vector2(Screen.width * 0.5f, Screen.height * 0.5f);
+        Input.QueueSwipe(centre, centre + Vector2.right * 200f);
+
+        Assert.IsTrue(Engine.RunUntil(() => sonic.MainTrackMovementController.IsDeadState, 120), "fell");
+        Assert.AreEqual(TrackPiece.Lane.Right, sonic.CurrentLane);
+        Assert.IsTrue(sonic.isOverGap());
+        Assert.IsTrue(Engine.RunUntil(() => m_playerDeaths > 0, 300), "OnPlayerDeath");
+        float distance = Stat(PlayerStats.Stat.DistanceRun_Run);
+        Engine.Step(60);
+        Assert.AreEqual("DecideResurrection", sonic.StateText);
+        Assert.AreEqual(distance, Stat(PlayerStats.Stat.DistanceRun_Run));
+        Assert.AreEqual("revive", DialogSystem.Instance.CurrentPage.Identifier);
+        Assert.AreEqual(1f, Stat(PlayerStats.Stat.Deaths_Run));
+    }
+}

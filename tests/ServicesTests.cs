@@ -1,0 +1,325 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Linq;
+using System.Reflection;
+using Lorsalio;
+using NUnit.Framework;
+using SonicDash;
+using SonicDash.AgeLimit;
+using SonicDash.Audio;
+using SonicDash.Player;
+using SonicDash.UI;
+using SonicDash.UI.Content;
+using UnityEngine;
+
+/// <summary>
+/// J36 age gate, J37 settings and audio, J34 deep links, J33 telemetry, J09 native bridge, J32 ads,
+/// J31 real-money purchase, J02 device tiers: each on the game booted through the host's scene
+/// loader, driven as the program's typed commands drive it (ScreenCommands: press, drag, send).
+/// </summary>
+public class ServicesTests : GameTest
+{
+    /// <summary>Counts and keeps the arguments of the events the jobs raise.</summary>
+    private class Listener
+    {
+        public readonly List<string> Raised = new List<string>();
+        public readonly List<object[]> Args = new List<object[]>();
+
+        public Listener(params string[] events)
+        {
+            foreach (string name in events)
+            {
+                HLEventDispatch.RegisterInterest(name, this);
+            }
+        }
+
+        private void Add(string name, params object[] args) { Raised.Add(name); Args.Add(args); }
+        private void Event_InitialGameLoadComplete() { Add("InitialGameLoadComplete"); }
+        private void Event_StartRunning() { Add("StartRunning"); }
+        private void Event_PlayersAgeSet(PlayerStateWriter writer) { Add("PlayersAgeSet"); }
+        private void Event_LorsalioPlugIns_InitialisedOnBoot() { Add("LorsalioPlugIns_InitialisedOnBoot"); }
+        private void Event_LorsalioPlugIns_InitialisedOnGame() { Add("LorsalioPlugIns_InitialisedOnGame"); }
+        private void Event_PaymentFailed(string id, PaymentErrorCode code) { Add("PaymentFailed", id, code); }
+        private void Event_ProvideContent(string id, int quantity, ProvideContentSource source, string a, string b, string c, string d, string e, long time, string f) { Add("ProvideContent", id, quantity, source); }
+    }
+
+    private Listener m_events;
+
+    /// <summary>A fresh launch: the page systems are single instances made at launch, so they are renewed too.</summary>
+    [SetUp]
+    public void FreshLaunch()
+    {
+        foreach (object system in new object[] { MenuSystem.Instance, DialogSystem.Instance, OverlaySystem.Instance, GuiPageRegistry.Instance })
+        {
+            object fresh = Activator.CreateInstance(system.GetType(), true);
+            for (Type t = system.GetType(); t != typeof(object); t = t.BaseType)
+            {
+                foreach (FieldInfo field in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                {
+                    field.SetValue(system, field.GetValue(fresh));
+                }
+            }
+        }
+        m_events = new Listener("InitialGameLoadComplete", "StartRunning", "PlayersAgeSet", "LorsalioPlugIns_InitialisedOnBoot", "LorsalioPlugIns_InitialisedOnGame", "PaymentFailed", "ProvideContent");
+    }
+
+    /// <summary>Launches the program's boot scene and waits for the landing page.</summary>
+    private void Boot()
+    {
+        Scenes.Boot();
+        Assert.IsTrue(Engine.RunUntil(() => m_events.Raised.Contains("InitialGameLoadComplete"), 1200), "InitialGameLoadComplete");
+        Engine.RunUntil(() => MenuSystem.Instance.IsOpen, 120);
+        Engine.Step(30);
+    }
+
+    /// <summary>A typed host line (press / drag / send), then the half second the host steps after it.</summary>
+    private static void Type(string line)
+    {
+        Assert.IsTrue(ScreenCommands.Feed(line.Split(' ')), line);
+        Engine.Step(30);
+    }
+
+    private static T Named<T>(string name) where T : Component
+    {
+        return GameObject.Find(name).GetComponent<T>();
+    }
+
+    private static AudioSource Music
+    {
+        get { return MusicManager.Instance.GetComponent<AudioSource>(); }
+    }
+
+    private void StartRun()
+    {
+        UnityEngine.Object.FindObjectOfType<SplashPage>().StartGame();
+        Assert.IsTrue(Engine.RunUntil(() => m_events.Raised.Contains("StartRunning"), 1200), "StartRunning");
+        Engine.Step(2);
+    }
+
+    // J36: the settings page's age button opens the age gate; a birth date picked on its pickers
+    // gives an age under 13, which is stored, and GlobalSettings turns the notifications off.
+    [Test]
+    public void J36_AnAgeUnder13PickedAtTheGateIsStoredAndTurnsTheNotificationsOff()
+    {
+        Boot();
+        Type("press Settings Button");
+        Type("press Age Button");
+        Assert.IsInstanceOf<AgeGateDialog>(DialogSystem.Instance.CurrentPage);
+
+        Type("press Day Picker");
+        Type("press Month Picker");
+        // The year picker starts at 1980 and moves a year per 20 pixels: up to six years ago.
+        Type("drag Year Picker " + (DateTime.UtcNow.Year - 6 - 1980) * 20);
+        Type("press Confirm Age Button");
+
+        CollectionAssert.Contains(m_events.Raised, "PlayersAgeSet");
+        Assert.That(PlayerState.Instance.PlayersAge, Is.InRange(5, 6));
+        Assert.IsFalse(PlayerState.Instance.FriendsNotificationEnabled);
+        Assert.IsFalse(GlobalSettings.Instance.GetNotificationsEnabled());
+        Assert.IsFalse(AgeLimitManager.Instance.IsOldEnough);
+        Assert.IsNull(DialogSystem.Instance.CurrentPage);
+    }
+
+    // J36 error path: once an age is stored it cannot be changed again within the cooldown.
+    [Test]
+    public void J36_TheAgeCannotBeChangedAgainWithinTheCooldown()
+    {
+        Boot();
+        Type("press Settings Button");
+        AgeLimitHelper helper = Named<AgeLimitHelper>("Age Button");
+        Assert.IsTrue(helper.CanChangeAge, "no age set yet");
+
+        UnityEngine.Object.FindObjectOfType<AgeGateDialog>().StoreCurrentAge();
+
+        Assert.IsFalse(helper.CanChangeAge);
+    }
+
+    // J37: the menu music plays from the boot; the settings toggles change GlobalSettings and the
+    // profile, and a fresh launch keeps them; the run's start plays the zone's opening clip.
+    [Test]
+    public void J37_SettingsTogglesSurviveARelaunch_AndTheMusicFollowsTheBootAndTheRun()
+    {
+        Boot();
+        Assert.AreEqual("MenuMusic", Music.clip.name);
+        Assert.IsTrue(Music.isPlaying && Music.loop);
+
+        Type("press Settings Button");
+        Type("press Music Toggle");
+        Type("press Ticket Notifications Toggle");
+        Assert.AreEqual(0f, GlobalSettings.Instance.MusicVolume);
+        Assert.AreEqual(0f, Music.volume);
+
+        Engine.Reset();
+        StaticState.Restore();
+        FreshLaunch();
+        Boot();
+        Assert.AreEqual(0f, GlobalSettings.Instance.MusicVolume);
+        Assert.AreEqual(0f, Music.volume);
+        Assert.IsFalse(PlayerState.Instance.TicketNotificationEnabled);
+        Type("press Settings Button");
+        Assert.IsFalse(Named<UnityEngine.UI.Toggle>("Music Toggle").isOn);
+        Assert.IsTrue(Named<UnityEngine.UI.Toggle>("SFX Toggle").isOn);
+
+        StartRun();
+        Assert.AreEqual("Zone1SlowMusic", Music.clip.name);
+        Assert.IsTrue(Music.isPlaying);
+        Assert.IsFalse(Music.loop);
+    }
+
+    // J34: this build has no notification service, so the boot handles none and opens the landing
+    // page; a deep link's GoToPage then opens its page once the tutorial is over.
+    [Test]
+    public void J34_ADeepLinksGoToPageOpensThatPage()
+    {
+        Boot();
+        Assert.AreEqual("landing", MenuSystem.Instance.CurrentPage.Identifier);
+        SonicDash.FTUE.FTUEManager.Instance.SkipFTUETutorials();
+
+        DeepLinkingUtilities.HandleReceivedNotifications(false, DeepLinkingUtilities.GoToPageNotificationAction, new Dictionary<string, string> { { "action", "GoToPage" }, { "pageName", "settings" } });
+        Engine.Step(30);
+
+        Assert.IsInstanceOf<SettingsPage>(MenuSystem.Instance.CurrentPage);
+    }
+
+    // J33: each event Telemetry builds reaches AlleLor.Analytics, whose Android call this build
+    // lacks (AndroidJavaException, caught there): session info and boot time at the boot's end, an
+    // in-app purchase the store delivers, a character upgrade, a stage's end when the runner leaves
+    // a tunnel.
+    [Test]
+    public void J33_TelemetryHandsItsEventsToAnalytics()
+    {
+        List<string> sent = new List<string>();
+        EventHandler<System.Runtime.ExceptionServices.FirstChanceExceptionEventArgs> watch = (sender, e) =>
+        {
+            MethodBase[] calls = new StackTrace().GetFrames().Select(f => f.GetMethod()).ToArray();
+            int send = Array.FindIndex(calls, m => m != null && m.DeclaringType == typeof(AlleLor.Analytics) && m.Name == "SendTelemetryEvent");
+            if (e.Exception is AndroidJavaException && send >= 0)
+            {
+                sent.Add(calls[send + 1].Name);
+            }
+        };
+        AppDomain.CurrentDomain.FirstChanceException += watch;
+        try
+        {
+            Boot();
+            CollectionAssert.IsSubsetOf(new[] { "A23_BootTime", "A6_SessionInfo" }, sent);
+            Assert.AreEqual(1, PlayerStats.Instance.GetStat(PlayerStats.Stat.NumSessions_TotalProfile));
+
+            Type("send AlleLorController ProvideContent redstarrings_100\\n1\\n0\\ntx\\npkg\\nreceipt\\npayload\\n1001\\n1700000000\\nRed Star Rings");
+            using (PlayerStateWriter writer = new PlayerStateWriter("rings for an upgrade"))
+            {
+                writer.PlayerState.AddRings(5000);
+            }
+            CharacterSlotSpecificContent slot = UnityEngine.Object.FindObjectsOfType<CharacterSlotSpecificContent>().First(c => c.GetCharacter() != SonicDash.Constants.CharacterDefines.Type.None);
+            SonicDash.Inventory.CharacterAbilityLevels.Instance.UpgradeAbility(slot.GetCharacter(), slot, null);
+            Engine.Step(2);
+            CollectionAssert.IsSubsetOf(new[] { "A5_InAppPurchaseCompleted", "A9_CharacterUpgrade" }, sent);
+
+            StartRun();
+            sent.Clear();
+            HLEventDispatch.GenerateEvent("ExitTunnel");
+            CollectionAssert.Contains(sent, "A7_RunStageEnd");
+        }
+        finally
+        {
+            AppDomain.CurrentDomain.FirstChanceException -= watch;
+        }
+    }
+
+    // J09: the bridge starts the store, ads and tracking on boot and the store in game, and the
+    // native side's messages by name become the game's events (a failed payment; delivered content).
+    [Test]
+    public void J09_TheNativeBridgeStartsAndTurnsNativeMessagesIntoEvents()
+    {
+        Boot();
+        CollectionAssert.IsSubsetOf(new[] { "LorsalioPlugIns_InitialisedOnBoot", "LorsalioPlugIns_InitialisedOnGame" }, m_events.Raised);
+
+        Type("send AlleLorController StoreTransactionFailed redstarrings_100\\n2");
+        Type("send AlleLorController ProvideContent redstarrings_100\\n1\\n0\\ntx\\npkg\\nreceipt\\npayload\\n1001\\n1700000000\\nRed Star Rings");
+
+        int failed = m_events.Raised.IndexOf("PaymentFailed");
+        CollectionAssert.AreEqual(new object[] { "redstarrings_100", PaymentErrorCode.PaymentCancelled }, m_events.Args[failed]);
+        int provided = m_events.Raised.IndexOf("ProvideContent");
+        CollectionAssert.AreEqual(new object[] { "redstarrings_100", 1, ProvideContentSource.Purchase }, m_events.Args[provided]);
+        Assert.AreEqual(100, PlayerState.Instance.RedStarRings);
+    }
+
+    // J32: with no ad network the ad paths answer no ad and the flow goes on: a ticket paid by a
+    // video is refused at once, no video revive is offered, and the results lead home with no ad.
+    [Test]
+    public void J32_WithNoAdNetworkTheAdPathsAnswerNoAdAndTheFlowGoesOn()
+    {
+        Boot();
+        int tickets = PlayerState.Instance.Tickets;
+        bool? paid = null;
+        Vendor.Instance.AttemptPurchase(new Vendor.PurchaseContext(Vendor.Constants.TicketProductName) { PayWithIncentivisedAd = true }, (success, writer, context) => { paid = success; return true; });
+        Engine.Step(2);
+        Assert.AreEqual(false, paid);
+        Assert.AreEqual(tickets, PlayerState.Instance.Tickets);
+
+        StartRun();
+        Assert.IsFalse(Team.Instance.CanRevive(true));
+        UnityEngine.Object.FindObjectOfType<PauseSystem>().RequestQuit();
+        Engine.Step(30);
+        Assert.IsInstanceOf<ResultsPage>(MenuSystem.Instance.CurrentPage);
+        ((ResultsPage)MenuSystem.Instance.CurrentPage).GotoNextScreen();
+        Engine.Step(30);
+        Assert.IsFalse(Ads.InterstitialsShowing);
+        Assert.AreEqual("landing", MenuSystem.Instance.CurrentPage.Identifier);
+    }
+
+    // J31: a real-money pack on this desktop build: the purchase blocker shows while the store is
+    // asked, the store (non-Android) takes no payment, and after the vendor's 10 s wait the purchase
+    // ends unpaid with nothing granted.
+    [Test]
+    public void J31_ARealMoneyPackEndsUnpaidAfterTheStoresWait()
+    {
+        Boot();
+        bool? paid = null;
+        Vendor.Instance.AttemptPurchase("RedStarRingPack", 0, true, (success, writer, context) => { paid = success; return true; });
+        Engine.Step(2);
+        Assert.IsTrue(OverlaySystem.Instance.IsOpen(OverlayPageIdentifier.purchase_blocker));
+        Assert.IsNull(paid);
+
+        Engine.Step(660);
+
+        Assert.AreEqual(false, paid);
+        Assert.IsFalse(OverlaySystem.Instance.IsOpen(OverlayPageIdentifier.purchase_blocker));
+        Assert.AreEqual(0, PlayerState.Instance.RedStarRings);
+    }
+
+    // J02: on a device with a low shader level the boot picks the low tier (its features, quality
+    // level and shader LOD); the time scaler stops time for a pause and restores it.
+    [Test]
+    public void J02_ALowEndDeviceGetsTheLowTier_AndTheTimeScalerPausesAndRestoresTime()
+    {
+        int shaderLevel = SystemInfo.graphicsShaderLevel, quality = QualitySettings.GetQualityLevel(), lod = Shader.globalMaximumLOD;
+        SystemInfo.graphicsShaderLevel = 20;
+        try
+        {
+            Boot();
+            Assert.AreEqual(SupportedDevices.Type.AndroidLo, SupportedDevices.getCurrentDeviceType());
+            Assert.IsTrue(SupportedFeatures.IsFeatureSupported(SupportedFeatures.FeatureType.LowEndParticles));
+            Assert.IsFalse(SupportedFeatures.IsFeatureSupported(SupportedFeatures.FeatureType.SkyboxEnabled));
+            Assert.AreEqual("MobileLo", QualitySettings.names[QualitySettings.GetQualityLevel()]);
+            Assert.AreEqual(100, Shader.globalMaximumLOD);
+
+            TimeScaler.Pause = 0f;
+            float paused = Time.time;
+            Engine.Step(30);
+            Assert.AreEqual(0f, Time.timeScale);
+            Assert.AreEqual(paused, Time.time);
+            TimeScaler.Pause = 1f;
+            Engine.Step(30);
+            Assert.AreEqual(1f, Time.timeScale);
+            Assert.Greater(Time.time, paused);
+        }
+        finally
+        {
+            SystemInfo.graphicsShaderLevel = shaderLevel;
+            QualitySettings.SetQualityLevel(quality);
+            Shader.globalMaximumLOD = lod;
+        }
+    }
+}

@@ -1,0 +1,332 @@
+using System;
+using System.Reflection;
+using NUnit.Framework;
+using SonicDash;
+using SonicDash.FTUE;
+using SonicDash.Inventory;
+using SonicDash.Player;
+using SonicDash.UI;
+using SonicDash.UI.Content;
+using SonicDash.Vip;
+using UnityEngine;
+using UnityEngine.UI;
+using EventInfo = SonicDash.UI.Content.EventInfo;
+
+/// <summary>
+/// The timed meta jobs, through the host's scenes as the program runs them: J28 daily login bonus
+/// (and issue 12's debug login yesterday), J24 tickets, J29 free sprite drop, J30 VIP. Day and hour
+/// spans pass through the code's own means: the debug login yesterday, the sprite drop's
+/// DecreaseSpriteDropTime, and the saved refresh / subscription times set back through a writer.
+/// </summary>
+public class TimedMetaTests : GameTest
+{
+    private int m_gameLoadComplete;
+
+    [SetUp]
+    public void FreshLaunch()
+    {
+        RenewPageSystems();
+    }
+
+    /// <summary>The page systems are single instances made at launch: a launch renews them.</summary>
+    private void RenewPageSystems()
+    {
+        foreach (object system in new object[] { MenuSystem.Instance, DialogSystem.Instance, OverlaySystem.Instance, GuiPageRegistry.Instance })
+        {
+            object fresh = Activator.CreateInstance(system.GetType(), true);
+            for (Type t = system.GetType(); t != typeof(object); t = t.BaseType)
+            {
+                foreach (FieldInfo field in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                {
+                    field.SetValue(system, field.GetValue(fresh));
+                }
+            }
+        }
+        m_gameLoadComplete = 0;
+    }
+
+    private void Event_InitialGameLoadComplete() { m_gameLoadComplete++; }
+
+    /// <summary>Launches the program to its landing page; with skipTutorial, presses the landing page's skip.</summary>
+    private void Boot(bool skipTutorial = true)
+    {
+        HLEventDispatch.RegisterInterest("InitialGameLoadComplete", this);
+        Scenes.Boot();
+        Assert.IsTrue(Engine.RunUntil(() => m_gameLoadComplete > 0 && MenuSystem.Instance.IsOpen, 1500), "boot");
+        if (skipTutorial)
+        {
+            UnityEngine.Object.FindObjectOfType<FTUEHelper>().SkipFTUE();
+        }
+        Engine.Step(30);
+    }
+
+    /// <summary>Quits and launches again on the same saved profile.</summary>
+    private void Relaunch()
+    {
+        Engine.Reset();
+        StaticState.Restore();
+        Engine.SceneLoader = null;
+        RenewPageSystems();
+        Boot(false);
+    }
+
+    /// <summary>The inbox's items of a product, as "quantity" strings.</summary>
+    private static string[] InboxRewards(string productId)
+    {
+        System.Collections.Generic.List<string> found = new System.Collections.Generic.List<string>();
+        for (int i = 0; i < InboxManager.Instance.NumItems; ++i)
+        {
+            InboxManager.InboxItem item = InboxManager.Instance.GetItem(i);
+            if (item.ProductId == productId)
+            {
+                found.Add(item.RewardInteger.ToString());
+            }
+        }
+        return found.ToArray();
+    }
+
+    /// <summary>The landing page's daily bonus button, then the dialog's claim (as its button does, closing it).</summary>
+    private static bool ShowAndClaimDailyBonus()
+    {
+        UnityEngine.Object.FindObjectOfType<SplashPage>().ShowDailyLoginBonus();
+        Engine.Step(30);
+        if (!DialogSystem.Instance.IsPageOpen(DialogPageIdentifier.daily_login_bonus))
+        {
+            return false;
+        }
+        UnityEngine.Object.FindObjectOfType<DailyLoginBonusPage>().ClaimBonuses();
+        DialogSystem.Instance.CloseCurrentPage();
+        Engine.Step(30);
+        return true;
+    }
+
+    private static void SaveTime(Action<PlayerState.EditablePlayerState> change)
+    {
+        using (PlayerStateWriter writer = new PlayerStateWriter("test: time passes"))
+        {
+            change(writer.PlayerState);
+        }
+    }
+
+    #region J28 daily login bonus
+
+    // J28: a new player's first bonus shows once the tutorial is skipped; day 1's rewards go to the inbox.
+    [Test]
+    public void J28_TodaysBonusIsClaimedIntoTheInbox()
+    {
+        Boot();
+
+        Assert.IsTrue(ShowAndClaimDailyBonus(), "the daily bonus dialog opens");
+
+        CollectionAssert.AreEqual(new[] { "100" }, InboxRewards(Vendor.Constants.GoldRingProductName));
+        Assert.AreEqual(1, PlayerState.Instance.LastClaimedDay);
+    }
+
+    // J28 error path: launched again the same day, the next day's bonus is not yet due.
+    [Test]
+    public void J28_TheNextBonusIsNotDueTheSameDay()
+    {
+        Boot();
+        ShowAndClaimDailyBonus();
+
+        Relaunch();
+
+        Assert.IsFalse(ShowAndClaimDailyBonus(), "no dialog the same day");
+        Assert.AreEqual(1, PlayerState.Instance.LastClaimedDay);
+    }
+
+    // Issue 12: the debug menu's "login yesterday" saves yesterday as the claim date, so on the next
+    // launch the day has changed and day 2's bonus is claimed.
+    [Test]
+    public void Issue12_DebugLoginYesterdayLetsTheNextDaysBonusBeClaimed()
+    {
+        Boot();
+        ShowAndClaimDailyBonus();
+        Button button = null;
+        Engine.Batch(() =>
+        {
+            GameObject debug = new GameObject("Fake Login Yesterday", typeof(Button));
+            button = debug.GetComponent<Button>();
+            typeof(DebugDailyLoginHandler).GetField("m_fakeLoginYesterday", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(debug.AddComponent<DebugDailyLoginHandler>(), button);
+        });
+        button.onClick.Invoke();
+
+        Relaunch();
+
+        Assert.IsTrue(ShowAndClaimDailyBonus(), "the next day's dialog opens");
+        CollectionAssert.AreEqual(new[] { "100", "200" }, InboxRewards(Vendor.Constants.GoldRingProductName));
+        Assert.AreEqual(2, PlayerState.Instance.LastClaimedDay);
+    }
+
+    #endregion
+
+    #region J24 tickets
+
+    private const float c_ticketRefreshSeconds = 420f;
+
+    // J24: one ticket per refresh time passed, up to the cap; the tickets dialog refills the rest for red star rings.
+    [Test]
+    public void J24_TicketsRefillOnePerIntervalToTheCap_AndTheDialogBuysTheRest()
+    {
+        Boot();
+        Assert.AreEqual(1, PlayerState.Instance.Tickets);
+        SaveTime(ps => ps.SetLastTicketRefresh(DateTime.Now.AddSeconds(-3.5 * c_ticketRefreshSeconds)));
+        Engine.Step();
+        Assert.AreEqual(4, PlayerState.Instance.Tickets);
+
+        SaveTime(ps => ps.AddFreeRedStarRings(10));
+        UnityEngine.Object.FindObjectOfType<MenuHud>().BuyTickets();
+        Engine.Step(30);
+        Assert.IsTrue(DialogSystem.Instance.IsPageOpen(DialogPageIdentifier.tickets));
+        UnityEngine.Object.FindObjectOfType<TicketsDialog>().RefillTickets();
+        Engine.Step(30);
+        Assert.AreEqual(8, PlayerState.Instance.Tickets);
+        Assert.AreEqual(6, PlayerState.Instance.RedStarRings);
+
+        SaveTime(ps => ps.SetLastTicketRefresh(DateTime.Now.AddSeconds(-10 * c_ticketRefreshSeconds)));
+        Engine.Step();
+        Assert.AreEqual(8, PlayerState.Instance.Tickets, "no timed ticket above the cap");
+    }
+
+    /// <summary>An event as the server defines it, costing the tickets given.</summary>
+    private static CTNetTypes.EventDef EventDef(int cost)
+    {
+        long now = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
+        return new CTNetTypes.EventDef
+        {
+            EventId = 3, Type = (int)SonicDash.Events.EventDefinition.Classification.Ranking, Title = "Three", ScoringStat = "Score", Cost = cost,
+            StartTimeUTC = now - 60, EndTimeUTC = now + 3600, ProgressRewards = new CTNetTypes.EventRewardDef[0], Rewards = new CTNetTypes.EventRewardDef[0],
+        };
+    }
+
+    // J24: the event page's start spends the event's ticket and starts the run (the event from the game server stand-in).
+    [Test]
+    public void J24_RunningAnEventSpendsATicket()
+    {
+        using (GameServer server = new GameServer())
+        {
+            server.AddEvent(EventDef(1));
+            server.Start();
+            Environment.SetEnvironmentVariable("GAME_SERVER_URL", server.BaseURL);
+            try
+            {
+                int started = 0;
+                Boot();
+                HLEventDispatch.RegisterInterest("StartRunning", new StartListener(() => started++));
+                System.Diagnostics.Stopwatch clock = System.Diagnostics.Stopwatch.StartNew();
+                while ((SonicDash.Events.EventsController.Instance.GetNumEvents() == 0 || !ServerDispatch.IsConnectedToInternet()) && clock.Elapsed.TotalSeconds < 10)
+                {
+                    Engine.Step();
+                    System.Threading.Thread.Sleep(1);
+                }
+                EventInfo page = UnityEngine.Object.FindObjectOfType<EventInfo>();
+                page.SetEvent(SonicDash.Events.EventsController.Instance.GetEvent(0));
+                page.StartEvent();
+                Engine.RunUntil(() => started > 0, 1200);
+
+                Assert.AreEqual(1, started);
+                Assert.AreEqual(0, PlayerState.Instance.Tickets);
+                Assert.IsFalse(TicketManager.Instance.CanRunEvent(SonicDash.Events.EventsController.Instance.GetEvent(0)));
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("GAME_SERVER_URL", null);
+            }
+        }
+    }
+
+    private class StartListener
+    {
+        private readonly Action m_onStart;
+        public StartListener(Action onStart) { m_onStart = onStart; }
+        public void Event_StartRunning() { m_onStart(); }
+    }
+
+    // J24 error path: with no ticket left the event cannot run; its start opens the tickets dialog instead.
+    [Test]
+    public void J24_WithNoTicketsLeftTheEventCannotRun()
+    {
+        Boot();
+        SaveTime(ps => ps.SetTickets(0));
+        SonicDash.Events.EventDefinition definition = new SonicDash.Events.EventDefinition();
+        definition.CreateFromServerData(EventDef(1));
+        SonicDash.Events.Event theEvent = new SonicDash.Events.Event(definition);
+        EventInfo page = UnityEngine.Object.FindObjectOfType<EventInfo>();
+        page.SetEvent(theEvent);
+
+        Assert.IsFalse(TicketManager.Instance.CanRunEvent(theEvent));
+        page.StartEvent();
+        Engine.Step(30);
+        Assert.IsTrue(DialogSystem.Instance.IsPageOpen(DialogPageIdentifier.tickets));
+        Assert.IsFalse(GameFlow.Instance.RunInProgress);
+        Assert.AreEqual(0, PlayerState.Instance.Tickets);
+    }
+
+    #endregion
+
+    #region J29 free sprite drop
+
+    // J29: when the drop's time has passed, its inbox item appears and the free open gives the sprite;
+    // buying the next drop early costs more the more time is left.
+    [Test]
+    public void J29_TheTimedDropReachesTheInbox_AndBuyingEarlyCostsByTheTimeLeft()
+    {
+        Boot();
+        SpriteDropManager drops = SpriteDropManager.Instance;
+        SpriteDropScreenController screen = UnityEngine.Object.FindObjectOfType<SpriteDropScreenController>();
+        Assert.AreEqual(-1, InboxManager.Instance.FindItemLinkedToMenuPage(MenuPageIdentifier.sprite_drop));
+
+        drops.DecreaseSpriteDropTime(TimeSpan.FromMinutes(7.5));
+        Engine.Step();
+        Assert.GreaterOrEqual(InboxManager.Instance.FindItemLinkedToMenuPage(MenuPageIdentifier.sprite_drop), 0, "the drop's inbox item");
+        int sprites = SpriteInventory.Instance.GetNumSprites();
+        screen.OnPressOpenButton();
+        Engine.Step(30);
+        Assert.AreEqual(sprites + 1, SpriteInventory.Instance.GetNumSprites());
+        Assert.AreEqual(-1, InboxManager.Instance.FindItemLinkedToMenuPage(MenuPageIdentifier.sprite_drop), "the opened drop's item leaves the inbox");
+
+        SaveTime(ps => ps.AddFreeRedStarRings(10));
+        screen.OnPressBuyButton();
+        Engine.Step(30);
+        Assert.AreEqual(7, PlayerState.Instance.RedStarRings, "7 minutes left: the third price");
+        drops.DecreaseSpriteDropTime(TimeSpan.FromMinutes(6));
+        screen.OnPressBuyButton();
+        Engine.Step(30);
+        Assert.AreEqual(6, PlayerState.Instance.RedStarRings, "1 minute left: the first price");
+        Assert.AreEqual(sprites + 3, SpriteInventory.Instance.GetNumSprites());
+    }
+
+    #endregion
+
+    #region J30 VIP
+
+    // J30: VIP bought on its dialog stacks its hours and fills the raised ticket cap; it ends when its time has run out,
+    // and bought again after that it lasts only its own hours.
+    [Test]
+    public void J30_VipStacksAndFillsTheRaisedTicketCap_AndEndsWhenItsTimeRunsOut()
+    {
+        Boot();
+        SaveTime(ps => ps.AddFreeRedStarRings(150));
+        VipMode dialog = UnityEngine.Object.FindObjectOfType<VipMode>();
+        dialog.PurchaseVipModeRedStarRings();
+        Engine.Step(30);
+        Assert.IsTrue(VipManager.Instance.IsVip);
+        Assert.AreEqual(12, PlayerState.Instance.Tickets, "8 + 4 with VIP");
+
+        dialog.PurchaseVipModeRedStarRings();
+        Engine.Step(30);
+        Assert.AreEqual(2, PlayerState.Instance.VipDurationHours);
+        Assert.That(VipManager.Instance.GetRemainingVIPTimeInSeconds(), Is.InRange(7100, 7200));
+
+        SaveTime(ps => ps.SetVipSubscriptionDate(HLTime.GetCurrentTime().CurrentTime.AddHours(-2.5)));
+        Engine.Step();
+        Assert.IsFalse(VipManager.Instance.IsVip);
+        Assert.AreEqual(8, TicketManager.Instance.MaxPlayerTickets);
+
+        dialog.PurchaseVipModeRedStarRings();
+        Engine.Step(30);
+        Assert.That(VipManager.Instance.GetRemainingVIPTimeInSeconds(), Is.InRange(3500, 3600), "after it ended, a new hour from now");
+    }
+
+    #endregion
+}

@@ -1,0 +1,247 @@
+using System.Linq;
+using NUnit.Framework;
+using SonicDash;
+using SonicDash.Constants;
+using SonicDash.DebugMenu;
+using SonicDash.Inventory;
+using SonicDash.FTUE;
+using SonicDash.Gameplay;
+using SonicDash.Loaders;
+using SonicDash.Player;
+using SonicDash.Sprites;
+using SonicDash.Track;
+using SonicDash.UI;
+using SonicDash.UI.Content;
+using UnityEngine;
+using UnityEngine.UI;
+
+/// <summary>
+/// J38 first-time tutorial, J39 debug menu, J16 team swap, J17 death and revive: each through the
+/// host's scenes as the program boots them, started where the player starts it.
+/// </summary>
+public class TutorialAndRunTests : GameTest
+{
+    private readonly System.Collections.Generic.List<string> m_events = new System.Collections.Generic.List<string>();
+
+    [SetUp]
+    public void FreshLaunch()
+    {
+        new TrackTests().FreshLaunch();
+        new BootTests().FreshLaunch();
+        m_events.Clear();
+        foreach (string name in new[] { "StartRunning", "CutsceneFinished", "StartTeamSwap", "TeamSwapCharacterSelected", "EndTeamSwap", "OnPlayerDeath", "OnRevive", "EndRunning" })
+        {
+            HLEventDispatch.RegisterInterest(name, this, HLEventDispatch.Priority.Lowest);
+        }
+    }
+
+    private void Event_StartRunning() { m_events.Add("StartRunning"); }
+    private void Event_CutsceneFinished() { m_events.Add("CutsceneFinished"); }
+    private void Event_StartTeamSwap() { m_events.Add("StartTeamSwap"); }
+    private void Event_TeamSwapCharacterSelected() { m_events.Add("TeamSwapCharacterSelected"); }
+    private void Event_EndTeamSwap() { m_events.Add("EndTeamSwap"); }
+    private void Event_OnPlayerDeath(PlayerStateWriter writer) { m_events.Add("OnPlayerDeath"); }
+    private void Event_OnRevive() { m_events.Add("OnRevive"); }
+    private void Event_EndRunning(PlayerStateWriter writer, string reason) { m_events.Add("EndRunning " + reason); }
+
+    /// <summary>Boots through the host's scene loader to the landing page.</summary>
+    private static void Boot()
+    {
+        Scenes.Boot();
+        Assert.IsTrue(Engine.RunUntil(() => EntryPoint.LoadingComplete && MenuSystem.Instance.IsOpen, 1500), "landing page");
+    }
+
+    /// <summary>Presses the landing page's start, as its button does, and steps until the run is on.</summary>
+    private Character StartRun()
+    {
+        Object.FindObjectOfType<SplashPage>().StartGame();
+        Assert.IsTrue(Engine.RunUntil(() => m_events.Contains("StartRunning"), 1200), "StartRunning");
+        return Team.Instance.CurrentCharacter;
+    }
+
+    /// <summary>Presses a debug menu button as the player does (its Button, wired by the handler's Awake).</summary>
+    private static void Press<T>() where T : Component
+    {
+        Object.FindObjectOfType<T>().GetComponent<Button>().onClick.Invoke();
+        Engine.Step();
+    }
+
+    // J39: each debug button changes what it names; this build has no ad to show; the reset wipes the profile.
+    [Test]
+    public void DebugMenuButtons_ChangeWhatTheyName()
+    {
+        Boot();
+        PlayerState state() => PlayerState.Instance;
+
+        Press<DebugGainRingsHandler>();
+        Assert.AreEqual(500, state().Rings);
+        Assert.AreEqual(10, state().RedStarRings);
+
+        Press<DebugUnlockCharsHandler>();
+        Assert.IsTrue(new[] { CharacterDefines.Type.Tails, CharacterDefines.Type.Knuckles, CharacterDefines.Type.Amy, CharacterDefines.Type.Sticks }.All(CharacterUnLocks.Instance.GetIsUnlocked));
+
+        Press<DebugUnlockSpritesHandler>();
+        Assert.AreEqual(SpriteDatabase.Instance.GetAllEnabledSprites().Length, SpriteInventory.Instance.GetNumSprites());
+        Assert.IsTrue(state().GetSpriteSlotUnlocked(2));
+
+        Press<DebugAddInboxRewards>();
+        Assert.AreEqual(4, state().LocalInboxItems.Count);
+
+        Press<DebugShowAdHandler>();
+        Assert.IsFalse(Lorsalio.Ads.RewardedFullyWatched());
+
+        Press<ResetSaveButtonHandler>();
+        Assert.AreEqual(0, state().Rings);
+        Assert.AreEqual(0, state().LocalInboxItems.Count);
+        Assert.IsFalse(CharacterUnLocks.Instance.GetIsUnlocked(CharacterDefines.Type.Tails));
+    }
+
+    // The back key on the landing (hub) page asks whether to leave the game.
+    [Test]
+    public void BackOnTheLandingPage_AsksToLeaveTheGame()
+    {
+        Boot();
+        Input.QueueKeys(KeyCode.Escape);
+        Engine.Step(2);
+        Assert.IsTrue(DialogSystem.Instance.IsPageOpen(DialogPageIdentifier.general_information));
+    }
+
+    // J16: a team of two takes a junction's side lane into the tunnel; the player picks Tails on the
+    // switch page, and the swap ends with Tails running, input back and speed-up on again.
+    [Test]
+    public void TeamSwapAtAJunction_EndsWithTheNewRunnerInControl()
+    {
+        Boot();
+        FTUEManager.Instance.SkipFTUETutorials();
+        CharacterUnLocks.Instance.UnLock(CharacterDefines.Type.Tails);
+        CharacterLoader.Instance.SetCharacterToLoad(CharacterDefines.Type.Tails, 0);
+        Character sonic = StartRun();
+        Track main = TracksManager.Instance.GetTrack(Track.Type.Main);
+        Assert.IsTrue(Engine.RunUntil(() => main.m_segments.Exists(s => s.IsFork()), 60 * 40), "a fork");
+        TrackSegment fork = main.m_segments.Find(s => s.IsFork());
+        Assert.IsTrue(Engine.RunUntil(() => main.m_segments.IndexOf(fork) - main.m_segments.IndexOf(sonic.CurrentSegment) <= 1, 60 * 20), "at the fork");
+        bool leftToTunnel = fork.GoingToTunnel[(int)TrackPiece.Lane.Left];
+        Vector2 centre = new Vector2(Screen.width * 0.5f, Screen.height * 0.5f);
+        Input.QueueSwipe(centre, centre + (leftToTunnel ? Vector2.left : Vector2.right) * 200f);
+        Assert.IsTrue(Engine.RunUntil(() => OverlaySystem.Instance.IsOpen(OverlayPageIdentifier.ingame_switch) && sonic.MainTrackMovementController.TrackerPaused, 60 * 40), "switch page, runner " + sonic.StateText);
+
+        Object.FindObjectOfType<CharacterSwitchPage>().SelectCharacterInLane(0);
+        Assert.IsTrue(Engine.RunUntil(() => m_events.Contains("TeamSwapCharacterSelected"), 600), "selected");
+        Character tails = Team.Instance.CurrentCharacter;
+        Assert.AreEqual(CharacterDefines.Type.Tails, Team.Instance.CurrentCharacterType);
+        Assert.IsFalse(tails.TrackRunner.IncreaseSpeed);
+        Assert.IsTrue(Engine.RunUntil(() => m_events.Contains("EndTeamSwap"), 120), "EndTeamSwap");
+
+        Assert.IsTrue(tails.EnableInput);
+        Assert.IsTrue(tails.TrackRunner.IncreaseSpeed);
+        Assert.AreEqual(Team.SwapState.None, Team.Instance.TeamSwapState);
+    }
+
+    private static void Swipe(Vector2 direction)
+    {
+        Vector2 centre = new Vector2(Screen.width * 0.5f, Screen.height * 0.5f);
+        Input.QueueSwipe(centre, centre + direction * 200f);
+    }
+
+    /// <summary>Steps until the tutorial's checkpoint has slowed the game to a stop for the gesture its page shows.</summary>
+    private static void WaitForLesson(OverlayPageIdentifier gesture)
+    {
+        Assert.IsTrue(Engine.RunUntil(() => OverlaySystem.Instance.IsOpen(gesture) && Time.timeScale == 0f, 60 * 20), gesture.ToString());
+    }
+
+    // J38: a new profile starts in FTUE_Start with its pointer shown and the controls locked; the
+    // tutorial track's triggers teach left and right, and its end checkpoint frees the controls.
+    [Test]
+    public void NewProfile_FirstRunTutorial_TeachesTheSwipesThenFreesTheControls()
+    {
+        Boot();
+        Assert.AreEqual("FTUE_Start", FTUEManager.Instance.GetCurrentPhase());
+        Assert.IsTrue(GameObject.Find("FTUE Start Pointer").GetComponent<Image>().enabled);
+        Character sonic = StartRun();
+        Assert.IsTrue(FTUEManager.Instance.LeftDisabled && FTUEManager.Instance.JumpDisabled);
+
+        WaitForLesson(OverlayPageIdentifier.gesture_left);
+        Swipe(Vector2.left);
+        Assert.IsTrue(Engine.RunUntil(() => sonic.CurrentLane == TrackPiece.Lane.Left, 120), "moved left");
+        Assert.IsTrue(FTUEManager.Instance.TutorialInProgress());
+        WaitForLesson(OverlayPageIdentifier.gesture_right);
+        Swipe(Vector2.right);
+        Assert.IsTrue(Engine.RunUntil(() => FTUEManager.Instance.GameplayTutorialComplete() && !FTUEManager.Instance.JumpDisabled, 60 * 10), "tutorial end");
+        Assert.IsTrue(Engine.RunUntil(() => sonic.CurrentLane == TrackPiece.Lane.Middle, 60), "moved right");
+        Assert.IsFalse(OverlaySystem.Instance.IsOpen(OverlayPageIdentifier.gesture_right));
+
+        Swipe(Vector2.right);
+        Assert.IsTrue(Engine.RunUntil(() => sonic.CurrentLane == TrackPiece.Lane.Right, 120), "free to move");
+    }
+
+    // J38: the landing page's skip ends the tutorial at FTUE_Final (pointer hidden, controls free);
+    // the settings' replay brings the tutorial track back, and finishing it marks it complete again.
+    [Test]
+    public void SkipThenReplayTutorial_RunsTheTutorialTrackAgainToItsEnd()
+    {
+        Boot();
+        Object.FindObjectOfType<FTUEHelper>().SkipFTUE();
+        Assert.AreEqual("FTUE_Final", FTUEManager.Instance.GetCurrentPhase());
+        Assert.IsFalse(GameObject.Find("FTUE Start Pointer").GetComponent<Image>().enabled);
+        Assert.IsTrue(FTUEManager.Instance.IsTutorialComplete && !FTUEManager.Instance.LeftDisabled);
+
+        Object.FindObjectOfType<SettingsPage>().ReplayTutorial();
+        Assert.IsFalse(FTUEManager.Instance.IsTutorialComplete);
+        StartRun();
+        WaitForLesson(OverlayPageIdentifier.gesture_left);
+        Swipe(Vector2.left);
+        WaitForLesson(OverlayPageIdentifier.gesture_right);
+        Swipe(Vector2.right);
+        Assert.IsTrue(Engine.RunUntil(() => FTUEManager.Instance.IsTutorialComplete, 60 * 10), "tutorial end");
+        Assert.IsFalse(FTUEManager.Instance.GetIsReplayingTutorial());
+    }
+
+    /// <summary>With no rings held, runs the runner into a soft obstacle placed in its lane; steps until the revive dialog asks.</summary>
+    private void DieAndWaitForTheReviveDialog(Character runner)
+    {
+        Assert.IsTrue(Engine.RunUntil(() => runner.StateText == "Running" && !runner.Invincibility.Invincible && !runner.IsInShieldMode() && !Dashing.Instance.IsDashing, 60 * 20), "vulnerable");
+        Scoring.Instance.ResetCurrentHeldRings();
+        Engine.Batch(() =>
+        {
+            GameObject obstacle = new GameObject("Crate");
+            obstacle.transform.position = runner.transform.position + runner.transform.forward * 1f;
+            GameObject collision = new GameObject("Collision");
+            collision.transform.SetParent(obstacle.transform, false);
+            collision.AddComponent<BoxCollider>().isTrigger = true;
+            typeof(ObstacleCollision).GetField("m_density", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(collision.AddComponent<ObstacleCollision>(), ObstacleCollision.Density.Soft);
+        });
+        Assert.IsTrue(Engine.RunUntil(() => DialogSystem.Instance.IsPageOpen(DialogPageIdentifier.revive), 60 * 6), "revive dialog");
+    }
+
+    // J17: a fatal hit raises OnPlayerDeath and opens the revive dialog (no video offered on this
+    // build); paying the revive's red star rings raises OnRevive and runs on; declining the next
+    // death's revive kills the runner and ends the run.
+    [Test]
+    public void DeathThenRevive_PaysAndRunsOn_DecliningEndsTheRun()
+    {
+        Boot();
+        FTUEManager.Instance.SkipFTUETutorials();
+        using (PlayerStateWriter writer = new PlayerStateWriter("red star rings"))
+        {
+            writer.PlayerState.AddFreeRedStarRings(5);
+        }
+        Character sonic = StartRun();
+        Assert.IsTrue(Engine.RunUntil(() => m_events.Contains("CutsceneFinished") && sonic.StateText == "Running", 600), "running");
+
+        DieAndWaitForTheReviveDialog(sonic);
+        Assert.Contains("OnPlayerDeath", m_events);
+        ReviveDialog dialog = Object.FindObjectOfType<ReviveDialog>();
+        Assert.IsFalse(dialog.transform.Find("Content/m_videoButton").gameObject.activeSelf);
+        dialog.ReviveWithRings();
+        Assert.IsTrue(Engine.RunUntil(() => m_events.Contains("OnRevive"), 120), "OnRevive");
+        Assert.AreEqual(4, PlayerState.Instance.RedStarRings);
+        Assert.IsFalse(DialogSystem.Instance.IsPageOpen(DialogPageIdentifier.revive));
+        Assert.IsTrue(Engine.RunUntil(() => sonic.StateText == "Running", 300), "running again");
+
+        DieAndWaitForTheReviveDialog(sonic);
+        dialog.Decline();
+        Engine.Step();
+        Assert.Contains("EndRunning Completed", m_events);
+        Assert.IsFalse(sonic.IsAlive);
+    }
+}
