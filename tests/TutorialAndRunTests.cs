@@ -1,11 +1,12 @@
+using System.Collections.Generic;
 using System.Linq;
 using NUnit.Framework;
 using SonicDash;
 using SonicDash.Constants;
 using SonicDash.DebugMenu;
-using SonicDash.Inventory;
 using SonicDash.FTUE;
 using SonicDash.Gameplay;
+using SonicDash.Inventory;
 using SonicDash.Loaders;
 using SonicDash.Player;
 using SonicDash.Sprites;
@@ -21,7 +22,7 @@ using UnityEngine.UI;
 /// </summary>
 public class TutorialAndRunTests : GameTest
 {
-    private readonly System.Collections.Generic.List<string> m_events = new System.Collections.Generic.List<string>();
+    private readonly List<string> m_events = new List<string>();
 
     [SetUp]
     public void FreshLaunch()
