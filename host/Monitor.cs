@@ -103,8 +103,10 @@ public class Monitor
             m_runner = state;
             Console.WriteLine("[host] runner: " + state);
         }
-        string wallet = Booted ? string.Format("rings {0}, red star rings {1}, tickets {2}, inbox {3}", PlayerState.Instance.Rings,
-            PlayerState.Instance.RedStarRings, PlayerState.Instance.Tickets, SonicDash.Inventory.InboxManager.Instance.NumItems) : null;
+        string wallet = Booted ? string.Format("rings {0}, red star rings {1}, tickets {2}, inbox {3}, saved team {4}", PlayerState.Instance.Rings,
+            PlayerState.Instance.RedStarRings, PlayerState.Instance.Tickets, SonicDash.Inventory.InboxManager.Instance.NumItems,
+            string.Join("/", PlayerState.Instance.CharacterSlots.Select(c => (SonicDash.Constants.CharacterDefines.Type)c)))
+            + ", sprites " + string.Join("/", Enumerable.Range(0, 3).Select(s => SonicDash.Inventory.SpriteInventory.Instance.GetSpriteInSlot(s)?.Parent.name ?? "-")) : null;
         if (wallet != m_wallet && !m_running)
         {
             m_wallet = wallet;
@@ -133,6 +135,15 @@ public class Monitor
     private void Event_StartRunning()
     {
         Console.WriteLine("[host] event: StartRunning");
+        SonicDash.Sprites.SpriteFollow[] followers = SonicDash.Sprites.SpriteLoader.Instance.GetComponentsInChildren<SonicDash.Sprites.SpriteFollow>();
+        for (int slot = 0; slot < 3; ++slot)
+        {
+            SonicDash.Sprites.SpriteInstance sprite = SonicDash.Inventory.SpriteInventory.Instance.GetSpriteInSlot(slot);
+            if (sprite != null)
+            {
+                Console.WriteLine(string.Format("[host] sprite: {0} ({1}) in slot {2}, {3} effects beside the runner", sprite.Parent.name, sprite.Behaviour.GetType().Name, slot, followers.Length));
+            }
+        }
         m_running = true;
         m_nextRunReport = Time.time + 1f;
     }

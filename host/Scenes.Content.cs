@@ -97,6 +97,14 @@ public static partial class Scenes
             Set(mission, "m_primaryCriteria", mission.m_IsChainA ? distance.Type : rings.Type);
             Reward(mission.gameObject, Constants.RedStarRingProductName, mission.m_ID);
         }
+        // The first run's mission, before the chains: met past the tutorial track's end (about
+        // 100 m), then awarded after the results, it moves the tutorial to its last phase.
+        Mission tutorial = Make<Mission>("MissionFTUE", manager.transform);
+        tutorial.m_IsFTUEMission = true;
+        tutorial.m_NumericalTarget = 150;
+        tutorial.m_goToFTUEPhaseOnCompletion = "FTUE_Final";
+        tutorial.m_completeGameplayTutorial = true;
+        Set(tutorial, "m_primaryCriteria", distance.Type);
     }
 
     /// <summary>The daily login bonus manager and its week of days, "DLV_&lt;day&gt;" objects carrying Rewards.</summary>

@@ -91,13 +91,18 @@ public static partial class Scenes
         { "landing", LandingContent },
         { "ingameHUD", content => { MakeUI<DistanceRunLabel>("Distance Label", content); MakeUI<UnityEngine.UI.Button>("Pause Button", content).gameObject.AddComponent<PauseButton>(); } },
         { "ingame_floating_score", FloatingScoreContent },
-        { "character_select", content => MakeUI<CharacterSelectedInfo>("Selected Character Info", content) },
+        { "character_select", CharacterSelectContent },
+        { "sprite_select", SpriteSelectContent },
         { "tickets", content => { foreach (string label in new[] { "m_nextTicket", "m_ticketCountdownText", "m_buyTicketsText" }) { MakeUI<UnityEngine.UI.Text>(label, content).gameObject.AddComponent<Lorsalio.Localisation.HLLocalisedString>(); } } },
         { "pause", content => MakeUI<RequestPause>("Pause Buttons", content) },
         { "menu_hud", MenuHudContent },
         { "inbox", content => ListContent(content, "Inbox Panel", "InboxBanner", typeof(InboxBanner), typeof(InboxPrizeIcon)) },
         { "events", content => { Transform banner = ListContent(content, "Events Panel", "Event Banner", typeof(EventBanner), null).transform; Set(banner.GetComponent<EventBanner>(), "m_progressLabel", PercentageLabel(banner)); } },
         { "results", ResultsContent },
+        { "ingame_countdown", content => SelfClosing(content, OverlayPageIdentifier.ingame_countdown, 1f) },
+        { "ingame_ringsbanked", content => SelfClosing(content, OverlayPageIdentifier.ingame_ringsbanked, 2f) },
+        { "mission_prize", MissionPrizeContent },
+        { "upgrade_confirm", content => { CloseDialogPage ok = MakeUI<CloseDialogPage>("Confirmed OK Button", content); ok.gameObject.AddComponent<UnityEngine.UI.Button>().onClick.AddListener(ok.ClosePage); } },
     };
 
     /// <summary>The references and events a page's scene points at objects under its content.</summary>
@@ -108,18 +113,24 @@ public static partial class Scenes
         { "results", ResultsWiring },
         { "ingame_switch", SwitchWiring },
         { "Events_Info", LeaderboardContent },
-        { "landing", (page, content) => OpenerButton<OpenMenuPage>("Settings Button", content, MenuPageIdentifier.settings) },
+        { "landing", LandingWiring },
+        { "character_select", CharacterSelectWiring },
+        { "sprite_select", SpriteSelectWiring },
         { "settings", SettingsControls },
         { "age_gate", AgeGateControls },
+        { "team_xp", (page, content) => MakeUI<UnityEngine.UI.Button>("Skip Button", content).onClick.AddListener(((TeamXpPage)page).SkipDelay) },
+        { "mission_prize", MissionPrizeWiring },
     };
 
     /// <summary>
     /// The team swap's page: a pick freezes the game while the next zone loads; left to time out,
-    /// the runner in the middle lane runs on.
+    /// the runner in the middle lane runs on; closed as the swap ends, it brings the in-run HUD
+    /// (which the swap hid) back.
     /// </summary>
     private static void SwitchWiring(GuiPage page, Transform content)
     {
         CharacterSwitchPage switchPage = (CharacterSwitchPage)page;
+        page.m_onHide.AddListener(Set(MakeUI<OpenOverlayPage>("Show HUD", content), "m_pageToOpen", OverlayPageIdentifier.ingameHUD).OpenPage);
         ((UnityEngine.Events.UnityEvent)Field(page, "m_onCharacterSelected").GetValue(page)).AddListener(page.GetComponent<CharacterSwitchEvents>().StartLoadingNextZone);
         foreach (string timeOut in new[] { "m_on2SlotSelectionTimeOut", "m_on3SlotSelectionTimeOut" })
         {
@@ -211,6 +222,7 @@ public static partial class Scenes
             }
             Set(slotContent, "m_characterContent", bars);
         }
+        Set(OpenerButton<OpenMenuPage>("Results Next Button", content, (MenuPageIdentifier)GuiList.IdentifierToCRC("team_xp")), "m_replaceCurrent", true);
         GameObject hideHud = MakeUI("Hide Gameplay HUD", content);
         CloseOverlayPage close = Set(hideHud.AddComponent<CloseOverlayPage>(), "m_pageToClose", OverlayPageIdentifier.ingameHUD);
         ((UnityEngine.Events.UnityEvent)Field(hideHud.AddComponent<MonoBehaviourEvents>(), "m_onEnable").GetValue(hideHud.GetComponent<MonoBehaviourEvents>())).AddListener(close.ClosePage);
@@ -235,16 +247,183 @@ public static partial class Scenes
             Set(MakeUI<CharacterSlotSpecificContent>("Character Slot " + slot, content), "m_slot", slot);
         }
         GameObject ftueSlot = MakeUI("Sprite Slot FTUE", content);
-        ftueSlot.AddComponent<SpriteSlotImageSelector>();
+        SpriteImage(ftueSlot.AddComponent<SpriteSlotImageSelector>());
         ftueSlot.AddComponent<SonicDash.FTUE.FTUEHelper>();
         for (int slot = 0; slot < 3; ++slot)
         {
-            Set(MakeUI<SpriteSlotImageSelector>("Sprite Slot " + slot, content), "m_slot", slot);
+            SpriteImage(Set(MakeUI<SpriteSlotImageSelector>("Sprite Slot " + slot, content), "m_slot", slot));
         }
         // The tutorial's pointer at the start button: shown while the first phase (FTUE_Start) runs.
         UnityEngine.UI.Image pointer = MakeUI<UnityEngine.UI.Image>("FTUE Start Pointer", content);
         pointer.enabled = false;
         Set(pointer.gameObject.AddComponent<SonicDash.FTUE.FTUEUIComponent>(), "m_PropertyToModify", Set(new PropertyReference { target = pointer }, "m_propertyName", "enabled"));
+    }
+
+    /// <summary>
+    /// The landing page's buttons: settings, and one per team slot (`press Character Right Button`)
+    /// that opens the team page, LandingScreen's handler picking the slot as the same click's listener.
+    /// </summary>
+    private static void LandingWiring(GuiPage page, Transform content)
+    {
+        OpenerButton<OpenMenuPage>("Settings Button", content, MenuPageIdentifier.settings);
+        foreach (string side in new[] { "Left", "Centre", "Right" })
+        {
+            OpenMenuPage opener = OpenerButton<OpenMenuPage>("Character " + side + " Button", content, (MenuPageIdentifier)GuiList.IdentifierToCRC("character_select"));
+            Set(page.GetComponent<LandingScreen>(), "m_characterSelect" + side, opener.GetComponent<UnityEngine.UI.Button>());
+        }
+        OpenerButton<OpenMenuPage>("Sprites Button", content, (MenuPageIdentifier)GuiList.IdentifierToCRC("sprite_select"));
+    }
+
+    /// <summary>
+    /// The sprites page: the grid (its buttons copied from the grid button prefab: the item, its
+    /// events and image; `tap SpriteSelectPage.OnInteractionButton N` picks cell N), the three team
+    /// slots' images, the upgrade and evolve buttons (the upgrade's price under it), the next
+    /// upgrade's text and the done button back to the landing page (hiding saves the slots).
+    /// </summary>
+    private static void SpriteSelectContent(Transform content)
+    {
+        MakeUI<UnityEngine.UI.GridLayoutGroup>("Sprite Grid", content);
+        for (int slot = 0; slot < 3; ++slot)
+        {
+            SpriteImage(Set(MakeUI<SpriteSlotImageSelector>("Sprite Slot " + slot, content), "m_slot", slot));
+        }
+        foreach (string image in new[] { "Info Panel Image", "Button Panel Image", "Evolve Current Image", "Evolve Evolved Image" })
+        {
+            SpriteImage(MakeUI<SpriteImageSelector>(image, content));
+        }
+        PriceHelper(MakeUI<UnityEngine.UI.Button>("Upgrade Button", content).transform, "Cost", Vendor.Constants.SpriteUpgradeProductName);
+        MakeUI<UnityEngine.UI.Button>("Evolve Button", content);
+        MakeUI<UnityEngine.UI.Text>("Next Upgrade Text", content);
+        OpenPreviousMenuPage done = MakeUI<OpenPreviousMenuPage>("Sprites Done Button", content);
+        done.gameObject.AddComponent<UnityEngine.UI.Button>().onClick.AddListener(done.OpenPage);
+    }
+
+    /// <summary>A sprite image: its picture (an image) shown with a sprite, its "none" content without.</summary>
+    private static SpriteImageSelector SpriteImage(SpriteImageSelector selector)
+    {
+        Set(selector, "m_spriteContent", MakeUI<UnityEngine.UI.Image>("Sprite Image", selector.transform).gameObject);
+        return Set(selector, "m_noneContent", MakeUI("No Sprite", selector.transform));
+    }
+
+    private static void SpriteSelectWiring(GuiPage page, Transform content)
+    {
+        SpriteSelectPage sprites = (SpriteSelectPage)page;
+        GameObject gridButton = Prefab("Sprite Grid Button", typeof(RectTransform), typeof(SpriteGridItem), typeof(SpriteGridItemEvents), typeof(SpriteImageSelector), typeof(UnityEngine.UI.Button));
+        Engine.AsAssets(() => SpriteImage(gridButton.GetComponent<SpriteImageSelector>()));
+        Set(page, "m_spriteButtonPrefab", gridButton);
+        Set(page, "m_infoPanelImage", content.Find("Info Panel Image").GetComponent<SpriteImageSelector>());
+        Set(page, "m_buttonPanelImage", content.Find("Button Panel Image").GetComponent<SpriteImageSelector>());
+        Set(page, "m_evolveCurrentImage", content.Find("Evolve Current Image").GetComponent<SpriteImageSelector>());
+        Set(page, "m_evolveEvolvedImage", content.Find("Evolve Evolved Image").GetComponent<SpriteImageSelector>());
+        Set(page, "m_spriteGrid", content.Find("Sprite Grid").GetComponent<UnityEngine.UI.GridLayoutGroup>());
+        sprites.m_spriteSlotImageSelectors = content.GetComponentsInChildren<SpriteSlotImageSelector>(true);
+        Set(page, "m_upgradeLevelButton", content.Find("Upgrade Button").GetComponent<UnityEngine.UI.Button>());
+        Set(page, "m_evolveLevelButton", content.Find("Evolve Button").GetComponent<UnityEngine.UI.Button>());
+        Set(page, "m_nextUpgradeObject", content.Find("Next Upgrade Text").GetComponent<UnityEngine.UI.Text>());
+        Set(page, "m_nextUpgradeString", Lorsalio.Localisation.LanguageStringIdentifier.SPRITE_NEXT_UPGRADE);
+    }
+
+    /// <summary>
+    /// The team page: the selected character's info, the three team slots (a portrait per
+    /// character), the carousel of characters (each with its border button, its unlock price and
+    /// its locked badge), the buy and upgrade buttons (each a price helper over its cost label), the
+    /// info and runners buttons, and the done button back to the landing page (hiding saves the team).
+    /// </summary>
+    private static void CharacterSelectContent(Transform content)
+    {
+        MakeUI<CharacterSelectedInfo>("Selected Character Info", content);
+        int characters = Enum.GetValues(typeof(SonicDash.Constants.CharacterDefines.Type)).Length;
+        for (int slot = 0; slot < 3; ++slot)
+        {
+            CharacterSlotSpecificContent slotContent = Set(MakeUI<CharacterSlotSpecificContent>("Slot " + slot, content), "m_slot", slot);
+            GameObject[] portraits = new GameObject[characters];
+            for (int character = (int)SonicDash.Constants.CharacterDefines.Type.Sonic; character < characters; ++character)
+            {
+                portraits[character] = MakeUI<UnityEngine.UI.Image>("Portrait " + (SonicDash.Constants.CharacterDefines.Type)character, slotContent.transform).gameObject;
+            }
+            Set(slotContent, "m_characterContent", portraits);
+        }
+        GameObject[] elements = new GameObject[characters - 1];
+        Carousel carousel = MakeUI<Carousel>("Character Carousel", content);
+        for (int character = (int)SonicDash.Constants.CharacterDefines.Type.Sonic; character < characters; ++character)
+        {
+            SonicDash.Constants.CharacterDefines.Type type = (SonicDash.Constants.CharacterDefines.Type)character;
+            GameObject element = elements[character - 1] = MakeUI(type.ToString(), carousel.transform);
+            element.AddComponent<UnityEngine.UI.Button>();
+            Set(element.AddComponent<CharacterSelectionButton>(), "m_characterContentLocked", MakeUI("Locked", element.transform)).SetCharacter(type);
+            PriceHelper(element.transform, "Price", SonicDash.Constants.CharacterDefines.GetProductName(type));
+        }
+        Set(carousel, "m_carouselElements", elements);
+        PriceHelper(MakeUI<UnityEngine.UI.Button>("Buy Button", content).transform, "Cost", string.Empty);
+        PriceHelper(MakeUI<UnityEngine.UI.Button>("Upgrade Button", content).transform, "Cost", Vendor.Constants.CharacterUpgradeName);
+        MakeUI<UnityEngine.UI.Button>("Info Button", content);
+        MakeUI<UnityEngine.UI.Button>("Show Runners Button", content);
+        OpenPreviousMenuPage done = MakeUI<OpenPreviousMenuPage>("Done Button", content);
+        done.gameObject.AddComponent<UnityEngine.UI.Button>().onClick.AddListener(done.OpenPage);
+    }
+
+    /// <summary>A product's price shown on a label under the given object, which holds the price helper.</summary>
+    private static void PriceHelper(Transform holder, string label, string productID)
+    {
+        ProductPriceHelper helper = holder.gameObject.AddComponent<ProductPriceHelper>();
+        helper.ProductID = productID;
+        Set(helper, "m_price", Set(new PropertyReference { target = MakeUI<UnityEngine.UI.Text>(label, holder) }, "m_propertyName", "text"));
+    }
+
+    /// <summary>The team page's buttons and the labels its bindings show.</summary>
+    private static void CharacterSelectWiring(GuiPage page, Transform content)
+    {
+        Transform buy = content.Find("Buy Button"), upgrade = content.Find("Upgrade Button");
+        Set(page, "m_purchaseCharacterInteraction", Set(new PropertyReference { target = buy.GetComponent<UnityEngine.UI.Button>() }, "m_propertyName", "interactable"));
+        Set(page, "m_purchaseCharacterButton", Set(new PropertyReference { target = buy.GetComponent<UnityEngine.UI.Button>() }, "m_propertyName", "enabled"));
+        Set(page, "m_purchaseCharacterCost", Set(new PropertyReference { target = buy.Find("Cost").GetComponent<UnityEngine.UI.Text>() }, "m_propertyName", "text"));
+        Set(page, "m_abilityUpgradeButton", Set(new PropertyReference { target = upgrade.GetComponent<UnityEngine.UI.Button>() }, "m_propertyName", "enabled"));
+        Set(page, "m_abilityUpgradeInteractive", upgrade.GetComponent<UnityEngine.UI.Button>());
+        Set(page, "m_abilityUpgradeCost", Set(new PropertyReference { target = upgrade.Find("Cost").GetComponent<UnityEngine.UI.Text>() }, "m_propertyName", "text"));
+        Set(page, "m_infoButtonInteraction", content.Find("Info Button").GetComponent<UnityEngine.UI.Button>());
+        Set(page, "m_showRunnersButton", content.Find("Show Runners Button").GetComponent<UnityEngine.UI.Button>());
+    }
+
+    /// <summary>
+    /// The missions after the results (reached from the team XP page): a box per chain and the next
+    /// button, shown once the boxes are done, which goes on as the results page does.
+    /// </summary>
+    private static void MissionPrizeContent(Transform content)
+    {
+        Set(MakeUI<MissionBox>("Mission Box A", content), "m_IsChainA", true);
+        Set(MakeUI<MissionBox>("Mission Box B", content), "m_IsChainA", false);
+        MakeUI<UnityEngine.UI.Button>("Missions Next Button", content).onClick.AddListener(() => GuiPageRegistry.Instance.GetGuiPage<ResultsPage>().GotoNextScreen());
+    }
+
+    /// <summary>
+    /// Shown, the page starts its boxes; a completed mission's award (its animation's end) hands
+    /// the mission on; all done, the next button shows.
+    /// </summary>
+    private static void MissionPrizeWiring(GuiPage page, Transform content)
+    {
+        MissionPrize prize = page.GetComponent<MissionPrize>();
+        GameObject next = content.Find("Missions Next Button").gameObject;
+        page.m_onShow.AddListener(() => next.SetActive(false));
+        page.m_onShow.AddListener(prize.ScreenActive);
+        foreach (MissionBox box in content.GetComponentsInChildren<MissionBox>(true))
+        {
+            ((UnityEngine.Events.UnityEvent)Field(box, "m_onCompletedMission").GetValue(box)).AddListener(box.AwardAnimationComplete);
+        }
+        ((UnityEngine.Events.UnityEvent)Field(prize, "m_onShowNextButton").GetValue(prize)).AddListener(() => next.SetActive(true));
+    }
+
+    /// <summary>
+    /// An overlay that closes itself as its animation ends, the given real seconds after it shows:
+    /// the resume countdown (the pause system's second), the rings banked at a tunnel.
+    /// </summary>
+    private static void SelfClosing(Transform content, OverlayPageIdentifier overlay, float seconds)
+    {
+        GameObject closer = MakeUI("Close After Animation", content);
+        CloseOverlayPage close = Set(closer.AddComponent<CloseOverlayPage>(), "m_pageToClose", overlay);
+        DelayedUnityEvent delayed = Set(closer.AddComponent<DelayedUnityEvent>(), "m_delayTime", seconds);
+        ((UnityEngine.Events.UnityEvent)Field(delayed, "m_event").GetValue(delayed)).AddListener(close.ClosePage);
+        MonoBehaviourEvents events = closer.AddComponent<MonoBehaviourEvents>();
+        ((UnityEngine.Events.UnityEvent)Field(events, "m_onEnable").GetValue(events)).AddListener(delayed.Trigger);
     }
 
     /// <summary>The in-run score labels: the manager and the labels it cycles through.</summary>

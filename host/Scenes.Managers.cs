@@ -134,7 +134,8 @@ public static partial class Scenes
         Make<Currency>();
         Make<CharacterUnLocks>();
         CharacterAbilities(Set(Make<CharacterAbilityLevels>(), "m_characterUpgradeProductIDs", Vendor.Constants.CharacterUpgradeName));
-        string[] unlockProducts = new string[System.Enum.GetValues(typeof(CharacterDefines.Type)).Length];
+        // A scene's string array holds empty strings, never null: None and Sonic have no unlock product.
+        string[] unlockProducts = System.Linq.Enumerable.ToArray(System.Linq.Enumerable.Repeat(string.Empty, System.Enum.GetValues(typeof(CharacterDefines.Type)).Length));
         unlockProducts[(int)CharacterDefines.Type.Tails] = Vendor.Constants.CharacterTailsName;
         unlockProducts[(int)CharacterDefines.Type.Knuckles] = Vendor.Constants.CharacterKnucklesName;
         unlockProducts[(int)CharacterDefines.Type.Amy] = Vendor.Constants.CharacterAmyName;
@@ -171,6 +172,7 @@ public static partial class Scenes
             Set(ability, "m_affectsScoreModifier", criteria[i]);
             Set(ability, "m_multipliers", new[] { 1.0f, 1.1f, 1.2f, 1.3f, 1.4f, 1.5f, 1.6f, 1.7f, 1.8f, 1.9f });
             Set(ability, "m_abilityMultiplierStringID", "SCORE_MULTIPLIER_" + characters[i].ToString().ToUpperInvariant());
+            Set(ability, "m_abilityNameShortStringID", "SCORE_MULTIPLIER_" + characters[i].ToString().ToUpperInvariant() + "_SHORT");
         }
     }
 
@@ -223,7 +225,9 @@ public static partial class Scenes
         // Points per metre, ring, orb, enemy, obstacle, dash pad, spring, near miss, combo, hoop.
         Set(Make<Scoring>(), "m_baseScoreValues", new float[] { 1f, 10f, 10f, 100f, 50f, 10f, 10f, 25f, 0f, 50f });
         Make<Combo>();
-        Make<StageScoreMultiplier>();
+        // One description per stage criterion (rings, enemies, distance, combo), as the scene lists them beside the criteria.
+        Set(Make<StageScoreMultiplier>(), "m_possibleCriteriasDescriptions", new[] { LanguageStringIdentifier.SCORE_MULTIPLIER_SHORT_SONIC,
+            LanguageStringIdentifier.SCORE_MULTIPLIER_SHORT_ENEMIES, LanguageStringIdentifier.SCORE_MULTIPLIER_SHORT_DISTANCE, LanguageStringIdentifier.SCORE_MULTIPLIER_SHORT_COMBO });
         Make<Magnetizer>();
         Make<Dashing>();
         // Sonic's signature ability: while he dashes, enemies ahead are smashed and pay rings.

@@ -8,8 +8,9 @@ using SonicDash.Audio;
 /// <summary>
 /// Part of the Monitor: prints the device tier the game picked at boot, the music as it changes
 /// (clip, playing, volume), the time scale as it changes, the events of the native bridge, the age
-/// gate, the store and the tunnels, and each call the game makes into an Android plug-in, which this
-/// desktop build lacks (the stand-in throws AndroidJavaException, as Unity does off Android).
+/// gate and the store (the tunnels are the Monitor's, with the run's events), and each call the
+/// game makes into an Android plug-in, which this desktop build lacks (the stand-in throws
+/// AndroidJavaException, as Unity does off Android).
 /// </summary>
 public class ServiceMonitor
 {
@@ -19,7 +20,7 @@ public class ServiceMonitor
 
     public ServiceMonitor()
     {
-        foreach (string name in new[] { "LorsalioPlugIns_InitialisedOnBoot", "LorsalioPlugIns_InitialisedOnGame", "PlayersAgeSet", "ProvideContent", "PaymentFailed", "RestorePurchasesComplete", "OfferDisplayed", "EnterTunnel", "ExitTunnel" })
+        foreach (string name in new[] { "LorsalioPlugIns_InitialisedOnBoot", "LorsalioPlugIns_InitialisedOnGame", "PlayersAgeSet", "ProvideContent", "PaymentFailed", "RestorePurchasesComplete", "OfferDisplayed" })
         {
             HLEventDispatch.RegisterInterest(name, this, HLEventDispatch.Priority.Lowest);
         }
@@ -73,10 +74,6 @@ public class ServiceMonitor
             Console.WriteLine("[host] time scale: " + m_timeScale);
         }
     }
-
-    private void Event_EnterTunnel() { Console.WriteLine("[host] event: EnterTunnel"); }
-
-    private void Event_ExitTunnel() { Console.WriteLine("[host] event: ExitTunnel"); }
 
     private void Event_LorsalioPlugIns_InitialisedOnBoot() { Console.WriteLine("[host] event: LorsalioPlugIns_InitialisedOnBoot"); }
 

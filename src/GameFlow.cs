@@ -81,6 +81,9 @@ public class GameFlow : MonoSingleton<GameFlow>
         }
 
         yield return StartCoroutine(CharacterLoader.Instance.PerformCharacterLoading());
+        // The equipped sprites follow the team in: last run's effects go, this run's are loaded.
+        yield return StartCoroutine(SonicDash.Sprites.SpriteLoader.Instance.PerformSpriteUnloading());
+        yield return StartCoroutine(SonicDash.Sprites.SpriteLoader.Instance.PerformSpriteLoading());
 
         while (!TracksManager.Instance.IsReadyForRun)
         {

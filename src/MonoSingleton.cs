@@ -3,7 +3,8 @@ using UnityEngine;
 
 /// <summary>
 /// Base of the game's single-instance components: the first instance to wake becomes Instance,
-/// which reads as null again once that instance is destroyed.
+/// which compares equal to null again once that instance is destroyed (as a destroyed Unity object
+/// does, its script members still reachable, e.g. an event unsubscribed from while the scene unloads).
 /// </summary>
 public class MonoSingleton<T> : MonoBehaviour where T : MonoBehaviour
 {
@@ -11,7 +12,7 @@ public class MonoSingleton<T> : MonoBehaviour where T : MonoBehaviour
 
     public static T Instance
     {
-        get { return s_instance == null ? null : s_instance; }
+        get { return s_instance; }
     }
 
     protected virtual void Awake()

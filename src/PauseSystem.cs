@@ -108,6 +108,7 @@ public class PauseSystem : MonoSingleton<PauseSystem>
 				HLEventDispatch.GenerateEvent("EndRunning", writer, "Cancelled");
 			}
 			HLEventDispatch.GenerateEvent("OnGameUnpause");
+			TimeScaler.Pause = 1;
 			IsPaused = false;
 			IsUnpausing = false;
 		}

@@ -17,7 +17,7 @@ using UnityEngine;
 using UnityEngine.UI;
 
 /// <summary>
-/// J38 first-time tutorial, J39 debug menu, J16 team swap, J17 death and revive: each through the
+/// J38 first-time tutorial, J39 debug menu, J16 team swap, J17 death and revive, J22 a sprite in a run: each through the
 /// host's scenes as the program boots them, started where the player starts it.
 /// </summary>
 public class TutorialAndRunTests : GameTest
@@ -151,7 +151,9 @@ public class TutorialAndRunTests : GameTest
     }
 
     // J38: a new profile starts in FTUE_Start with its pointer shown and the controls locked; the
-    // tutorial track's triggers teach left and right, and its end checkpoint frees the controls.
+    // tutorial track's triggers teach left and right, and its end checkpoint frees the controls;
+    // the first run's FTUE mission, met past that end, is awarded on the missions page after the
+    // results and the team XP page, which ends the tutorial (FTUE_Final, saved complete).
     [Test]
     public void NewProfile_FirstRunTutorial_TeachesTheSwipesThenFreesTheControls()
     {
@@ -173,6 +175,16 @@ public class TutorialAndRunTests : GameTest
 
         Swipe(Vector2.right);
         Assert.IsTrue(Engine.RunUntil(() => sonic.CurrentLane == TrackPiece.Lane.Right, 120), "free to move");
+
+        Assert.IsTrue(Engine.RunUntil(() => SonicDash.Missions.MissionManager.Instance.GetCurrentMission(true).IsComplete(), 60 * 20), "FTUE mission met");
+        sonic.KillPlayer();
+        foreach (string button in new[] { "Results Next Button", "Skip Button" })
+        {
+            Assert.IsTrue(Engine.RunUntil(() => MenuSystem.Instance.IsOpen && GameObject.Find(button) != null, 300), button);
+            GameObject.Find(button).GetComponent<Button>().onClick.Invoke();
+        }
+        Assert.IsTrue(Engine.RunUntil(() => FTUEManager.Instance.GetCurrentPhase() == "FTUE_Final", 600), "FTUE_Final");
+        Assert.IsTrue(FTUEManager.Instance.IsTutorialComplete && PlayerState.Instance.GameplayTutorialComplete != 0);
     }
 
     // J38: the landing page's skip ends the tutorial at FTUE_Final (pointer hidden, controls free);
@@ -195,6 +207,39 @@ public class TutorialAndRunTests : GameTest
         Swipe(Vector2.right);
         Assert.IsTrue(Engine.RunUntil(() => FTUEManager.Instance.IsTutorialComplete, 60 * 10), "tutorial end");
         Assert.IsFalse(FTUEManager.Instance.GetIsReplayingTutorial());
+    }
+
+    // J22: the sprite picked and equipped on the sprites page (the first cell: the double-rings
+    // sprite) is loaded at the run's start, its effect kept beside the runner, and every ring the
+    // runner collects counts twice.
+    [Test]
+    public void EquippedSprite_FollowsTheRunnerAndDoublesTheRingsCollected()
+    {
+        Boot();
+        FTUEManager.Instance.SkipFTUETutorials();
+        Press<DebugUnlockSpritesHandler>();
+        GameObject.Find("Sprites Button").GetComponent<Button>().onClick.Invoke();
+        Assert.IsTrue(Engine.RunUntil(() => MenuSystem.Instance.IsOpen && MenuSystem.Instance.CurrentPage is SpriteSelectPage, 300), "sprites page");
+        SpriteSelectPage page = (SpriteSelectPage)MenuSystem.Instance.CurrentPage;
+        page.OnInteractionButton(0);
+        page.OnEquipButton();
+        GameObject.Find("Sprites Done Button").GetComponent<Button>().onClick.Invoke();
+        Assert.IsTrue(Engine.RunUntil(() => MenuSystem.Instance.IsOpen && MenuSystem.Instance.CurrentPage is SplashPage, 300), "landing page");
+
+        Character sonic = StartRun();
+        Engine.Step();
+        SpriteFollow effect = SpriteLoader.Instance.GetComponentInChildren<SpriteFollow>();
+        Assert.IsNotNull(effect, "sprite loaded");
+        Assert.Less(Vector3.Distance(effect.transform.position, sonic.SpriteTargetCenter.transform.position), 0.01f);
+        List<int> gains = new List<int>();
+        int held = Scoring.Instance.CurrentHeldRings;
+        Assert.IsTrue(Engine.RunUntil(() =>
+        {
+            if (Scoring.Instance.CurrentHeldRings > held) { gains.Add(Scoring.Instance.CurrentHeldRings - held); }
+            held = Scoring.Instance.CurrentHeldRings;
+            return gains.Count >= 5;
+        }, 60 * 20), "rings collected");
+        Assert.That(gains, Is.All.Matches<int>(gain => gain % 2 == 0), string.Join(",", gains));
     }
 
     /// <summary>With no rings held, runs the runner into a soft obstacle placed in its lane; steps until the revive dialog asks.</summary>

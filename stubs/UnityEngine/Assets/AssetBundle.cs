@@ -3,7 +3,6 @@
 // are found by name as the game asks for them: the entry's name exactly (any case), or by file name
 // without extension, so "Assets/Prefabs/strings_English.prefab" finds an entry named "strings_English".
 using System;
-using System.Linq;
 
 namespace UnityEngine
 {
@@ -33,10 +32,6 @@ namespace UnityEngine
 
         public Object mainAsset { get { return Loaded() ? m_file.Main : null; } }
 
-        public bool Contains(string name) { return Loaded() && m_file.Named(name).Any(); }
-
-        public Object Load(string name) { return Load(name, typeof(Object)); }
-
         public Object Load(string name, Type type)
         {
             if (name == null) { throw new ArgumentNullException("name"); }
@@ -48,8 +43,6 @@ namespace UnityEngine
         {
             return new AssetBundleRequest { asset = Load(name, type), isDone = true, progress = 1f };
         }
-
-        public Object[] LoadAll() { return LoadAll(typeof(Object)); }
 
         /// <summary>The bundle's entries of that type (for a component type, the component on each prefab's root).</summary>
         public Object[] LoadAll(Type type) { return Loaded() ? m_file.All(type ?? typeof(Object)) : new Object[0]; }

@@ -16,7 +16,7 @@ using System.Threading.Tasks;
 
 namespace UnityEngine
 {
-    public enum ThreadPriority { Low = 0, BelowNormal = 1, Normal = 2, High = 4 }
+    public enum ThreadPriority { Low = 0, Normal = 2, High = 4 }
 
     public sealed class WWW : CustomYieldInstruction, IDisposable
     {
@@ -32,8 +32,6 @@ namespace UnityEngine
 
         public WWW(string url) : this(url, null, null) { }
 
-        public WWW(string url, byte[] postData) : this(url, postData, null) { }
-
         public WWW(string url, byte[] postData, Dictionary<string, string> headers) : this(url, postData, headers, null, null) { }
 
         /// <summary>cacheFile: where a successful download is kept; localFile: read that instead (a cache hit).</summary>
@@ -46,10 +44,8 @@ namespace UnityEngine
             else { ReadFile(localFile ?? LocalPath(url)); }
         }
 
-        public string url { get { return m_url; } }
         public bool isDone { get { return m_done; } }
         public float progress { get { return m_done ? 1f : 0f; } }
-        public float uploadProgress { get { return m_done ? 1f : 0f; } }
         public ThreadPriority threadPriority { get; set; }
         public override bool keepWaiting { get { return !m_done; } }
 
@@ -57,18 +53,6 @@ namespace UnityEngine
         public string error { get { return m_done ? m_error : null; } }
 
         public byte[] bytes { get { return m_done && m_bytes != null ? m_bytes : new byte[0]; } }
-
-        public int bytesDownloaded { get { return bytes.Length; } }
-
-        public string text
-        {
-            get
-            {
-                byte[] b = bytes;
-                int skip = b.Length >= 3 && b[0] == 0xEF && b[1] == 0xBB && b[2] == 0xBF ? 3 : 0;
-                return Encoding.UTF8.GetString(b, skip, b.Length - skip);
-            }
-        }
 
         /// <summary>Header names upper-cased, as Unity 4 gives them; "STATUS" holds the status line.</summary>
         public Dictionary<string, string> responseHeaders { get { return m_done ? m_headers : new Dictionary<string, string>(); } }
@@ -178,13 +162,6 @@ namespace UnityEngine
     {
         /// <summary>True once LoadFromCacheOrDownload has downloaded (url, version).</summary>
         public static bool IsVersionCached(string url, int version) { return File.Exists(FileFor(url, version)); }
-
-        public static bool CleanCache()
-        {
-            string folder = Folder();
-            if (Directory.Exists(folder)) { Directory.Delete(folder, true); }
-            return true;
-        }
 
         private static string Folder() { return Path.Combine(Application.persistentDataPath, "UnityCache"); }
 

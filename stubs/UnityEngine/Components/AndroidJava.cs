@@ -22,13 +22,8 @@ namespace UnityEngine
         private static Exception Unavailable() { return new AndroidJavaException("Java is only available on Android"); }
 
         public void Call(string methodName, params object[] args) { throw Unavailable(); }
-        public ReturnType Call<ReturnType>(string methodName, params object[] args) { throw Unavailable(); }
         public void CallStatic(string methodName, params object[] args) { throw Unavailable(); }
         public ReturnType CallStatic<ReturnType>(string methodName, params object[] args) { throw Unavailable(); }
-        public FieldType Get<FieldType>(string fieldName) { throw Unavailable(); }
-        public void Set<FieldType>(string fieldName, FieldType val) { throw Unavailable(); }
-        public FieldType GetStatic<FieldType>(string fieldName) { throw Unavailable(); }
-        public void SetStatic<FieldType>(string fieldName, FieldType val) { throw Unavailable(); }
 
         public void Dispose() { }
     }

@@ -27,12 +27,6 @@ namespace UnityEngine
         public float speed { get { return m_playback.speed; } set { m_playback.speed = value; } }
         public WrapMode wrapMode { get; set; }
 
-        public float normalizedTime
-        {
-            get { return length > 0f ? time / length : 0f; }
-            set { time = value * length; }
-        }
-
         public bool enabled
         {
             get { return m_playback.playing; }
@@ -137,12 +131,6 @@ namespace UnityEngine
             foreach (AnimationState s in States) { StopState(s); }
         }
 
-        public void Stop(string name)
-        {
-            AnimationState s = this[name];
-            if (s != null) { StopState(s); }
-        }
-
         private static void StopState(AnimationState s)
         {
             s.m_playback.playing = false;
@@ -152,12 +140,6 @@ namespace UnityEngine
         public void Rewind()
         {
             foreach (AnimationState s in States) { s.time = 0f; }
-        }
-
-        public void Rewind(string name)
-        {
-            AnimationState s = this[name];
-            if (s != null) { s.time = 0f; }
         }
 
         public IEnumerator GetEnumerator() { return States.ToArray().GetEnumerator(); }

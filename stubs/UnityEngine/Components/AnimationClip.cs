@@ -22,12 +22,6 @@ namespace UnityEngine
         public WrapMode wrapMode { get { return m_WrapMode; } set { m_WrapMode = value; } }
         public bool isLooping { get { return m_WrapMode == WrapMode.Loop || m_WrapMode == WrapMode.PingPong; } }
 
-        public AnimationEvent[] events
-        {
-            get { return m_Events.ToArray(); }
-            set { m_Events = new List<AnimationEvent>(value ?? new AnimationEvent[0]); SortEvents(); }
-        }
-
         public void AddEvent(AnimationEvent evt)
         {
             if (evt == null) { throw new ArgumentNullException("evt"); }

@@ -26,11 +26,8 @@ namespace UnityEngine
         [NonSerialized] private float m_time, m_stamp, m_oneShotEnd;
 
         public AudioClip clip { get { return m_audioClip; } set { m_audioClip = value; } }
-        public bool playOnAwake { get { return m_PlayOnAwake; } set { m_PlayOnAwake = value; } }
         public bool loop { get { return m_Loop; } set { m_Loop = value; } }
-        public bool mute { get { return m_Mute; } set { m_Mute = value; } }
         public float volume { get { return m_Volume; } set { m_Volume = Mathf.Clamp01(value); } }
-        public float pitch { get { return m_Pitch; } set { m_Pitch = value; } }
 
         public bool isPlaying
         {
@@ -38,17 +35,6 @@ namespace UnityEngine
             {
                 Advance();
                 return (m_playing && !m_paused) || Time.unscaledTime < m_oneShotEnd;
-            }
-        }
-
-        public float time
-        {
-            get { Advance(); return m_time; }
-            set
-            {
-                Advance();
-                float len = m_audioClip != null ? m_audioClip.length : 0f;
-                m_time = Mathf.Clamp(value, 0f, len);
             }
         }
 
@@ -75,15 +61,6 @@ namespace UnityEngine
             m_playing = m_paused = false;
             m_time = 0f;
             m_oneShotEnd = 0f;
-        }
-
-        public void PlayOneShot(AudioClip clip) { PlayOneShot(clip, 1f); }
-
-        public void PlayOneShot(AudioClip clip, float volumeScale)
-        {
-            if (clip == null || !isActiveAndEnabled) { return; }
-            float end = Time.unscaledTime + clip.length / Mathf.Max(Mathf.Abs(m_Pitch), 0.0001f);
-            m_oneShotEnd = Mathf.Max(m_oneShotEnd, end);
         }
 
         /// <summary>Brings the play time up to now; a non-looping clip that has run its length stops.</summary>

@@ -1,7 +1,7 @@
 // Stand-in for UnityEngine.Camera (the engine is not available here): nothing is drawn. It keeps its
-// settings, and converts points between world, viewport and screen space with Unity's perspective (or
-// orthographic) projection from its transform, fieldOfView and the aspect of the Screen. Camera.main is
-// the first enabled camera tagged "MainCamera"; Camera.current is null, as in Unity outside rendering.
+// settings, and converts points between world and viewport space with Unity's perspective (or
+// orthographic) projection from its transform, fieldOfView and the aspect of the Screen.
+// Camera.current is null, as in Unity outside rendering.
 using System;
 using System.Collections.Generic;
 
@@ -22,31 +22,12 @@ namespace UnityEngine
         [SerializeField] private float[] m_LayerCullDistances = new float[32];
         [NonSerialized] private float m_aspect = -1f;
 
-        public static Camera main
-        {
-            get
-            {
-                foreach (Camera c in s_enabled.ToArray())
-                {
-                    if (c != null && c.isActiveAndEnabled && c.CompareTag("MainCamera")) { return c; }
-                }
-                return null;
-            }
-        }
-
         public static Camera current { get { return null; } }
 
-        public static Camera[] allCameras { get { return s_enabled.FindAll(c => c != null && c.isActiveAndEnabled).ToArray(); } }
-
         public Color backgroundColor { get { return m_BackGroundColor; } set { m_BackGroundColor = value; } }
-        public Rect rect { get { return m_NormalizedViewPortRect; } set { m_NormalizedViewPortRect = value; } }
-        public float nearClipPlane { get { return m_NearClipPlane; } set { m_NearClipPlane = value; } }
         public float farClipPlane { get { return m_FarClipPlane; } set { m_FarClipPlane = value; } }
         public float fieldOfView { get { return m_FieldOfView; } set { m_FieldOfView = Mathf.Clamp(value, 0.00001f, 179f); } }
-        public bool orthographic { get { return m_Orthographic; } set { m_Orthographic = value; } }
         [Obsolete("use orthographic")] public bool isOrthoGraphic { get { return m_Orthographic; } set { m_Orthographic = value; } }
-        public float orthographicSize { get { return m_OrthographicSize; } set { m_OrthographicSize = value; } }
-        public int cullingMask { get { return m_CullingMask; } set { m_CullingMask = value; } }
 
         /// <summary>Per-layer far distances (0 = farClipPlane); Unity copies the 32 values in and out.</summary>
         public float[] layerCullDistances
@@ -69,8 +50,6 @@ namespace UnityEngine
             }
             set { m_aspect = value; }
         }
-
-        public void ResetAspect() { m_aspect = -1f; }
 
         public Rect pixelRect
         {
@@ -101,13 +80,6 @@ namespace UnityEngine
             float halfW = halfH * aspect;
             Vector3 local = new Vector3((position.x * 2f - 1f) * halfW, (position.y * 2f - 1f) * halfH, position.z);
             return transform.position + transform.rotation * local;
-        }
-
-        public Vector3 WorldToScreenPoint(Vector3 position)
-        {
-            Vector3 v = WorldToViewportPoint(position);
-            Rect p = pixelRect;
-            return new Vector3(p.x + v.x * p.width, p.y + v.y * p.height, v.z);
         }
 
         /// <summary>Half the view's height at a distance in front of the camera.</summary>

@@ -155,8 +155,6 @@ namespace UnityEngine
         public Vector3 center { get { return m_Center; } set { m_Center = value; } }
         public float radius { get { return m_Radius; } set { m_Radius = value; } }
         public float height { get { return m_Height; } set { m_Height = value; } }
-        /// <summary>The axis of the capsule's height: 0 = X, 1 = Y, 2 = Z (local).</summary>
-        public int direction { get { return m_Direction; } set { m_Direction = value; } }
 
         /// <summary>The segment between the centres of the end spheres, and the radius, in world space.</summary>
         private void WorldShape(out Vector3 p0, out Vector3 p1, out float r)

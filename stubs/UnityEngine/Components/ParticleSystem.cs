@@ -1,6 +1,6 @@
 // Stand-in for UnityEngine.ParticleSystem (the engine is not available here): no particles exist
-// (particleCount is 0). It keeps its settings and its play state as Unity runs it: Play/Stop/Pause/
-// Clear on it and, withChildren, on the systems below it; a system that doesn't loop stops by itself
+// (particleCount is 0). It keeps its settings and its play state as Unity runs it: Play/Stop/Clear
+// on it and, withChildren, on the systems below it; a system that doesn't loop stops by itself
 // once its duration and its particles' lifetime have passed (scaled time); playOnAwake starts it when
 // it wakes.
 using System;
@@ -21,27 +21,17 @@ namespace UnityEngine
         [NonSerialized] private bool m_playing, m_paused;
         [NonSerialized] private float m_elapsed, m_stamp;
 
-        public float duration { get { return m_Duration; } }
         public bool loop { get { return m_Looping; } set { m_Looping = value; } }
-        public bool playOnAwake { get { return m_PlayOnAwake; } set { m_PlayOnAwake = value; } }
         public int maxParticles { get { return m_MaxParticles; } set { m_MaxParticles = Math.Max(0, value); } }
         public Color startColor { get { return m_StartColor; } set { m_StartColor = value; } }
-        public float startSize { get { return m_StartSize; } set { m_StartSize = value; } }
-        public float startSpeed { get { return m_StartSpeed; } set { m_StartSpeed = value; } }
-        public float startLifetime { get { return m_StartLifetime; } set { m_StartLifetime = value; } }
-        public float emissionRate { get { return m_EmissionRate; } set { m_EmissionRate = value; } }
         public int particleCount { get { return 0; } }
 
         public bool isPlaying { get { Advance(); return m_playing && !m_paused; } }
-        public bool isPaused { get { Advance(); return m_playing && m_paused; } }
         public bool isStopped { get { Advance(); return !m_playing; } }
 
         public void Play() { Play(true); }
         public void Play(bool withChildren) { Each(withChildren, ps => ps.PlayOne()); }
-        public void Stop() { Stop(true); }
         public void Stop(bool withChildren) { Each(withChildren, ps => ps.StopOne()); }
-        public void Pause() { Pause(true); }
-        public void Pause(bool withChildren) { Each(withChildren, ps => ps.PauseOne()); }
         public void Clear() { Clear(true); }
         public void Clear(bool withChildren) { }   // no particles to remove
         public void Emit(int count) { }             // particles are not simulated
@@ -61,12 +51,6 @@ namespace UnityEngine
         {
             m_playing = m_paused = false;
             m_elapsed = 0f;
-        }
-
-        private void PauseOne()
-        {
-            Advance();
-            if (m_playing) { m_paused = true; }
         }
 
         /// <summary>Brings the system's time up to now; one that doesn't loop stops after its duration and lifetime.</summary>

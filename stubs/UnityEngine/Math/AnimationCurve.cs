@@ -14,10 +14,6 @@ namespace UnityEngine
         [SerializeField] private float m_OutTangent;
 
         public Keyframe(float time, float value) { m_Time = time; m_Value = value; m_InTangent = 0f; m_OutTangent = 0f; }
-        public Keyframe(float time, float value, float inTangent, float outTangent)
-        {
-            m_Time = time; m_Value = value; m_InTangent = inTangent; m_OutTangent = outTangent;
-        }
 
         public float time { get { return m_Time; } set { m_Time = value; } }
         public float value { get { return m_Value; } set { m_Value = value; } }
@@ -81,14 +77,6 @@ namespace UnityEngine
             return a * lhs.value + b * m0 + c * m1 + d * rhs.value;
         }
 
-        // Index of the new key, or -1 if a key already sits at that time.
-        public int AddKey(float time, float value) { return AddKey(new Keyframe(time, value)); }
-        public int AddKey(Keyframe key)
-        {
-            Keyframe[] k = Curve;
-            for (int i = 0; i < k.Length; i++) if (k[i].time == key.time) return -1;
-            return Insert(key);
-        }
         private int Insert(Keyframe key)
         {
             List<Keyframe> list = new List<Keyframe>(Curve);
@@ -116,22 +104,6 @@ namespace UnityEngine
             if (index < 0 || index >= list.Count) throw new ArgumentException("Index out of bounds.");
             list.RemoveAt(index);
             m_Curve = list.ToArray();
-        }
-
-        public static AnimationCurve Linear(float timeStart, float valueStart, float timeEnd, float valueEnd)
-        {
-            if (timeStart == timeEnd) return new AnimationCurve(new Keyframe(timeStart, valueStart));
-            float tangent = (valueEnd - valueStart) / (timeEnd - timeStart);
-            return new AnimationCurve(new Keyframe(timeStart, valueStart, 0f, tangent), new Keyframe(timeEnd, valueEnd, tangent, 0f));
-        }
-        public static AnimationCurve EaseInOut(float timeStart, float valueStart, float timeEnd, float valueEnd)
-        {
-            if (timeStart == timeEnd) return new AnimationCurve(new Keyframe(timeStart, valueStart));
-            return new AnimationCurve(new Keyframe(timeStart, valueStart, 0f, 0f), new Keyframe(timeEnd, valueEnd, 0f, 0f));
-        }
-        public static AnimationCurve Constant(float timeStart, float timeEnd, float value)
-        {
-            return Linear(timeStart, value, timeEnd, value);
         }
 
         public override bool Equals(object o) { return Equals(o as AnimationCurve); }

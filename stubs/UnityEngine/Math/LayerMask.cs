@@ -10,8 +10,6 @@ namespace UnityEngine
 
         [SerializeField] private int m_Mask;
 
-        public int value { get { return m_Mask; } set { m_Mask = value; } }
-
         public static implicit operator int(LayerMask mask) { return mask.m_Mask; }
         public static implicit operator LayerMask(int intVal) { LayerMask mask; mask.m_Mask = intVal; return mask; }
 
@@ -19,21 +17,6 @@ namespace UnityEngine
         {
             if (string.IsNullOrEmpty(layerName)) return -1;
             return Array.IndexOf(s_BuiltinLayers, layerName);
-        }
-        public static string LayerToName(int layer)
-        {
-            return layer >= 0 && layer < s_BuiltinLayers.Length ? s_BuiltinLayers[layer] : "";
-        }
-        public static int GetMask(params string[] layerNames)
-        {
-            if (layerNames == null) throw new ArgumentNullException("layerNames");
-            int mask = 0;
-            foreach (string name in layerNames)
-            {
-                int layer = NameToLayer(name);
-                if (layer != -1) mask |= 1 << layer;
-            }
-            return mask;
         }
     }
 }

@@ -64,12 +64,6 @@ namespace UnityEngine.UI
             }
         }
 
-        public bool useGraphicAlpha
-        {
-            get { return m_UseGraphicAlpha; }
-            set { m_UseGraphicAlpha = value; if (graphic != null) { graphic.SetVerticesDirty(); } }
-        }
-
         protected void ApplyShadow(List<UIVertex> verts, Color32 color, int start, int end, float x, float y)
         {
             int needed = verts.Count * 2;

@@ -1,45 +1,34 @@
 // Stand-in for UnityEngine.EventSystems (the engine is not available here): the event data, the
-// pointer and drag handler interfaces, UIBehaviour (the base of the UI components, with Unity's
-// protected virtual messages), BaseRaycaster and EventSystem.current. No input module sends events:
-// a caller (the host, a test) calls a handler such as Button.OnPointerClick with a PointerEventData.
+// pointer handler interfaces (the drag ones are empty: nothing sends drags), UIBehaviour (the base of
+// the UI components, with Unity's protected virtual messages), BaseRaycaster and EventSystem.current.
+// No input module sends events: a caller (the host, a test) calls a handler such as
+// Button.OnPointerClick with a PointerEventData.
 namespace UnityEngine.EventSystems
 {
     public interface IEventSystemHandler { }
-    public interface IPointerEnterHandler : IEventSystemHandler { void OnPointerEnter(PointerEventData eventData); }
-    public interface IPointerExitHandler : IEventSystemHandler { void OnPointerExit(PointerEventData eventData); }
     public interface IPointerDownHandler : IEventSystemHandler { void OnPointerDown(PointerEventData eventData); }
     public interface IPointerUpHandler : IEventSystemHandler { void OnPointerUp(PointerEventData eventData); }
     public interface IPointerClickHandler : IEventSystemHandler { void OnPointerClick(PointerEventData eventData); }
-    public interface IBeginDragHandler : IEventSystemHandler { void OnBeginDrag(PointerEventData eventData); }
-    public interface IDragHandler : IEventSystemHandler { void OnDrag(PointerEventData eventData); }
-    public interface IEndDragHandler : IEventSystemHandler { void OnEndDrag(PointerEventData eventData); }
+    public interface IDragHandler : IEventSystemHandler { }
+    public interface IEndDragHandler : IEventSystemHandler { }
 
-    public abstract class AbstractEventData
-    {
-        protected bool m_Used;
-        public virtual void Use() { m_Used = true; }
-        public virtual bool used { get { return m_Used; } }
-    }
+    public abstract class AbstractEventData { }
 
     public class BaseEventData : AbstractEventData
     {
         private readonly EventSystem m_EventSystem;
 
         public BaseEventData(EventSystem eventSystem) { m_EventSystem = eventSystem; }
-
-        protected EventSystem eventSystem { get { return m_EventSystem; } }
     }
 
     public class PointerEventData : BaseEventData
     {
-        public enum InputButton { Left = 0, Right = 1, Middle = 2 }
+        public enum InputButton { Left = 0 }
 
         public PointerEventData(EventSystem eventSystem) : base(eventSystem) { }
 
         public Vector2 position { get; set; }
-        public Vector2 delta { get; set; }
         public Vector2 pressPosition { get; set; }
-        public int clickCount { get; set; }
         public InputButton button { get; set; }
     }
 
@@ -54,10 +43,7 @@ namespace UnityEngine.EventSystems
         public virtual bool IsActive() { return isActiveAndEnabled; }
     }
 
-    public abstract class BaseRaycaster : UIBehaviour
-    {
-        public abstract Camera eventCamera { get; }
-    }
+    public abstract class BaseRaycaster : UIBehaviour { }
 
     public class EventSystem : UIBehaviour
     {

@@ -116,12 +116,6 @@ namespace UnityEngine.Events
             get { return m_runtimeCalls ?? (m_runtimeCalls = new List<Delegate>()); }
         }
 
-        public int GetPersistentEventCount() { return Calls.Count; }
-        public Object GetPersistentTarget(int index) { return index >= 0 && index < Calls.Count ? Calls[index].m_Target : null; }
-        public string GetPersistentMethodName(int index) { return index >= 0 && index < Calls.Count ? Calls[index].m_MethodName : null; }
-
-        public void RemoveAllListeners() { RuntimeCalls.Clear(); }
-
         protected void AddCall(Delegate call)
         {
             if (call != null) { RuntimeCalls.Add(call); }
@@ -157,7 +151,6 @@ namespace UnityEngine.Events
     public abstract class UnityEvent<T0> : UnityEventBase
     {
         public void AddListener(UnityAction<T0> call) { AddCall(call); }
-        public void RemoveListener(UnityAction<T0> call) { RemoveCall(call); }
         public void Invoke(T0 arg0) { InvokeCalls(new object[] { arg0 }, d => ((UnityAction<T0>)d)(arg0)); }
     }
 }

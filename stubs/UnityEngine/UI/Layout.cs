@@ -1,6 +1,6 @@
 // Stand-in for UnityEngine.UI.LayoutGroup, GridLayoutGroup, CanvasScaler and GraphicRaycaster (the
 // engine is not available here): settings holders. No layout pass runs (children keep the positions
-// they are given); the raycaster reports the camera of its canvas, as Unity's does.
+// they are given) and no raycast is made.
 using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
@@ -19,7 +19,6 @@ namespace UnityEngine.UI
         protected GridLayoutGroup() { }
 
         public Vector2 cellSize { get { return m_CellSize; } set { m_CellSize = value; } }
-        public Vector2 spacing { get { return m_Spacing; } set { m_Spacing = value; } }
     }
 
     [RequireComponent(typeof(Canvas))]
@@ -32,15 +31,5 @@ namespace UnityEngine.UI
     public class GraphicRaycaster : BaseRaycaster
     {
         protected GraphicRaycaster() { }
-
-        public override Camera eventCamera
-        {
-            get
-            {
-                Canvas canvas = GetComponent<Canvas>();
-                if (canvas == null || canvas.renderMode == RenderMode.ScreenSpaceOverlay) { return null; }
-                return canvas.worldCamera != null ? canvas.worldCamera : Camera.main;
-            }
-        }
     }
 }

@@ -1,13 +1,13 @@
 // Stand-in for UnityEngine.UI.ScrollRect (the engine is not available here): Unity's scrolling
-// logic over the content's RectTransform within this object's rect (its view): the normalized
-// positions, dragging (pointer movement taken as movement in the view's units), elastic or clamped
-// edges, and inertia with velocity in LateUpdate.
+// logic over the content's RectTransform within this object's rect (its view): the vertical
+// normalized position, elastic or clamped edges, and inertia with velocity in LateUpdate. No drag
+// events are sent (see EventSystems.cs), so the content moves only as the game places it.
 using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
 {
     [RequireComponent(typeof(RectTransform))]
-    public class ScrollRect : UIBehaviour, IBeginDragHandler, IDragHandler, IEndDragHandler
+    public class ScrollRect : UIBehaviour, IDragHandler, IEndDragHandler
     {
         public enum MovementType { Unrestricted = 0, Elastic = 1, Clamped = 2 }
 
@@ -19,34 +19,15 @@ namespace UnityEngine.UI
         [SerializeField] private bool m_Inertia = true;
         [SerializeField] private float m_DecelerationRate = 0.135f;
 
-        private Vector2 m_PointerStartCursor, m_ContentStartPosition, m_Velocity, m_PrevPosition;
+        private Vector2 m_Velocity, m_PrevPosition;
         private bool m_Dragging;
         private Bounds m_ContentBounds, m_ViewBounds;
 
         protected ScrollRect() { }
 
         public RectTransform content { get { return m_Content; } set { m_Content = value; } }
-        public bool horizontal { get { return m_Horizontal; } set { m_Horizontal = value; } }
-        public bool vertical { get { return m_Vertical; } set { m_Vertical = value; } }
-        public MovementType movementType { get { return m_MovementType; } set { m_MovementType = value; } }
-        public float elasticity { get { return m_Elasticity; } set { m_Elasticity = value; } }
-        public bool inertia { get { return m_Inertia; } set { m_Inertia = value; } }
-        public float decelerationRate { get { return m_DecelerationRate; } set { m_DecelerationRate = value; } }
-        public Vector2 velocity { get { return m_Velocity; } set { m_Velocity = value; } }
 
         private RectTransform viewRect { get { return transform as RectTransform; } }
-
-        public Vector2 normalizedPosition
-        {
-            get { return new Vector2(horizontalNormalizedPosition, verticalNormalizedPosition); }
-            set { SetNormalizedPosition(value.x, 0); SetNormalizedPosition(value.y, 1); }
-        }
-
-        public float horizontalNormalizedPosition
-        {
-            get { return GetNormalizedPosition(0); }
-            set { SetNormalizedPosition(value, 0); }
-        }
 
         public float verticalNormalizedPosition
         {
@@ -76,37 +57,6 @@ namespace UnityEngine.UI
                 m_Velocity[axis] = 0f;
                 UpdateBounds();
             }
-        }
-
-        public virtual void OnBeginDrag(PointerEventData eventData)
-        {
-            if (eventData.button != PointerEventData.InputButton.Left || !IsActive() || m_Content == null) { return; }
-            UpdateBounds();
-            m_PointerStartCursor = eventData.position;
-            m_ContentStartPosition = m_Content.anchoredPosition;
-            m_Dragging = true;
-        }
-
-        public virtual void OnEndDrag(PointerEventData eventData)
-        {
-            if (eventData.button != PointerEventData.InputButton.Left) { return; }
-            m_Dragging = false;
-        }
-
-        public virtual void OnDrag(PointerEventData eventData)
-        {
-            if (eventData.button != PointerEventData.InputButton.Left || !IsActive() || m_Content == null) { return; }
-            if (!m_Dragging) { OnBeginDrag(eventData); }
-            UpdateBounds();
-            Vector2 position = m_ContentStartPosition + (eventData.position - m_PointerStartCursor);
-            Vector2 offset = CalculateOffset(position - m_Content.anchoredPosition);
-            position += offset;
-            if (m_MovementType == MovementType.Elastic)
-            {
-                if (offset.x != 0f) { position.x = position.x - RubberDelta(offset.x, m_ViewBounds.size.x); }
-                if (offset.y != 0f) { position.y = position.y - RubberDelta(offset.y, m_ViewBounds.size.y); }
-            }
-            SetContentAnchoredPosition(position);
         }
 
         protected virtual void SetContentAnchoredPosition(Vector2 position)
@@ -165,11 +115,6 @@ namespace UnityEngine.UI
                 m_Velocity = Vector2.Lerp(m_Velocity, newVelocity, deltaTime * 10f);
             }
             m_PrevPosition = m_Content.anchoredPosition;
-        }
-
-        private static float RubberDelta(float overStretching, float viewSize)
-        {
-            return (1f - (1f / ((Mathf.Abs(overStretching) * 0.55f / viewSize) + 1f))) * viewSize * Mathf.Sign(overStretching);
         }
 
         /// <summary>The view's rect, and the content's rect seen from the view (at least as large as the view), in the view's space.</summary>

@@ -20,11 +20,6 @@ namespace UnityEngine.UI
         [SerializeField] private float m_FadeDuration;
 
         public Color normalColor { get { return m_NormalColor; } set { m_NormalColor = value; } }
-        public Color highlightedColor { get { return m_HighlightedColor; } set { m_HighlightedColor = value; } }
-        public Color pressedColor { get { return m_PressedColor; } set { m_PressedColor = value; } }
-        public Color disabledColor { get { return m_DisabledColor; } set { m_DisabledColor = value; } }
-        public float colorMultiplier { get { return m_ColorMultiplier; } set { m_ColorMultiplier = value; } }
-        public float fadeDuration { get { return m_FadeDuration; } set { m_FadeDuration = value; } }
 
         public static ColorBlock defaultColorBlock
         {
@@ -43,7 +38,7 @@ namespace UnityEngine.UI
         }
     }
 
-    public class Selectable : UIBehaviour, IPointerDownHandler, IPointerUpHandler, IPointerEnterHandler, IPointerExitHandler
+    public class Selectable : UIBehaviour, IPointerDownHandler, IPointerUpHandler
     {
         [FormerlySerializedAs("colors")] [SerializeField] private ColorBlock m_Colors = ColorBlock.defaultColorBlock;
         [SerializeField] private bool m_Interactable = true;
@@ -70,11 +65,9 @@ namespace UnityEngine.UI
             return true;
         }
 
-        // Press and hover only change how a selectable is drawn (its transition): nothing to keep here.
+        // A press only changes how a selectable is drawn (its transition): nothing to keep here.
         public virtual void OnPointerDown(PointerEventData eventData) { }
         public virtual void OnPointerUp(PointerEventData eventData) { }
-        public virtual void OnPointerEnter(PointerEventData eventData) { }
-        public virtual void OnPointerExit(PointerEventData eventData) { }
     }
 
     public class Button : Selectable, IPointerClickHandler
