@@ -204,7 +204,7 @@ public static partial class Scenes
     }
 
     /// <summary>
-    /// The results page: per team slot, the distance bar of the slot's character (Sonic has no
+    /// The results page: per team slot, the distance bar of the slot's character (the first character has no
     /// distance prizes, an empty slot shows none), its fill bound to an image; and, as the page
     /// shows, the in-run HUD closed.
     /// </summary>

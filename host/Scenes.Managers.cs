@@ -134,7 +134,7 @@ public static partial class Scenes
         Make<Currency>();
         Make<CharacterUnLocks>();
         CharacterAbilities(Set(Make<CharacterAbilityLevels>(), "m_characterUpgradeProductIDs", Vendor.Constants.CharacterUpgradeName));
-        // A scene's string array holds empty strings, never null: None and Sonic have no unlock product.
+        // A scene's string array holds empty strings, never null: None and the first character have no unlock product.
         string[] unlockProducts = System.Linq.Enumerable.ToArray(System.Linq.Enumerable.Repeat(string.Empty, System.Enum.GetValues(typeof(CharacterDefines.Type)).Length));
         unlockProducts[(int)CharacterDefines.Type.Tails] = Vendor.Constants.CharacterTailsName;
         unlockProducts[(int)CharacterDefines.Type.Knuckles] = Vendor.Constants.CharacterKnucklesName;
@@ -230,7 +230,7 @@ public static partial class Scenes
             LanguageStringIdentifier.SCORE_MULTIPLIER_SHORT_ENEMIES, LanguageStringIdentifier.SCORE_MULTIPLIER_SHORT_DISTANCE, LanguageStringIdentifier.SCORE_MULTIPLIER_SHORT_COMBO });
         Make<Magnetizer>();
         Make<Dashing>();
-        // Sonic's signature ability: while he dashes, enemies ahead are smashed and pay rings.
+        // The first character's signature ability: while it dashes, enemies ahead are smashed and pay rings.
         Set(Make<DashAttackController>(), "m_characterSetups", new[] { new DashAttackController.DashAttackCharacterSetup
             { m_character = CharacterDefines.Type.Sonic, m_abilityNameStringID = "SIGNATURE_ABILITY_SONIC" } });
         Make<UnbreakableComboController>();

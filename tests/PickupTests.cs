@@ -116,7 +116,7 @@ public class PickupTests : GameTest
         Assert.That(sonic.CurrentSegment.SegmentNumber, Is.GreaterThan(springSegment));
     }
 
-    // J15: dashing, Sonic's dash attack smashes the crab ahead before he reaches it and pays rings.
+    // J15: dashing, the first character's dash attack smashes the crab ahead before it reaches it and pays rings.
     [Test]
     public void DashAttack_KillsTheEnemyAheadAndPaysRings()
     {

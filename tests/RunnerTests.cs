@@ -15,7 +15,7 @@ using UnityEngine;
 
 /// <summary>
 /// J10 run start, J11 runner movement, J14 scoring, J15 dash, J17 death: a run on the generated
-/// track (TrackTests' s_tracks scene), started as the splash page starts it, with Sonic loaded from
+/// track (TrackTests' s_tracks scene), started as the splash page starts it, with the first character loaded from
 /// Resources by CharacterLoader.
 /// </summary>
 public class RunnerTests : GameTest
@@ -168,7 +168,7 @@ public class RunnerTests : GameTest
 
         HLEventDispatch.RegisterInterest("StartRunning", this);
         HLEventDispatch.GenerateEvent("InitialGameLoadComplete");
-        // As SplashPage.Show: with no team chosen, Sonic runs alone.
+        // As SplashPage.Show: with no team chosen, the first character runs alone.
         CharacterLoader.Instance.SetupDefault();
         GameFlow.Instance.GameStartSelected(RunType.FreeRun);
         Assert.IsTrue(Engine.RunUntil(() => m_startRunningCount > 0, 600));

@@ -123,7 +123,7 @@ public class TrackTests : GameTest
     }
 
     /// <summary>
-    /// A run on this track as RunnerTests starts one (the game scene, Sonic, GameStartSelected).
+    /// A run on this track as RunnerTests starts one (the game scene, the first character, GameStartSelected).
     /// </summary>
     private static Character StartRun()
     {
