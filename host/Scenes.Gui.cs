@@ -91,6 +91,8 @@ public static partial class Scenes
         { "landing", LandingContent },
         { "ingameHUD", content => { MakeUI<DistanceRunLabel>("Distance Label", content); MakeUI<UnityEngine.UI.Button>("Pause Button", content).gameObject.AddComponent<PauseButton>(); } },
         { "ingame_floating_score", FloatingScoreContent },
+        // The combo's score labels, used in turn as its scores come (ComboOverlay.ShowLabel).
+        { "combo", content => { for (int i = 1; i <= 3; ++i) { MakeUI<ComboScoreLabel>("Combo Score Label " + i, content).gameObject.SetActive(false); } } },
         { "character_select", CharacterSelectContent },
         { "sprite_select", SpriteSelectContent },
         { "tickets", content => { foreach (string label in new[] { "m_nextTicket", "m_ticketCountdownText", "m_buyTicketsText" }) { MakeUI<UnityEngine.UI.Text>(label, content).gameObject.AddComponent<Lorsalio.Localisation.HLLocalisedString>(); } } },

@@ -224,7 +224,10 @@ public static partial class Scenes
         DefaultTuning(Make<CharacterDefaultParameters>());
         // Points per metre, ring, orb, enemy, obstacle, dash pad, spring, near miss, combo, hoop.
         Set(Make<Scoring>(), "m_baseScoreValues", new float[] { 1f, 10f, 10f, 100f, 50f, 10f, 10f, 25f, 0f, 50f });
-        Make<Combo>();
+        // Rings collected in a row chain into the combo (the criteria that count toward it, by ScoreCriteria).
+        bool[] comboCriteria = new bool[System.Enum.GetValues(typeof(Scoring.ScoreCriteria)).Length];
+        comboCriteria[(int)Scoring.ScoreCriteria.RingsCollected] = true;
+        Set(Make<Combo>(), "m_isComboCriteria", comboCriteria);
         // One description per stage criterion (rings, enemies, distance, combo), as the scene lists them beside the criteria.
         Set(Make<StageScoreMultiplier>(), "m_possibleCriteriasDescriptions", new[] { LanguageStringIdentifier.SCORE_MULTIPLIER_SHORT_SONIC,
             LanguageStringIdentifier.SCORE_MULTIPLIER_SHORT_ENEMIES, LanguageStringIdentifier.SCORE_MULTIPLIER_SHORT_DISTANCE, LanguageStringIdentifier.SCORE_MULTIPLIER_SHORT_COMBO });
@@ -235,7 +238,9 @@ public static partial class Scenes
             { m_character = CharacterDefines.Type.Sonic, m_abilityNameStringID = "SIGNATURE_ABILITY_SONIC" } });
         Make<UnbreakableComboController>();
         Make<BonusReviveController>();
-        Make<RingExplosion>();
+        // The rings a hit knocks loose burst from the runner: its particle system.
+        RingExplosion ringExplosion = Make<RingExplosion>();
+        Set(ringExplosion, "m_ringParticles", ringExplosion.gameObject.AddComponent<ParticleSystem>());
         Make<SpriteLoader>();
         Make<PauseSystem>();
         Set(Make<IntroCutscene>(), "m_cutscenePrefab", CutscenePrefab());

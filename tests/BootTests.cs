@@ -1,5 +1,3 @@
-using System;
-using System.Reflection;
 using NUnit.Framework;
 using SonicDash;
 using SonicDash.Loaders;
@@ -17,35 +15,14 @@ public class BootTests : GameTest
     private int m_gameLoadComplete, m_startRunning;
     private string m_endReason;
 
-    /// <summary>
-    /// A fresh launch: GameTest puts the game's statics back; the page systems are single instances
-    /// made at launch, so they are renewed too.
-    /// </summary>
     [SetUp]
-    public void FreshLaunch()
+    public void ListenToTheRun()
     {
-        foreach (object system in new object[] { MenuSystem.Instance, DialogSystem.Instance, OverlaySystem.Instance, GuiPageRegistry.Instance })
-        {
-            Renew(system);
-        }
         m_gameLoadComplete = m_startRunning = 0;
         m_endReason = null;
         HLEventDispatch.RegisterInterest("InitialGameLoadComplete", this);
         HLEventDispatch.RegisterInterest("StartRunning", this);
         HLEventDispatch.RegisterInterest("EndRunning", this);
-    }
-
-    /// <summary>Gives a single instance the fields of a new one.</summary>
-    private static void Renew(object instance)
-    {
-        object fresh = Activator.CreateInstance(instance.GetType(), true);
-        for (Type t = instance.GetType(); t != typeof(object); t = t.BaseType)
-        {
-            foreach (FieldInfo field in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-            {
-                field.SetValue(instance, field.GetValue(fresh));
-            }
-        }
     }
 
     private void Event_InitialGameLoadComplete() { m_gameLoadComplete++; }
@@ -54,27 +31,11 @@ public class BootTests : GameTest
 
     private void Event_EndRunning(PlayerStateWriter writer, string reason) { m_endReason = reason; }
 
-    private void Boot()
-    {
-        Scenes.Boot();
-        Assert.IsTrue(Engine.RunUntil(() => m_gameLoadComplete > 0, 1200), "InitialGameLoadComplete");
-    }
-
-    /// <summary>Boots, then presses the landing page's start, as its button does.</summary>
-    private void StartRun()
-    {
-        Boot();
-        Engine.RunUntil(() => MenuSystem.Instance.IsOpen, 120);
-        UnityEngine.Object.FindObjectOfType<SplashPage>().StartGame();
-        Assert.IsTrue(Engine.RunUntil(() => m_startRunning > 0, 1200), "StartRunning");
-    }
-
     // J01: the boot scene's EntryPoint loads every game scene, notifies the game and opens the landing page.
     [Test]
     public void Boot_LoadsTheScenesAndOpensTheLandingPage()
     {
         Boot();
-        Engine.RunUntil(() => MenuSystem.Instance.IsOpen, 120);
 
         CollectionAssert.AreEqual(new[] { "s_boot", "s_common", "s_tracks", "s_vendor", "s_gui", "s_game", "s_missions", "s_daily_login_bonuses", "s_prizes" }, Engine.LoadedScenes);
         Assert.AreEqual(1, m_gameLoadComplete);
@@ -87,6 +48,7 @@ public class BootTests : GameTest
     [Test]
     public void StartGame_StartsARunThatCoversDistance()
     {
+        Boot();
         StartRun();
         float start = Team.Instance.CurrentCharacter.transform.position.z;
         Engine.Step(120);
@@ -102,6 +64,7 @@ public class BootTests : GameTest
     [Test]
     public void RequestQuit_EndsTheRunAndShowsTheResults()
     {
+        Boot();
         StartRun();
         Engine.Step(60);
 

@@ -1,5 +1,3 @@
-using System;
-using System.Reflection;
 using NUnit.Framework;
 using SonicDash.FTUE;
 using SonicDash.UI;
@@ -18,20 +16,6 @@ public class GuiTests : GameTest
         void Awake() { HLEventDispatch.RegisterInterest("MenuSystemOpened", this); HLEventDispatch.RegisterInterest("MenuSystemClosed", this); }
         void Event_MenuSystemOpened() { Opened++; }
         void Event_MenuSystemClosed() { Closed++; }
-    }
-
-    [SetUp]
-    public void ResetPageSystems()
-    {
-        // The page systems are plain static singletons that outlive the engine reset.
-        foreach (object system in new object[] { MenuSystem.Instance, DialogSystem.Instance, OverlaySystem.Instance, GuiPageRegistry.Instance })
-        {
-            object fresh = Activator.CreateInstance(system.GetType(), true);
-            foreach (FieldInfo field in system.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
-            {
-                field.SetValue(system, field.GetValue(fresh));
-            }
-        }
     }
 
     /// <summary>A page object as a GUI scene holds it: the page component, its identifier and one content object.</summary>

@@ -1,12 +1,9 @@
 using System;
-using System.Diagnostics;
 using System.Linq;
-using System.Threading;
 using NUnit.Framework;
 using SonicDash;
 using SonicDash.Events;
 using SonicDash.Inventory;
-using SonicDash.Loaders;
 using SonicDash.Player;
 using SonicDash.UI;
 using SonicDash.UI.Content;
@@ -23,27 +20,14 @@ public class OnlineAndRunFlowTests : GameTest
 {
     private readonly System.Collections.Generic.List<string> m_events = new System.Collections.Generic.List<string>();
     private CTNetTypes.EventDataResponse m_eventData;
-    private GameServer m_server;
 
     [SetUp]
-    public void FreshLaunch()
+    public void ListenToTheRun()
     {
-        new TrackTests().FreshLaunch();
-        new BootTests().FreshLaunch();
         m_events.Clear();
         foreach (string name in new[] { "StartRunning", "EndRunning", "OnGamePause", "OnGameUnpause", "ShowEventCompleted", "OnEventCompleted", "EventDataUpdated" })
         {
             HLEventDispatch.RegisterInterest(name, this, HLEventDispatch.Priority.Lowest);
-        }
-    }
-
-    [TearDown]
-    public void StopServer()
-    {
-        Environment.SetEnvironmentVariable("GAME_SERVER_URL", null);
-        if (m_server != null)
-        {
-            m_server.Dispose();
         }
     }
 
@@ -55,36 +39,11 @@ public class OnlineAndRunFlowTests : GameTest
     private void Event_OnEventCompleted() { m_events.Add("OnEventCompleted"); }
     private void Event_EventDataUpdated(CTNetTypes.EventDataResponse response) { m_eventData = response; }
 
-    /// <summary>The game server stand-in on a free port, named to the game as GAME_SERVER_URL.</summary>
-    private GameServer StartServer()
+    /// <summary>Boots to the landing page, online: until the session with the stand-in and its first fetches are in.</summary>
+    private static void BootOnline()
     {
-        m_server = new GameServer();
-        m_server.Start();
-        Environment.SetEnvironmentVariable("GAME_SERVER_URL", m_server.BaseURL);
-        return m_server;
-    }
-
-    /// <summary>Boots to the landing page; online, until the session and its first fetches are in.</summary>
-    private void Boot()
-    {
-        Scenes.Boot();
-        Assert.IsTrue(Engine.RunUntil(() => EntryPoint.LoadingComplete && MenuSystem.Instance.IsOpen, 1500), "landing page");
-        if (m_server != null)
-        {
-            Assert.IsTrue(StepUntil(() => ServerDispatchMessages.Messages != null), ServerDispatch.GetDebugStatusString());
-        }
-    }
-
-    /// <summary>Steps frames while HTTP replies come in, for at most 10 s of real time.</summary>
-    private static bool StepUntil(Func<bool> condition)
-    {
-        Stopwatch clock = Stopwatch.StartNew();
-        while (!condition() && clock.Elapsed.TotalSeconds < 10)
-        {
-            Engine.Step();
-            Thread.Sleep(1);
-        }
-        return condition();
+        Boot();
+        Assert.IsTrue(StepUntil(() => ServerDispatchMessages.Messages != null), ServerDispatch.GetDebugStatusString());
     }
 
     /// <summary>The live component (on the named object) whose handler a button calls.</summary>
@@ -203,7 +162,7 @@ public class OnlineAndRunFlowTests : GameTest
             ProgressRewards = new[] { new CTNetTypes.EventRewardDef { Threshold = 10, ProductId = "RedStarRing", Quantity = 3 } },
             Rewards = new CTNetTypes.EventRewardDef[0],
         });
-        Boot();
+        BootOnline();
         Assert.IsTrue(StepUntil(() => EventsController.Instance.HasEvent(7)));
 
         OpenPage<EventsMenu>("EventsButton");
@@ -241,7 +200,7 @@ public class OnlineAndRunFlowTests : GameTest
     public void J26_LocalAndServerItems_ListedClaimedAndGone()
     {
         StartServer().AddMessage(new CTNetTypes.MessageItem { MessageType = 3, Flags = 1, Caption = "Welcome", Body = "A gift", GiftProductId = "RedStarRing", GiftQuantity = 5 });
-        Boot();
+        BootOnline();
         InboxManager.Instance.AddItem(LanguageStringIdentifier.INBOX_DEFAULT_TITLE, LanguageStringIdentifier.INBOX_DISTANCE_PRIZE, "GoldRing", 100);
         int rings = PlayerState.Instance.Rings, redStarRings = PlayerState.Instance.RedStarRings;
 

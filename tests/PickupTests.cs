@@ -1,12 +1,10 @@
 using NUnit.Framework;
 using SonicDash;
-using SonicDash.FTUE;
 using SonicDash.Gameplay;
 using SonicDash.Objects;
 using SonicDash.Player;
 using SonicDash.Track;
 using SonicDash.UI;
-using SonicDash.UI.Content;
 using UnityEngine;
 
 /// <summary>
@@ -21,21 +19,18 @@ public class PickupTests : GameTest
     // The Pickups section comes within the first pass over the main sections.
     private const int c_maxFramesToContent = 3600;
 
-    private int m_startRunning, m_magnetActivated, m_magnetEnded, m_playerDeaths;
+    private int m_magnetActivated, m_magnetEnded, m_playerDeaths;
     private float m_magnetActivatedAt;
 
     [SetUp]
-    public void FreshLaunch()
+    public void ListenToTheRun()
     {
-        new BootTests().FreshLaunch();
-        m_startRunning = m_magnetActivated = m_magnetEnded = m_playerDeaths = 0;
-        foreach (string name in new[] { "StartRunning", "OnMagnetActivated", "OnMagnetEnded", "OnPlayerDeath" })
+        m_magnetActivated = m_magnetEnded = m_playerDeaths = 0;
+        foreach (string name in new[] { "OnMagnetActivated", "OnMagnetEnded", "OnPlayerDeath" })
         {
             HLEventDispatch.RegisterInterest(name, this);
         }
     }
-
-    private void Event_StartRunning() { m_startRunning++; }
 
     private void Event_OnMagnetActivated(Magnetizer.MagneticObject magnetType)
     {
@@ -46,25 +41,6 @@ public class PickupTests : GameTest
     private void Event_OnMagnetEnded() { m_magnetEnded++; }
 
     private void Event_OnPlayerDeath(PlayerStateWriter writer) { m_playerDeaths++; }
-
-    private void Boot()
-    {
-        Scenes.Boot();
-        Assert.IsTrue(Engine.RunUntil(() => MenuSystem.Instance.IsOpen && Team.Instance != null, 1800), "boot");
-    }
-
-    /// <summary>
-    /// A player who skipped the tutorials (so the run is a free run with every control open) presses
-    /// start; steps until the run is under way.
-    /// </summary>
-    private Character StartRun()
-    {
-        Boot();
-        FTUEManager.Instance.SkipFTUETutorials();
-        Object.FindObjectOfType<SplashPage>().StartGame();
-        Assert.IsTrue(Engine.RunUntil(() => m_startRunning > 0, 1200), "StartRunning");
-        return Team.Instance.CurrentCharacter;
-    }
 
     private static float Stat(PlayerStats.Stat stat)
     {
@@ -77,7 +53,7 @@ public class PickupTests : GameTest
     [Test]
     public void MagnetPickup_PullsSideLaneRingsUntilItsTimerEnds()
     {
-        Character sonic = StartRun();
+        Character sonic = StartRunPastTheTutorial();
         Assert.IsTrue(Engine.RunUntil(() => m_magnetActivated > 0, c_maxFramesToContent), "magnet picked up");
         int held = Scoring.Instance.CurrentHeldRings;
         Assert.IsTrue(sonic.IsInMagnetMode());
@@ -98,7 +74,7 @@ public class PickupTests : GameTest
     [Test]
     public void Spring_LaunchesTheRunnerWhichLandsRunning()
     {
-        Character sonic = StartRun();
+        Character sonic = StartRunPastTheTutorial();
         Assert.IsTrue(Engine.RunUntil(() => sonic.MainTrackMovementController.IsSpringJumping, c_maxFramesToContent), "spring");
         float groundY = sonic.TrackRunner.Position.y, highest = groundY;
         int springSegment = sonic.CurrentSegment.SegmentNumber;
@@ -120,7 +96,7 @@ public class PickupTests : GameTest
     [Test]
     public void DashAttack_KillsTheEnemyAheadAndPaysRings()
     {
-        Character sonic = StartRun();
+        Character sonic = StartRunPastTheTutorial();
         Enemy crab = null;
         Assert.IsTrue(Engine.RunUntil(() =>
         {
@@ -147,11 +123,10 @@ public class PickupTests : GameTest
     [Test]
     public void SwipeIntoAGap_RunnerFallsAndTheRunStops()
     {
-        Character sonic = StartRun();
+        Character sonic = StartRunPastTheTutorial();
         Assert.IsTrue(Engine.RunUntil(() => sonic.CurrentSegment.GetPiece(TrackPiece.Lane.Right).PieceType == TrackPiece.Type.Gap
             && sonic.StateText == "Running", c_maxFramesToContent), "gap ahead");
-        Vector2 centre = new Vector2(Screen.width * 0.5f, Screen.height * 0.5f);
-        Input.QueueSwipe(centre, centre + Vector2.right * 200f);
+        Swipe(Vector2.right);
 
         Assert.IsTrue(Engine.RunUntil(() => sonic.MainTrackMovementController.IsDeadState, 120), "fell");
         Assert.AreEqual(TrackPiece.Lane.Right, sonic.CurrentLane);

@@ -1,6 +1,4 @@
 using System;
-using System.Diagnostics;
-using System.Threading;
 using NUnit.Framework;
 using SonicDash;
 using SonicDash.Events;
@@ -36,21 +34,17 @@ public class ServerTests : GameTest
     private Listener m_listener;
 
     [SetUp]
-    public void StartServer()
+    public void StartTheServer()
     {
-        m_server = new GameServer();
-        m_server.Start();
-        Environment.SetEnvironmentVariable("GAME_SERVER_URL", m_server.BaseURL);
+        m_server = StartServer();
         CTNet.AuthenticationToken = null;
         CTNet.LocalPlayerId = -1;
     }
 
     [TearDown]
-    public void StopServer()
+    public void StopListening()
     {
         HLEventDispatch.UnregisterAllInterests(m_listener);
-        Environment.SetEnvironmentVariable("GAME_SERVER_URL", null);
-        m_server.Dispose();
     }
 
     /// <summary>The boot scene's managers and the server dispatch; its Update logs in.</summary>
@@ -70,18 +64,6 @@ public class ServerTests : GameTest
         HLPropertyStore.Key = "PROPERTY_STORE_KEY";
         HLPropertyStore.Load();
         return dispatch;
-    }
-
-    /// <summary>Steps frames while the HTTP replies come in, for at most 10 s of real time.</summary>
-    private static bool StepUntil(Func<bool> condition)
-    {
-        Stopwatch clock = Stopwatch.StartNew();
-        while (!condition() && clock.Elapsed.TotalSeconds < 10)
-        {
-            Engine.Step();
-            Thread.Sleep(1);
-        }
-        return condition();
     }
 
     [Test]

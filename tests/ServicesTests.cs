@@ -35,8 +35,6 @@ public class ServicesTests : GameTest
         }
 
         private void Add(string name, params object[] args) { Raised.Add(name); Args.Add(args); }
-        private void Event_InitialGameLoadComplete() { Add("InitialGameLoadComplete"); }
-        private void Event_StartRunning() { Add("StartRunning"); }
         private void Event_PlayersAgeSet(PlayerStateWriter writer) { Add("PlayersAgeSet"); }
         private void Event_LorsalioPlugIns_InitialisedOnBoot() { Add("LorsalioPlugIns_InitialisedOnBoot"); }
         private void Event_LorsalioPlugIns_InitialisedOnGame() { Add("LorsalioPlugIns_InitialisedOnGame"); }
@@ -46,30 +44,16 @@ public class ServicesTests : GameTest
 
     private Listener m_events;
 
-    /// <summary>A fresh launch: the page systems are single instances made at launch, so they are renewed too.</summary>
     [SetUp]
-    public void FreshLaunch()
+    public void ListenToTheGame()
     {
-        foreach (object system in new object[] { MenuSystem.Instance, DialogSystem.Instance, OverlaySystem.Instance, GuiPageRegistry.Instance })
-        {
-            object fresh = Activator.CreateInstance(system.GetType(), true);
-            for (Type t = system.GetType(); t != typeof(object); t = t.BaseType)
-            {
-                foreach (FieldInfo field in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-                {
-                    field.SetValue(system, field.GetValue(fresh));
-                }
-            }
-        }
-        m_events = new Listener("InitialGameLoadComplete", "StartRunning", "PlayersAgeSet", "LorsalioPlugIns_InitialisedOnBoot", "LorsalioPlugIns_InitialisedOnGame", "PaymentFailed", "ProvideContent");
+        m_events = new Listener("PlayersAgeSet", "LorsalioPlugIns_InitialisedOnBoot", "LorsalioPlugIns_InitialisedOnGame", "PaymentFailed", "ProvideContent");
     }
 
-    /// <summary>Launches the program's boot scene and waits for the landing page.</summary>
-    private void Boot()
+    /// <summary>Launches the program to its landing page, then the half second the host steps after a typed line.</summary>
+    private static void Launch()
     {
-        Scenes.Boot();
-        Assert.IsTrue(Engine.RunUntil(() => m_events.Raised.Contains("InitialGameLoadComplete"), 1200), "InitialGameLoadComplete");
-        Engine.RunUntil(() => MenuSystem.Instance.IsOpen, 120);
+        Boot();
         Engine.Step(30);
     }
 
@@ -90,10 +74,9 @@ public class ServicesTests : GameTest
         get { return MusicManager.Instance.GetComponent<AudioSource>(); }
     }
 
-    private void StartRun()
+    private static void StartTheRun()
     {
-        UnityEngine.Object.FindObjectOfType<SplashPage>().StartGame();
-        Assert.IsTrue(Engine.RunUntil(() => m_events.Raised.Contains("StartRunning"), 1200), "StartRunning");
+        StartRun();
         Engine.Step(2);
     }
 
@@ -102,7 +85,7 @@ public class ServicesTests : GameTest
     [Test]
     public void J36_AnAgeUnder13PickedAtTheGateIsStoredAndTurnsTheNotificationsOff()
     {
-        Boot();
+        Launch();
         Type("press Settings Button");
         Type("press Age Button");
         Assert.IsInstanceOf<AgeGateDialog>(DialogSystem.Instance.CurrentPage);
@@ -125,7 +108,7 @@ public class ServicesTests : GameTest
     [Test]
     public void J36_TheAgeCannotBeChangedAgainWithinTheCooldown()
     {
-        Boot();
+        Launch();
         Type("press Settings Button");
         AgeLimitHelper helper = Named<AgeLimitHelper>("Age Button");
         Assert.IsTrue(helper.CanChangeAge, "no age set yet");
@@ -140,7 +123,7 @@ public class ServicesTests : GameTest
     [Test]
     public void J37_SettingsTogglesSurviveARelaunch_AndTheMusicFollowsTheBootAndTheRun()
     {
-        Boot();
+        Launch();
         Assert.AreEqual("MenuMusic", Music.clip.name);
         Assert.IsTrue(Music.isPlaying && Music.loop);
 
@@ -150,10 +133,8 @@ public class ServicesTests : GameTest
         Assert.AreEqual(0f, GlobalSettings.Instance.MusicVolume);
         Assert.AreEqual(0f, Music.volume);
 
-        Engine.Reset();
-        StaticState.Restore();
-        FreshLaunch();
-        Boot();
+        Relaunch();
+        Engine.Step(30);
         Assert.AreEqual(0f, GlobalSettings.Instance.MusicVolume);
         Assert.AreEqual(0f, Music.volume);
         Assert.IsFalse(PlayerState.Instance.TicketNotificationEnabled);
@@ -161,7 +142,7 @@ public class ServicesTests : GameTest
         Assert.IsFalse(Named<UnityEngine.UI.Toggle>("Music Toggle").isOn);
         Assert.IsTrue(Named<UnityEngine.UI.Toggle>("SFX Toggle").isOn);
 
-        StartRun();
+        StartTheRun();
         Assert.AreEqual("Zone1SlowMusic", Music.clip.name);
         Assert.IsTrue(Music.isPlaying);
         Assert.IsFalse(Music.loop);
@@ -172,7 +153,7 @@ public class ServicesTests : GameTest
     [Test]
     public void J34_ADeepLinksGoToPageOpensThatPage()
     {
-        Boot();
+        Launch();
         Assert.AreEqual("landing", MenuSystem.Instance.CurrentPage.Identifier);
         SonicDash.FTUE.FTUEManager.Instance.SkipFTUETutorials();
 
@@ -202,7 +183,7 @@ public class ServicesTests : GameTest
         AppDomain.CurrentDomain.FirstChanceException += watch;
         try
         {
-            Boot();
+            Launch();
             CollectionAssert.IsSubsetOf(new[] { "A23_BootTime", "A6_SessionInfo" }, sent);
             Assert.AreEqual(1, PlayerStats.Instance.GetStat(PlayerStats.Stat.NumSessions_TotalProfile));
 
@@ -216,7 +197,7 @@ public class ServicesTests : GameTest
             Engine.Step(2);
             CollectionAssert.IsSubsetOf(new[] { "A5_InAppPurchaseCompleted", "A9_CharacterUpgrade" }, sent);
 
-            StartRun();
+            StartTheRun();
             sent.Clear();
             HLEventDispatch.GenerateEvent("ExitTunnel");
             CollectionAssert.Contains(sent, "A7_RunStageEnd");
@@ -232,7 +213,7 @@ public class ServicesTests : GameTest
     [Test]
     public void J09_TheNativeBridgeStartsAndTurnsNativeMessagesIntoEvents()
     {
-        Boot();
+        Launch();
         CollectionAssert.IsSubsetOf(new[] { "LorsalioPlugIns_InitialisedOnBoot", "LorsalioPlugIns_InitialisedOnGame" }, m_events.Raised);
 
         Type("send AlleLorController StoreTransactionFailed redstarrings_100\\n2");
@@ -250,7 +231,7 @@ public class ServicesTests : GameTest
     [Test]
     public void J32_WithNoAdNetworkTheAdPathsAnswerNoAdAndTheFlowGoesOn()
     {
-        Boot();
+        Launch();
         int tickets = PlayerState.Instance.Tickets;
         bool? paid = null;
         Vendor.Instance.AttemptPurchase(new Vendor.PurchaseContext(Vendor.Constants.TicketProductName) { PayWithIncentivisedAd = true }, (success, writer, context) => { paid = success; return true; });
@@ -258,7 +239,7 @@ public class ServicesTests : GameTest
         Assert.AreEqual(false, paid);
         Assert.AreEqual(tickets, PlayerState.Instance.Tickets);
 
-        StartRun();
+        StartTheRun();
         Assert.IsFalse(Team.Instance.CanRevive(true));
         UnityEngine.Object.FindObjectOfType<PauseSystem>().RequestQuit();
         Engine.Step(30);
@@ -275,7 +256,7 @@ public class ServicesTests : GameTest
     [Test]
     public void J31_ARealMoneyPackEndsUnpaidAfterTheStoresWait()
     {
-        Boot();
+        Launch();
         bool? paid = null;
         Vendor.Instance.AttemptPurchase("RedStarRingPack", 0, true, (success, writer, context) => { paid = success; return true; });
         Engine.Step(2);
@@ -298,7 +279,7 @@ public class ServicesTests : GameTest
         SystemInfo.graphicsShaderLevel = 20;
         try
         {
-            Boot();
+            Launch();
             Assert.AreEqual(SupportedDevices.Type.AndroidLo, SupportedDevices.getCurrentDeviceType());
             Assert.IsTrue(SupportedFeatures.IsFeatureSupported(SupportedFeatures.FeatureType.LowEndParticles));
             Assert.IsFalse(SupportedFeatures.IsFeatureSupported(SupportedFeatures.FeatureType.SkyboxEnabled));

@@ -1,25 +1,31 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Threading;
 using NUnit.Framework;
+using SonicDash.Player;
+using SonicDash.UI;
+using SonicDash.UI.Content;
 using UnityEngine;
 
 /// <summary>
-/// Base of the game tests: each test starts with a fresh engine, time and persistent data folder.
+/// Base of the game tests: each test starts with a fresh engine, time and persistent data folder,
+/// as a fresh launch of the program; the game is started as the program starts it (Boot, StartRun).
 /// </summary>
 public abstract class GameTest
 {
     protected string PersistentPath { get; private set; }
 
+    private GameServer m_server;
+
     [SetUp]
     public void ResetEngine()
     {
-        Engine.Reset();
-        StaticState.Restore();
-        Engine.SceneLoader = null;
+        FreshLaunch();
         PersistentPath = Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
         Application.persistentDataPath = PersistentPath;
     }
@@ -28,10 +34,140 @@ public abstract class GameTest
     public void CleanUp()
     {
         Engine.Reset();
+        if (m_server != null)
+        {
+            Environment.SetEnvironmentVariable("GAME_SERVER_URL", null);
+            m_server.Dispose();
+            m_server = null;
+        }
         if (Directory.Exists(PersistentPath))
         {
             Directory.Delete(PersistentPath, true);
         }
+    }
+
+    /// <summary>
+    /// A fresh launch: the game's statics put back, and the page systems (single instances made at
+    /// launch, whose fields outlive the engine reset) given the fields of new ones.
+    /// </summary>
+    private static void FreshLaunch()
+    {
+        Engine.Reset();
+        StaticState.Restore();
+        Engine.SceneLoader = null;
+        foreach (object system in new object[] { MenuSystem.Instance, DialogSystem.Instance, OverlaySystem.Instance, GuiPageRegistry.Instance })
+        {
+            object fresh = Activator.CreateInstance(system.GetType(), true);
+            for (Type t = system.GetType(); t != typeof(object); t = t.BaseType)
+            {
+                foreach (FieldInfo field in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                {
+                    field.SetValue(system, field.GetValue(fresh));
+                }
+            }
+        }
+    }
+
+    /// <summary>Hears the launch's and the run's start (HLEventDispatch calls Event_name).</summary>
+    private sealed class LaunchEvents
+    {
+        public bool Loaded, Running;
+
+        public LaunchEvents(params string[] names)
+        {
+            foreach (string name in names) { HLEventDispatch.RegisterInterest(name, this); }
+        }
+
+        private void Event_InitialGameLoadComplete() { Loaded = true; }
+        private void Event_StartRunning() { Running = true; }
+    }
+
+    /// <summary>
+    /// The program's launch (Program.Main): the host's scene loader loads s_boot, whose EntryPoint
+    /// loads the other scenes; steps until the game is told (InitialGameLoadComplete) and the
+    /// landing page is open.
+    /// </summary>
+    protected static void Boot()
+    {
+        LaunchEvents launch = new LaunchEvents("InitialGameLoadComplete");
+        Scenes.Boot();
+        Assert.IsTrue(Engine.RunUntil(() => launch.Loaded, 600), "InitialGameLoadComplete");
+        Assert.IsTrue(Engine.RunUntil(() => MenuSystem.Instance.IsOpen, 120), "landing page");
+    }
+
+    /// <summary>Quits and launches the program again on the same saved profile.</summary>
+    protected static void Relaunch()
+    {
+        FreshLaunch();
+        Boot();
+    }
+
+    /// <summary>Presses the landing page's start, as its button does, and steps until the run is on (StartRunning).</summary>
+    protected static Character StartRun()
+    {
+        LaunchEvents run = new LaunchEvents("StartRunning");
+        UnityEngine.Object.FindObjectOfType<SplashPage>().StartGame();
+        Assert.IsTrue(Engine.RunUntil(() => run.Running, 600), "StartRunning");
+        return Team.Instance.CurrentCharacter;
+    }
+
+    /// <summary>
+    /// Launches the program, and a player who has skipped the tutorials (so the run is a free run with
+    /// every control open) presses start; steps until the run is on.
+    /// </summary>
+    protected static Character StartRunPastTheTutorial()
+    {
+        Boot();
+        SonicDash.FTUE.FTUEManager.Instance.SkipFTUETutorials();
+        return StartRun();
+    }
+
+    /// <summary>A swipe from the screen's centre, as the player's finger makes it.</summary>
+    protected static void Swipe(Vector2 direction)
+    {
+        Vector2 centre = new Vector2(Screen.width * 0.5f, Screen.height * 0.5f);
+        Input.QueueSwipe(centre, centre + direction * 200f);
+    }
+
+    /// <summary>
+    /// What the host's scenes leave to the track: an obstacle as a track segment holds one (the
+    /// obstacle and its collision part), placed in the runner's lane the distance ahead; its trigger.
+    /// </summary>
+    protected static Collider ObstacleAhead(Character runner, SonicDash.ObstacleCollision.Density density, float distance)
+    {
+        Collider collider = null;
+        Engine.Batch(() =>
+        {
+            GameObject obstacle = new GameObject("Crate");
+            obstacle.transform.position = runner.transform.position + runner.transform.forward * distance;
+            GameObject collision = new GameObject("Collision");
+            collision.transform.SetParent(obstacle.transform, false);
+            collider = collision.AddComponent<BoxCollider>();
+            collider.isTrigger = true;
+            typeof(SonicDash.ObstacleCollision).GetField("m_density", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(collision.AddComponent<SonicDash.ObstacleCollision>(), density);
+        });
+        return collider;
+    }
+
+    /// <summary>The game server stand-in on a free port, named to the game as GAME_SERVER_URL; stopped after the test.</summary>
+    protected GameServer StartServer()
+    {
+        m_server = new GameServer();
+        m_server.Start();
+        Environment.SetEnvironmentVariable("GAME_SERVER_URL", m_server.BaseURL);
+        return m_server;
+    }
+
+    /// <summary>Steps frames while the stand-in's HTTP replies come in, for at most 10 s of real time.</summary>
+    protected static bool StepUntil(Func<bool> condition)
+    {
+        Stopwatch clock = Stopwatch.StartNew();
+        while (!condition() && clock.Elapsed.TotalSeconds < 10)
+        {
+            Engine.Step();
+            Thread.Sleep(1);
+        }
+        return condition();
     }
 
     /// <summary>Creates a GameObject with the component, woken as a scene object is.</summary>

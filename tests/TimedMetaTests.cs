@@ -20,54 +20,19 @@ using EventInfo = SonicDash.UI.Content.EventInfo;
 /// </summary>
 public class TimedMetaTests : GameTest
 {
-    private int m_gameLoadComplete;
-
-    [SetUp]
-    public void FreshLaunch()
+    /// <summary>Launches the program to its landing page and presses its skip of the tutorial.</summary>
+    private static void BootPastTheTutorial()
     {
-        RenewPageSystems();
-    }
-
-    /// <summary>The page systems are single instances made at launch: a launch renews them.</summary>
-    private void RenewPageSystems()
-    {
-        foreach (object system in new object[] { MenuSystem.Instance, DialogSystem.Instance, OverlaySystem.Instance, GuiPageRegistry.Instance })
-        {
-            object fresh = Activator.CreateInstance(system.GetType(), true);
-            for (Type t = system.GetType(); t != typeof(object); t = t.BaseType)
-            {
-                foreach (FieldInfo field in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-                {
-                    field.SetValue(system, field.GetValue(fresh));
-                }
-            }
-        }
-        m_gameLoadComplete = 0;
-    }
-
-    private void Event_InitialGameLoadComplete() { m_gameLoadComplete++; }
-
-    /// <summary>Launches the program to its landing page; with skipTutorial, presses the landing page's skip.</summary>
-    private void Boot(bool skipTutorial = true)
-    {
-        HLEventDispatch.RegisterInterest("InitialGameLoadComplete", this);
-        Scenes.Boot();
-        Assert.IsTrue(Engine.RunUntil(() => m_gameLoadComplete > 0 && MenuSystem.Instance.IsOpen, 1500), "boot");
-        if (skipTutorial)
-        {
-            UnityEngine.Object.FindObjectOfType<FTUEHelper>().SkipFTUE();
-        }
+        Boot();
+        UnityEngine.Object.FindObjectOfType<FTUEHelper>().SkipFTUE();
         Engine.Step(30);
     }
 
     /// <summary>Quits and launches again on the same saved profile.</summary>
-    private void Relaunch()
+    private static void LaunchAgain()
     {
-        Engine.Reset();
-        StaticState.Restore();
-        Engine.SceneLoader = null;
-        RenewPageSystems();
-        Boot(false);
+        Relaunch();
+        Engine.Step(30);
     }
 
     /// <summary>The inbox's items of a product, as "quantity" strings.</summary>
@@ -114,7 +79,7 @@ public class TimedMetaTests : GameTest
     [Test]
     public void J28_TodaysBonusIsClaimedIntoTheInbox()
     {
-        Boot();
+        BootPastTheTutorial();
 
         Assert.IsTrue(ShowAndClaimDailyBonus(), "the daily bonus dialog opens");
 
@@ -126,10 +91,10 @@ public class TimedMetaTests : GameTest
     [Test]
     public void J28_TheNextBonusIsNotDueTheSameDay()
     {
-        Boot();
+        BootPastTheTutorial();
         ShowAndClaimDailyBonus();
 
-        Relaunch();
+        LaunchAgain();
 
         Assert.IsFalse(ShowAndClaimDailyBonus(), "no dialog the same day");
         Assert.AreEqual(1, PlayerState.Instance.LastClaimedDay);
@@ -140,7 +105,7 @@ public class TimedMetaTests : GameTest
     [Test]
     public void Issue12_DebugLoginYesterdayLetsTheNextDaysBonusBeClaimed()
     {
-        Boot();
+        BootPastTheTutorial();
         ShowAndClaimDailyBonus();
         Button button = null;
         Engine.Batch(() =>
@@ -151,7 +116,7 @@ public class TimedMetaTests : GameTest
         });
         button.onClick.Invoke();
 
-        Relaunch();
+        LaunchAgain();
 
         Assert.IsTrue(ShowAndClaimDailyBonus(), "the next day's dialog opens");
         CollectionAssert.AreEqual(new[] { "100", "200" }, InboxRewards(Vendor.Constants.GoldRingProductName));
@@ -168,7 +133,7 @@ public class TimedMetaTests : GameTest
     [Test]
     public void J24_TicketsRefillOnePerIntervalToTheCap_AndTheDialogBuysTheRest()
     {
-        Boot();
+        BootPastTheTutorial();
         Assert.AreEqual(1, PlayerState.Instance.Tickets);
         SaveTime(ps => ps.SetLastTicketRefresh(DateTime.Now.AddSeconds(-3.5 * c_ticketRefreshSeconds)));
         Engine.Step();
@@ -203,36 +168,19 @@ public class TimedMetaTests : GameTest
     [Test]
     public void J24_RunningAnEventSpendsATicket()
     {
-        using (GameServer server = new GameServer())
-        {
-            server.AddEvent(EventDef(1));
-            server.Start();
-            Environment.SetEnvironmentVariable("GAME_SERVER_URL", server.BaseURL);
-            try
-            {
-                int started = 0;
-                Boot();
-                HLEventDispatch.RegisterInterest("StartRunning", new StartListener(() => started++));
-                System.Diagnostics.Stopwatch clock = System.Diagnostics.Stopwatch.StartNew();
-                while ((SonicDash.Events.EventsController.Instance.GetNumEvents() == 0 || !ServerDispatch.IsConnectedToInternet()) && clock.Elapsed.TotalSeconds < 10)
-                {
-                    Engine.Step();
-                    System.Threading.Thread.Sleep(1);
-                }
-                EventInfo page = UnityEngine.Object.FindObjectOfType<EventInfo>();
-                page.SetEvent(SonicDash.Events.EventsController.Instance.GetEvent(0));
-                page.StartEvent();
-                Engine.RunUntil(() => started > 0, 1200);
+        StartServer().AddEvent(EventDef(1));
+        int started = 0;
+        BootPastTheTutorial();
+        HLEventDispatch.RegisterInterest("StartRunning", new StartListener(() => started++));
+        StepUntil(() => SonicDash.Events.EventsController.Instance.GetNumEvents() != 0 && ServerDispatch.IsConnectedToInternet());
+        EventInfo page = UnityEngine.Object.FindObjectOfType<EventInfo>();
+        page.SetEvent(SonicDash.Events.EventsController.Instance.GetEvent(0));
+        page.StartEvent();
+        Engine.RunUntil(() => started > 0, 1200);
 
-                Assert.AreEqual(1, started);
-                Assert.AreEqual(0, PlayerState.Instance.Tickets);
-                Assert.IsFalse(TicketManager.Instance.CanRunEvent(SonicDash.Events.EventsController.Instance.GetEvent(0)));
-            }
-            finally
-            {
-                Environment.SetEnvironmentVariable("GAME_SERVER_URL", null);
-            }
-        }
+        Assert.AreEqual(1, started);
+        Assert.AreEqual(0, PlayerState.Instance.Tickets);
+        Assert.IsFalse(TicketManager.Instance.CanRunEvent(SonicDash.Events.EventsController.Instance.GetEvent(0)));
     }
 
     private class StartListener
@@ -246,7 +194,7 @@ public class TimedMetaTests : GameTest
     [Test]
     public void J24_WithNoTicketsLeftTheEventCannotRun()
     {
-        Boot();
+        BootPastTheTutorial();
         SaveTime(ps => ps.SetTickets(0));
         SonicDash.Events.EventDefinition definition = new SonicDash.Events.EventDefinition();
         definition.CreateFromServerData(EventDef(1));
@@ -271,7 +219,7 @@ public class TimedMetaTests : GameTest
     [Test]
     public void J29_TheTimedDropReachesTheInbox_AndBuyingEarlyCostsByTheTimeLeft()
     {
-        Boot();
+        BootPastTheTutorial();
         SpriteDropManager drops = SpriteDropManager.Instance;
         SpriteDropScreenController screen = UnityEngine.Object.FindObjectOfType<SpriteDropScreenController>();
         Assert.AreEqual(-1, InboxManager.Instance.FindItemLinkedToMenuPage(MenuPageIdentifier.sprite_drop));
@@ -305,7 +253,7 @@ public class TimedMetaTests : GameTest
     [Test]
     public void J30_VipStacksAndFillsTheRaisedTicketCap_AndEndsWhenItsTimeRunsOut()
     {
-        Boot();
+        BootPastTheTutorial();
         SaveTime(ps => ps.AddFreeRedStarRings(150));
         VipMode dialog = UnityEngine.Object.FindObjectOfType<VipMode>();
         dialog.PurchaseVipModeRedStarRings();

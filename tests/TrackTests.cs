@@ -1,9 +1,5 @@
-using System.Collections;
 using System.Collections.Generic;
-using System.IO;
-using System.Reflection;
 using NUnit.Framework;
-using SonicDash.FTUE;
 using SonicDash.Player;
 using SonicDash.Splines;
 using SonicDash.Track;
@@ -11,7 +7,7 @@ using UnityEngine;
 
 /// <summary>
 /// J12 track generation and J13 rings: the s_tracks scene (Assets/Scenes/s_tracks.json) over the
-/// template bundles and zone data under Assets/.
+/// template bundles and zone data under Assets/, in the game booted through the host's scenes.
 /// </summary>
 public class TrackTests : GameTest
 {
@@ -22,65 +18,18 @@ public class TrackTests : GameTest
     private void Event_StartTeamSwap() { m_events.Add("StartTeamSwap"); }
     private void Event_ExitTunnel() { m_events.Add("ExitTunnel"); }
 
-    /// <summary>
-    /// Loads a scene kept as a plain-format file under Assets/Scenes: its main object is the scene's
-    /// root, instantiated into the scene.
-    /// </summary>
-    public static void LoadScene(string sceneName)
+    /// <summary>Launches the program; steps until the track InitialGameLoadComplete spawns is ready for the run.</summary>
+    private static TracksManager BootToTheTrack()
     {
-        WWW file = new WWW(Path.Combine(Application.dataPath, "Scenes", sceneName + ".json"));
-        Object.Instantiate(file.assetBundle.mainAsset);
-    }
-
-    /// <summary>
-    /// The loaders and the track generators keep state in statics for the app's lifetime; each
-    /// test is a fresh launch.
-    /// </summary>
-    [SetUp]
-    public void FreshLaunch()
-    {
-        foreach (System.Type type in new[] { typeof(AssetBundleManager), typeof(AssetManager), typeof(TrackGenerator), typeof(TrackSegment), typeof(SonicDash.Objects.RingStreak) })
-        {
-            foreach (FieldInfo field in type.GetFields(BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public))
-            {
-                if (field.IsInitOnly || field.IsLiteral) { continue; }
-                IDictionary dictionary = field.GetValue(null) as IDictionary;
-                IList list = field.GetValue(null) as IList;
-                if (dictionary != null) { dictionary.Clear(); }
-                else if (list != null) { list.Clear(); }
-                else if (field.FieldType == typeof(float)) { field.SetValue(null, 1.0f); }    // the generators' difficulty starts at 1
-                else { field.SetValue(null, field.FieldType.IsValueType ? System.Activator.CreateInstance(field.FieldType) : null); }
-            }
-        }
-    }
-
-    /// <summary>
-    /// The boot scene's asset loaders and tutorial manager, then s_tracks; steps until the
-    /// generators have their templates and the zone is pooled.
-    /// </summary>
-    private static TracksManager Boot()
-    {
-        Engine.Batch(() =>
-        {
-            GameObject assets = new GameObject("AssetManager");
-            assets.AddComponent<AssetBundleManager>();
-            assets.AddComponent<AssetManager>();
-            new GameObject("FTUEManager").AddComponent<FTUEManager>();
-            new GameObject("Team").AddComponent<Team>();
-            new GameObject("PlayerStats").AddComponent<SonicDash.PlayerStats>();
-            LoadScene("s_tracks");
-        });
-        Assert.IsTrue(Engine.RunUntil(() => TrackResourcesManager.IsLoaded && TracksManager.Instance != null, 600));
+        Boot();
+        Assert.IsTrue(Engine.RunUntil(() => TracksManager.Instance.IsReadyForRun, 600));
         return TracksManager.Instance;
     }
 
     [Test]
     public void InitialGameLoadComplete_SpawnsMainTrackAheadOfStart()
     {
-        TracksManager tracks = Boot();
-
-        HLEventDispatch.GenerateEvent("InitialGameLoadComplete");
-        Assert.IsTrue(Engine.RunUntil(() => tracks.IsReadyForRun, 600));
+        TracksManager tracks = BootToTheTrack();
 
         // The start section's 3 segments, then 7 more: the visible count of 8 counted on top of it.
         Track main = tracks.GetTrack(Track.Type.Main);
@@ -101,9 +50,7 @@ public class TrackTests : GameTest
     [Test]
     public void Tracker_PointAlongSegmentAtKnownDistance()
     {
-        TracksManager tracks = Boot();
-        HLEventDispatch.GenerateEvent("InitialGameLoadComplete");
-        Assert.IsTrue(Engine.RunUntil(() => tracks.IsReadyForRun, 600));
+        TracksManager tracks = BootToTheTrack();
         TrackSegment segment = tracks.GetTrack(Track.Type.Main).m_segments[2];
         Spline spline = segment.GetPiece(TrackPiece.Lane.Left).Spline;
 
@@ -122,20 +69,10 @@ public class TrackTests : GameTest
         Assert.AreEqual(45.0f, spline.PointOnSpline(0.25f).z, 0.001f);    // a quarter of the 20 long spline
     }
 
-    /// <summary>
-    /// A run on this track as RunnerTests starts one (the game scene, the first character, GameStartSelected).
-    /// </summary>
-    private static Character StartRun()
-    {
-        RunnerTests runner = new RunnerTests();
-        runner.FreshLaunch();
-        return (Character)typeof(RunnerTests).GetMethod("StartRun", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(runner, null);
-    }
-
     [Test]
     public void Running_GeneratesSegmentsAheadAndDespawnsPassedOnes()
     {
-        Character sonic = StartRun();
+        Character sonic = StartRunPastTheTutorial();
         Track main = TracksManager.Instance.GetTrack(Track.Type.Main);
         int lastNumber = main.GetLastSegment().SegmentNumber;
 
@@ -156,7 +93,7 @@ public class TrackTests : GameTest
     [Test]
     public void JunctionSideLane_RaisesTunnelEventsInOrder()
     {
-        Character sonic = StartRun();
+        Character sonic = StartRunPastTheTutorial();
         CharacterLoader.Instance.SetCharacterToLoad(SonicDash.Constants.CharacterDefines.Type.Tails, 0);
         foreach (string name in new[] { "StartBankRings", "EnterTunnel", "StartTeamSwap", "ExitTunnel" })
         {
@@ -165,8 +102,10 @@ public class TrackTests : GameTest
         Track main = TracksManager.Instance.GetTrack(Track.Type.Main);
 
         Assert.IsTrue(Engine.RunUntil(() => main.m_segments.Exists(s => s.IsFork()), 60 * 40));
-        Vector2 centre = new Vector2(Screen.width * 0.5f, Screen.height * 0.5f);
-        Input.QueueSwipe(centre, centre + Vector2.left * 200f);
+        // As the player does: the lane change at the fork (the side lanes before it hold the track's obstacles).
+        TrackSegment fork = main.m_segments.Find(s => s.IsFork());
+        Assert.IsTrue(Engine.RunUntil(() => main.m_segments.IndexOf(fork) - main.m_segments.IndexOf(sonic.CurrentSegment) <= 1, 60 * 20), "at the fork");
+        Swipe(Vector2.left);
         Assert.IsTrue(Engine.RunUntil(() => m_events.Contains("StartTeamSwap"), 60 * 30));
         CollectionAssert.AreEqual(new[] { "StartBankRings", "EnterTunnel", "StartTeamSwap" }, m_events);
         Assert.AreEqual(TrackSegment.Type.Tunnel, sonic.CurrentSegment.SegmentType);

@@ -7,7 +7,6 @@ using SonicDash.DebugMenu;
 using SonicDash.FTUE;
 using SonicDash.Gameplay;
 using SonicDash.Inventory;
-using SonicDash.Loaders;
 using SonicDash.Player;
 using SonicDash.Sprites;
 using SonicDash.Track;
@@ -25,18 +24,15 @@ public class TutorialAndRunTests : GameTest
     private readonly List<string> m_events = new List<string>();
 
     [SetUp]
-    public void FreshLaunch()
+    public void ListenToTheRun()
     {
-        new TrackTests().FreshLaunch();
-        new BootTests().FreshLaunch();
         m_events.Clear();
-        foreach (string name in new[] { "StartRunning", "CutsceneFinished", "StartTeamSwap", "TeamSwapCharacterSelected", "EndTeamSwap", "OnPlayerDeath", "OnRevive", "EndRunning" })
+        foreach (string name in new[] { "CutsceneFinished", "StartTeamSwap", "TeamSwapCharacterSelected", "EndTeamSwap", "OnPlayerDeath", "OnRevive", "EndRunning" })
         {
             HLEventDispatch.RegisterInterest(name, this, HLEventDispatch.Priority.Lowest);
         }
     }
 
-    private void Event_StartRunning() { m_events.Add("StartRunning"); }
     private void Event_CutsceneFinished() { m_events.Add("CutsceneFinished"); }
     private void Event_StartTeamSwap() { m_events.Add("StartTeamSwap"); }
     private void Event_TeamSwapCharacterSelected() { m_events.Add("TeamSwapCharacterSelected"); }
@@ -44,21 +40,6 @@ public class TutorialAndRunTests : GameTest
     private void Event_OnPlayerDeath(PlayerStateWriter writer) { m_events.Add("OnPlayerDeath"); }
     private void Event_OnRevive() { m_events.Add("OnRevive"); }
     private void Event_EndRunning(PlayerStateWriter writer, string reason) { m_events.Add("EndRunning " + reason); }
-
-    /// <summary>Boots through the host's scene loader to the landing page.</summary>
-    private static void Boot()
-    {
-        Scenes.Boot();
-        Assert.IsTrue(Engine.RunUntil(() => EntryPoint.LoadingComplete && MenuSystem.Instance.IsOpen, 1500), "landing page");
-    }
-
-    /// <summary>Presses the landing page's start, as its button does, and steps until the run is on.</summary>
-    private Character StartRun()
-    {
-        Object.FindObjectOfType<SplashPage>().StartGame();
-        Assert.IsTrue(Engine.RunUntil(() => m_events.Contains("StartRunning"), 1200), "StartRunning");
-        return Team.Instance.CurrentCharacter;
-    }
 
     /// <summary>Presses a debug menu button as the player does (its Button, wired by the handler's Awake).</summary>
     private static void Press<T>() where T : Component
@@ -122,8 +103,7 @@ public class TutorialAndRunTests : GameTest
         TrackSegment fork = main.m_segments.Find(s => s.IsFork());
         Assert.IsTrue(Engine.RunUntil(() => main.m_segments.IndexOf(fork) - main.m_segments.IndexOf(sonic.CurrentSegment) <= 1, 60 * 20), "at the fork");
         bool leftToTunnel = fork.GoingToTunnel[(int)TrackPiece.Lane.Left];
-        Vector2 centre = new Vector2(Screen.width * 0.5f, Screen.height * 0.5f);
-        Input.QueueSwipe(centre, centre + (leftToTunnel ? Vector2.left : Vector2.right) * 200f);
+        Swipe(leftToTunnel ? Vector2.left : Vector2.right);
         Assert.IsTrue(Engine.RunUntil(() => OverlaySystem.Instance.IsOpen(OverlayPageIdentifier.ingame_switch) && sonic.MainTrackMovementController.TrackerPaused, 60 * 40), "switch page, runner " + sonic.StateText);
 
         Object.FindObjectOfType<CharacterSwitchPage>().SelectCharacterInLane(0);
@@ -136,12 +116,6 @@ public class TutorialAndRunTests : GameTest
         Assert.IsTrue(tails.EnableInput);
         Assert.IsTrue(tails.TrackRunner.IncreaseSpeed);
         Assert.AreEqual(Team.SwapState.None, Team.Instance.TeamSwapState);
-    }
-
-    private static void Swipe(Vector2 direction)
-    {
-        Vector2 centre = new Vector2(Screen.width * 0.5f, Screen.height * 0.5f);
-        Input.QueueSwipe(centre, centre + direction * 200f);
     }
 
     /// <summary>Steps until the tutorial's checkpoint has slowed the game to a stop for the gesture its page shows.</summary>
@@ -247,15 +221,7 @@ public class TutorialAndRunTests : GameTest
     {
         Assert.IsTrue(Engine.RunUntil(() => runner.StateText == "Running" && !runner.Invincibility.Invincible && !runner.IsInShieldMode() && !Dashing.Instance.IsDashing, 60 * 20), "vulnerable");
         Scoring.Instance.ResetCurrentHeldRings();
-        Engine.Batch(() =>
-        {
-            GameObject obstacle = new GameObject("Crate");
-            obstacle.transform.position = runner.transform.position + runner.transform.forward * 1f;
-            GameObject collision = new GameObject("Collision");
-            collision.transform.SetParent(obstacle.transform, false);
-            collision.AddComponent<BoxCollider>().isTrigger = true;
-            typeof(ObstacleCollision).GetField("m_density", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(collision.AddComponent<ObstacleCollision>(), ObstacleCollision.Density.Soft);
-        });
+        ObstacleAhead(runner, ObstacleCollision.Density.Soft, 1f);
         Assert.IsTrue(Engine.RunUntil(() => DialogSystem.Instance.IsPageOpen(DialogPageIdentifier.revive), 60 * 6), "revive dialog");
     }
 
