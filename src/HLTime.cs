@@ -2,8 +2,9 @@ using System;
 using SonicDash;
 
 /// <summary>
-/// The game's clock. This desktop build has no time server, so the local clock (UTC) is the
-/// source and counts as trusted, and the "server" is contacted from the start.
+/// The game's clock: the game server's time (LoginResponse/KeepAliveResponse.ServerTime, Unix
+/// seconds), carried on by the local clock between replies, is trusted; before the server has
+/// told it, the local clock (UTC) stands in, untrusted.
 /// </summary>
 public static class HLTime
 {
@@ -17,16 +18,28 @@ public static class HLTime
         public bool IsTrustedTime { get; set; }
     }
 
+    private static TimeSpan s_serverOffset = TimeSpan.Zero;
+    private static bool s_serverContacted = false;
+
+    /// <summary>
+    /// The game server has told its time.
+    /// </summary>
     public static bool ServerContacted
     {
-        get { return true; }
+        get { return s_serverContacted; }
+    }
+
+    public static void SetServerTime(long serverTime)
+    {
+        s_serverOffset = DateTimeOffset.FromUnixTimeSeconds(serverTime).UtcDateTime - DateTime.UtcNow;
+        s_serverContacted = true;
     }
 
     public static HLDateTime GetCurrentTime()
     {
         HLDateTime now = new HLDateTime();
-        now.CurrentTime = DateTime.UtcNow;
-        now.IsTrustedTime = true;
+        now.CurrentTime = DateTime.UtcNow + s_serverOffset;
+        now.IsTrustedTime = s_serverContacted;
         return now;
     }
 }

@@ -134,6 +134,7 @@ public class ServerDispatch : MonoSingleton<ServerDispatch>
             return;
         }
         m_online = true;
+        HLTime.SetServerTime(loginResponse.ServerTime);
         CTNet.UseClientCompression = loginResponse.UseClientCompression;
         ServerDispatchEvents.Instance.OnLogin(loginResponse);
         StartCoroutine(ServerDispatchMessages.Fetch());
@@ -150,6 +151,7 @@ public class ServerDispatch : MonoSingleton<ServerDispatch>
             m_online = false;
             return;
         }
+        HLTime.SetServerTime(keepAliveResponse.ServerTime);
         ServerDispatchEvents.Instance.OnKeepAlive(keepAliveResponse);
         if (keepAliveResponse.LastMessageId > ServerDispatchMessages.LastFetchedMessageId)
         {

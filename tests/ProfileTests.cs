@@ -47,7 +47,7 @@ public class ProfileTests : GameTest
         StartGame();
         Assert.That(PlayerState.Instance.Rings, Is.EqualTo(250));
         Assert.That(PlayerState.Instance.PlayersAge, Is.EqualTo(-1));
-        Assert.That(PlayerState.Instance.PlayersAgeDateSet.IsTrustedTime, Is.True);
+        Assert.That(PlayerState.Instance.PlayersAgeDateSet.CurrentTime, Is.GreaterThan(System.DateTime.UtcNow.AddHours(-1)));
         Assert.That(GlobalSettings.Instance.MusicVolume, Is.EqualTo(1f));
     }
 

@@ -28,10 +28,19 @@ public class TimedMetaTests : GameTest
         Engine.Step(30);
     }
 
-    /// <summary>Quits and launches again on the same saved profile.</summary>
+    /// <summary>With the game server stand-in running, launches past the tutorial and steps until the server has told the time.</summary>
+    private void BootOnlinePastTheTutorial()
+    {
+        StartServer();
+        BootPastTheTutorial();
+        Assert.IsTrue(StepUntil(() => HLTime.ServerContacted), "the server's time");
+    }
+
+    /// <summary>Quits and launches again on the same saved profile, and steps until the server has told the time.</summary>
     private static void LaunchAgain()
     {
         Relaunch();
+        Assert.IsTrue(StepUntil(() => HLTime.ServerContacted), "the server's time");
         Engine.Step(30);
     }
 
@@ -79,7 +88,7 @@ public class TimedMetaTests : GameTest
     [Test]
     public void J28_TodaysBonusIsClaimedIntoTheInbox()
     {
-        BootPastTheTutorial();
+        BootOnlinePastTheTutorial();
 
         Assert.IsTrue(ShowAndClaimDailyBonus(), "the daily bonus dialog opens");
 
@@ -91,7 +100,7 @@ public class TimedMetaTests : GameTest
     [Test]
     public void J28_TheNextBonusIsNotDueTheSameDay()
     {
-        BootPastTheTutorial();
+        BootOnlinePastTheTutorial();
         ShowAndClaimDailyBonus();
 
         LaunchAgain();
@@ -100,12 +109,22 @@ public class TimedMetaTests : GameTest
         Assert.AreEqual(1, PlayerState.Instance.LastClaimedDay);
     }
 
+    // J28 error path: with no server time (no server reached) the clock is untrusted and no bonus is due.
+    [Test]
+    public void J28_WithoutTheServersTimeNoBonusIsDue()
+    {
+        BootPastTheTutorial();
+
+        Assert.IsFalse(ShowAndClaimDailyBonus(), "no dialog offline");
+        Assert.AreEqual(0, PlayerState.Instance.LastClaimedDay);
+    }
+
     // Issue 12: the debug menu's "login yesterday" saves yesterday as the claim date, so on the next
     // launch the day has changed and day 2's bonus is claimed.
     [Test]
     public void Issue12_DebugLoginYesterdayLetsTheNextDaysBonusBeClaimed()
     {
-        BootPastTheTutorial();
+        BootOnlinePastTheTutorial();
         ShowAndClaimDailyBonus();
         Button button = null;
         Engine.Batch(() =>
