@@ -11,7 +11,8 @@ using UnityEngine.UI;
 ///   press NAME            a finger presses and lifts on the control (a button clicks, a toggle flips)
 ///   drag NAME DY          a finger presses the control and drags DY pixels up (down if negative)
 ///   send NAME METHOD TEXT the native plug-in's message to that object (UnitySendMessage); \n in
-///                         TEXT is a line break
+///                         TEXT is a line break; the messages that deliver paid or rewarded content
+///                         are refused
 ///   deeplink ACTION [KEY=VALUE ...]   a notification the player opened, with its data, as the
 ///                         notification service hands it to DeepLinkingUtilities
 ///   look NAME             prints what the control shows (text, toggle, interactable)
@@ -90,8 +91,19 @@ public static class ScreenCommands
         }
     }
 
+    /// <summary>
+    /// The native messages that hand over paid or rewarded content: no store or ad network answers
+    /// here, so purchases and rewarded videos end unpaid and a typed line can't say otherwise.
+    /// </summary>
+    public static readonly string[] PaidContentMessages = { "ProvideContent", "FileIAPPurchase", "StoreRestoreComplete", "RewardedVideoEnded" };
+
     private static void Send(string name, string method, string text)
     {
+        if (Array.IndexOf(PaidContentMessages, method) >= 0)
+        {
+            Console.WriteLine(string.Format("send: {0}.{1} refused: no store or ad network answers here, purchases and rewarded videos end unpaid", name, method));
+            return;
+        }
         GameObject go = Find(name);
         if (go == null) { return; }
         Console.WriteLine(string.Format("send: {0}.{1}({2})", name, method, text.Replace("\n", "\\n")));

@@ -187,7 +187,7 @@ public class ServicesTests : GameTest
             CollectionAssert.IsSubsetOf(new[] { "A23_BootTime", "A6_SessionInfo" }, sent);
             Assert.AreEqual(1, PlayerStats.Instance.GetStat(PlayerStats.Stat.NumSessions_TotalProfile));
 
-            Type("send AlleLorController ProvideContent redstarrings_100\\n1\\n0\\ntx\\npkg\\nreceipt\\npayload\\n1001\\n1700000000\\nRed Star Rings");
+            UnityEngine.Object.FindObjectOfType<AlleLorController>().ProvideContent("redstarrings_100\n1\n0\ntx\npkg\nreceipt\npayload\n1001\n1700000000\nRed Star Rings");
             using (PlayerStateWriter writer = new PlayerStateWriter("rings for an upgrade"))
             {
                 writer.PlayerState.AddRings(5000);
@@ -209,7 +209,8 @@ public class ServicesTests : GameTest
     }
 
     // J09: the bridge starts the store, ads and tracking on boot and the store in game, and the
-    // native side's messages by name become the game's events (a failed payment; delivered content).
+    // native side's messages by name become the game's events (a failed payment; content the store
+    // delivers); a typed line that would deliver content is refused.
     [Test]
     public void J09_TheNativeBridgeStartsAndTurnsNativeMessagesIntoEvents()
     {
@@ -218,6 +219,10 @@ public class ServicesTests : GameTest
 
         Type("send AlleLorController StoreTransactionFailed redstarrings_100\\n2");
         Type("send AlleLorController ProvideContent redstarrings_100\\n1\\n0\\ntx\\npkg\\nreceipt\\npayload\\n1001\\n1700000000\\nRed Star Rings");
+        Assert.AreEqual(0, PlayerState.Instance.RedStarRings);
+        Assert.IsFalse(m_events.Raised.Contains("ProvideContent"));
+        UnityEngine.Object.FindObjectOfType<AlleLorController>().ProvideContent("redstarrings_100\n1\n0\ntx\npkg\nreceipt\npayload\n1001\n1700000000\nRed Star Rings");
+        Engine.Step(30);
 
         int failed = m_events.Raised.IndexOf("PaymentFailed");
         CollectionAssert.AreEqual(new object[] { "redstarrings_100", PaymentErrorCode.PaymentCancelled }, m_events.Args[failed]);
