@@ -66,7 +66,7 @@ public static partial class Scenes
                 { "ingame_mission", new[] { typeof(MissionComplete) } },
                 { "award", new[] { typeof(AwardDialog) } },
                 { "event_pop_up", new[] { typeof(OverlayPage), typeof(EventPopUp) } },
-                { "info", new[] { typeof(OverlayPage), typeof(InfoBar) } },
+                { "info", new[] { typeof(MenuHud), typeof(InfoBar) } },
                 { "ingame_floating_score", new[] { typeof(OverlayPage) } },
                 { "ingame_countdown", new[] { typeof(OverlayPage) } },
                 { "ingame_dashchargedprompt", new[] { typeof(OverlayPage) } },

@@ -8,9 +8,9 @@ public static class AgeGateScreenStrings
 {
     extension( LanguageStringIdentifier screen )
     {
-        public LanguageStringIdentifier AskPlayersAgeScreenTitle { get { return (LanguageStringIdentifier)HLCRC32.GenerateInt( "AskPlayersAgeScreenTitle" ); } }
-        public LanguageStringIdentifier AskPlayersDateOfBirthScreenTitle { get { return (LanguageStringIdentifier)HLCRC32.GenerateInt( "AskPlayersDateOfBirthScreenTitle" ); } }
-        public LanguageStringIdentifier AskPlayersAgeScreenDefaultAge { get { return (LanguageStringIdentifier)HLCRC32.GenerateInt( "AskPlayersAgeScreenDefaultAge" ); } }
-        public LanguageStringIdentifier MonthString { get { return (LanguageStringIdentifier)HLCRC32.GenerateInt( "MonthString" ); } }
+        public LanguageStringIdentifier AskPlayersAgeScreenTitle { get { return (LanguageStringIdentifier)HLCRC32.GenerateInt( "AskPlayersAgeScreenTitle", HLCRC32.Case.AsIs ); } }
+        public LanguageStringIdentifier AskPlayersDateOfBirthScreenTitle { get { return (LanguageStringIdentifier)HLCRC32.GenerateInt( "AskPlayersDateOfBirthScreenTitle", HLCRC32.Case.AsIs ); } }
+        public LanguageStringIdentifier AskPlayersAgeScreenDefaultAge { get { return (LanguageStringIdentifier)HLCRC32.GenerateInt( "AskPlayersAgeScreenDefaultAge", HLCRC32.Case.AsIs ); } }
+        public LanguageStringIdentifier MonthString { get { return (LanguageStringIdentifier)HLCRC32.GenerateInt( "MonthString", HLCRC32.Case.AsIs ); } }
     }
 }

@@ -5,7 +5,7 @@ using Lorsalio.Localisation;
 
 using SonicDash.Track;
 using SonicDash.UI;
-
+using OverlayTarget = SonicDash.UI.OverlayPage.OverlayTarget;
 /// <summary>
 /// A component to handle back button input needs.
 /// </summary>
@@ -34,7 +34,7 @@ public class AndroidBackButtonTrigger : MonoBehaviour
 		OverlayPage overlay = GetComponent<OverlayPage>();
 		if(overlay != null)
 		{
-			if(overlay.name == "Debug Display")
+			if(overlay.Target == OverlayTarget.Debug || overlay.name == "Debug Display")
 				return;
 		}
 

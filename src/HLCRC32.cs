@@ -54,8 +54,19 @@ public static class HLCRC32
         return Generate(Encoding.UTF8.GetBytes(cased));
     }
 
+    /// <summary>
+    /// A page identifier's number: the CRC of the upper-case name (GuiList.IdentifierToCRC).
+    /// </summary>
     public static int GenerateInt(string text)
     {
-        return unchecked((int)Generate(text, Case.AsIs));
+        return GenerateInt(text, Case.Upper);
+    }
+
+    /// <summary>
+    /// A string identifier's number is the CRC of the name as it is (LanguageStringIdentifier).
+    /// </summary>
+    public static int GenerateInt(string text, Case textCase)
+    {
+        return unchecked((int)Generate(text, textCase));
     }
 }

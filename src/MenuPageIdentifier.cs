@@ -5,11 +5,11 @@
 public enum MenuPageIdentifier
 {
     None = 0,
-    events = -1401378635,
-    Events_Info = 2122902075,
-    landing = 281358826,
-    mission_prize = 1050749699,
-    pause = 677735698,
-    settings = 448421690,
-    sprite_drop = -1089714353,
+    events = 1551920947,
+    Events_Info = 350517054,
+    landing = 796970992,
+    mission_prize = 524365008,
+    pause = -550391902,
+    settings = -594951306,
+    sprite_drop = -204539229,
 }

@@ -223,12 +223,12 @@ public class OnlineAndRunFlowTests : GameTest
         Assert.AreEqual(1, ServerDispatchMessages.Messages.Count);
     }
 
-    // J26: the inbox page finds the menu bar's inbox icon by the menu HUD's page identifier.
+    // J26: the inbox page finds the inbox icon on the info overlay, by its page number (48440092, INFO).
     [Test]
-    public void InboxIcon_IsTurnedOffAndOnOnTheMenuHud()
+    public void InboxIcon_IsTurnedOffAndOnOnTheInfoOverlay()
     {
         Boot();
-        MenuHud hud = GuiPageRegistry.Instance.GetGuiPage<MenuHud>();
+        MenuHud hud = GuiPageRegistry.Instance.GetGuiPage<MenuHud>((int)OverlayPageIdentifier.info);
         int disabled = 0, enabled = 0;
         ((UnityEngine.Events.UnityEvent)typeof(MenuHud).GetField("m_disableInbox", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(hud)).AddListener(() => disabled++);
         ((UnityEngine.Events.UnityEvent)typeof(MenuHud).GetField("m_enableInbox", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(hud)).AddListener(() => enabled++);

@@ -139,7 +139,7 @@ public class TutorialAndRunTests : GameTest
 
         WaitForLesson(OverlayPageIdentifier.gesture_left);
         Swipe(Vector2.left);
-        Assert.IsTrue(Engine.RunUntil(() => sonic.CurrentLane == TrackPiece.Lane.Left, 120), "moved left");
+        Assert.IsTrue(Engine.RunUntil(() => sonic.CurrentLane == TrackPiece.Lane.Left && !OverlaySystem.Instance.IsOpen(OverlayPageIdentifier.gesture_left), 120), "moved left, hint closed");
         Assert.IsTrue(FTUEManager.Instance.TutorialInProgress());
         WaitForLesson(OverlayPageIdentifier.gesture_right);
         Swipe(Vector2.right);

@@ -35,7 +35,7 @@ namespace Lorsalio.Localisation
             m_lookUp = new Dictionary<int, string>( m_strings.Count );
             foreach ( Entry entry in m_strings )
             {
-                m_lookUp[ HLCRC32.GenerateInt( entry.m_name ) ] = entry.m_text;
+                m_lookUp[ HLCRC32.GenerateInt( entry.m_name, HLCRC32.Case.AsIs ) ] = entry.m_text;
             }
         }
 
@@ -44,7 +44,7 @@ namespace Lorsalio.Localisation
         /// </summary>
         public string GetString( string stringID )
         {
-            return stringID == null ? null : GetString( (LanguageStringIdentifier)HLCRC32.GenerateInt( stringID ) );
+            return stringID == null ? null : GetString( (LanguageStringIdentifier)HLCRC32.GenerateInt( stringID, HLCRC32.Case.AsIs ) );
         }
 
         /// <summary>

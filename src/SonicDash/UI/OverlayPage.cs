@@ -12,7 +12,8 @@ namespace SonicDash.UI
 		{
 			Background,
 			Menu,
-			Dialog
+			Dialog,
+			Debug
 		};
 		
 		[SerializeField]
@@ -21,7 +22,7 @@ namespace SonicDash.UI
 		/// <summary>
 		/// Indexed by the OverlayTarget value, so this array's order must match the enum's.
 		/// </summary>
-		public static readonly string[] LayersForTargets = { "Background UI", "Menu UI", "Dialog UI" };
+		public static readonly string[] LayersForTargets = { "Background UI", "Menu UI", "Dialog UI", "Debug UI" };
 		
 		public OverlayTarget Target
 		{
@@ -87,7 +88,7 @@ namespace SonicDash.UI
 			}
 			}
 			
-			// Only reached for a value outside the enum.
+			// Reached for Debug, which no camera's tag names, and for a value outside the enum.
 			return null;
 		}
 		

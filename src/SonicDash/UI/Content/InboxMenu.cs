@@ -158,7 +158,7 @@ namespace SonicDash.UI.Content
 
 		public void ShowInboxIcon()
 		{
-			OverlayPage overlayPage = GuiPageRegistry.Instance.GetGuiPage<OverlayPage>((int)OverlayPageIdentifier.menu_hud);
+			OverlayPage overlayPage = GuiPageRegistry.Instance.GetGuiPage<OverlayPage>(48440092);
 			if (overlayPage != null)
 			{
 				MenuHud menuHud = overlayPage.gameObject.GetComponent<MenuHud>();
@@ -171,7 +171,7 @@ namespace SonicDash.UI.Content
 
 		public void HideInboxIcon()
 		{
-			OverlayPage overlayPage = GuiPageRegistry.Instance.GetGuiPage<OverlayPage>((int)OverlayPageIdentifier.menu_hud);
+			OverlayPage overlayPage = GuiPageRegistry.Instance.GetGuiPage<OverlayPage>(48440092);
 			if (overlayPage != null)
 			{
 				MenuHud menuHud = overlayPage.gameObject.GetComponent<MenuHud>();
