@@ -1,14 +1,19 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
 using UnityEngine;
+using UnityEngine.Events;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
 
 /// <summary>
 /// The start: does the engine's part at launch. Sets the persistent data folder (--data DIR, else
 /// PERSISTENT_DATA_PATH, else ./persistent), loads the boot scene and steps frames at 60 per second,
 /// printing what the game logs. Lines on standard input stand in for the touch screen:
-///   tap [Object/]Component.Method [argument]   calls that public handler on the live component (on that object), as its button would
+///   tap [Object/]Component.Method [argument]   calls that public handler on the live component (on that object), as its button would;
+///     where the screen holds a button or toggle wired to it, presses that control (nothing while it is hidden or not interactable)
 ///   tap | swipe left|right|up|down | back   a touch, a swipe or the back key, for the game's input
 ///   background | foreground   the app sent to the background and back (OnApplicationPause)
 ///   press, drag, send, deeplink, look   one named control, the native side, what shows (ScreenCommands)
@@ -87,9 +92,33 @@ public static class Program
             return true;
         }
         Console.WriteLine("tap: " + target);
-        try { method.Invoke(component, argument == null ? null : new[] { Argument(argument, method.GetParameters()[0].ParameterType) }); }
+        Selectable control = Control(component, method);
+        if (control != null && (!control.IsActive() || !control.IsInteractable()))
+        {
+            Console.WriteLine(string.Format("tap: its control {0} is {1}: nothing happens", control.name, control.IsActive() ? "not interactable" : "hidden"));
+            return true;
+        }
+        try
+        {
+            if (control != null) { ((IPointerClickHandler)control).OnPointerClick(new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left }); }
+            else { method.Invoke(component, argument == null ? null : new[] { Argument(argument, method.GetParameters()[0].ParameterType) }); }
+        }
         catch (TargetInvocationException e) { Debug.LogException(e.InnerException ?? e); }
         return true;
+    }
+
+    /// <summary>The button or toggle on the component's screen whose listener calls that handler (itself, or a listener wrapping it), if any.</summary>
+    private static Selectable Control(Component component, MethodInfo method)
+    {
+        FieldInfo listeners = typeof(UnityEventBase).GetField("m_runtimeCalls", BindingFlags.Instance | BindingFlags.NonPublic);
+        Func<Delegate, bool> calls = null;
+        calls = d => d.Target == (object)component && d.Method.Name == method.Name
+            || d.Target != null && d.Target.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public).Any(f => f.GetValue(d.Target) is Delegate inner && calls(inner));
+        return component.transform.root.GetComponentsInChildren<Selectable>(true).FirstOrDefault(s =>
+        {
+            UnityEventBase onUse = s is Toggle toggle ? toggle.onValueChanged : s is Button button ? button.onClick : null;
+            return onUse != null && listeners.GetValue(onUse) is List<Delegate> list && list.Any(calls);
+        });
     }
 
     /// <summary>A typed argument as a button's event passes it: an enum value by name, else the text converted.</summary>

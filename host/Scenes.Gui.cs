@@ -230,7 +230,7 @@ public static partial class Scenes
         ((UnityEngine.Events.UnityEvent)Field(hideHud.AddComponent<MonoBehaviourEvents>(), "m_onEnable").GetValue(hideHud.GetComponent<MonoBehaviourEvents>())).AddListener(close.ClosePage);
     }
 
-    /// <summary>StartCounters starts the distance bars; each bar's end tells the page.</summary>
+    /// <summary>StartCounters starts the distance bars; each bar's end tells the page; the score label.</summary>
     private static void ResultsWiring(GuiPage page, Transform content)
     {
         ResultsPage results = (ResultsPage)page;
@@ -239,6 +239,11 @@ public static partial class Scenes
             ((UnityEngine.Events.UnityEvent)Field(results, "m_onStartCounters").GetValue(results)).AddListener(bar.StartCounter);
             ((UnityEngine.Events.UnityEvent)Field(bar, "m_onFinished").GetValue(bar)).AddListener(results.OnDistanceCounterFinished);
         }
+        // The run's score label, its number formatted in the language's way as the page shows.
+        UnityEngine.UI.Text score = MakeUI<UnityEngine.UI.Text>("Score Label", content);
+        SonicDash.UI.Converters.NumberFormatter formatter = score.gameObject.AddComponent<SonicDash.UI.Converters.NumberFormatter>();
+        Set(formatter, "m_numberInput", Set(new PropertyReference { target = results }, "m_propertyName", "ScoreValue"));
+        results.m_onShow.AddListener(() => score.text = formatter.Output);
     }
 
     /// <summary>The landing page's three team slots, its companion slots (the first is the tutorial's) and the tutorial's pointer.</summary>
@@ -459,16 +464,20 @@ public static partial class Scenes
         GameObject bloom = Make("Menu Bloom Transition");
         Set(bloom.AddComponent<MenuBloomTransition>(), "m_whiteOut", bloom.AddComponent<CanvasGroup>());
 
-        // The development build's debug menu: one button per handler (`tap DebugGainRingsHandler.Click`).
-        Transform debugMenu = MakeUI("Debug Display", null).transform;
+        // The development build's debug menu, an overlay on the debug layer (the back key leaves it alone): one button per handler (`tap DebugGainRingsHandler.Click`).
+        OverlayPage debugOverlay = Set(MakeUI<OverlayPage>("Debug Display", null), "m_overlayTarget", OverlayPage.OverlayTarget.Debug);
+        debugOverlay.Identifier = "debug";
+        Transform debugMenu = debugOverlay.transform;
         foreach (Type handler in new[] { typeof(SonicDash.DebugMenu.DebugGainRingsHandler), typeof(SonicDash.DebugMenu.DebugUnlockCharsHandler), typeof(SonicDash.DebugMenu.DebugUnlockSpritesHandler),
-            typeof(SonicDash.DebugMenu.DebugAddInboxRewards), typeof(SonicDash.DebugMenu.ResetSaveButtonHandler), typeof(SonicDash.DebugMenu.DebugShowAdHandler) })
+            typeof(SonicDash.DebugMenu.DebugAddInboxRewards), typeof(SonicDash.DebugMenu.ResetSaveButtonHandler), typeof(SonicDash.DebugMenu.DebugShowAdHandler),
+            typeof(SonicDash.DebugMenu.DebugEmailLogs), typeof(SonicDash.DebugMenu.DebugCrash), typeof(TriggerNotificationDebugHandler) })
         {
             MakeUI(handler.Name, debugMenu).AddComponent(handler);
         }
         Set(debugMenu.GetComponentInChildren<SonicDash.DebugMenu.DebugShowAdHandler>(), "m_adType", SonicDash.DebugMenu.DebugShowAdHandler.AdType.Rewarded);
         GameObject fakeLogin = MakeUI("Fake Login Yesterday", debugMenu);
         Set(fakeLogin.AddComponent<DebugDailyLoginHandler>(), "m_fakeLoginYesterday", fakeLogin.AddComponent<UnityEngine.UI.Button>());
+        DebugMenuPages(debugMenu);
 
         foreach (KeyValuePair<PageType, Dictionary<string, Type[]>> pages in s_pages)
         {
@@ -477,6 +486,42 @@ public static partial class Scenes
                 BuildPage(pages.Key, identifier, roots[pages.Key]);
             }
         }
+    }
+
+    /// <summary>
+    /// The rest of the debug menu: the crash button's crasher (off until pressed), the test
+    /// notification (the free sprite drop's), the smash mode hook, the frame rate readout, and two
+    /// pages, each shown by its tab: the status bar, hidden at start by its toggler, and the
+    /// abilities page (off in the scene; its buttons change the selected character and its level).
+    /// </summary>
+    private static void DebugMenuPages(Transform debugMenu)
+    {
+        GameObject crasher = MakeUI("Crasher", debugMenu);
+        crasher.SetActive(false);
+        debugMenu.GetComponentInChildren<SonicDash.DebugMenu.DebugCrash>().m_crasher = crasher;
+        debugMenu.GetComponentInChildren<TriggerNotificationDebugHandler>().m_notificationType = NotificationManager.NotificationType.FreeSpriteDrop;
+        SonicDash.DebugMenu.DebugSmashMode smash = MakeUI<SonicDash.DebugMenu.DebugSmashMode>("DebugSmashMode", debugMenu);
+        smash.gameObject.AddComponent<UnityEngine.UI.Button>().onClick.AddListener(smash.TriggerSmashMode);
+        MakeUI<UnityEngine.UI.Text>("FPS Text", debugMenu).gameObject.AddComponent<FPSText>();
+        DebugStatusBar status = MakeUI<DebugStatusBar>("Debug Status Bar", debugMenu);
+        foreach (string label in new[] { "m_versionText", "m_bundleText", "m_serverText", "m_gameplaySectionText", "m_adRewardedText", "m_adInterstitialText" })
+        {
+            Set(status, label, MakeUI<UnityEngine.UI.Text>(label, status.transform));
+        }
+        status.gameObject.AddComponent<SonicDash.DebugToggle.DebugToggler>();
+        MakeUI<UnityEngine.UI.Button>("Status Tab", debugMenu).onClick.AddListener(() => status.gameObject.SetActive(true));
+        GameObject abilities = MakeUI("Abilities Page", debugMenu);
+        abilities.SetActive(false);
+        AbilitiesDebugHandler handler = abilities.AddComponent<AbilitiesDebugHandler>();
+        foreach (string button in new[] { "m_decreaseAbility", "m_increaseAbility", "m_toggleSlot1", "m_toggleSlot2", "m_decreaseChar", "m_increaseChar" })
+        {
+            Set(handler, button, MakeUI<UnityEngine.UI.Button>(button, abilities.transform));
+        }
+        foreach (string label in new[] { "m_selectedCharacterText", "m_UpgradableLevelText", "m_BonusSlot1StatusText", "m_BonusSlot2StatusText" })
+        {
+            Set(handler, label, MakeUI<UnityEngine.UI.Text>(label, abilities.transform));
+        }
+        MakeUI<UnityEngine.UI.Button>("Abilities Tab", debugMenu).onClick.AddListener(() => abilities.SetActive(true));
     }
 
     /// <summary>Builds s_&lt;menu|dialog|overlay&gt;_&lt;identifier&gt;; false if it is no page scene.</summary>

@@ -151,10 +151,56 @@ public static partial class Scenes
         Make<XPManager>();
         Make<EventsController>();
         Make<PlayerStats>();
-        Make<AchievementsManager>();
+        Achievements(Make<AchievementsManager>());
         // The tutorial's end is saved when reached (a finished or skipped tutorial stays finished on the next launch).
-        Set(Make<FTUEManager>(), "m_SaveOnPhaseStart", new[] { "FTUE_Final" });
+        FTUEManager ftue = Set(Make<FTUEManager>(), "m_SaveOnPhaseStart", new[] { "FTUE_Final" });
+        // The tutorial steps it logs to telemetry: the first run's death, the third character bought.
+        Set(ftue, "m_firstRunDeathTelemetry", FTUEStep(ftue.transform, "FTUE_FirstRunDeath", "First run death"));
+        Set(ftue, "m_purchase3rdCharacterTelemetry", FTUEStep(ftue.transform, "FTUE_Purchase3rdCharacter", "Third character purchased"));
         Make<DebugToggleManager>();
+        Make<FrameTime>();
+        Make<TimeDelta>();
+    }
+
+    /// <summary>A tutorial step's telemetry event, logged once.</summary>
+    private static FTUEActionTelemetryEvent FTUEStep(Transform parent, string id, string name)
+    {
+        FTUEActionTelemetryEvent step = Make<FTUEActionTelemetryEvent>(id, parent);
+        step.StepID = id;
+        step.StepName = name;
+        return step;
+    }
+
+    /// <summary>
+    /// The platform achievements, the manager's children (each saved under its object's name): one
+    /// per kind, with its ids, its target (0: the first time completes it) and its strings.
+    /// </summary>
+    private static void Achievements(AchievementsManager manager)
+    {
+        var table = new (Achievement.AchievementType Type, int Target, bool Partial, bool Maximum)[]
+        {
+            (Achievement.AchievementType.UnlockCharacter, 0, false, false),
+            (Achievement.AchievementType.UpgradeCharacter, 0, false, false),
+            (Achievement.AchievementType.UnlockSprite, 0, false, false),
+            (Achievement.AchievementType.EvolveSprite, 1, true, false),
+            (Achievement.AchievementType.PlayEvent, 0, false, true),
+            (Achievement.AchievementType.IncreaseRanking, 0, false, false),
+            (Achievement.AchievementType.ReachRankingLevel, 1, false, false),
+            (Achievement.AchievementType.ReachXPLevel, 10, false, false),
+            (Achievement.AchievementType.CompleteMission, 10, false, false),
+        };
+        for (int i = 0; i < table.Length; ++i)
+        {
+            Achievement achievement = Make<Achievement>("Achievement_" + table[i].Type, manager.transform);
+            Set(achievement, "m_AchievementID", "achievement_" + i);
+            Set(achievement, "m_AchievementID_Google", "achievement_" + i);
+            Set(achievement, "m_Type", table[i].Type);
+            Set(achievement, "m_NumericalTarget", table[i].Target);
+            Set(achievement, "m_Partial", table[i].Partial);
+            Set(achievement, "m_Maximum", table[i].Maximum);
+            achievement.SetTitleStringId((LanguageStringIdentifier)System.Enum.Parse(typeof(LanguageStringIdentifier), "ACHIEVEMENT_" + i + "_TITLE"));
+            achievement.SetInfoStringId((LanguageStringIdentifier)System.Enum.Parse(typeof(LanguageStringIdentifier), "ACHIEVEMENT_" + i + "_INFO"));
+        }
     }
 
     /// <summary>
@@ -249,6 +295,8 @@ public static partial class Scenes
 
         GameObject camera = Make("Main Camera", null, "MainCamera");
         Set(camera.AddComponent<CameraController>(), "m_mainCamera", camera.AddComponent<Camera>());
+        // Its draw distances, on every device type: the far clip at 200 m, each layer culled at 1000 m.
+        camera.AddComponent<CameraDrawDistanceConfiguration>();
         Make<CameraStateMachine>();
     }
 

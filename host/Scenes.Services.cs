@@ -19,7 +19,7 @@ public static partial class Scenes
         T opener = MakeUI<T>(name, parent);
         Set(opener, "m_pageToOpen", pageToOpen);
         Button button = opener.gameObject.AddComponent<Button>();
-        button.onClick.AddListener(() => opener.SendMessage("OpenPage"));
+        button.onClick.AddListener((UnityEngine.Events.UnityAction)Delegate.CreateDelegate(typeof(UnityEngine.Events.UnityAction), opener, "OpenPage"));
         return opener;
     }
 

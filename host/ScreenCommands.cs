@@ -14,7 +14,7 @@ using UnityEngine.UI;
 ///                         TEXT is a line break
 ///   deeplink ACTION [KEY=VALUE ...]   a notification the player opened, with its data, as the
 ///                         notification service hands it to DeepLinkingUtilities
-///   look NAME             prints what the control shows (text, toggle, interactable)
+///   look NAME             prints what the control shows (text, toggle, interactable; a camera's draw distances)
 /// </summary>
 public static class ScreenCommands
 {
@@ -119,6 +119,7 @@ public static class ScreenCommands
         foreach (Toggle toggle in go.GetComponents<Toggle>()) { shown.Add(toggle.isOn ? "on" : "off"); }
         foreach (Selectable selectable in go.GetComponents<Selectable>()) { shown.Add(selectable.IsInteractable() ? "enabled" : "disabled"); }
         foreach (Image image in go.GetComponents<Image>()) { shown.Add(image.enabled ? "image shown" : "image hidden"); }
+        foreach (Camera camera in go.GetComponents<Camera>()) { shown.Add(string.Format("camera far clip {0}, layers culled at {1}", camera.farClipPlane, camera.layerCullDistances == null ? "-" : string.Join("/", camera.layerCullDistances.Distinct()))); }
         Console.WriteLine(string.Format("look: {0}: {1}", name, shown.Count > 0 ? string.Join(", ", shown) : "shown"));
     }
 }

@@ -7,15 +7,17 @@ using SonicDash.Audio;
 
 /// <summary>
 /// Part of the Monitor: prints the device tier the game picked at boot, the music as it changes
-/// (clip, playing, volume), the time scale as it changes, the events of the native bridge, the age
-/// gate and the store (the tunnels are the Monitor's, with the run's events), and each call the
-/// game makes into an Android plug-in, which this desktop build lacks (the stand-in throws
-/// AndroidJavaException, as Unity does off Android).
+/// (clip, playing, volume), the time scale and the target frame rate as they change, the
+/// achievements unlocked, the events of the native bridge, the age gate and the store (the
+/// tunnels are the Monitor's, with the run's events), and each call the game makes into an Android
+/// plug-in, which this desktop build lacks (the stand-in throws AndroidJavaException, as Unity
+/// does off Android).
 /// </summary>
 public class ServiceMonitor
 {
     private string m_music;
     private float m_timeScale = 1f;
+    private int m_frameRate = -1, m_achievements;
     private bool m_deviceShown;
 
     public ServiceMonitor()
@@ -72,6 +74,19 @@ public class ServiceMonitor
         {
             m_timeScale = Time.timeScale;
             Console.WriteLine("[host] time scale: " + m_timeScale);
+        }
+        if (Application.targetFrameRate != m_frameRate)
+        {
+            m_frameRate = Application.targetFrameRate;
+            Console.WriteLine("[host] target frame rate: " + m_frameRate);
+        }
+        AchievementsManager achievements = AchievementsManager.Instance;
+        int unlocked = achievements != null && PlayerState.Instance != null ? achievements.CalcNumAchievementsUnlocked() : 0;
+        if (unlocked != m_achievements)
+        {
+            m_achievements = unlocked;
+            Console.WriteLine(string.Format("[host] achievements: {0} of {1} unlocked ({2})", unlocked, achievements.GetNumAchievements(),
+                string.Join(", ", Enumerable.Range(0, achievements.GetNumAchievements()).Select(achievements.GetAchievement).Where(a => a.Unlocked).Select(a => a.name))));
         }
     }
 

@@ -14,7 +14,7 @@ using UnityEngine;
 
 /// <summary>
 /// The meta game: J25 missions, J21 characters, J22 sprites, J27 prize boxes, J31 purchases,
-/// J35 social sign-in.
+/// J35 achievements and social sign-in.
 /// </summary>
 public class MetaTests : GameTest
 {
@@ -482,7 +482,22 @@ public class MetaTests : GameTest
 
     #endregion
 
-    #region J35 social sign-in
+    #region J35 achievements and social sign-in
+
+    // J35: unlocking a character completes the first-unlock achievement, which is saved to the
+    // profile (by its object's name) outside a run.
+    [Test]
+    public void J35_UnlockingACharacterAwardsTheUnlockAchievement()
+    {
+        Boot();
+        Assert.AreEqual(0, AchievementsManager.Instance.CalcNumAchievementsUnlocked());
+
+        CharacterUnLocks.Instance.UnLock(CharacterDefines.Type.Tails);
+        Engine.Step();
+
+        Assert.AreEqual(100f, PlayerState.Instance.AchievementProgress["Achievement_UnlockCharacter"]);
+        Assert.AreEqual(1, AchievementsManager.Instance.CalcNumAchievementsUnlocked());
+    }
 
     [Test]
     public void J35_TheSignInButtonEndsNotSignedIn()

@@ -271,7 +271,8 @@ public class ServicesTests : GameTest
     }
 
     // J02: on a device with a low shader level the boot picks the low tier (its features, quality
-    // level and shader LOD); the time scaler stops time for a pause and restores it.
+    // level, shader LOD, 30 frames a second, the camera's draw distance); the time scaler stops
+    // time for a pause and restores it, while the frame-independent step runs on.
     [Test]
     public void J02_ALowEndDeviceGetsTheLowTier_AndTheTimeScalerPausesAndRestoresTime()
     {
@@ -285,12 +286,15 @@ public class ServicesTests : GameTest
             Assert.IsFalse(SupportedFeatures.IsFeatureSupported(SupportedFeatures.FeatureType.SkyboxEnabled));
             Assert.AreEqual("MobileLo", QualitySettings.names[QualitySettings.GetQualityLevel()]);
             Assert.AreEqual(100, Shader.globalMaximumLOD);
+            Assert.AreEqual(30, Application.targetFrameRate);
+            Assert.AreEqual(200f, GameObject.FindWithTag("MainCamera").GetComponent<Camera>().farClipPlane);
 
             TimeScaler.Pause = 0f;
             float paused = Time.time;
             Engine.Step(30);
             Assert.AreEqual(0f, Time.timeScale);
             Assert.AreEqual(paused, Time.time);
+            Assert.AreEqual(1f / 60f, TimeDelta.Independent, 1e-4f);
             TimeScaler.Pause = 1f;
             Engine.Step(30);
             Assert.AreEqual(1f, Time.timeScale);

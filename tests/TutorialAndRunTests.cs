@@ -48,7 +48,7 @@ public class TutorialAndRunTests : GameTest
         Engine.Step();
     }
 
-    // J39: each debug button changes what it names; this build has no ad to show; the reset wipes the profile.
+    // J39: each debug button changes what it names; this build has no ad to show; the crash button wakes its crasher; the reset wipes the profile.
     [Test]
     public void DebugMenuButtons_ChangeWhatTheyName()
     {
@@ -71,6 +71,9 @@ public class TutorialAndRunTests : GameTest
 
         Press<DebugShowAdHandler>();
         Assert.IsFalse(Lorsalio.Ads.RewardedFullyWatched());
+
+        Press<DebugCrash>();
+        Assert.IsTrue(Object.FindObjectOfType<DebugCrash>().m_crasher.activeSelf);
 
         Press<ResetSaveButtonHandler>();
         Assert.AreEqual(0, state().Rings);
@@ -125,7 +128,8 @@ public class TutorialAndRunTests : GameTest
     }
 
     // J38: a new profile starts in FTUE_Start with its pointer shown and the controls locked; the
-    // tutorial track's triggers teach left and right, and its end checkpoint frees the controls;
+    // tutorial track's triggers teach left and right (each hint closed and the step logged at its
+    // checkpoint), and its end checkpoint frees the controls;
     // the first run's FTUE mission, met past that end, is awarded on the missions page after the
     // results and the team XP page, which ends the tutorial (FTUE_Final, saved complete).
     [Test]
@@ -140,6 +144,7 @@ public class TutorialAndRunTests : GameTest
         WaitForLesson(OverlayPageIdentifier.gesture_left);
         Swipe(Vector2.left);
         Assert.IsTrue(Engine.RunUntil(() => sonic.CurrentLane == TrackPiece.Lane.Left && !OverlaySystem.Instance.IsOpen(OverlayPageIdentifier.gesture_left), 120), "moved left, hint closed");
+        CollectionAssert.Contains(PlayerState.Instance.FTUEActionsTriggered, "FTUE_SwipeLeft");
         Assert.IsTrue(FTUEManager.Instance.TutorialInProgress());
         WaitForLesson(OverlayPageIdentifier.gesture_right);
         Swipe(Vector2.right);
