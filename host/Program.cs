@@ -10,11 +10,11 @@ using UnityEngine;
 /// printing what the game logs. Lines on standard input stand in for the touch screen:
 ///   tap [Object/]Component.Method [argument]   calls that public handler on the live component (on that object), as its button would
 ///   tap | swipe left|right|up|down | back   a touch, a swipe or the back key, for the game's input
-///   background | foreground   the app sent to the background and back (OnApplicationPause)
+///   background | foreground   the app sent to the background and back (OnApplicationFocus, OnApplicationPause)
 ///   press, drag, send, deeplink, look   one named control, the native side, what shows (ScreenCommands)
-///   frames N   steps N frames;   quit   ends.
+///   frames N   steps N frames;   quit   ends (OnApplicationQuit).
 /// Each touch or tap is followed by half a second of frames. At the end of the input it steps the
-/// frames given on the command line (default 600) and exits.
+/// frames given on the command line (default 600), then the app ends (OnApplicationQuit).
 /// </summary>
 public static class Program
 {
@@ -39,12 +39,13 @@ public static class Program
         {
             string[] words = line.Trim().Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
             if (words.Length == 0) { continue; }
-            if (words[0] == "quit") { return 0; }
+            if (words[0] == "quit") { Engine.Quit(); return 0; }
             if (words[0] == "frames" && words.Length == 2 && int.TryParse(words[1], out int n)) { monitor.Step(n); continue; }
             if (!Feed(words)) { Console.WriteLine("? " + line); continue; }
             monitor.Step(c_touchFrames);
         }
         monitor.Step(frames);
+        Engine.Quit();
         return 0;
     }
 
@@ -57,8 +58,8 @@ public static class Program
         {
             case "tap" when words.Length == 1: UnityEngine.Input.QueueTap(centre); return true;
             case "back": UnityEngine.Input.QueueKeys(KeyCode.Escape); return true;
-            case "background": Engine.SendApplicationPause(true); return true;
-            case "foreground": Engine.SendApplicationPause(false); return true;
+            case "background": Engine.SendApplicationBackground(true); return true;
+            case "foreground": Engine.SendApplicationBackground(false); return true;
             case "swipe left": UnityEngine.Input.QueueSwipe(centre, centre - new Vector2(swipe.y, 0f)); return true;
             case "swipe right": UnityEngine.Input.QueueSwipe(centre, centre + new Vector2(swipe.y, 0f)); return true;
             case "swipe up": UnityEngine.Input.QueueSwipe(centre, centre + swipe); return true;

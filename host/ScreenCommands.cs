@@ -107,7 +107,8 @@ public static class ScreenCommands
             if (eq > 0) { userInfo[pair.Substring(0, eq)] = pair.Substring(eq + 1); }
         }
         Console.WriteLine("deeplink: " + string.Join(", ", userInfo.Select(p => p.Key + "=" + p.Value)));
-        DeepLinkingUtilities.HandleReceivedNotifications(false, action, userInfo);
+        try { DeepLinkingUtilities.HandleReceivedNotifications(false, action, userInfo); }
+        catch (Exception e) { Debug.LogException(e); }
     }
 
     private static void Look(string name)

@@ -91,8 +91,7 @@ namespace UnityEngine
 
         public static void Quit()
         {
-            Engine.QuitRequested = true;
-            Engine.SendApplicationQuit();
+            Engine.Quit();
         }
     }
 }

@@ -38,7 +38,7 @@ namespace UnityEngine
         /// <summary>Names of the scenes loaded so far, in order.</summary>
         public static readonly List<string> LoadedScenes = new List<string>();
 
-        /// <summary>Set by Application.Quit.</summary>
+        /// <summary>Set when the app ends (Quit, which Application.Quit calls).</summary>
         public static bool QuitRequested { get; internal set; }
 
         /// <summary>The last URL that Application.OpenURL was given.</summary>
@@ -384,6 +384,21 @@ namespace UnityEngine
 
         public static void SendApplicationQuit() { Broadcast("OnApplicationQuit", null); }
 
+        /// <summary>The app sent to the background (true) or brought back, as the engine tells it: focus is lost, then the app pauses; it resumes, then focus comes back.</summary>
+        public static void SendApplicationBackground(bool background)
+        {
+            if (background) { SendApplicationFocus(false); SendApplicationPause(true); }
+            else { SendApplicationPause(false); SendApplicationFocus(true); }
+        }
+
+        /// <summary>The app ends (Application.Quit, or the player closes it): OnApplicationQuit goes out once.</summary>
+        public static void Quit()
+        {
+            if (QuitRequested) { return; }
+            QuitRequested = true;
+            SendApplicationQuit();
+        }
+
         private static void Broadcast(string message, object arg)
         {
             foreach (MonoBehaviour b in s_behaviours.ToArray())
@@ -509,6 +524,9 @@ namespace UnityEngine
             {
                 co.m_wait = StartCoroutine(co.m_owner, nested, null);
             }
+            // As the engine does, a routine that waits on a coroutine already finished goes on at once.
+            Coroutine waited = co.m_wait as Coroutine;
+            if (waited != null && waited.m_done) { Advance(co); }
         }
 
         private static bool Ready(Coroutine co, bool endOfFrame)
