@@ -122,6 +122,7 @@ public static partial class Scenes
         { "age_gate", AgeGateControls },
         { "team_xp", (page, content) => MakeUI<UnityEngine.UI.Button>("Skip Button", content).onClick.AddListener(((TeamXpPage)page).SkipDelay) },
         { "mission_prize", MissionPrizeWiring },
+        { "info", InfoWiring },
     };
 
     /// <summary>
@@ -412,6 +413,29 @@ public static partial class Scenes
             ((UnityEngine.Events.UnityEvent)Field(box, "m_onCompletedMission").GetValue(box)).AddListener(box.AwardAnimationComplete);
         }
         ((UnityEngine.Events.UnityEvent)Field(prize, "m_onShowNextButton").GetValue(prize)).AddListener(() => next.SetActive(true));
+    }
+
+    /// <summary>
+    /// The in-run info overlay: the bar naming a completed mission (hidden as a run starts), and
+    /// the run's mission panels (one alone, or chain A's and chain B's side by side), each a
+    /// mission box shown as the run starts.
+    /// </summary>
+    private static void InfoWiring(GuiPage page, Transform content)
+    {
+        GameObject bar = MakeUI("Info Bar", content);
+        Set(page.GetComponent<InfoBar>(), "m_missionNameText", MakeUI<UnityEngine.UI.Text>("Mission Name", bar.transform));
+        Set(page.GetComponent<InfoBar>(), "m_animList", new[] { new InfoBar.TransitionAnimation { m_object = bar } });
+        IngameMission missions = MakeUI<IngameMission>("Ingame Mission", content);
+        missions.m_singleMission = MissionPanel("Single Mission", missions.transform, true);
+        missions.m_leftMission = MissionPanel("Left Mission", missions.transform, true);
+        missions.m_rightMission = MissionPanel("Right Mission", missions.transform, false);
+    }
+
+    private static IngameMission.MissionDetails MissionPanel(string name, Transform parent, bool chainA)
+    {
+        GameObject panel = Set(MakeUI<MissionBox>(name, parent), "m_IsChainA", chainA).gameObject;
+        panel.SetActive(false);
+        return new IngameMission.MissionDetails { m_mission = panel };
     }
 
     /// <summary>

@@ -71,7 +71,7 @@ public static partial class Scenes
         }
         Button confirm = MakeUI<Button>("Confirm Age Button", content);
         confirm.interactable = false;
-        confirm.onClick.AddListener(confirm.gameObject.AddComponent<CloseDialogPage>().ClosePage);
+        confirm.onClick.AddListener(dialog.Close);
         references.Add(new NamedReference { m_referenceName = "Button", m_referenceValue = confirm.gameObject });
         dialog.m_onShow.AddListener(dialog.SetupReferences);
     }

@@ -32,9 +32,9 @@ public static partial class ABFileParser
         using (AesManaged aesAlg = new AesManaged())
         {
             aesAlg.Key = Key;
+            aesAlg.BlockSize = 128;
             aesAlg.IV = InitialisationVector;
             aesAlg.Mode = CipherMode.CBC;
-            aesAlg.BlockSize = 128;
             aesAlg.Padding = PaddingMode.PKCS7;
 
             // Create a decrytor to perform the stream transform.
@@ -61,9 +61,9 @@ public static partial class ABFileParser
         using (AesManaged aesAlg = new AesManaged())
         {
             aesAlg.Key = Key;
+            aesAlg.BlockSize = 128;
             aesAlg.IV = InitialisationVector;
             aesAlg.Mode = CipherMode.CBC;
-            aesAlg.BlockSize = 128;
             aesAlg.Padding = PaddingMode.PKCS7;
 
             // Create a encryptor to perform the stream transform.

@@ -12,7 +12,7 @@ using SonicDash.Analytics;
 /// Starts and ends runs. A start plays the game swipe; its animation events call back here: the
 /// first (GameSwipe.TriggerLoading) once the swipe covers the screen, when the swipe is held while
 /// the team loads and the track gets ready, and the second (GameSwipe.TriggerStartRunning) as it
-/// clears, when the run starts. A run leaves the track used, so the next start resets it
+/// clears, when the run starts (the info overlay with it). A run leaves the track used, so the next start resets it
 /// (ResetRunning) unless a reset has come since.
 /// </summary>
 public class GameFlow : MonoSingleton<GameFlow>
@@ -93,10 +93,18 @@ public class GameFlow : MonoSingleton<GameFlow>
         swipe[swipe.clip.name].speed = 1.0f;
     }
 
+    /// <summary>
+    /// The run starts: the in-run info overlay opens, its bar set for the new run, and the run's
+    /// missions are shown.
+    /// </summary>
     public void OnGameSwipeRemoved()
     {
         m_trackUsed = true;
         HLEventDispatch.GenerateEvent("StartRunning");
+
+        OverlaySystem.Instance.ShowPage(OverlayPageIdentifier.info);
+        InfoBar.Instance.ShowAtStartOfRun();
+        FindObjectOfType<IngameMission>().ShowMissions();
     }
 
     private void Event_ResetRunning()

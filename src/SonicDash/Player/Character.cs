@@ -855,7 +855,7 @@ namespace SonicDash.Player
         /// <summary>
         /// Revive gives invincibility and clears the power-up timers but not the flags. Any mode
         /// still flagged ends on the next Update, because its timer is already at 0, and that runs
-        /// its expire hooks.
+        /// its expire hooks. The speed, held while the revive was pending, rises again.
         /// </summary>
         public void Revive()
         {
@@ -863,6 +863,7 @@ namespace SonicDash.Player
             m_invincibility.JustRespawned = true;
 
             m_MainTrackMovementController.SetReviveCountDown();
+            m_MainTrackMovementController.TrackRunner.IncreaseSpeed = true;
             m_magnetModeTimer = 0.0f;
             m_shieldModeTimer = 0.0f;
             m_scoreDoublerModeTimer = 0.0f;

@@ -52,11 +52,26 @@ namespace SonicDash.UI
             int cost;
             VendorProduct.ProductCost.Type type;
             CalculateCost(out cost, out type);
+            // Short of the price, this dialog makes way so that the vendor's shortfall offer shows
+            // while the runner still waits on the revive; if no funds come, it asks again.
+            bool shortOfFunds = (type == VendorProduct.ProductCost.Type.GoldRings ? PlayerState.Instance.Rings : PlayerState.Instance.RedStarRings) < cost;
+            if (shortOfFunds)
+            {
+                Close();
+            }
             Vendor.Instance.AttemptPurchase(ReviveProductID, PaidRevives, true, (bool success, PlayerStateWriter writer, Vendor.VendorContext context) =>
             {
-                if (success)
+                if (success && shortOfFunds)
+                {
+                    Team.Instance.Revive(false, type, cost);
+                }
+                else if (success)
                 {
                     Revive(false, type, cost);
+                }
+                else if (shortOfFunds)
+                {
+                    DialogSystem.Instance.EnqueuePageAfterCurrent(DialogPageIdentifier.revive);
                 }
                 return true;
             });

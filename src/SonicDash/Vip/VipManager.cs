@@ -79,6 +79,13 @@ namespace SonicDash.Vip
 
         private void Start()
         {
+            // Known as soon as the profile loads, before anything caps the tickets by it.
+            HLEventDispatch.RegisterInterest("PlayerStateLoadComplete", this);
+        }
+
+        private void Event_PlayerStateLoadComplete(PlayerState state)
+        {
+            UpdateVipStatus();
         }
 
         /// <summary>
