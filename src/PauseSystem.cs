@@ -102,10 +102,11 @@ public class PauseSystem : MonoSingleton<PauseSystem>
 				m_unpausing = null;
 			}
 			// Disposing the writer right after the event saves whatever EndRunning listeners wrote
-			// to it.
+			// to it, and the run's profile totals.
 			using(PlayerStateWriter writer = new PlayerStateWriter("Quit Run"))
 			{
 				HLEventDispatch.GenerateEvent("EndRunning", writer, "Cancelled");
+				PlayerStats.Instance.WriteValuesToPlayerState(writer);
 			}
 			HLEventDispatch.GenerateEvent("OnGameUnpause");
 			TimeScaler.Pause = 1;

@@ -54,4 +54,14 @@ public class CoreTests : GameTest
 
         Assert.That(calls, Is.EqualTo(new[] { "high:5:ring", "normal:5:ring", "low:5:ring" }));
     }
+
+    // J40: an A/B test file made with EncryptABTest parses back to its entries.
+    [Test]
+    public void ABTestFile_ParsesBackWhatWasEncrypted()
+    {
+        ABTesting.ABObject[] entries = ABFileParser.ParseABTestFile(ABFileParser.EncryptABTest("<abtest><Ticket cost=\"2\" /></abtest>"));
+
+        Assert.That(entries[0].Name, Is.EqualTo("Ticket"));
+        Assert.That(entries[0].Attributes["cost"], Is.EqualTo("2"));
+    }
 }

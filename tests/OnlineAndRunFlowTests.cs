@@ -149,6 +149,22 @@ public class OnlineAndRunFlowTests : GameTest
         Assert.IsTrue(Engine.RunUntil(() => MenuSystem.Instance.CurrentPage is SplashPage, 120));
     }
 
+    // J19 / J25: the run's start opens the info overlay and shows the run's missions; a mission met
+    // in the run shows the info bar.
+    [Test]
+    public void J19_TheRunOpensTheInfoOverlay_AndAMissionMetShowsItsBar()
+    {
+        Boot();
+        SonicDash.FTUE.FTUEManager.Instance.SkipFTUETutorials();
+        StartRunAndRun(() => Live<SplashPage>().StartGame(), 1);
+        Assert.IsTrue(OverlaySystem.Instance.IsOpen(OverlayPageIdentifier.info));
+        Assert.IsNotEmpty(Object.FindObjectsOfType<MissionBox>(), "a mission shown");
+        Assert.IsNull(GameObject.Find("Info Bar"));
+
+        PlayerStats.Instance.IncreaseStatBy(PlayerStats.GenericStat.DistanceRun, 500);
+        Assert.IsTrue(Engine.RunUntil(() => GameObject.Find("Info Bar") != null, 60), "the info bar");
+    }
+
     // J23: an event from the server is listed, entered for a ticket and run; the run's score goes
     // to the server, into the local leaderboard and, past a progress reward, brings its message.
     [Test]

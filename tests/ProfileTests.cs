@@ -68,4 +68,32 @@ public class ProfileTests : GameTest
         Assert.That(PlayerStats.Instance.GetStat(PlayerStats.Stat.RingsCollected_TotalDevice), Is.EqualTo(125));
         Assert.That(PlayerStats.Instance.GetStat(PlayerStats.Stat.RingsCollected_TotalProfile), Is.EqualTo(120));
     }
+
+    // J20: a run's profile totals go into the player state with the run's end (the quit's writer),
+    // so the next launch has them.
+    [Test]
+    public void J20_ARunsProfileTotalsAreThereOnTheNextLaunch()
+    {
+        StartRunPastTheTutorial();
+        Engine.Step(120);
+        UnityEngine.Object.FindObjectOfType<PauseSystem>().RequestQuit();
+        long distance = PlayerStats.Instance.GetStat(PlayerStats.Stat.DistanceRun_TotalProfile);
+
+        Relaunch();
+        Assert.That(PlayerStats.Instance.GetStat(PlayerStats.Stat.NumberOfRuns_TotalProfile), Is.EqualTo(1));
+        Assert.That(PlayerStats.Instance.GetStat(PlayerStats.Stat.DistanceRun_TotalProfile), Is.EqualTo(distance).And.GreaterThan(0));
+    }
+
+    // J06: the app's quit saves the game: the rings of a run the app was closed in are counted on the next launch.
+    [Test]
+    public void J06_TheAppsQuitSavesTheGame()
+    {
+        StartRunPastTheTutorial();
+        Engine.Step(300);
+        long rings = PlayerStats.Instance.GetStat(PlayerStats.Stat.RingsCollected_TotalDevice);
+
+        Engine.Quit();
+        Relaunch();
+        Assert.That(PlayerStats.Instance.GetStat(PlayerStats.Stat.RingsCollected_TotalDevice), Is.EqualTo(rings).And.GreaterThan(0));
+    }
 }

@@ -102,6 +102,10 @@ public class ServicesTests : GameTest
         Assert.IsFalse(GlobalSettings.Instance.GetNotificationsEnabled());
         Assert.IsFalse(AgeLimitManager.Instance.IsOldEnough);
         Assert.IsNull(DialogSystem.Instance.CurrentPage);
+
+        Type("press Age Button");
+        Type("press Confirm Age Button");
+        Assert.AreEqual(2, m_events.Raised.FindAll(e => e == "PlayersAgeSet").Count, "one per confirm");
     }
 
     // J36 error path: once an age is stored it cannot be changed again within the cooldown.

@@ -295,5 +295,20 @@ public class TimedMetaTests : GameTest
         Assert.That(VipManager.Instance.GetRemainingVIPTimeInSeconds(), Is.InRange(3500, 3600), "after it ended, a new hour from now");
     }
 
+    // J30: on the next launch a VIP player's raised ticket cap holds when the next ticket is due.
+    [Test]
+    public void J30_VipTicketsAreKeptOnTheNextLaunch()
+    {
+        BootPastTheTutorial();
+        SaveTime(ps => ps.AddFreeRedStarRings(50));
+        UnityEngine.Object.FindObjectOfType<VipMode>().PurchaseVipModeRedStarRings();
+        Engine.Step(30);
+        SaveTime(ps => ps.SetLastTicketRefresh(DateTime.Now.AddSeconds(-1.5 * c_ticketRefreshSeconds)));
+
+        Relaunch();
+        Engine.Step(30);
+        Assert.AreEqual(12, PlayerState.Instance.Tickets);
+    }
+
     #endregion
 }

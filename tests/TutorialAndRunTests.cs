@@ -249,11 +249,32 @@ public class TutorialAndRunTests : GameTest
         Assert.AreEqual(4, PlayerState.Instance.RedStarRings);
         Assert.IsFalse(DialogSystem.Instance.IsPageOpen(DialogPageIdentifier.revive));
         Assert.IsTrue(Engine.RunUntil(() => sonic.StateText == "Running", 300), "running again");
+        float speed = sonic.TrackRunner.CurrentSpeed;
+        Engine.Step(300);
+        Assert.Greater(sonic.TrackRunner.CurrentSpeed, speed, "the speed rises again");
 
         DieAndWaitForTheReviveDialog(sonic);
         dialog.Decline();
         Engine.Step();
         Assert.Contains("EndRunning Completed", m_events);
         Assert.IsFalse(sonic.IsAlive);
+    }
+
+    // J17: short of red star rings, the revive's shortfall offer shows while the revive waits;
+    // declined, the revive is asked again.
+    [Test]
+    public void ReviveShortOfRedStarRings_OffersThemWhileTheReviveWaits()
+    {
+        Character sonic = StartRunPastTheTutorial();
+        Assert.IsTrue(Engine.RunUntil(() => m_events.Contains("CutsceneFinished") && sonic.StateText == "Running", 600), "running");
+        DieAndWaitForTheReviveDialog(sonic);
+
+        Object.FindObjectOfType<ReviveDialog>().ReviveWithRings();
+        Assert.IsTrue(Engine.RunUntil(() => DialogSystem.Instance.CurrentPage is CurrencyShortfallDialog, 120), "the shortfall offer");
+        Assert.AreEqual("DecideResurrection", sonic.StateText);
+
+        Object.FindObjectOfType<CurrencyShortfallDialog>().CancelPurchase();
+        Assert.IsTrue(Engine.RunUntil(() => DialogSystem.Instance.CurrentPage is ReviveDialog, 120), "the revive asked again");
+        Assert.IsFalse(m_events.Any(e => e.StartsWith("EndRunning")));
     }
 }

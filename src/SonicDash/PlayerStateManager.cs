@@ -6,8 +6,7 @@ namespace SonicDash
     /// <summary>
     /// Keeps the player state on disk. At property store load it submits the saved profile (an
     /// empty one for a new player) to PlayerState; each PlayerStateWriter posts its change here as
-    /// a transaction against the saved profile, with the profile's stat totals, and the property
-    /// store is saved; an event score
+    /// a transaction against the saved profile, and the property store is saved; an event score
     /// on it is posted to the server. The profile travels inside the property store under
     /// SaveProperty_PlayerState.
     /// </summary>
@@ -56,8 +55,6 @@ namespace SonicDash
 
         public void PostTransaction(PlayerStateWriter writer)
         {
-            // The profile's stat totals travel in every transaction.
-            PlayerStats.Instance.WriteValuesToPlayerState(writer);
             PlayerStateDictionary newState = PlayerStateDictionary.FromPlayerState(PlayerState.Instance);
 
             PlayerStateDataTransaction transaction = new PlayerStateDataTransaction();

@@ -821,10 +821,11 @@ namespace SonicDash.Player
             m_beamController.Shutdown();
 
             // The writer is disposed right after the event, so handlers must use it during
-            // dispatch and not keep it.
+            // dispatch and not keep it. The run's profile totals go with it, after every handler.
             using (PlayerStateWriter writerStats = new PlayerStateWriter("End of Run"))
             {
                 HLEventDispatch.GenerateEvent("EndRunning", writerStats, "Completed");
+                PlayerStats.Instance.WriteValuesToPlayerState(writerStats);
             }
         }
 
