@@ -102,7 +102,8 @@ public class PauseSystem : MonoSingleton<PauseSystem>
 				m_unpausing = null;
 			}
 			// Disposing the writer right after the event saves whatever EndRunning listeners wrote
-			// to it, and the run's profile totals.
+			// to it.
+			// The run's profile totals go with it, after every handler.
 			using(PlayerStateWriter writer = new PlayerStateWriter("Quit Run"))
 			{
 				HLEventDispatch.GenerateEvent("EndRunning", writer, "Cancelled");

@@ -821,7 +821,8 @@ namespace SonicDash.Player
             m_beamController.Shutdown();
 
             // The writer is disposed right after the event, so handlers must use it during
-            // dispatch and not keep it. The run's profile totals go with it, after every handler.
+            // dispatch and not keep it.
+            // The run's profile totals go with it, after every handler.
             using (PlayerStateWriter writerStats = new PlayerStateWriter("End of Run"))
             {
                 HLEventDispatch.GenerateEvent("EndRunning", writerStats, "Completed");
@@ -856,7 +857,8 @@ namespace SonicDash.Player
         /// <summary>
         /// Revive gives invincibility and clears the power-up timers but not the flags. Any mode
         /// still flagged ends on the next Update, because its timer is already at 0, and that runs
-        /// its expire hooks. The speed, held while the revive was pending, rises again.
+        /// its expire hooks.
+        /// The speed, held while the revive was pending, rises again.
         /// </summary>
         public void Revive()
         {
