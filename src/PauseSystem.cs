@@ -103,9 +103,11 @@ public class PauseSystem : MonoSingleton<PauseSystem>
 			}
 			// Disposing the writer right after the event saves whatever EndRunning listeners wrote
 			// to it.
+			// The run's profile totals go with it, after every handler.
 			using(PlayerStateWriter writer = new PlayerStateWriter("Quit Run"))
 			{
 				HLEventDispatch.GenerateEvent("EndRunning", writer, "Cancelled");
+				PlayerStats.Instance.WriteValuesToPlayerState(writer);
 			}
 			HLEventDispatch.GenerateEvent("OnGameUnpause");
 			TimeScaler.Pause = 1;

@@ -822,9 +822,11 @@ namespace SonicDash.Player
 
             // The writer is disposed right after the event, so handlers must use it during
             // dispatch and not keep it.
+            // The run's profile totals go with it, after every handler.
             using (PlayerStateWriter writerStats = new PlayerStateWriter("End of Run"))
             {
                 HLEventDispatch.GenerateEvent("EndRunning", writerStats, "Completed");
+                PlayerStats.Instance.WriteValuesToPlayerState(writerStats);
             }
         }
 
@@ -856,6 +858,7 @@ namespace SonicDash.Player
         /// Revive gives invincibility and clears the power-up timers but not the flags. Any mode
         /// still flagged ends on the next Update, because its timer is already at 0, and that runs
         /// its expire hooks.
+        /// The speed, held while the revive was pending, rises again.
         /// </summary>
         public void Revive()
         {
@@ -863,6 +866,7 @@ namespace SonicDash.Player
             m_invincibility.JustRespawned = true;
 
             m_MainTrackMovementController.SetReviveCountDown();
+            m_MainTrackMovementController.TrackRunner.IncreaseSpeed = true;
             m_magnetModeTimer = 0.0f;
             m_shieldModeTimer = 0.0f;
             m_scoreDoublerModeTimer = 0.0f;
