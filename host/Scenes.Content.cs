@@ -40,6 +40,11 @@ public static partial class Scenes
         // The real-money packs, sold through the store under their store ids.
         Set(Set(Set(Product(products, "RedStarRingPack", Constants.RedStarRingsItemName, 100, Cost.RedStarRings), "m_productType", VendorProduct.ProductType.InAppPurchase), "m_considerWhenShortOfFunds", true), "m_appStoreId", "redstarrings_100");
         Set(Set(Set(Product(products, "GoldRingPack", Constants.GoldRingsItemName, 5000, Cost.GoldRings), "m_productType", VendorProduct.ProductType.InAppPurchase), "m_considerWhenShortOfFunds", true), "m_appStoreId", "goldrings_5000");
+        // VIP for money, the ring store's VIP banner (its first purchase a product of its own).
+        foreach (string vip in new[] { Constants.VIPModePaidProductName, Constants.VIPModePaidFirstTimeProductName })
+        {
+            Set(Set(Product(products, vip, Constants.VIPModeItemName, 1, Cost.RedStarRings), "m_productType", VendorProduct.ProductType.InAppPurchase), "m_appStoreId", vip.ToLowerInvariant());
+        }
     }
 
     /// <summary>A product: its id, the item it holds (if any) and its price by purchase index.</summary>

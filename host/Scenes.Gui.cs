@@ -18,7 +18,7 @@ public static partial class Scenes
     {
         { PageType.Menu, new Dictionary<string, Type[]>
             {
-                { "landing", new[] { typeof(SplashPage), typeof(LandingScreen), typeof(AndroidBackButtonTrigger) } },
+                { "landing", new[] { typeof(SplashPage), typeof(LandingScreen), typeof(AndroidBackButtonTrigger), typeof(SplashScreenNotification) } },
                 { "results", new[] { typeof(ResultsPage) } },
                 { "pause", new[] { typeof(MenuPage), typeof(PauseScreenContent) } },
                 { "settings", new[] { typeof(SettingsPage) } },
@@ -31,11 +31,12 @@ public static partial class Scenes
                 { "sprite_store", new[] { typeof(SpriteStorePage) } },
                 { "inbox", new[] { typeof(InboxMenu) } },
                 { "team_xp", new[] { typeof(TeamXpPage) } },
+                { "ring_store", new[] { typeof(MenuPage), typeof(RingStore) } },
             }
         },
         { PageType.Dialog, new Dictionary<string, Type[]>
             {
-                { "character_unpurchased", new[] { typeof(CharacterInfoDialog) } },
+                { "character_unpurchased", new[] { typeof(CharacterInfoDialog), typeof(CharacterPurchase) } },
                 { "currency_shortfall", new[] { typeof(CurrencyShortfallDialog) } },
                 { "daily_login_bonus", new[] { typeof(DialogPage), typeof(DailyLoginBonusPage) } },
                 { "general_information", new[] { typeof(DialogPage), typeof(DialogGeneralInformation) } },
@@ -99,7 +100,7 @@ public static partial class Scenes
         { "pause", content => MakeUI<RequestPause>("Pause Buttons", content) },
         { "menu_hud", MenuHudContent },
         { "inbox", content => ListContent(content, "Inbox Panel", "InboxBanner", typeof(InboxBanner), typeof(InboxPrizeIcon)) },
-        { "events", content => { Transform banner = ListContent(content, "Events Panel", "Event Banner", typeof(EventBanner), null).transform; Set(banner.GetComponent<EventBanner>(), "m_progressLabel", PercentageLabel(banner)); } },
+        { "events", content => { Transform banner = ListContent(content, "Events Panel", "Event Banner", typeof(EventBanner), null).transform; Set(banner.GetComponent<EventBanner>(), "m_progressLabel", PercentageLabel(banner)); RankingLabels(banner.GetComponent<EventBanner>()); } },
         { "results", ResultsContent },
         { "ingame_countdown", content => SelfClosing(content, OverlayPageIdentifier.ingame_countdown, 1f) },
         { "ingame_ringsbanked", content => SelfClosing(content, OverlayPageIdentifier.ingame_ringsbanked, 2f) },
@@ -122,6 +123,18 @@ public static partial class Scenes
         { "age_gate", AgeGateControls },
         { "team_xp", (page, content) => MakeUI<UnityEngine.UI.Button>("Skip Button", content).onClick.AddListener(((TeamXpPage)page).SkipDelay) },
         { "mission_prize", MissionPrizeWiring },
+        { "general_information", GeneralInformationControls },
+        { "tickets", (page, content) => DialogButton("Close Tickets Button", content) },
+        { "sprite_drop_dialog", (page, content) => DialogButton("Close Sprite Drop Button", content) },
+        { "inbox_message", (page, content) => DialogButton("Close Message Button", content) },
+        { "purchaseconfirmation", PurchaseConfirmationControls },
+        { "currency_shortfall", CurrencyShortfallControls },
+        { "character_unpurchased", CharacterPurchaseControls },
+        { "daily_login_bonus", DailyLoginBonusControls },
+        { "sprite_drop", SpriteDropControls },
+        { "sprite_inventory_popups", SpriteInventoryControls },
+        { "vip_main", VipControls },
+        { "ring_store", RingStoreControls },
     };
 
     /// <summary>
@@ -145,6 +158,14 @@ public static partial class Scenes
     {
         Set(MakeUI<OpenMenuPage>("InboxButton", content), "m_pageToOpen", (MenuPageIdentifier)GuiList.IdentifierToCRC("inbox"));
         Set(MakeUI<OpenMenuPage>("EventsButton", content), "m_pageToOpen", MenuPageIdentifier.events);
+        OpenerButton<OpenMenuPage>("StoreButton", content, (MenuPageIdentifier)GuiList.IdentifierToCRC("ring_store"));
+    }
+
+    /// <summary>An event banner's ranking panel: the player's rank and the number of players, shown for a ranking event.</summary>
+    private static void RankingLabels(EventBanner banner)
+    {
+        GameObject ranking = MakeUI("Ranking", banner.transform);
+        Set(Set(Set(banner, "m_ranking", ranking), "m_rank", MakeUI<UnityEngine.UI.Text>("Rank", ranking.transform).gameObject), "m_total", MakeUI<UnityEngine.UI.Text>("Total", ranking.transform).gameObject);
     }
 
     /// <summary>A scrolling list: the panel and its first, tagged banner (the template the page copies), with five prize icons if it has them.</summary>
@@ -199,7 +220,12 @@ public static partial class Scenes
         RankingEventEntryPicker picker = row.AddComponent<RankingEventEntryPicker>();
         foreach (string layout in new[] { "m_normalLayout", "m_promotionLayout", "m_normalPlayerLayout", "m_promotionPlayerLayout" })
         {
-            Set(picker, layout, MakeUI<RankingEventEntry>(layout, row.transform).gameObject);
+            RankingEventEntry entry = MakeUI<RankingEventEntry>(layout, row.transform);
+            foreach (string label in new[] { "Rank", "Name", "Score" })
+            {
+                Set(entry, "m_" + label.ToLowerInvariant(), Set(new PropertyReference { target = MakeUI<UnityEngine.UI.Text>(label, entry.transform) }, "m_propertyName", "text"));
+            }
+            Set(picker, layout, entry.gameObject);
         }
         row.SetActive(false);
         return panel;
@@ -239,6 +265,11 @@ public static partial class Scenes
             ((UnityEngine.Events.UnityEvent)Field(results, "m_onStartCounters").GetValue(results)).AddListener(bar.StartCounter);
             ((UnityEngine.Events.UnityEvent)Field(bar, "m_onFinished").GetValue(bar)).AddListener(results.OnDistanceCounterFinished);
         }
+        // The page's show animation starts the counters as it ends, a second after the page shows.
+        GameObject counters = MakeUI("Start Counters After Animation", content);
+        DelayedUnityEvent delayed = Set(counters.AddComponent<DelayedUnityEvent>(), "m_delayTime", 1f);
+        ((UnityEngine.Events.UnityEvent)Field(delayed, "m_event").GetValue(delayed)).AddListener(results.StartCounters);
+        results.m_onShow.AddListener(delayed.Trigger);
     }
 
     /// <summary>The landing page's three team slots, its companion slots (the first is the tutorial's) and the tutorial's pointer.</summary>
@@ -268,6 +299,7 @@ public static partial class Scenes
     private static void LandingWiring(GuiPage page, Transform content)
     {
         OpenerButton<OpenMenuPage>("Settings Button", content, MenuPageIdentifier.settings);
+        page.m_onShow.AddListener(page.GetComponent<SplashScreenNotification>().EnteredSplashScreen);
         foreach (string side in new[] { "Left", "Centre", "Right" })
         {
             OpenMenuPage opener = OpenerButton<OpenMenuPage>("Character " + side + " Button", content, (MenuPageIdentifier)GuiList.IdentifierToCRC("character_select"));
@@ -514,6 +546,13 @@ public static partial class Scenes
         GuiPage page = (GuiPage)go.AddComponent(components[0]);
         page.Identifier = identifier;
         page.m_objectsToActivate.Add(content);
+        // Saved as GuiPage.OnEditorSceneSave leaves it: not interactable until it has shown, a
+        // dialog after its show animation (so the back key that opens one does not close it).
+        page.SetInteractable(false);
+        if (type == PageType.Dialog)
+        {
+            Set(page, "m_showDuration", 0.25f);
+        }
         List<Component> wired = new List<Component> { page };
         for (int i = 1; i < components.Length; ++i)
         {

@@ -1,8 +1,8 @@
+using System.Linq;
 using NUnit.Framework;
 using SonicDash.FTUE;
 using SonicDash.UI;
 using UnityEngine;
-using UnityEngine.UI;
 
 /// <summary>
 /// J05: menus, dialogs, overlays and the back button, through the page systems.
@@ -107,47 +107,30 @@ public class GuiTests : GameTest
         Assert.IsTrue(DialogSystem.Instance.Empty && !Shown(tickets));
     }
 
+    // J05: offline, the inbox page opens the "no internet" dialog, which offers only its positive
+    // button: the back key (pressing a live close or cancel button) leaves it open, its button closes
+    // it, and the back key then leaves the inbox for the landing page.
     [Test]
     public void BackButtonClosesTheDialogBeforeLeavingTheMenuPage()
     {
-        MenuPage landing = null, settings = null;
-        DialogPage dialog = null;
-        OverlayPage hud = null;
-        Engine.Batch(() =>
-        {
-            SceneManagers();
-            landing = Page<MenuPage>("landing");
-            settings = Page<MenuPage>("settings");
-            hud = Page<OverlayPage>("menu_hud");
-            dialog = Page<DialogPage>("general_information");
-            GameObject close = new GameObject("Close Button");
-            close.transform.SetParent(dialog.transform);
-            CloseDialogPage closeAction = close.AddComponent<CloseDialogPage>();
-            close.AddComponent<Button>().onClick.AddListener(closeAction.ClosePage);
-        });
-
-        OverlaySystem.Instance.ShowPage(OverlayPageIdentifier.menu_hud);
-        MenuSystem.Instance.MoveToPage(MenuPageIdentifier.landing);
-        Engine.Step(3);
-        MenuSystem.Instance.MoveToPage(MenuPageIdentifier.settings);
-        Engine.Step(3);
-        DialogSystem.Instance.ShowPage(DialogPageIdentifier.general_information);
-        Engine.Step(3);
-        Assert.IsTrue(Shown(dialog) && Shown(hud));
+        Boot();
+        FTUEManager.Instance.SkipFTUETutorials();
+        Object.FindObjectsOfType<OpenMenuPage>().First(opener => opener.name == "InboxButton").OpenPage();
+        Engine.Step(30);
+        Assert.IsTrue(DialogSystem.Instance.IsPageOpen(DialogPageIdentifier.general_information));
+        Assert.AreEqual("inbox", MenuSystem.Instance.CurrentPage.Identifier);
 
         Input.QueueKeys(KeyCode.Escape);
-        Engine.Step(3);
-        Assert.IsTrue(DialogSystem.Instance.Empty && !Shown(dialog));
-        Assert.AreSame(settings, MenuSystem.Instance.CurrentPage);
-        Assert.IsTrue(OverlaySystem.Instance.IsOpen(OverlayPageIdentifier.menu_hud));
+        Engine.Step(30);
+        Assert.IsTrue(DialogSystem.Instance.IsPageOpen(DialogPageIdentifier.general_information), "no close or cancel button to press");
+
+        Assert.IsTrue(ScreenCommands.Feed(new[] { "press", "Positive", "Button" }));
+        Engine.Step(30);
+        Assert.IsTrue(DialogSystem.Instance.Empty);
+        Assert.AreEqual("inbox", MenuSystem.Instance.CurrentPage.Identifier);
 
         Input.QueueKeys(KeyCode.Escape);
-        Engine.Step(3);
-        Assert.AreSame(landing, MenuSystem.Instance.CurrentPage);
-        Assert.IsTrue(Shown(landing) && !Shown(settings));
-
-        OverlaySystem.Instance.HidePage(OverlayPageIdentifier.menu_hud);
-        Engine.Step(3);
-        Assert.IsFalse(OverlaySystem.Instance.IsOpen(OverlayPageIdentifier.menu_hud) || Shown(hud));
+        Engine.Step(30);
+        Assert.AreEqual("landing", MenuSystem.Instance.CurrentPage.Identifier);
     }
 }

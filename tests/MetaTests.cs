@@ -252,20 +252,28 @@ public class MetaTests : GameTest
         return page;
     }
 
+    // J21: locked Tails put in the team page's centre slot; its purchase dialog's buy button spends
+    // 75 red star rings and unlocks Tails.
     [Test]
     public void J21_BuyingACharacterWithEnoughRedStarRingsUnlocksIt()
     {
-        BuildCharacterPage();
+        Boot();
+        SonicDash.FTUE.FTUEManager.Instance.SkipFTUETutorials();
         using (PlayerStateWriter writer = new PlayerStateWriter("red star rings"))
         {
             writer.PlayerState.AddFreeRedStarRings(80);
         }
         UnlockListener listener = Create<UnlockListener>();
+        Assert.IsTrue(ScreenCommands.Feed(new[] { "press", "Character", "Centre", "Button" }));
+        Engine.Step(30);
+        CharacterSelectPage page = (CharacterSelectPage)MenuSystem.Instance.CurrentPage;
+        page.AddToCurrentSlot(CharacterDefines.Type.Tails);
+        page.UnpurchasedCharacter();
+        Engine.Step(30);
+        Assert.That(DialogSystem.Instance.IsPageOpen(DialogPageIdentifier.character_unpurchased), Is.True);
 
-        // The purchase dialog's buy button for the character the page offered.
-        CharacterUnLocks.Instance.CurrentPurchaseCharacter = CharacterDefines.Type.Tails;
-        new GameObject("purchase").AddComponent<CharacterPurchase>().PurchaseCharacter();
-        Engine.Step(2);
+        Assert.IsTrue(ScreenCommands.Feed(new[] { "press", "Buy", "Character", "Button" }));
+        Engine.Step(30);
 
         Assert.That(CharacterUnLocks.Instance.GetIsUnlocked(CharacterDefines.Type.Tails), Is.True);
         Assert.That(listener.Count, Is.EqualTo(1));
@@ -422,6 +430,29 @@ public class MetaTests : GameTest
         Assert.That(PlayerState.Instance.SpriteSlots[0], Is.EqualTo(-1));
     }
 
+    // J22: the sprite page's add-slot pop-up opens with its confirmation label, and its confirm buys
+    // the slot for its red star rings.
+    [Test]
+    public void J22_TheAddSlotPopUpOpensAndItsConfirmBuysTheSlot()
+    {
+        Boot();
+        SonicDash.FTUE.FTUEManager.Instance.SkipFTUETutorials();
+        using (PlayerStateWriter writer = new PlayerStateWriter("red star rings"))
+        {
+            writer.PlayerState.AddFreeRedStarRings(10);
+        }
+        Assert.IsTrue(ScreenCommands.Feed(new[] { "press", "Sprites", "Button" }));
+        Engine.Step(30);
+        ((SpriteSelectPage)MenuSystem.Instance.CurrentPage).OnAddSlotButton();
+        Engine.Step(30);
+        Assert.That(DialogSystem.Instance.IsPageOpen(DialogPageIdentifier.sprite_inventory_popups), Is.True);
+
+        Assert.IsTrue(ScreenCommands.Feed(new[] { "press", "Confirm", "Sprite", "Button" }));
+        Engine.Step(30);
+        Assert.That(DialogSystem.Instance.Empty, Is.True);
+        Assert.That(PlayerState.Instance.RedStarRings, Is.EqualTo(5));
+    }
+
     #endregion
 
     #region J27 prize boxes
@@ -484,30 +515,20 @@ public class MetaTests : GameTest
 
     #region J35 social sign-in
 
+    // J35: the settings page's sign-in button ends not signed in: its log-in label stays shown.
     [Test]
     public void J35_TheSignInButtonEndsNotSignedIn()
     {
-        GameObject logIn = null;
-        GameObject logOut = null;
-        UnityEngine.UI.Button button = null;
-        Engine.Batch(() =>
-        {
-            logIn = new GameObject("LogIn");
-            logOut = new GameObject("LogOut");
-            GameObject buttonObject = new GameObject("Facebook");
-            button = buttonObject.AddComponent<UnityEngine.UI.Button>();
-            SonicDash.DebugMenu.FacebookButtonHandler handler = buttonObject.AddComponent<SonicDash.DebugMenu.FacebookButtonHandler>();
-            Set(handler, "m_logInText", logIn);
-            Set(handler, "m_logOutText", logOut);
-        });
-        Engine.Step();
+        Boot();
+        Assert.IsTrue(ScreenCommands.Feed(new[] { "press", "Settings", "Button" }));
+        Engine.Step(30);
 
-        button.onClick.Invoke();
+        Assert.IsTrue(ScreenCommands.Feed(new[] { "press", "Sign", "In", "Button" }));
         Engine.Step();
 
         Assert.That(SLPluginSocial.IsSocialLoggedIn(), Is.False);
-        Assert.That(logIn.activeSelf, Is.True);
-        Assert.That(logOut.activeSelf, Is.False);
+        Assert.That(GameObject.Find("Log In Text"), Is.Not.Null);
+        Assert.That(GameObject.Find("Log Out Text"), Is.Null);
     }
 
     #endregion

@@ -115,8 +115,8 @@ public class OnlineAndRunFlowTests : GameTest
         Assert.AreEqual("pause", MenuSystem.Instance.CurrentPage.Identifier);
     }
 
-    // J19: the HUD shows in the run; after it the results page replaces it, its counters run the
-    // distance bars, and Tails passing 1 km of total distance wins the first distance prize.
+    // J19: the HUD shows in the run; after it the results page replaces it, its counters (started
+    // as its show animation ends) run the distance bars, and Tails passing 1 km of total distance wins the first distance prize.
     [Test]
     public void J19_ResultsAfterARun_AwardTheDistancePrizePassed()
     {
@@ -136,9 +136,9 @@ public class OnlineAndRunFlowTests : GameTest
         Assert.IsFalse(OverlaySystem.Instance.IsOpen(OverlayPageIdentifier.ingameHUD));
         int rings = PlayerState.Instance.Rings, inbox = InboxManager.Instance.NumItems;
 
+        // The page's show animation starts the counters as it ends.
         ResultsPage results = (ResultsPage)MenuSystem.Instance.CurrentPage;
-        results.StartCounters();
-        Engine.Step(120);
+        Engine.Step(180);
 
         Assert.AreEqual(rings + 250, PlayerState.Instance.Rings);
         Assert.AreEqual(inbox + 1, InboxManager.Instance.NumItems);
@@ -189,6 +189,9 @@ public class OnlineAndRunFlowTests : GameTest
         CTNetTypes.EventData data = m_eventData.EventDatas.First(d => d.EventId == 7);
         Assert.AreEqual(score, data.EventProgress);
         Assert.AreEqual(score, data.Entries.Single(e => e.PlayerId == ServerDispatch.SafeLocalPlayerID).Score);
+        // The event page's leaderboard shows the player's row: rank 1 and the score.
+        Func<RankingEventEntry, string, string> label = (row, name) => row.transform.Find(name).GetComponent<UnityEngine.UI.Text>().text;
+        Assert.IsTrue(Engine.RunUntil(() => Object.FindObjectsOfType<RankingEventEntry>().Any(row => label(row, "Rank") == "1" && label(row, "Score") == score.ToString()), 120), "the player's row");
 
         ServerDispatch.ForceKeepAlive();
         Assert.IsTrue(StepUntil(() => ServerDispatchMessages.Messages.Any(m => m.EventId == 7 && m.GiftProductId == "RedStarRing")));

@@ -104,18 +104,23 @@ public class ServicesTests : GameTest
         Assert.IsNull(DialogSystem.Instance.CurrentPage);
     }
 
-    // J36 error path: once an age is stored it cannot be changed again within the cooldown.
+    // J36 error path: once an age is stored it cannot be changed again within the cooldown: the
+    // settings page's age button follows AgeLimitHelper.CanChangeAge and no longer opens the gate.
     [Test]
     public void J36_TheAgeCannotBeChangedAgainWithinTheCooldown()
     {
         Launch();
         Type("press Settings Button");
-        AgeLimitHelper helper = Named<AgeLimitHelper>("Age Button");
-        Assert.IsTrue(helper.CanChangeAge, "no age set yet");
+        Assert.IsTrue(Named<UnityEngine.UI.Button>("Age Button").interactable, "no age set yet");
+        Type("press Age Button");
+        Type("press Day Picker");
+        Type("press Month Picker");
+        Type("drag Year Picker " + (DateTime.UtcNow.Year - 30 - 1980) * 20);
+        Type("press Confirm Age Button");
 
-        UnityEngine.Object.FindObjectOfType<AgeGateDialog>().StoreCurrentAge();
-
-        Assert.IsFalse(helper.CanChangeAge);
+        Assert.IsFalse(Named<UnityEngine.UI.Button>("Age Button").interactable);
+        Type("press Age Button");
+        Assert.IsTrue(DialogSystem.Instance.Empty);
     }
 
     // J37: the menu music plays from the boot; the settings toggles change GlobalSettings and the
@@ -250,24 +255,24 @@ public class ServicesTests : GameTest
         Assert.AreEqual("landing", MenuSystem.Instance.CurrentPage.Identifier);
     }
 
-    // J31: a real-money pack on this desktop build: the purchase blocker shows while the store is
-    // asked, the store (non-Android) takes no payment, and after the vendor's 10 s wait the purchase
-    // ends unpaid with nothing granted.
+    // J31: a real-money pack on this desktop build, from the ring store's pack button: the currency
+    // shop asks for confirmation, the purchase blocker shows while the store is asked, the store
+    // (non-Android) takes no payment, and after the vendor's 10 s wait the purchase ends unpaid with
+    // nothing granted.
     [Test]
     public void J31_ARealMoneyPackEndsUnpaidAfterTheStoresWait()
     {
         Launch();
-        bool? paid = null;
-        Vendor.Instance.AttemptPurchase("RedStarRingPack", 0, true, (success, writer, context) => { paid = success; return true; });
-        Engine.Step(2);
+        Type("press StoreButton");
+        Type("press Ring Pack Button");
+        Assert.IsTrue(DialogSystem.Instance.IsPageOpen(DialogPageIdentifier.purchaseconfirmation));
+        Type("press Confirm Purchase Button");
         Assert.IsTrue(OverlaySystem.Instance.IsOpen(OverlayPageIdentifier.purchase_blocker));
-        Assert.IsNull(paid);
 
         Engine.Step(660);
 
-        Assert.AreEqual(false, paid);
         Assert.IsFalse(OverlaySystem.Instance.IsOpen(OverlayPageIdentifier.purchase_blocker));
-        Assert.AreEqual(0, PlayerState.Instance.RedStarRings);
+        Assert.AreEqual(0, PlayerState.Instance.Rings);
     }
 
     // J02: on a device with a low shader level the boot picks the low tier (its features, quality

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Reflection;
 using NUnit.Framework;
 using SonicDash;
@@ -59,7 +60,7 @@ public class TimedMetaTests : GameTest
         return found.ToArray();
     }
 
-    /// <summary>The landing page's daily bonus button, then the dialog's claim (as its button does, closing it).</summary>
+    /// <summary>The landing page's daily bonus button, then the dialog's claim button, which claims and closes it.</summary>
     private static bool ShowAndClaimDailyBonus()
     {
         UnityEngine.Object.FindObjectOfType<SplashPage>().ShowDailyLoginBonus();
@@ -68,9 +69,10 @@ public class TimedMetaTests : GameTest
         {
             return false;
         }
-        UnityEngine.Object.FindObjectOfType<DailyLoginBonusPage>().ClaimBonuses();
-        DialogSystem.Instance.CloseCurrentPage();
+        Assert.AreEqual("100", GameObject.Find("Day 1/Day Total").GetComponent<Text>().text, "the days' totals are set up");
+        Assert.IsTrue(ScreenCommands.Feed(new[] { "press", "Claim", "Button" }));
         Engine.Step(30);
+        Assert.IsTrue(DialogSystem.Instance.Empty, "the claim closes the dialog");
         return true;
     }
 
@@ -233,24 +235,29 @@ public class TimedMetaTests : GameTest
 
     #region J29 free sprite drop
 
-    // J29: when the drop's time has passed, its inbox item appears and the free open gives the sprite;
-    // buying the next drop early costs more the more time is left.
+    // J29: the sprite drop page offers its free open only when the drop's time has passed: then its
+    // inbox item appears and the open gives the sprite; buying the next drop early costs more the
+    // more time is left.
     [Test]
     public void J29_TheTimedDropReachesTheInbox_AndBuyingEarlyCostsByTheTimeLeft()
     {
-        BootPastTheTutorial();
+        BootOnlinePastTheTutorial();
         SpriteDropManager drops = SpriteDropManager.Instance;
-        SpriteDropScreenController screen = UnityEngine.Object.FindObjectOfType<SpriteDropScreenController>();
         Assert.AreEqual(-1, InboxManager.Instance.FindItemLinkedToMenuPage(MenuPageIdentifier.sprite_drop));
+        DeepLinkingUtilities.HandleReceivedNotifications(false, DeepLinkingUtilities.GoToPageNotificationAction, new System.Collections.Generic.Dictionary<string, string> { { "action", "GoToPage" }, { "pageName", "sprite_drop" } });
+        Engine.Step(30);
+        SpriteDropScreenController screen = (SpriteDropScreenController)MenuSystem.Instance.CurrentPage;
+        Assert.IsNull(GameObject.Find("Open Button"), "no free open before the drop's time");
 
         drops.DecreaseSpriteDropTime(TimeSpan.FromMinutes(7.5));
         Engine.Step();
         Assert.GreaterOrEqual(InboxManager.Instance.FindItemLinkedToMenuPage(MenuPageIdentifier.sprite_drop), 0, "the drop's inbox item");
         int sprites = SpriteInventory.Instance.GetNumSprites();
-        screen.OnPressOpenButton();
+        Assert.IsTrue(ScreenCommands.Feed(new[] { "press", "Open", "Button" }));
         Engine.Step(30);
         Assert.AreEqual(sprites + 1, SpriteInventory.Instance.GetNumSprites());
         Assert.AreEqual(-1, InboxManager.Instance.FindItemLinkedToMenuPage(MenuPageIdentifier.sprite_drop), "the opened drop's item leaves the inbox");
+        Assert.IsNull(GameObject.Find("Open Button"), "the next drop is not ready");
 
         SaveTime(ps => ps.AddFreeRedStarRings(10));
         screen.OnPressBuyButton();
@@ -274,8 +281,15 @@ public class TimedMetaTests : GameTest
     {
         BootPastTheTutorial();
         SaveTime(ps => ps.AddFreeRedStarRings(150));
+        // The ring store's VIP banner opens the VIP dialog, whose red star ring button buys it.
+        UnityEngine.Object.FindObjectsOfType<OpenMenuPage>().First(opener => opener.name == "StoreButton").OpenPage();
+        Engine.Step(30);
+        UnityEngine.Object.FindObjectOfType<RingStore>().ShowRedRingTab();
+        UnityEngine.Object.FindObjectsOfType<RingStoreBanner>().First(banner => banner.IsVipProduct).GetComponent<Button>().onClick.Invoke();
+        Engine.Step(30);
+        Assert.IsTrue(DialogSystem.Instance.IsPageOpen(DialogPageIdentifier.vip_main));
+        Assert.IsTrue(ScreenCommands.Feed(new[] { "press", "Buy", "VIP", "With", "Red", "Star", "Rings", "Button" }));
         VipMode dialog = UnityEngine.Object.FindObjectOfType<VipMode>();
-        dialog.PurchaseVipModeRedStarRings();
         Engine.Step(30);
         Assert.IsTrue(VipManager.Instance.IsVip);
         Assert.AreEqual(12, PlayerState.Instance.Tickets, "8 + 4 with VIP");

@@ -78,7 +78,8 @@ public class TutorialAndRunTests : GameTest
         Assert.IsFalse(CharacterUnLocks.Instance.GetIsUnlocked(CharacterDefines.Type.Tails));
     }
 
-    // The back key on the landing (hub) page asks whether to leave the game.
+    // J05: the back key on the landing (hub) page asks whether to leave the game; pressed again,
+    // it declines (the dialog's cancel button) and the landing page stays.
     [Test]
     public void BackOnTheLandingPage_AsksToLeaveTheGame()
     {
@@ -86,6 +87,12 @@ public class TutorialAndRunTests : GameTest
         Input.QueueKeys(KeyCode.Escape);
         Engine.Step(2);
         Assert.IsTrue(DialogSystem.Instance.IsPageOpen(DialogPageIdentifier.general_information));
+
+        Engine.Step(30);
+        Input.QueueKeys(KeyCode.Escape);
+        Engine.Step(30);
+        Assert.IsTrue(DialogSystem.Instance.Empty);
+        Assert.AreEqual("landing", MenuSystem.Instance.CurrentPage.Identifier);
     }
 
     // J16: a team of two takes a junction's side lane into the tunnel; the player picks Tails on the
