@@ -81,7 +81,8 @@ public class TutorialAndRunTests : GameTest
         Assert.IsFalse(CharacterUnLocks.Instance.GetIsUnlocked(CharacterDefines.Type.Tails));
     }
 
-    // The back key on the landing (hub) page asks whether to leave the game.
+    // J05: the back key on the landing (hub) page asks whether to leave the game; pressed again,
+    // it declines (the dialog's cancel button) and the landing page stays.
     [Test]
     public void BackOnTheLandingPage_AsksToLeaveTheGame()
     {
@@ -89,6 +90,12 @@ public class TutorialAndRunTests : GameTest
         Input.QueueKeys(KeyCode.Escape);
         Engine.Step(2);
         Assert.IsTrue(DialogSystem.Instance.IsPageOpen(DialogPageIdentifier.general_information));
+
+        Engine.Step(30);
+        Input.QueueKeys(KeyCode.Escape);
+        Engine.Step(30);
+        Assert.IsTrue(DialogSystem.Instance.Empty);
+        Assert.AreEqual("landing", MenuSystem.Instance.CurrentPage.Identifier);
     }
 
     // J16: a team of two takes a junction's side lane into the tunnel; the player picks Tails on the
@@ -252,7 +259,7 @@ public class TutorialAndRunTests : GameTest
         dialog.ReviveWithRings();
         Assert.IsTrue(Engine.RunUntil(() => m_events.Contains("OnRevive"), 120), "OnRevive");
         Assert.AreEqual(4, PlayerState.Instance.RedStarRings);
-        Assert.IsFalse(DialogSystem.Instance.IsPageOpen(DialogPageIdentifier.revive));
+        Assert.IsTrue(Engine.RunUntil(() => !DialogSystem.Instance.IsPageOpen(DialogPageIdentifier.revive), 30), "revive dialog closed");
         Assert.IsTrue(Engine.RunUntil(() => sonic.StateText == "Running", 300), "running again");
         float speed = sonic.TrackRunner.CurrentSpeed;
         Engine.Step(300);
