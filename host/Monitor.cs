@@ -30,7 +30,7 @@ public class Monitor
     public Monitor()
     {
         foreach (string name in new[] { "InitialGameLoadCompletePreGui", "InitialGameLoadComplete", "CharacterLoadingComplete", "StartRunning", "EndRunning", "ResetRunning", "CutsceneFinished", "OnGamePause", "OnGameUnpause", "EventDataUpdated", "OnEventCompleted",
-            "StartTeamSwap", "TeamSwapCharacterSelected", "EndTeamSwap", "EnterTunnel", "ExitTunnel", "OnPlayerDeath", "OnRevive", "OnPhaseStart", "OnPhaseEnd" })
+            "StartTeamSwap", "TeamSwapCharacterSelected", "EndTeamSwap", "EnterTunnel", "ExitTunnel", "OnPlayerDeath", "OnRevive", "OnPhaseStart", "OnPhaseEnd", "OnIncreaseXPLevel" })
         {
             HLEventDispatch.RegisterInterest(name, this, HLEventDispatch.Priority.Lowest);
         }
@@ -78,7 +78,7 @@ public class Monitor
         if (dialog != m_dialog)
         {
             m_dialog = dialog;
-            Console.WriteLine("[host] dialog: " + (dialog ?? "(none)"));
+            Console.WriteLine("[host] dialog: " + (dialog ?? "(none)") + DialogTexts(DialogSystem.Instance.CurrentPage));
         }
         SonicDash.Track.TrackSegment fork = m_running ? SonicDash.Track.TracksManager.Instance.GetTrack(SonicDash.Track.Track.Type.Main).m_segments.Find(s => s.IsFork()) : null;
         if ((fork != null) != m_forkAhead)
@@ -106,7 +106,8 @@ public class Monitor
         string wallet = Booted ? string.Format("rings {0}, red star rings {1}, tickets {2}, inbox {3}, saved team {4}", PlayerState.Instance.Rings,
             PlayerState.Instance.RedStarRings, PlayerState.Instance.Tickets, SonicDash.Inventory.InboxManager.Instance.NumItems,
             string.Join("/", PlayerState.Instance.CharacterSlots.Select(c => (SonicDash.Constants.CharacterDefines.Type)c)))
-            + ", sprites " + string.Join("/", Enumerable.Range(0, 3).Select(s => SonicDash.Inventory.SpriteInventory.Instance.GetSpriteInSlot(s)?.Parent.name ?? "-")) : null;
+            + ", sprites " + string.Join("/", Enumerable.Range(0, 3).Select(s => SonicDash.Inventory.SpriteInventory.Instance.GetSpriteInSlot(s)?.Parent.name ?? "-"))
+            + string.Format(" of {0} owned, xp {1} (level {2})", SonicDash.Inventory.SpriteInventory.Instance.GetNumSprites(), PlayerState.Instance.XP, PlayerState.Instance.XPLevel) : null;
         if (wallet != m_wallet && !m_running)
         {
             m_wallet = wallet;
@@ -121,6 +122,20 @@ public class Monitor
                 runner != null ? runner.CurrentLane.ToString() : "-"));
         }
     }
+
+    /// <summary>The texts a dialog shows (the strings its components hold for its labels), quoted.</summary>
+    private static string DialogTexts(GuiPage page)
+    {
+        if (page == null)
+        {
+            return string.Empty;
+        }
+        string[] texts = page.GetComponents<MonoBehaviour>().SelectMany(c => c.GetType().GetFields(System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.DeclaredOnly)
+            .Where(f => f.FieldType == typeof(string)).Select(f => (string)f.GetValue(c))).Where(t => !string.IsNullOrEmpty(t)).ToArray();
+        return texts.Length > 0 ? " \"" + string.Join("\" | \"", texts) + "\"" : string.Empty;
+    }
+
+    private void Event_OnIncreaseXPLevel() { Console.WriteLine("[host] event: OnIncreaseXPLevel (level " + PlayerState.Instance.XPLevel + ")"); }
 
     private void Event_InitialGameLoadCompletePreGui() { Console.WriteLine("[host] event: InitialGameLoadCompletePreGui"); }
 

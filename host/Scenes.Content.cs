@@ -1,4 +1,5 @@
 using UnityEngine;
+using Lorsalio.Localisation;
 using SonicDash;
 using SonicDash.Inventory;
 using SonicDash.Missions;
@@ -22,25 +23,42 @@ public static partial class Scenes
         Product(products, Constants.TicketProductName, Constants.TicketsItemName, 1, Cost.RedStarRings, 1);
         Product(products, Constants.ReviveProductName, null, 0, Cost.RedStarRings, 1, 2, 4, 8);
         Product(products, Constants.SpriteDropProductName, Constants.SpriteItemName, 1, Cost.RedStarRings, 1, 2, 3);
-        Product(products, Constants.SpriteUpgradeProductName, null, 0, Cost.GoldRings, 500, 1000, 2000, 4000);
+        // Sprite prizes: a random sprite, a durable one at the level given as the quantity, a consumable one of the rank given.
+        Product(products, Constants.SpriteProductName, Constants.SpriteItemName, 1, Cost.RedStarRings);
+        Product(products, Constants.DurableSpriteProductName, Constants.SpriteItemName, 1, Cost.RedStarRings);
+        Product(products, Constants.ConsumeableProductName, Constants.SpriteItemName, 1, Cost.RedStarRings);
+        Product(products, Constants.XPProductName, Constants.XPItemName, 1, Cost.GoldRings);
+        // One price per level a sprite is upgraded from (Level1 to Level14).
+        Product(products, Constants.SpriteUpgradeProductName, null, 0, Cost.GoldRings, 500, 500, 500, 500, 500, 500, 500, 500, 500, 500, 500, 500, 500, 500);
         Product(products, Constants.SpriteInventorySlotProductName, null, 0, Cost.RedStarRings, 5);
         Product(products, Constants.SpriteInventoryRowProductName, null, 0, Cost.RedStarRings, 20);
         Product(products, Constants.VIPModeRSRProductName, Constants.VIPModeItemName, 1, Cost.RedStarRings, 50);
-        Product(products, Constants.CharacterUpgradeName, null, 0, Cost.GoldRings, 1000, 2000, 4000, 8000, 16000, 32000, 64000, 128000, 256000);
+        // VIP won as a prize: a day and a week (the VIPMode item's quantity is hours).
+        Product(products, Constants.VIPModePrizeProductName, Constants.VIPModeItemName, 24, Cost.RedStarRings);
+        Product(products, Constants.VIPModePrizeProductName2, Constants.VIPModeItemName, 168, Cost.RedStarRings);
+        // A mission skip (each chain mission names it): MissionBox picks a later price the further the mission is along.
+        Product(products, "MissionSkip", null, 0, Cost.RedStarRings, 4, 3, 2, 1);
+        // One price per level an ability is upgraded from: the price the upgrade button lists.
+        Product(products, Constants.CharacterUpgradeName, null, 0, Cost.GoldRings, 1000, 1000, 1000, 1000, 1000, 1000, 1000, 1000, 1000);
         foreach (string character in new[] { Constants.CharacterTailsName, Constants.CharacterKnucklesName, Constants.CharacterAmyName, Constants.CharacterSticksName })
         {
             Product(products, character, character, 1, Cost.RedStarRings, 75);
         }
         int[] boxPrices = { 5, 10, 20, 40 };
-        string[] boxes = { Constants.BronzeBoxProductName, Constants.SilverBoxProductName, Constants.GoldBoxProductName, Constants.PlatinumBoxProductName };
-        for (int i = 0; i < boxes.Length; ++i)
+        for (int i = 0; i < s_prizeBoxes.Length; ++i)
         {
-            Product(products, boxes[i], Constants.PrizeBoxItemName, 1, Cost.RedStarRings, boxPrices[i]);
+            Product(products, s_prizeBoxes[i], Constants.PrizeBoxItemName, 1, Cost.RedStarRings, boxPrices[i % 4]);
         }
         // The real-money packs, sold through the store under their store ids.
         Set(Set(Set(Product(products, "RedStarRingPack", Constants.RedStarRingsItemName, 100, Cost.RedStarRings), "m_productType", VendorProduct.ProductType.InAppPurchase), "m_considerWhenShortOfFunds", true), "m_appStoreId", "redstarrings_100");
         Set(Set(Set(Product(products, "GoldRingPack", Constants.GoldRingsItemName, 5000, Cost.GoldRings), "m_productType", VendorProduct.ProductType.InAppPurchase), "m_considerWhenShortOfFunds", true), "m_appStoreId", "goldrings_5000");
+        Set(Set(Product(products, Constants.VIPModePaidProductName, Constants.VIPModeItemName, 720, Cost.RedStarRings), "m_productType", VendorProduct.ProductType.InAppPurchase), "m_appStoreId", "vip_30days");
+        Set(Set(Product(products, Constants.VIPModePaidFirstTimeProductName, Constants.VIPModeItemName, 1440, Cost.RedStarRings), "m_productType", VendorProduct.ProductType.InAppPurchase), "m_appStoreId", "vip_60days_first");
     }
+
+    /// <summary>The prize boxes, as products and as PrizeBoxManager's boxes: four with an XP prize, then the same four without.</summary>
+    private static readonly string[] s_prizeBoxes = { Constants.BronzeBoxProductName, Constants.SilverBoxProductName, Constants.GoldBoxProductName, Constants.PlatinumBoxProductName,
+        Constants.BronzeBoxNoXpProductName, Constants.SilverBoxNoXpProductName, Constants.GoldBoxNoXpProductName, Constants.PlatinumBoxNoXpProductName };
 
     /// <summary>A product: its id, the item it holds (if any) and its price by purchase index.</summary>
     private static VendorProduct Product(Transform parent, string id, string item, int quantity, Cost costType, params int[] costs)
@@ -81,9 +99,9 @@ public static partial class Scenes
     private static void BuildMissions()
     {
         MissionManager manager = Make<MissionManager>("MissionManager");
-        MissionCriteria distance = new MissionCriteria("Distance") { Type = MissionCriteria.CriteriaType.CriteriaDistance, PlayerStat = PlayerStats.Stat.DistanceRun_Run };
-        MissionCriteria rings = new MissionCriteria("Rings") { Type = MissionCriteria.CriteriaType.CriteriaCollectRings, PlayerStat = PlayerStats.Stat.RingsCollected_Run };
-        MissionCriteria score = new MissionCriteria("Score") { Type = MissionCriteria.CriteriaType.CriteriaScore, UsePlayerStat = false };
+        MissionCriteria distance = new MissionCriteria("Distance") { Type = MissionCriteria.CriteriaType.CriteriaDistance, PlayerStat = PlayerStats.Stat.DistanceRun_Run, InfoStringId = LanguageStringIdentifier.MISSION_DISTANCE_SINGLE_RUN };
+        MissionCriteria rings = new MissionCriteria("Rings") { Type = MissionCriteria.CriteriaType.CriteriaCollectRings, PlayerStat = PlayerStats.Stat.RingsCollected_Run, InfoStringId = LanguageStringIdentifier.MISSION_COLLECT_RINGS };
+        MissionCriteria score = new MissionCriteria("Score") { Type = MissionCriteria.CriteriaType.CriteriaScore, UsePlayerStat = false, InfoStringId = LanguageStringIdentifier.MISSION_SCORE_POINTS };
         Set(manager, "m_criteria", new[] { distance, rings, score });
         for (int i = 0; i < 4; ++i)
         {
@@ -95,6 +113,7 @@ public static partial class Scenes
             mission.m_InOneRun = mission.m_IsChainA;
             mission.m_NumericalTarget = mission.m_IsChainA ? 500 * mission.m_ID : 50 * mission.m_ID;
             Set(mission, "m_primaryCriteria", mission.m_IsChainA ? distance.Type : rings.Type);
+            mission.m_skipProductID = "MissionSkip";
             Reward(mission.gameObject, Constants.RedStarRingProductName, mission.m_ID);
         }
         // The first run's mission, before the chains: met past the tutorial track's end (about
@@ -138,15 +157,20 @@ public static partial class Scenes
     {
         Make<PrizeManager>();
         Transform boxes = Make<PrizeBoxManager>().transform;
-        string[] names = { Constants.BronzeBoxProductName, Constants.SilverBoxProductName, Constants.GoldBoxProductName, Constants.PlatinumBoxProductName };
-        for (int i = 0; i < names.Length; ++i)
+        LanguageStringIdentifier[] labels = { LanguageStringIdentifier.LABEL_BRONZE_PRIZE, LanguageStringIdentifier.LABEL_SILVER_PRIZE, LanguageStringIdentifier.LABEL_GOLD_PRIZE, LanguageStringIdentifier.LABEL_PLATINUM_PRIZE };
+        for (int i = 0; i < s_prizeBoxes.Length; ++i)
         {
-            PrizeBox box = Make<PrizeBox>(names[i], boxes);
-            Set(box, "m_productId", names[i]);
-            int scale = 1 << i;
+            PrizeBox box = Make<PrizeBox>(s_prizeBoxes[i], boxes);
+            Set(box, "m_productId", s_prizeBoxes[i]);
+            Set(box, "m_stringID", labels[i % 4]);
+            int scale = 1 << (i % 4);
             Reward(Make("Rings", box.transform), Constants.GoldRingProductName, 250 * scale);
             Reward(Make("Red Star Rings", box.transform), Constants.RedStarRingProductName, 2 * scale);
             Reward(Make("Sprite", box.transform), Constants.ConsumeableProductName, 1);
+            if (i < 4)
+            {
+                Reward(Make("XP", box.transform), Constants.XPProductName, 100 * scale);
+            }
         }
 
         GameObject distancePrizes = Make("DistancePrizeManager");

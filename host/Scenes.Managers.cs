@@ -113,7 +113,10 @@ public static partial class Scenes
     private static void BuildCommon()
     {
         Make<PlayerStateManager>();
-        Make<SpriteDatabase>();
+        // A sold sprite pays rings by its level (durable, Level1 to Level15) or its rank (consumable).
+        SpriteSellPrices sellPrices = Make<SpriteDatabase>().gameObject.AddComponent<SpriteSellPrices>();
+        Set(sellPrices, "m_durableSellPrices", new[] { 50, 100, 150, 200, 250, 300, 350, 400, 450, 500, 550, 600, 650, 700, 750 });
+        Set(sellPrices, "m_consumableSellPrices", new[] { 25, 50, 100 });
         Make<ServerDispatch>();
         Make<ServerDispatchEvents>();
         Make<Telemetry>();
@@ -148,7 +151,8 @@ public static partial class Scenes
         Make<InboxManager>();
         Make<TicketManager>();
         Make<VipManager>();
-        Make<XPManager>();
+        // The XP to go from each level to the next (the player's level rises as the XP passes their sum).
+        Set(Make<XPManager>(), "m_xpThresholds", new[] { 100, 200, 400, 800, 1600, 3200, 6400, 12800, 25600, 51200 });
         Make<EventsController>();
         Make<PlayerStats>();
         Make<AchievementsManager>();
@@ -171,7 +175,8 @@ public static partial class Scenes
             ability.AffectsCharacterType = characters[i];
             Set(ability, "m_affectsScoreModifier", criteria[i]);
             Set(ability, "m_multipliers", new[] { 1.0f, 1.1f, 1.2f, 1.3f, 1.4f, 1.5f, 1.6f, 1.7f, 1.8f, 1.9f });
-            Set(ability, "m_abilityMultiplierStringID", "SCORE_MULTIPLIER_" + characters[i].ToString().ToUpperInvariant());
+            // The text the multiplier's percentage fills in: the ability's long description (its name, SCORE_MULTIPLIER_<CHARACTER>, is shown as it is).
+            Set(ability, "m_abilityMultiplierStringID", "SCORE_MULTIPLIER_" + characters[i].ToString().ToUpperInvariant() + "_LONG");
             Set(ability, "m_abilityNameShortStringID", "SCORE_MULTIPLIER_" + characters[i].ToString().ToUpperInvariant() + "_SHORT");
         }
     }

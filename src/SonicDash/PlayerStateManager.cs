@@ -55,6 +55,7 @@ namespace SonicDash
 
         public void PostTransaction(PlayerStateWriter writer)
         {
+            RaiseXPLevel(writer);
             PlayerStateDictionary newState = PlayerStateDictionary.FromPlayerState(PlayerState.Instance);
 
             PlayerStateDataTransaction transaction = new PlayerStateDataTransaction();
@@ -77,6 +78,22 @@ namespace SonicDash
             if (transaction.EventScore != null)
             {
                 StartCoroutine(CTNetEventEnter.send(transaction.EventScore, (status, value) => { }));
+            }
+        }
+
+        /// <summary>
+        /// The XP level follows the XP: each level whose total XP (XPManager) has been reached is
+        /// entered and told (OnIncreaseXPLevel). The top level is the last one whose total is higher
+        /// than the one before it.
+        /// </summary>
+        private void RaiseXPLevel(PlayerStateWriter writer)
+        {
+            XP.XPManager levels = MonoSingleton<XP.XPManager>.Instance;
+            while (levels != null && PlayerState.Instance.XP >= levels.GetXpForLevel(PlayerState.Instance.XPLevel)
+                && levels.GetXpForLevel(PlayerState.Instance.XPLevel) < levels.GetXpForLevel(PlayerState.Instance.XPLevel + 1))
+            {
+                writer.PlayerState.SetXPLevel(PlayerState.Instance.XPLevel + 1);
+                HLEventDispatch.GenerateEvent("OnIncreaseXPLevel");
             }
         }
 

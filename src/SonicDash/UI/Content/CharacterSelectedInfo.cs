@@ -68,8 +68,9 @@ namespace SonicDash.UI.Content
 			get 
 			{
 				// Past the top level s_nextLevel equals the array length, so this yields empty,
-				// which SelectedCharacter then uses to hide the next-level text.
-				if ( (s_nextLevel >= 0) && (s_nextLevel < s_scoreBonusValues.Length) )
+				// which SelectedCharacter then uses to hide the next-level text; so does a
+				// selection (Sonic) for which the values were never built.
+				if ( (s_scoreBonusValues != null) && (s_nextLevel >= 0) && (s_nextLevel < s_scoreBonusValues.Length) )
 				{
 					return s_scoreBonusValues[s_nextLevel];
 				}
