@@ -409,6 +409,7 @@ public static partial class Scenes
         page.m_onShow.AddListener(prize.ScreenActive);
         foreach (MissionBox box in content.GetComponentsInChildren<MissionBox>(true))
         {
+            box.gameObject.AddComponent<Animator>();
             ((UnityEngine.Events.UnityEvent)Field(box, "m_onCompletedMission").GetValue(box)).AddListener(box.AwardAnimationComplete);
         }
         ((UnityEngine.Events.UnityEvent)Field(prize, "m_onShowNextButton").GetValue(prize)).AddListener(() => next.SetActive(true));

@@ -1,3 +1,4 @@
+using System.Linq;
 using System.Reflection;
 using NUnit.Framework;
 using Lorsalio.Localisation;
@@ -305,82 +306,39 @@ public class MetaTests : GameTest
     }
 
     [Test]
-    public void J21_AnAbilityUpgradeRaisesTheLevelAndTheNextCost()
+    public void J21_EachAbilityUpgradeTakesTheListedPriceAndRaisesTheLevel()
     {
-        CharacterSlotSpecificContent slot = null;
-        StartProfile(() =>
-        {
-            AddProduct(BuildStore(), "CharacterUpgrade", "CharacterUpgrade", 1, VendorProduct.ProductCost.Type.GoldRings, 100, 250, 500);
-            GameObject abilities = new GameObject("CharacterAbilityLevels");
-            Set(abilities.AddComponent<CharacterAbilityLevels>(), "m_characterUpgradeProductIDs", "CharacterUpgrade");
-            ScoreMultiplier multiplier = abilities.AddComponent<ScoreMultiplier>();
-            Set(multiplier, "m_affectsCharacterType", CharacterDefines.Type.Sonic);
-            Set(multiplier, "m_multipliers", new[] { 1.0f, 1.1f, 1.2f, 1.3f });
-            GameObject slotObject = new GameObject("CharacterSlot");
-            slotObject.SetActive(false);
-            slot = slotObject.AddComponent<CharacterSlotSpecificContent>();
-        });
-        Set(slot, "m_character", CharacterDefines.Type.Sonic);
+        Boot();
         using (PlayerStateWriter writer = new PlayerStateWriter("rings"))
         {
-            writer.PlayerState.AddRings(300);
+            writer.PlayerState.AddRings(2500);
         }
-        Assert.That(CharacterAbilityLevels.Instance.CalcNextAbilityLevelCost(CharacterDefines.Type.Sonic), Is.EqualTo(100));
+        MenuSystem.Instance.MoveToPage((MenuPageIdentifier)GuiList.IdentifierToCRC("character_select"));
+        Engine.Step(30);
+        CharacterSelectPage page = CharacterSelectPage.Instance;
+        UnityEngine.UI.Text listed = page.GetComponentsInChildren<UnityEngine.UI.Text>(true).First(t => t.name == "Cost" && t.transform.parent.name == "Upgrade Button");
 
-        bool confirmed = false;
-        // The character page's upgrade button, for the character in the selected slot.
-        CharacterAbilityLevels.Instance.UpgradeAbility(CharacterDefines.Type.Sonic, slot, () => confirmed = true);
-        Engine.Step(2);
-
-        Assert.That(confirmed, Is.True);
-        Assert.That(CharacterAbilityLevels.Instance.GetUpgradableLevel(CharacterDefines.Type.Sonic), Is.EqualTo(1));
-        Assert.That(CharacterAbilityLevels.Instance.GetUpgradableMultiplier(CharacterDefines.Type.Sonic, Scoring.ScoreCriteria.DistanceCovered), Is.EqualTo(1.1f));
-        Assert.That(CharacterAbilityLevels.Instance.CalcNextAbilityLevelCost(CharacterDefines.Type.Sonic), Is.EqualTo(250));
-        Assert.That(PlayerState.Instance.Rings, Is.EqualTo(200));
+        // The first character (in the centre slot), upgraded twice with the page's upgrade button.
+        for (int level = 1; level <= 2; ++level)
+        {
+            int expected = PlayerState.Instance.Rings - int.Parse(listed.text);
+            page.UpgradeAbilityLevel();
+            Engine.Step(2);
+            Assert.That(PlayerState.Instance.Rings, Is.EqualTo(expected));
+            Assert.That(CharacterAbilityLevels.Instance.GetUpgradableLevel(CharacterDefines.Type.Sonic), Is.EqualTo(level));
+        }
+        // The first level's confirmation names the character and its new bonus.
+        Assert.That(DialogSystem.Instance.CurrentPage.GetComponent<DialogConfirmedPurchase>().m_AbilityDescription1, Is.EqualTo("Sonic now scores +10% more"));
     }
 
     #endregion
 
     #region J22 sprites
 
-    /// <summary>The asset loaders keep their state in statics for the app's lifetime: reset for a fresh launch.</summary>
-    private static void ResetAssetLoaders()
-    {
-        foreach (System.Type type in new[] { typeof(AssetBundleManager), typeof(AssetManager) })
-        {
-            foreach (FieldInfo field in type.GetFields(BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public))
-            {
-                if (field.IsInitOnly || field.IsLiteral) { continue; }
-                System.Collections.IDictionary dictionary = field.GetValue(null) as System.Collections.IDictionary;
-                if (dictionary != null) { dictionary.Clear(); }
-                else { field.SetValue(null, field.FieldType.IsValueType ? System.Activator.CreateInstance(field.FieldType) : null); }
-            }
-        }
-    }
-
     [Test]
     public void J22_ASpriteIsAddedEquippedEvolvedAndSoldWithTheRightCurrencyChanges()
     {
-        ResetAssetLoaders();
-        StartProfile(() =>
-        {
-            GameObject store = BuildStore();
-            AddProduct(store, "DurableSprite", Vendor.Constants.SpriteItemName, 1);
-            AddProduct(store, "SpriteUpgrade", "SpriteUpgrade", 1, VendorProduct.ProductCost.Type.GoldRings, 100, 200, 300, 400, 500, 600);
-            new GameObject("SpriteInventory").AddComponent<SpriteInventory>();
-            GameObject assets = new GameObject("AssetManager");
-            assets.AddComponent<AssetBundleManager>();
-            assets.AddComponent<AssetManager>();
-            GameObject database = new GameObject("SpriteDatabase");
-            database.AddComponent<SpriteDatabase>();
-            SpriteSellPrices sellPrices = database.AddComponent<SpriteSellPrices>();
-            Set(sellPrices, "m_durableSellPrices", new[] { 10, 20, 30, 40, 50, 60 });
-            Set(sellPrices, "m_consumableSellPrices", new int[0]);
-            SpriteSelectPage page = new GameObject("sprite_select").AddComponent<SpriteSelectPage>();
-            Set(page, "m_spriteGrid", new GameObject("Grid").AddComponent<UnityEngine.UI.GridLayoutGroup>());
-            Set(page, "m_addRowButton", new GameObject("AddRow"));
-        });
-        Assert.That(Engine.RunUntil(() => SpriteDatabase.Instance.IsLoaded, 600), Is.True);
+        Boot();
         using (PlayerStateWriter writer = new PlayerStateWriter("rings"))
         {
             writer.PlayerState.AddRings(1000);
@@ -406,10 +364,10 @@ public class MetaTests : GameTest
         Engine.Step(2);
         Assert.That(sprite.GetLevel(), Is.EqualTo(DurableSprite.Level.Level5));
         Assert.That(sprite.HasEvolved(), Is.True);
-        Assert.That(PlayerState.Instance.Rings, Is.EqualTo(600));
+        Assert.That(PlayerState.Instance.Rings, Is.EqualTo(500));
         Assert.That(PlayerState.Instance.SpriteInventoryState[0].PackedData, Is.EqualTo(sprite.PackData()));
 
-        // Sold for its ring value, as the sprite page's sell confirmation does.
+        // Sold for its level's ring value, as the sprite page's sell confirmation does.
         using (PlayerStateWriter writer = new PlayerStateWriter("sell"))
         {
             Vendor.RewardContext sale = new Vendor.RewardContext(Vendor.Constants.GoldRingProductName);
@@ -417,7 +375,7 @@ public class MetaTests : GameTest
             Vendor.Instance.RewardContent(sale, writer, null, "SellSprite");
             SpriteInventory.Instance.Remove(0, writer);
         }
-        Assert.That(PlayerState.Instance.Rings, Is.EqualTo(650));
+        Assert.That(PlayerState.Instance.Rings, Is.EqualTo(750));
         Assert.That(SpriteInventory.Instance.GetNumSprites(), Is.EqualTo(0));
         Assert.That(PlayerState.Instance.SpriteSlots[0], Is.EqualTo(-1));
     }
@@ -426,34 +384,33 @@ public class MetaTests : GameTest
 
     #region J27 prize boxes
 
-    [Test]
-    public void J27_ClaimingAPrizeBoxFromTheInboxAwardsOneOfItsPrizeSets()
+    /// <summary>Counts OnIncreaseXPLevel as the game's listeners (achievements) receive it.</summary>
+    private sealed class XPLevelListener
     {
-        StartProfile();
-        Engine.Batch(() =>
-        {
-            GameObject store = BuildStore();
-            AddProduct(store, "BronzeBox", Vendor.Constants.PrizeBoxItemName, 1);
-            GameObject box = new GameObject("BronzeBox");
-            box.transform.parent = store.transform;
-            Set(box.AddComponent<PrizeBox>(), "m_productId", "BronzeBox");
-            GameObject rings = new GameObject("Rings");
-            rings.transform.parent = box.transform;
-            AddReward(rings, "GoldRing", 100);
-            GameObject redRings = new GameObject("RedRings");
-            redRings.transform.parent = box.transform;
-            AddReward(redRings, "RedStarRing", 2);
-            new GameObject("Inbox").AddComponent<InboxManager>();
-        });
-        Engine.Step();
+        public int Count;
+        public XPLevelListener() { HLEventDispatch.RegisterInterest("OnIncreaseXPLevel", this); }
+        private void Event_OnIncreaseXPLevel() { ++Count; }
+    }
 
-        InboxManager.Instance.AddItem(LanguageStringIdentifier.INBOX_DEFAULT_TITLE, LanguageStringIdentifier.INBOX_DEFAULT_MESSAGE, "BronzeBox", 1);
-        InboxManager.Instance.ClaimPrize(PlayerState.Instance.LocalInboxItems[0]);
+    [Test]
+    public void J27_PrizeBoxesFromTheInboxLandTheirSpriteAndTheirXP_WhichRaisesTheLevel()
+    {
+        Boot();
+        XPLevelListener levels = new XPLevelListener();
+
+        // Bronze boxes claimed from the inbox, each landing one of its prize sets at random, until
+        // its sprite set and its XP set have both landed.
+        for (int i = 0; i < 100 && (SpriteInventory.Instance.GetNumSprites() == 0 || PlayerState.Instance.XP == 0); ++i)
+        {
+            InboxManager.Instance.AddItem(LanguageStringIdentifier.INBOX_DEFAULT_TITLE, LanguageStringIdentifier.INBOX_DEFAULT_MESSAGE, Vendor.Constants.BronzeBoxProductName, 1);
+            InboxManager.Instance.ClaimPrize(PlayerState.Instance.LocalInboxItems[0]);
+        }
 
         Assert.That(PlayerState.Instance.LocalInboxItems.Count, Is.EqualTo(0));
-        bool gotRings = PlayerState.Instance.Rings == 100 && PlayerState.Instance.RedStarRings == 0;
-        bool gotRedRings = PlayerState.Instance.Rings == 0 && PlayerState.Instance.RedStarRings == 2;
-        Assert.That(gotRings || gotRedRings, Is.True, "rings " + PlayerState.Instance.Rings + ", red star rings " + PlayerState.Instance.RedStarRings);
+        Assert.That(SpriteInventory.Instance.GetSprite(0).Parent.Type, Is.EqualTo(SonicDash.Constants.SpriteDefines.SpriteType.Consumable));
+        Assert.That(PlayerState.Instance.XP % 100, Is.EqualTo(0));
+        Assert.That(PlayerState.Instance.XPLevel, Is.GreaterThanOrEqualTo(1));
+        Assert.That(levels.Count, Is.EqualTo(PlayerState.Instance.XPLevel));
     }
 
     #endregion

@@ -78,7 +78,7 @@ public class TutorialAndRunTests : GameTest
         Assert.IsFalse(CharacterUnLocks.Instance.GetIsUnlocked(CharacterDefines.Type.Tails));
     }
 
-    // The back key on the landing (hub) page asks whether to leave the game.
+    // The back key on the landing (hub) page asks whether to leave the game, in the string table's words.
     [Test]
     public void BackOnTheLandingPage_AsksToLeaveTheGame()
     {
@@ -86,6 +86,8 @@ public class TutorialAndRunTests : GameTest
         Input.QueueKeys(KeyCode.Escape);
         Engine.Step(2);
         Assert.IsTrue(DialogSystem.Instance.IsPageOpen(DialogPageIdentifier.general_information));
+        DialogGeneralInformation prompt = DialogSystem.Instance.CurrentPage.GetComponent<DialogGeneralInformation>();
+        Assert.AreEqual("Quit game / Quit / Stay", prompt.Title + " / " + prompt.PositiveButtonLabel + " / " + prompt.NegativeButtonLabel);
     }
 
     // J16: a team of two takes a junction's side lane into the tunnel; the player picks Tails on the
