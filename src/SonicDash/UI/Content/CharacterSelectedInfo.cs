@@ -69,7 +69,7 @@ namespace SonicDash.UI.Content
 			{
 				// Past the top level s_nextLevel equals the array length, so this yields empty,
 				// which SelectedCharacter then uses to hide the next-level text; so does a
-				// selection (Sonic) for which the values were never built.
+				// selection (the first character) for which the values were never built.
 				if ( (s_scoreBonusValues != null) && (s_nextLevel >= 0) && (s_nextLevel < s_scoreBonusValues.Length) )
 				{
 					return s_scoreBonusValues[s_nextLevel];
