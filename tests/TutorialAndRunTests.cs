@@ -81,8 +81,8 @@ public class TutorialAndRunTests : GameTest
         Assert.IsFalse(CharacterUnLocks.Instance.GetIsUnlocked(CharacterDefines.Type.Tails));
     }
 
-    // J05: the back key on the landing (hub) page asks whether to leave the game; pressed again,
-    // it declines (the dialog's cancel button) and the landing page stays.
+    // J05: the back key on the landing (hub) page asks whether to leave the game, in the string
+    // table's words; pressed again, it declines (the dialog's cancel button) and the landing page stays.
     [Test]
     public void BackOnTheLandingPage_AsksToLeaveTheGame()
     {
@@ -90,6 +90,8 @@ public class TutorialAndRunTests : GameTest
         Input.QueueKeys(KeyCode.Escape);
         Engine.Step(2);
         Assert.IsTrue(DialogSystem.Instance.IsPageOpen(DialogPageIdentifier.general_information));
+        DialogGeneralInformation prompt = DialogSystem.Instance.CurrentPage.GetComponent<DialogGeneralInformation>();
+        Assert.AreEqual("Quit game / Quit / Stay", prompt.Title + " / " + prompt.PositiveButtonLabel + " / " + prompt.NegativeButtonLabel);
 
         Engine.Step(30);
         Input.QueueKeys(KeyCode.Escape);
