@@ -97,7 +97,9 @@ public class Monitor
         }
         Character character = m_running ? Team.Instance.CurrentCharacter : null;
         string state = character == null ? null : character.StateText + (character.IsInMagnetMode() ? ", magnet" : "")
-            + (character.IsInShieldMode() ? ", shield" : "") + (character.IsInScoreDoublerMode() ? ", score doubler" : "");
+            + (character.IsInShieldMode() ? ", shield" : "") + (character.IsInScoreDoublerMode() ? ", score doubler" : "")
+            + (Dashing.Instance.IsDashing ? ", dashing" : "") + (character.isOnEnerbeam() ? ", on the enerbeam" : "")
+            + (character.CurrentTrack != null && character.CurrentTrack.TrackType == SonicDash.Track.Track.Type.Rails ? ", on the rails track" : "");
         if (state != null && state != m_runner)
         {
             m_runner = state;
@@ -116,9 +118,9 @@ public class Monitor
         {
             m_nextRunReport = Time.time + 1f;
             Character runner = Team.Instance.CurrentCharacter;
-            Console.WriteLine(string.Format("[host] run: distance {0} m, score {1}, rings {2}, lane {3}",
+            Console.WriteLine(string.Format("[host] run: distance {0} m, score {1}, rings {2}, lane {3}, dash meter {4}%",
                 PlayerStats.Instance.GetStat(PlayerStats.Stat.DistanceRun_Run), Scoring.Instance.GetTotalScore(), Scoring.Instance.CurrentHeldRings,
-                runner != null ? runner.CurrentLane.ToString() : "-"));
+                runner != null ? runner.CurrentLane.ToString() : "-", (int)(Dashing.Instance.GetChargeProgress() * 100f)));
         }
     }
 

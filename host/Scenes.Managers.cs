@@ -277,7 +277,8 @@ public static partial class Scenes
         movement.m_laneChangeRatio = Curve(0f, 0f, 0.25f, 1f);
         movement.m_laneChangeRatioRails = Curve(0f, 0f, 0.25f, 1f);
         movement.m_jumpingHeight = Curve(0f, 0f, 0.3f, 1f, 0.6f, 0f);
-        movement.m_slamSpeed = Curve(0f, 1f, 0.3f, 1f);
+        // A slam drops the runner at 30 units a second (half a second from a spring's apex).
+        movement.m_slamSpeed = Curve(0f, 30f, 0.3f, 30f);
         movement.m_rollingSpeedMultiplier = Curve(0f, 1f, 0.8f, 1f);
         movement.m_dashpaddingSpeedMultiplier = Curve(0f, 1.5f, 1f, 1f);
         movement.m_postEventAcceleration = Curve(0f, 0f, 1f, 1f);
@@ -286,6 +287,8 @@ public static partial class Scenes
         movement.m_deathReboundZVelocity = -2f;
         // After a revive the runner picks up from half speed to full over two seconds.
         movement.m_speedMultiplierOnRevive = new SonicDash.Utils.SpeedDescriptor.SpeedHolder { m_ProgressCurve = Curve(0f, 0f, 1f, 1f), m_minSpeed = 0.5f, m_MaxSpeed = 1f, m_Duration = 2f };
+        // Each blue ring adds 10 to the dash meter of 100: ten fill it.
+        defaults.m_characterParameters.m_dashingChargePerRing = 10f;
         defaults.m_animationControllerParameters.m_leanCurve = Curve(0f, 0f, 1f, 0f);
         defaults.m_animationControllerParameters.m_gradientAnimationMultiplier = Curve(0f, 1f, 360f, 1f);
         defaults.m_characterSwapControllerParameters.m_leavingCurve = Curve(0f, 0f, 0.5f, 1f);
