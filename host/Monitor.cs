@@ -22,6 +22,7 @@ public class Monitor
     private float m_nextRunReport;
     private bool m_running;
     private string m_runner;
+    private long m_lastMessage;
 
     public bool Booted { get; private set; }
 
@@ -30,7 +31,8 @@ public class Monitor
     public Monitor()
     {
         foreach (string name in new[] { "InitialGameLoadCompletePreGui", "InitialGameLoadComplete", "CharacterLoadingComplete", "StartRunning", "EndRunning", "ResetRunning", "CutsceneFinished", "OnGamePause", "OnGameUnpause", "EventDataUpdated", "OnEventCompleted",
-            "StartTeamSwap", "TeamSwapCharacterSelected", "EndTeamSwap", "EnterTunnel", "ExitTunnel", "OnPlayerDeath", "OnRevive", "OnPhaseStart", "OnPhaseEnd" })
+            "StartTeamSwap", "TeamSwapCharacterSelected", "EndTeamSwap", "EnterTunnel", "ExitTunnel", "OnPlayerDeath", "OnRevive", "OnPhaseStart", "OnPhaseEnd",
+            "OnInboxMessagesFetched", "OnInboxMessagesHasNewMessage" })
         {
             HLEventDispatch.RegisterInterest(name, this, HLEventDispatch.Priority.Lowest);
         }
@@ -183,6 +185,23 @@ public class Monitor
     private void Event_OnGameUnpause() { Console.WriteLine("[host] event: OnGameUnpause"); }
 
     private void Event_OnEventCompleted() { Console.WriteLine("[host] event: OnEventCompleted"); }
+
+    private void Event_OnInboxMessagesFetched() { ServerMessages(); }
+
+    private void Event_OnInboxMessagesHasNewMessage() { ServerMessages(); }
+
+    /// <summary>Each new server message (type, event, gift), and for an event's the reward the game took from it.</summary>
+    private void ServerMessages()
+    {
+        foreach (ServerDispatchMessages.MessageEntry message in ServerDispatchMessages.Messages.Where(m => m.MessageID > m_lastMessage))
+        {
+            m_lastMessage = message.MessageID;
+            SonicDash.Events.Event theEvent = Enumerable.Range(0, SonicDash.Events.EventsController.Instance.GetNumEvents())
+                .Select(SonicDash.Events.EventsController.Instance.GetEvent).FirstOrDefault(e => e.EventId == message.EventId && message.EventId != 0);
+            Console.WriteLine(string.Format("[host] server message {0}: type {1}, event {2}, \"{3}\", gift {4} x{5}{6}", message.MessageID, message.MessageType, message.EventId,
+                message.Body, message.GiftProductId, message.GiftQuantity, theEvent == null ? string.Empty : "; the event's latest reward: " + (theEvent.LatestReward ?? "none")));
+        }
+    }
 
     /// <summary>The server's leaderboard of each live event fetched (player id: score).</summary>
     private void Event_EventDataUpdated(CTNetTypes.EventDataResponse response)

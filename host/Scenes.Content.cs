@@ -98,9 +98,10 @@ public static partial class Scenes
             Reward(mission.gameObject, Constants.RedStarRingProductName, mission.m_ID);
         }
         // The first run's mission, before the chains: met past the tutorial track's end (about
-        // 100 m), then awarded after the results, it moves the tutorial to its last phase.
+        // 100 m), it ends that run; awarded after the results, it moves the tutorial to its last phase.
         Mission tutorial = Make<Mission>("MissionFTUE", manager.transform);
         tutorial.m_IsFTUEMission = true;
+        tutorial.m_endRunOnCompletion = true;
         tutorial.m_NumericalTarget = 150;
         tutorial.m_goToFTUEPhaseOnCompletion = "FTUE_Final";
         tutorial.m_completeGameplayTutorial = true;

@@ -150,18 +150,20 @@ public class OnlineAndRunFlowTests : GameTest
     }
 
     // J23: an event from the server is listed, entered for a ticket and run; the run's score goes
-    // to the server, into the local leaderboard and, past a progress reward, brings its message.
+    // to the server, into the local leaderboard and, past a progress reward, brings its message,
+    // taken as the event's milestone reward; the event's end brings the reward for the player's place.
     [Test]
     public void J23_ServerEvent_EnteredRunAndScored_ReachesTheServerLeaderboard()
     {
         long now = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
-        StartServer().AddEvent(new CTNetTypes.EventDef
+        CTNetTypes.EventDef eventDef = new CTNetTypes.EventDef
         {
             EventId = 7, Type = (int)EventDefinition.Classification.Progress, Title = "Seven", Info = string.Empty, BannerImage = string.Empty,
             ScoringStat = "Score", Cost = 1, StartTimeUTC = now - 60, EndTimeUTC = now + 3 * 24 * 3600,
             ProgressRewards = new[] { new CTNetTypes.EventRewardDef { Threshold = 10, ProductId = "RedStarRing", Quantity = 3 } },
-            Rewards = new CTNetTypes.EventRewardDef[0],
-        });
+            Rewards = new[] { new CTNetTypes.EventRewardDef { Threshold = 10, ProductId = "GoldRing", Quantity = 500 } },
+        };
+        StartServer().AddEvent(eventDef);
         BootOnline();
         Assert.IsTrue(StepUntil(() => EventsController.Instance.HasEvent(7)));
 
@@ -192,6 +194,12 @@ public class OnlineAndRunFlowTests : GameTest
 
         ServerDispatch.ForceKeepAlive();
         Assert.IsTrue(StepUntil(() => ServerDispatchMessages.Messages.Any(m => m.EventId == 7 && m.GiftProductId == "RedStarRing")));
+        Assert.AreEqual("RedStarRing", run.LatestReward);
+
+        // The server's operator ends the event now.
+        eventDef.EndTimeUTC = DateTimeOffset.UtcNow.ToUnixTimeSeconds() - 1;
+        ServerDispatch.ForceKeepAlive();
+        Assert.IsTrue(StepUntil(() => run.LatestReward == "GoldRing"));
     }
 
     // J26: a server message and a local prize are listed on the inbox page, each claimed from its

@@ -92,6 +92,26 @@ public class PickupTests : GameTest
         Assert.That(sonic.CurrentSegment.SegmentNumber, Is.GreaterThan(springSegment));
     }
 
+    // J11: an ordinary run reaches grinding: the ground rails on the main track and, from a rail
+    // spring, the Rails track raised above it; and an enerbeam power-up lifts the runner onto the
+    // Enerbeam track. Each ends back running on the main track. (The sections come in a random
+    // order; a launch that comes while another is up is hidden.)
+    [Test]
+    public void GroundRailsRailSpringAndEnerbeam_ReachedInARun()
+    {
+        Character sonic = StartRunPastTheTutorial();
+        bool groundRails = false, railsTrack = false, enerbeam = false;
+        Assert.IsTrue(Engine.RunUntil(() =>
+        {
+            Track.Type track = sonic.CurrentTrack.TrackType;
+            groundRails |= sonic.StateText == "RailGrinding" && sonic.isOnRails() && track == Track.Type.Main;
+            railsTrack |= sonic.StateText == "RailGrinding" && track == Track.Type.Rails;
+            enerbeam |= sonic.isOnEnerbeam() && track == Track.Type.Enerbeam;
+            return groundRails && railsTrack && enerbeam && sonic.StateText == "Running" && track == Track.Type.Main;
+        }, 60 * 240), string.Format("ground rails {0}, rails track {1}, enerbeam {2}", groundRails, railsTrack, enerbeam));
+        Assert.AreEqual(0f, Stat(PlayerStats.Stat.Deaths_Run));
+    }
+
     // J15: dashing, the first character's dash attack smashes the crab ahead before it reaches it and pays rings.
     [Test]
     public void DashAttack_KillsTheEnemyAheadAndPaysRings()

@@ -213,17 +213,15 @@ public class RunnerTests : GameTest
         Assert.IsTrue(sonic.MainTrackMovementController.IsDeadState);
     }
 
-    // J15: a full meter and a double tap start a dash that speeds the runner up, then ends.
+    // J15: the blue rings on the track fill the meter; with it full a double tap starts a dash
+    // that speeds the runner up, then ends.
     [Test]
-    public void FullDashMeter_DoubleTap_DashesThenEnds()
+    public void BlueRingsFillTheDashMeter_DoubleTap_DashesThenEnds()
     {
         Character sonic = RunPastTheIntro();
-        Engine.Step(5);
-        while (Dashing.Instance.GetChargeProgress() < 1f)
-        {
-            Dashing.Instance.IncreaseCharge(10f);
-        }
-        Engine.Step();
+        Assert.IsTrue(Engine.RunUntil(() => Dashing.Instance.GetChargeProgress() >= 1f, 60 * 180), "meter filled");
+        Assert.That(PlayerStats.Instance.GetStat(PlayerStats.Stat.OrbsCollected_Run), Is.GreaterThanOrEqualTo(10));
+        Assert.IsTrue(Engine.RunUntil(() => sonic.StateText == "Running", 60 * 10), "running");
 
         Vector2 centre = new Vector2(Screen.width * 0.5f, Screen.height * 0.5f);
         Input.QueueTap(centre);

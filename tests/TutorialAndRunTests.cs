@@ -126,8 +126,8 @@ public class TutorialAndRunTests : GameTest
 
     // J38: a new profile starts in FTUE_Start with its pointer shown and the controls locked; the
     // tutorial track's triggers teach left and right, and its end checkpoint frees the controls;
-    // the first run's FTUE mission, met past that end, is awarded on the missions page after the
-    // results and the team XP page, which ends the tutorial (FTUE_Final, saved complete).
+    // the first run's FTUE mission, met past that end, ends the run and is awarded on the missions
+    // page after the results and the team XP page, which ends the tutorial (FTUE_Final, saved complete).
     [Test]
     public void NewProfile_FirstRunTutorial_TeachesTheSwipesThenFreesTheControls()
     {
@@ -151,7 +151,7 @@ public class TutorialAndRunTests : GameTest
         Assert.IsTrue(Engine.RunUntil(() => sonic.CurrentLane == TrackPiece.Lane.Right, 120), "free to move");
 
         Assert.IsTrue(Engine.RunUntil(() => SonicDash.Missions.MissionManager.Instance.GetCurrentMission(true).IsComplete(), 60 * 20), "FTUE mission met");
-        sonic.KillPlayer();
+        Assert.Contains("EndRunning EndedByMission", m_events);
         foreach (string button in new[] { "Results Next Button", "Skip Button" })
         {
             Assert.IsTrue(Engine.RunUntil(() => MenuSystem.Instance.IsOpen && GameObject.Find(button) != null, 300), button);

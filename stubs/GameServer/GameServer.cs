@@ -40,6 +40,8 @@ public class GameServer : IDisposable
     private readonly List<EventDef> m_events = new List<EventDef>();
     /// <summary>Event id -> player id -> best posted score.</summary>
     private readonly Dictionary<int, Dictionary<long, long>> m_scores = new Dictionary<int, Dictionary<long, long>>();
+    /// <summary>The closed events whose end messages have been sent.</summary>
+    private readonly HashSet<int> m_endedEvents = new HashSet<int>();
     private readonly List<MessageItem> m_messages = new List<MessageItem>();
     /// <summary>Promo code -> the player who redeemed it (0: not yet).</summary>
     private readonly Dictionary<string, long> m_promoCodes = new Dictionary<string, long>(StringComparer.OrdinalIgnoreCase);
@@ -122,6 +124,21 @@ public class GameServer : IDisposable
             eventDef.ProgressRewards = new EventRewardDef[0];
             eventDef.Rewards = new EventRewardDef[0];
             server.AddEvent(eventDef);
+            // A short progress event: 1000 points bring its milestone reward, and at its end, five
+            // minutes on, every entrant gets the end reward.
+            EventDef progressEvent = new EventDef();
+            progressEvent.EventId = 2;
+            progressEvent.Type = 0;
+            progressEvent.Title = "Progress event";
+            progressEvent.Info = "Score 1000 points before it ends";
+            progressEvent.BannerImage = string.Empty;
+            progressEvent.Cost = 1;
+            progressEvent.ScoringStat = "Score";
+            progressEvent.StartTimeUTC = now;
+            progressEvent.EndTimeUTC = now + 5 * 60;
+            progressEvent.ProgressRewards = new[] { new EventRewardDef { Threshold = 1000, ProductId = "RedStarRing", Quantity = 3 } };
+            progressEvent.Rewards = new[] { new EventRewardDef { Threshold = 100, ProductId = "GoldRing", Quantity = 500 } };
+            server.AddEvent(progressEvent);
             server.AddMessage(new MessageItem { MessageType = 3, Flags = 1, Caption = "Welcome", Body = "A gift to start with", GiftProductId = "RedStarRing", GiftQuantity = 5 });
             server.Start();
             Console.WriteLine("Game server stand-in on " + server.BaseURL + " (run the game with GAME_SERVER_URL=" + server.BaseURL + ")");
@@ -182,6 +199,7 @@ public class GameServer : IDisposable
             return;
         }
         HLNetObjectMap body = request.HttpMethod == "POST" ? ReadBody(request) : null;
+        EndClosedEvents();
         if (op == "Login.hl")
         {
             Reply(context, 200, Login(Read<LoginRequest>(body)), true);
@@ -406,11 +424,48 @@ public class GameServer : IDisposable
         scores[player.Id] = eventDef.Type == 1 ? Math.Max(before, report.Score) : before + report.Score;
         foreach (EventRewardDef reward in (eventDef.ProgressRewards ?? new EventRewardDef[0]).Where(r => before < r.Threshold && r.Threshold <= scores[player.Id]))
         {
-            m_messages.Add(new MessageItem { MessageId = m_nextMessageId++, RecipientId = player.Id, EventId = eventDef.EventId, Flags = 1,
-                Caption = eventDef.Title, Body = "Event reward", GiftProductId = reward.ProductId, GiftQuantity = reward.Quantity });
+            EventMessage(player.Id, eventDef, c_milestoneReward, "Event reward", reward.ProductId, reward.Quantity);
         }
         response.EnterStatus = (int)EventEnterResponse.EnterType.Entered;
         return response;
+    }
+
+    // The message types the game handles for an event (EventsController.ProcessServerDispatchMessages).
+    private const int c_promotion = 2, c_milestoneReward = 3, c_finishedReward = 4;
+
+    private void EventMessage(long playerId, EventDef eventDef, int type, string body, string productId, int quantity)
+    {
+        m_messages.Add(new MessageItem { MessageId = m_nextMessageId++, RecipientId = playerId, EventId = eventDef.EventId, MessageType = type, Flags = 1,
+            Caption = eventDef.Title, Body = body, GiftProductId = productId, GiftQuantity = quantity });
+    }
+
+    /// <summary>
+    /// At an event's end each entrant is sent, once, the reward for their place (the first reward
+    /// whose threshold, a number of places, covers it), and in a ranking event the rank-up places a
+    /// promotion.
+    /// </summary>
+    private void EndClosedEvents()
+    {
+        foreach (EventDef eventDef in m_events)
+        {
+            if (State(eventDef) != 2 || !m_endedEvents.Add(eventDef.EventId))
+            {
+                continue;
+            }
+            EventLeaderboardEntry[] entries = Leaderboard(eventDef.EventId);
+            for (int place = 0; place < entries.Length; place++)
+            {
+                if (eventDef.Type == 1 && place < RankUpThreshold(entries.Length))
+                {
+                    EventMessage(entries[place].PlayerId, eventDef, c_promotion, "Promoted", string.Empty, 0);
+                }
+                EventRewardDef reward = (eventDef.Rewards ?? new EventRewardDef[0]).FirstOrDefault(r => place < r.Threshold);
+                if (reward != null)
+                {
+                    EventMessage(entries[place].PlayerId, eventDef, c_finishedReward, "Event finished", reward.ProductId, reward.Quantity);
+                }
+            }
+        }
     }
 
     private Dictionary<long, long> Scores(int eventId)
