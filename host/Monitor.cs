@@ -9,8 +9,9 @@ using SonicDash.UI;
 
 /// <summary>
 /// Steps frames and prints, besides what the game logs, what a player would see: the scenes
-/// loading, the boot's progress, the game events that mark the boot and a run, the page shown, and
-/// in a run the runner's state and power-ups as they change and once a second the distance, score and rings.
+/// loading, the boot's progress, the game events that mark the boot and a run, the page shown, the
+/// server's messages, and in a run the runner's state, power-ups, dash and track as they change and
+/// once a second the distance, score, rings and dash meter.
 /// </summary>
 public class Monitor
 {
