@@ -9,8 +9,9 @@ using SonicDash.UI;
 
 /// <summary>
 /// Steps frames and prints, besides what the game logs, what a player would see: the scenes
-/// loading, the boot's progress, the game events that mark the boot and a run, the page shown, and
-/// in a run the runner's state and power-ups as they change and once a second the distance, score and rings.
+/// loading, the boot's progress, the game events that mark the boot and a run, the page shown, the
+/// server's messages, and in a run the runner's state, power-ups, dash and track as they change and
+/// once a second the distance, score, rings and dash meter.
 /// </summary>
 public class Monitor
 {
@@ -22,6 +23,7 @@ public class Monitor
     private float m_nextRunReport;
     private bool m_running;
     private string m_runner;
+    private long m_lastMessage;
 
     public bool Booted { get; private set; }
 
@@ -30,7 +32,8 @@ public class Monitor
     public Monitor()
     {
         foreach (string name in new[] { "InitialGameLoadCompletePreGui", "InitialGameLoadComplete", "CharacterLoadingComplete", "StartRunning", "EndRunning", "ResetRunning", "CutsceneFinished", "OnGamePause", "OnGameUnpause", "EventDataUpdated", "OnEventCompleted",
-            "StartTeamSwap", "TeamSwapCharacterSelected", "EndTeamSwap", "EnterTunnel", "ExitTunnel", "OnPlayerDeath", "OnRevive", "OnPhaseStart", "OnPhaseEnd", "OnIncreaseXPLevel" })
+            "StartTeamSwap", "TeamSwapCharacterSelected", "EndTeamSwap", "EnterTunnel", "ExitTunnel", "OnPlayerDeath", "OnRevive", "OnPhaseStart", "OnPhaseEnd", "OnIncreaseXPLevel",
+            "OnInboxMessagesFetched", "OnInboxMessagesHasNewMessage" })
         {
             HLEventDispatch.RegisterInterest(name, this, HLEventDispatch.Priority.Lowest);
         }
@@ -97,7 +100,9 @@ public class Monitor
         }
         Character character = m_running ? Team.Instance.CurrentCharacter : null;
         string state = character == null ? null : character.StateText + (character.IsInMagnetMode() ? ", magnet" : "")
-            + (character.IsInShieldMode() ? ", shield" : "") + (character.IsInScoreDoublerMode() ? ", score doubler" : "");
+            + (character.IsInShieldMode() ? ", shield" : "") + (character.IsInScoreDoublerMode() ? ", score doubler" : "")
+            + (Dashing.Instance.IsDashing ? ", dashing" : "") + (character.isOnEnerbeam() ? ", on the enerbeam" : "")
+            + (character.CurrentTrack != null && character.CurrentTrack.TrackType == SonicDash.Track.Track.Type.Rails ? ", on the rails track" : "");
         if (state != null && state != m_runner)
         {
             m_runner = state;
@@ -117,9 +122,9 @@ public class Monitor
         {
             m_nextRunReport = Time.time + 1f;
             Character runner = Team.Instance.CurrentCharacter;
-            Console.WriteLine(string.Format("[host] run: distance {0} m, score {1}, rings {2}, lane {3}",
+            Console.WriteLine(string.Format("[host] run: distance {0} m, score {1}, rings {2}, lane {3}, dash meter {4}%",
                 PlayerStats.Instance.GetStat(PlayerStats.Stat.DistanceRun_Run), Scoring.Instance.GetTotalScore(), Scoring.Instance.CurrentHeldRings,
-                runner != null ? runner.CurrentLane.ToString() : "-"));
+                runner != null ? runner.CurrentLane.ToString() : "-", (int)(Dashing.Instance.GetChargeProgress() * 100f)));
         }
     }
 
@@ -196,6 +201,23 @@ public class Monitor
     private void Event_OnGameUnpause() { Console.WriteLine("[host] event: OnGameUnpause"); }
 
     private void Event_OnEventCompleted() { Console.WriteLine("[host] event: OnEventCompleted"); }
+
+    private void Event_OnInboxMessagesFetched() { ServerMessages(); }
+
+    private void Event_OnInboxMessagesHasNewMessage() { ServerMessages(); }
+
+    /// <summary>Each new server message (type, event, gift), and for an event's the reward the game took from it.</summary>
+    private void ServerMessages()
+    {
+        foreach (ServerDispatchMessages.MessageEntry message in ServerDispatchMessages.Messages.Where(m => m.MessageID > m_lastMessage))
+        {
+            m_lastMessage = message.MessageID;
+            SonicDash.Events.Event theEvent = Enumerable.Range(0, SonicDash.Events.EventsController.Instance.GetNumEvents())
+                .Select(SonicDash.Events.EventsController.Instance.GetEvent).FirstOrDefault(e => e.EventId == message.EventId && message.EventId != 0);
+            Console.WriteLine(string.Format("[host] server message {0}: type {1}, event {2}, \"{3}\", gift {4} x{5}{6}", message.MessageID, message.MessageType, message.EventId,
+                message.Body, message.GiftProductId, message.GiftQuantity, theEvent == null ? string.Empty : "; the event's latest reward: " + (theEvent.LatestReward ?? "none")));
+        }
+    }
 
     /// <summary>The server's leaderboard of each live event fetched (player id: score).</summary>
     private void Event_EventDataUpdated(CTNetTypes.EventDataResponse response)
