@@ -1,8 +1,6 @@
 using System.IO;
-using System.Reflection;
 using NUnit.Framework;
 using SonicDash;
-using SonicDash.Audio;
 using UnityEngine;
 
 /// <summary>
@@ -10,28 +8,10 @@ using UnityEngine;
 /// </summary>
 public class ProfileTests : GameTest
 {
-    /// <summary>Builds the managers the boot scenes hold, lets them start, then loads as EntryPoint.NotifyGame does.</summary>
-    private static void StartGame()
-    {
-        Engine.Batch(() =>
-        {
-            GameObject managers = new GameObject("managers");
-            managers.AddComponent<PlayerStateManager>();
-            managers.AddComponent<PlayerStats>();
-            managers.AddComponent<GlobalSettings>();
-            MusicManager music = new GameObject("music").AddComponent<MusicManager>();
-            typeof(MusicManager).GetField("m_audioPlayer", BindingFlags.Instance | BindingFlags.NonPublic)
-                .SetValue(music, music.gameObject.AddComponent<AudioSource>());
-        });
-        Engine.Step();
-        HLPropertyStore.Key = "PROPERTY_STORE_KEY";
-        HLPropertyStore.Load();
-    }
-
     [Test]
     public void J06_NewProfileIsSetUp_AndAWritersChangeIsThereAfterAFreshStart()
     {
-        StartGame();
+        Boot();
         Assert.That(PlayerState.Instance.ProfileAPIVersion, Is.EqualTo(1));
         Assert.That(PlayerState.Instance.MusicVolume, Is.EqualTo(1f));
         Assert.That(PlayerState.Instance.TicketNotificationEnabled, Is.True);
@@ -43,30 +23,26 @@ public class ProfileTests : GameTest
         }
         Assert.That(File.ReadAllText(Path.Combine(PersistentPath, "PROPERTY_STORE_KEY")), Does.Contain("Rings"));
 
-        Engine.Reset();
-        StartGame();
+        Relaunch();
         Assert.That(PlayerState.Instance.Rings, Is.EqualTo(250));
         Assert.That(PlayerState.Instance.PlayersAge, Is.EqualTo(-1));
         Assert.That(PlayerState.Instance.PlayersAgeDateSet.CurrentTime, Is.GreaterThan(System.DateTime.UtcNow.AddHours(-1)));
         Assert.That(GlobalSettings.Instance.MusicVolume, Is.EqualTo(1f));
     }
 
+    // J20: sent to the background mid-run, the game saves the device totals (the property store);
+    // the profile totals come from the player state, which only the run's end writes.
     [Test]
     public void J20_PlayerStatsSurviveAFreshStartThroughThePropertyStore()
     {
-        StartGame();
-        PlayerStats.Instance.IncreaseStatBy(PlayerStats.GenericStat.RingsCollected, 120);
-        using (PlayerStateWriter writer = new PlayerStateWriter("test stats"))
-        {
-            PlayerStats.Instance.WriteValuesToPlayerState(writer);
-        }
-        PlayerStats.Instance.IncreaseStatBy(PlayerStats.GenericStat.RingsCollected, 5);
+        StartRunPastTheTutorial();
+        Engine.Step(300);
+        long rings = PlayerStats.Instance.GetStat(PlayerStats.Stat.RingsCollected_TotalDevice);
         Engine.SendApplicationPause(true);
 
-        Engine.Reset();
-        StartGame();
-        Assert.That(PlayerStats.Instance.GetStat(PlayerStats.Stat.RingsCollected_TotalDevice), Is.EqualTo(125));
-        Assert.That(PlayerStats.Instance.GetStat(PlayerStats.Stat.RingsCollected_TotalProfile), Is.EqualTo(120));
+        Relaunch();
+        Assert.That(PlayerStats.Instance.GetStat(PlayerStats.Stat.RingsCollected_TotalDevice), Is.EqualTo(rings).And.GreaterThan(0));
+        Assert.That(PlayerStats.Instance.GetStat(PlayerStats.Stat.RingsCollected_TotalProfile), Is.EqualTo(0));
     }
 
     // J20: a run's profile totals go into the player state with the run's end (the quit's writer),

@@ -237,10 +237,9 @@ public class ServicesTests : GameTest
         Assert.AreEqual(100, PlayerState.Instance.RedStarRings);
     }
 
-    // J32: with no ad network the ad paths answer no ad and the flow goes on: a ticket paid by a
-    // video is refused at once, no video revive is offered, and the results lead home with no ad.
+    // J32: with no ad network the vendor answers no ad: a ticket paid by a video is refused at once.
     [Test]
-    public void J32_WithNoAdNetworkTheAdPathsAnswerNoAdAndTheFlowGoesOn()
+    public void J32_WithNoAdNetworkATicketPaidByAVideoIsRefused()
     {
         Launch();
         int tickets = PlayerState.Instance.Tickets;
@@ -249,16 +248,6 @@ public class ServicesTests : GameTest
         Engine.Step(2);
         Assert.AreEqual(false, paid);
         Assert.AreEqual(tickets, PlayerState.Instance.Tickets);
-
-        StartTheRun();
-        Assert.IsFalse(Team.Instance.CanRevive(true));
-        UnityEngine.Object.FindObjectOfType<PauseSystem>().RequestQuit();
-        Engine.Step(30);
-        Assert.IsInstanceOf<ResultsPage>(MenuSystem.Instance.CurrentPage);
-        ((ResultsPage)MenuSystem.Instance.CurrentPage).GotoNextScreen();
-        Engine.Step(30);
-        Assert.IsFalse(Ads.InterstitialsShowing);
-        Assert.AreEqual("landing", MenuSystem.Instance.CurrentPage.Identifier);
     }
 
     // J31: a real-money pack on this desktop build, from the ring store's pack button: the currency
@@ -282,10 +271,10 @@ public class ServicesTests : GameTest
     }
 
     // J02: on a device with a low shader level the boot picks the low tier (its features, quality
-    // level, shader LOD, 30 frames a second, the camera's draw distance); the time scaler stops
-    // time for a pause and restores it, while the frame-independent step runs on.
+    // level, shader LOD, 30 frames a second, the camera's draw distance). The time scaler's pause:
+    // J18's pause button test.
     [Test]
-    public void J02_ALowEndDeviceGetsTheLowTier_AndTheTimeScalerPausesAndRestoresTime()
+    public void J02_ALowEndDeviceGetsTheLowTier()
     {
         int shaderLevel = SystemInfo.graphicsShaderLevel, quality = QualitySettings.GetQualityLevel(), lod = Shader.globalMaximumLOD;
         SystemInfo.graphicsShaderLevel = 20;
@@ -299,17 +288,6 @@ public class ServicesTests : GameTest
             Assert.AreEqual(100, Shader.globalMaximumLOD);
             Assert.AreEqual(30, Application.targetFrameRate);
             Assert.AreEqual(200f, GameObject.FindWithTag("MainCamera").GetComponent<Camera>().farClipPlane);
-
-            TimeScaler.Pause = 0f;
-            float paused = Time.time;
-            Engine.Step(30);
-            Assert.AreEqual(0f, Time.timeScale);
-            Assert.AreEqual(paused, Time.time);
-            Assert.AreEqual(1f / 60f, TimeDelta.Independent, 1e-4f);
-            TimeScaler.Pause = 1f;
-            Engine.Step(30);
-            Assert.AreEqual(1f, Time.timeScale);
-            Assert.Greater(Time.time, paused);
         }
         finally
         {

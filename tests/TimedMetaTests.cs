@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using System.Reflection;
 using NUnit.Framework;
 using SonicDash;
 using SonicDash.FTUE;
@@ -128,14 +127,7 @@ public class TimedMetaTests : GameTest
     {
         BootOnlinePastTheTutorial();
         ShowAndClaimDailyBonus();
-        Button button = null;
-        Engine.Batch(() =>
-        {
-            GameObject debug = new GameObject("Fake Login Yesterday", typeof(Button));
-            button = debug.GetComponent<Button>();
-            typeof(DebugDailyLoginHandler).GetField("m_fakeLoginYesterday", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(debug.AddComponent<DebugDailyLoginHandler>(), button);
-        });
-        button.onClick.Invoke();
+        Assert.IsTrue(ScreenCommands.Feed("press Fake Login Yesterday".Split(' ')));
 
         LaunchAgain();
 
@@ -166,6 +158,7 @@ public class TimedMetaTests : GameTest
         Assert.IsTrue(DialogSystem.Instance.IsPageOpen(DialogPageIdentifier.tickets));
         UnityEngine.Object.FindObjectOfType<TicketsDialog>().RefillTickets();
         Engine.Step(30);
+        Assert.IsTrue(DialogSystem.Instance.IsPageOpen(DialogPageIdentifier.ticketsconfirm), "the confirm dialog queued after the tickets dialog shows once it closes");
         Assert.AreEqual(8, PlayerState.Instance.Tickets);
         Assert.AreEqual(6, PlayerState.Instance.RedStarRings);
 
@@ -174,28 +167,31 @@ public class TimedMetaTests : GameTest
         Assert.AreEqual(8, PlayerState.Instance.Tickets, "no timed ticket above the cap");
     }
 
-    /// <summary>An event as the server defines it, costing the tickets given.</summary>
-    private static CTNetTypes.EventDef EventDef(int cost)
+    /// <summary>
+    /// With the game server stand-in holding a running event that costs a ticket, launches past the
+    /// tutorial; once the event is in, the event page set to it as its banner sets it.
+    /// </summary>
+    private EventInfo EventPage()
     {
         long now = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
-        return new CTNetTypes.EventDef
+        StartServer().AddEvent(new CTNetTypes.EventDef
         {
-            EventId = 3, Type = (int)SonicDash.Events.EventDefinition.Classification.Ranking, Title = "Three", ScoringStat = "Score", Cost = cost,
+            EventId = 3, Type = (int)SonicDash.Events.EventDefinition.Classification.Ranking, Title = "Three", ScoringStat = "Score", Cost = 1,
             StartTimeUTC = now - 60, EndTimeUTC = now + 3600, ProgressRewards = new CTNetTypes.EventRewardDef[0], Rewards = new CTNetTypes.EventRewardDef[0],
-        };
+        });
+        BootPastTheTutorial();
+        StepUntil(() => SonicDash.Events.EventsController.Instance.GetNumEvents() != 0 && ServerDispatch.IsConnectedToInternet());
+        EventInfo.Instance.SetEvent(SonicDash.Events.EventsController.Instance.GetEvent(0));
+        return EventInfo.Instance;
     }
 
     // J24: the event page's start spends the event's ticket and starts the run (the event from the game server stand-in).
     [Test]
     public void J24_RunningAnEventSpendsATicket()
     {
-        StartServer().AddEvent(EventDef(1));
+        EventInfo page = EventPage();
         int started = 0;
-        BootPastTheTutorial();
         HLEventDispatch.RegisterInterest("StartRunning", new StartListener(() => started++));
-        StepUntil(() => SonicDash.Events.EventsController.Instance.GetNumEvents() != 0 && ServerDispatch.IsConnectedToInternet());
-        EventInfo page = UnityEngine.Object.FindObjectOfType<EventInfo>();
-        page.SetEvent(SonicDash.Events.EventsController.Instance.GetEvent(0));
         page.StartEvent();
         Engine.RunUntil(() => started > 0, 1200);
 
@@ -215,15 +211,10 @@ public class TimedMetaTests : GameTest
     [Test]
     public void J24_WithNoTicketsLeftTheEventCannotRun()
     {
-        BootPastTheTutorial();
+        EventInfo page = EventPage();
         SaveTime(ps => ps.SetTickets(0));
-        SonicDash.Events.EventDefinition definition = new SonicDash.Events.EventDefinition();
-        definition.CreateFromServerData(EventDef(1));
-        SonicDash.Events.Event theEvent = new SonicDash.Events.Event(definition);
-        EventInfo page = UnityEngine.Object.FindObjectOfType<EventInfo>();
-        page.SetEvent(theEvent);
 
-        Assert.IsFalse(TicketManager.Instance.CanRunEvent(theEvent));
+        Assert.IsFalse(TicketManager.Instance.CanRunEvent(SonicDash.Events.EventsController.Instance.GetEvent(0)));
         page.StartEvent();
         Engine.Step(30);
         Assert.IsTrue(DialogSystem.Instance.IsPageOpen(DialogPageIdentifier.tickets));
