@@ -617,12 +617,17 @@ public static partial class Scenes
         page.Identifier = identifier;
         page.m_objectsToActivate.Add(content);
         // Saved as GuiPage.OnEditorSceneSave leaves it: not interactable until it has shown, a
-        // dialog after its show animation (so the back key that opens one does not close it), and
-        // queued until its hide animation ends (so the back key that closes one opens no other).
+        // dialog after its show animation (so the back key that opens one does not close it); a
+        // menu page or a dialog stays current until its hide animation ends (so the back key that
+        // leaves one is not taken again by the page below).
         page.SetInteractable(false);
+        if (type != PageType.Overlay)
+        {
+            Set(page, "m_pageTransitionDelay", 0.25f);
+        }
         if (type == PageType.Dialog)
         {
-            Set(Set(page, "m_showDuration", 0.25f), "m_pageTransitionDelay", 0.25f);
+            Set(page, "m_showDuration", 0.25f);
         }
         List<Component> wired = new List<Component> { page };
         for (int i = 1; i < components.Length; ++i)

@@ -27,7 +27,7 @@ public class GuiTests : GameTest
     // J05: the menu bar's inbox button moves the menu stack on to the inbox, which offline opens the
     // "no internet" dialog; it offers only its positive button: the back key (pressing a live close
     // or cancel button) leaves it open, its button closes it, and the back key then leaves the inbox
-    // for the landing page. The run's start closes the menu.
+    // for the landing page, with no quit prompt. The run's start closes the menu.
     [Test]
     public void BackButtonClosesTheDialogBeforeLeavingTheMenuPage()
     {
@@ -56,6 +56,7 @@ public class GuiTests : GameTest
         Engine.Step(30);
         Assert.AreSame(landing, MenuSystem.Instance.CurrentPage);
         Assert.IsTrue(Shown(landing) && !Shown(inbox) && !MenuSystem.Instance.CanMoveBack);
+        Assert.IsTrue(DialogSystem.Instance.Empty, "the same back key asks nothing on the landing page");
 
         StartRun();
         Assert.AreEqual(MenuSystem.State.Empty, MenuSystem.Instance.CurrentState);
