@@ -265,10 +265,11 @@ namespace SonicDash.Missions
 					if (m_endRunOnCompletion)
 					{
 						// The writer is disposed straight after the end-run event so state changes
-						// made by listeners are committed together.
+						// made by listeners are committed together, the run's profile totals with them.
 						using (PlayerStateWriter writer = new PlayerStateWriter("Mission Run End"))
 						{
 							HLEventDispatch.GenerateEvent("EndRunning", writer, "EndedByMission");
+							PlayerStats.Instance.WriteValuesToPlayerState(writer);
 						}
 					}
                 }
