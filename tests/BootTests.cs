@@ -2,34 +2,30 @@ using NUnit.Framework;
 using SonicDash;
 using SonicDash.Loaders;
 using SonicDash.Player;
+using SonicDash.Track;
 using SonicDash.UI;
 using SonicDash.UI.Content;
 using UnityEngine;
 
 /// <summary>
-/// J01 boot and J10 start / end of a run, through the host's scene loader as the program runs them:
-/// the boot scene loads the others, then the landing page's start button and the pause menu's quit.
+/// J01 boot and J10 start of a run, through the host's scene loader as the program runs them:
+/// the boot scene loads the others, then the landing page's start button.
 /// </summary>
 public class BootTests : GameTest
 {
     private int m_gameLoadComplete, m_startRunning;
-    private string m_endReason;
 
     [SetUp]
     public void ListenToTheRun()
     {
         m_gameLoadComplete = m_startRunning = 0;
-        m_endReason = null;
         HLEventDispatch.RegisterInterest("InitialGameLoadComplete", this);
         HLEventDispatch.RegisterInterest("StartRunning", this);
-        HLEventDispatch.RegisterInterest("EndRunning", this);
     }
 
     private void Event_InitialGameLoadComplete() { m_gameLoadComplete++; }
 
     private void Event_StartRunning() { m_startRunning++; }
-
-    private void Event_EndRunning(PlayerStateWriter writer, string reason) { m_endReason = reason; }
 
     // J01: the boot scene's EntryPoint loads every game scene, notifies the game and opens the landing page.
     [Test]
@@ -55,25 +51,9 @@ public class BootTests : GameTest
 
         Assert.AreEqual(1, m_startRunning);
         Assert.IsTrue(GameFlow.Instance.RunInProgress);
+        Assert.IsTrue(TracksManager.Instance.IsReadyForRun);
         Assert.IsNull(MenuSystem.Instance.CurrentPage);
         Assert.Greater(Team.Instance.CurrentCharacter.transform.position.z, start + 10f);
         Assert.Greater(PlayerStats.Instance.GetStat(PlayerStats.Stat.DistanceRun_Run), 0);
-    }
-
-    // J10: quitting from the pause menu ends the run as cancelled and shows the results page.
-    [Test]
-    public void RequestQuit_EndsTheRunAndShowsTheResults()
-    {
-        Boot();
-        StartRun();
-        Engine.Step(60);
-
-        UnityEngine.Object.FindObjectOfType<PauseSystem>().RequestQuit();
-        Engine.RunUntil(() => MenuSystem.Instance.IsOpen, 120);
-
-        Assert.AreEqual("Cancelled", m_endReason);
-        Assert.IsFalse(GameFlow.Instance.RunInProgress);
-        Assert.IsTrue(GameFlow.Instance.HasQuitFromRun);
-        Assert.IsInstanceOf<ResultsPage>(MenuSystem.Instance.CurrentPage);
     }
 }

@@ -221,13 +221,22 @@ public class OnlineAndRunFlowTests : GameTest
         Assert.IsTrue(StepUntil(() => run.LatestReward == "GoldRing"));
     }
 
-    // J26: a server message and a local prize are listed on the inbox page, each claimed from its
-    // banner: the prizes land, the items leave the inbox, and the claimed message stays gone.
+    // J08 / J26: a gift message posted to the player (CTNetPostMessage) is fetched at the next
+    // keep-alive; it and a local prize are listed on the inbox page, each claimed from its banner:
+    // the prizes land, the items leave the inbox, and the claimed message stays gone.
     [Test]
     public void J26_LocalAndServerItems_ListedClaimedAndGone()
     {
-        StartServer().AddMessage(new CTNetTypes.MessageItem { MessageType = 3, Flags = 1, Caption = "Welcome", Body = "A gift", GiftProductId = "RedStarRing", GiftQuantity = 5 });
+        StartServer();
         BootOnline();
+        CTNetTypes.PostMessageRequest post = new CTNetTypes.PostMessageRequest { PlayerFullName = "Tester" };
+        post.Message = new CTNetTypes.MessageItem { RecipientId = ServerDispatch.SafeLocalPlayerID, MessageType = 3, Flags = 1, Caption = "Welcome", Body = "A gift", GiftProductId = "RedStarRing", GiftQuantity = 5 };
+        int postStatus = -1;
+        Live<ServerDispatch>().StartCoroutine(CTNetPostMessage.send(post, (status, value) => postStatus = status));
+        Assert.IsTrue(StepUntil(() => postStatus == CTNet.STATUS_SUCCESS), "posted");
+        ServerDispatch.ForceKeepAlive();
+        Assert.IsTrue(StepUntil(() => ServerDispatchMessages.Messages.Count == 1));
+        Assert.AreEqual(ServerDispatchMessages.Messages[0].MessageID, ServerDispatchMessages.LastFetchedMessageId);
         InboxManager.Instance.AddItem(LanguageStringIdentifier.INBOX_DEFAULT_TITLE, LanguageStringIdentifier.INBOX_DISTANCE_PRIZE, "GoldRing", 100);
         int rings = PlayerState.Instance.Rings, redStarRings = PlayerState.Instance.RedStarRings;
 

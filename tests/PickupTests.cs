@@ -8,7 +8,7 @@ using SonicDash.UI;
 using UnityEngine;
 
 /// <summary>
-/// J13 pickups and the track objects of J11/J15, met as the program meets them: the host's scenes
+/// J13 pickups and the track objects of J11, met as the program meets them: the host's scenes
 /// boot, the landing page's start begins a run, and the main track's generator places the
 /// "Pickups" section (TrackTemplatesMain part 1: a magnet, a random power-up, a dash pad, a spring,
 /// a crab, then a gap in the right lane) among the others; the runner keeps to the middle lane and
@@ -110,32 +110,6 @@ public class PickupTests : GameTest
             return groundRails && railsTrack && enerbeam && sonic.StateText == "Running" && track == Track.Type.Main;
         }, 60 * 240), string.Format("ground rails {0}, rails track {1}, enerbeam {2}", groundRails, railsTrack, enerbeam));
         Assert.AreEqual(0f, Stat(PlayerStats.Stat.Deaths_Run));
-    }
-
-    // J15: dashing, the first character's dash attack smashes the crab ahead before it reaches it and pays rings.
-    [Test]
-    public void DashAttack_KillsTheEnemyAheadAndPaysRings()
-    {
-        Character sonic = StartRunPastTheTutorial();
-        Enemy crab = null;
-        Assert.IsTrue(Engine.RunUntil(() =>
-        {
-            crab = Object.FindObjectOfType<Enemy>();
-            return crab != null && crab.transform.position.z - sonic.transform.position.z < 40f && sonic.StateText == "Running";
-        }, c_maxFramesToContent), "crab ahead");
-
-        Dashing.Instance.FillDashMeter();
-        Engine.Step();
-        Vector2 centre = new Vector2(Screen.width * 0.5f, Screen.height * 0.5f);
-        Input.QueueTap(centre);
-        Input.QueueTap(centre);
-        Assert.IsTrue(Engine.RunUntil(() => Dashing.Instance.IsDashing, 20), "dashing");
-        int held = Scoring.Instance.CurrentHeldRings;
-
-        Assert.IsTrue(Engine.RunUntil(() => !crab.gameObject.activeSelf, 120), "crab smashed");
-        Assert.That(crab.transform.position.z - sonic.transform.position.z, Is.GreaterThan(5f));
-        Assert.AreEqual(1f, Stat(PlayerStats.Stat.CrabDestroyed_Run));
-        Assert.That(Scoring.Instance.CurrentHeldRings, Is.GreaterThanOrEqualTo(held + 5));
     }
 
     // J11/J17: a swipe into the lane where the track stops: the runner runs into the gap and dies,

@@ -2,9 +2,12 @@ using NUnit.Framework;
 using SonicDash;
 using SonicDash.Constants;
 using SonicDash.Gameplay;
+using SonicDash.Objects;
 using SonicDash.Player;
 using SonicDash.Rings;
 using SonicDash.Track;
+using SonicDash.UI;
+using SonicDash.UI.Content;
 using UnityEngine;
 
 /// <summary>
@@ -47,43 +50,27 @@ public class RunnerTests : GameTest
         return sonic;
     }
 
-    // J10: the splash page's start leads through the swipe, the team and the track to StartRunning.
-    [Test]
-    public void GameStartSelected_LoadsTeamAndTrackThenRaisesStartRunning()
-    {
-        Character sonic = StartRunPastTheTutorial();
-
-        Assert.AreEqual(1, m_startRunningCount);
-        Assert.IsTrue(GameFlow.Instance.RunInProgress);
-        Assert.IsNotNull(sonic);
-        Assert.IsTrue(TracksManager.Instance.IsReadyForRun);
-        Assert.IsTrue(sonic.IsAlive);
-    }
-
-    // J10: a run that ends leaves the track behind it; the next start builds a fresh one at the start line.
+    // J10: a run quit leaves the track behind it; back on the landing page, the next start builds a
+    // fresh one at the start line.
     [Test]
     public void StartAfterARunEnded_RunsOnAFreshTrack()
     {
-        Character sonic = StartRunPastTheTutorial();
+        StartRunPastTheTutorial();
         Engine.Step(600);
         PauseSystem.Instance.RequestQuit();
         Assert.IsFalse(GameFlow.Instance.RunInProgress);
         Assert.IsTrue(GameFlow.Instance.HasQuitFromRun);
+        Assert.IsTrue(Engine.RunUntil(() => MenuSystem.Instance.CurrentPage is ResultsPage, 120), "results");
+        ((ResultsPage)MenuSystem.Instance.CurrentPage).GotoNextScreen();
+        Assert.IsTrue(Engine.RunUntil(() => MenuSystem.Instance.CurrentPage is SplashPage, 120), "landing page");
 
-        GameFlow.Instance.GameStartSelected(RunType.FreeRun);
-        Assert.IsTrue(Engine.RunUntil(() => m_startRunningCount == 2, 600));
+        Character sonic = StartRun();
         Engine.Step();
-
+        Assert.AreEqual(2, m_startRunningCount);
         Track main = TracksManager.Instance.GetTrack(Track.Type.Main);
         Assert.AreSame(main.m_segments[0], sonic.CurrentSegment);
         Assert.That(sonic.transform.position.z, Is.LessThan(5f));
         Assert.IsFalse(GameFlow.Instance.HasQuitFromRun);
-    }
-
-    /// <summary>As the physics engine reports the runner's collider entering a trigger.</summary>
-    private static void EnterTrigger(Character character, Collider trigger)
-    {
-        character.SendMessage("OnTriggerEnter", trigger);
     }
 
     // J11: on the generated track the runner moves forward at the SpeedDescriptor's speed.
@@ -181,42 +168,27 @@ public class RunnerTests : GameTest
         Assert.That(PlayerStats.Instance.GetStat(PlayerStats.Stat.DistanceRun_Run), Is.GreaterThan(0));
     }
 
-    // J17: a soft hit with rings held scatters them and the runner runs on.
+    // J17: a crab hit with rings held scatters them and the runner runs on.
     [Test]
     public void SoftHitWithRings_ScattersThemAndRunsOn()
     {
         Character sonic = RunPastTheIntro();
-        Assert.IsTrue(Engine.RunUntil(() => Scoring.Instance.CurrentHeldRings > 3, 300));
+        Assert.IsTrue(Engine.RunUntil(() => Scoring.Instance.CurrentHeldRings > 3 && sonic.MainTrackMovementController.isVulnerabletoEnemies() && !sonic.Invincibility.Invincible, 300));
         int held = Scoring.Instance.CurrentHeldRings;
 
-        EnterTrigger(sonic, ObstacleAhead(sonic, ObstacleCollision.Density.Soft, 2f));
-        Engine.Step();
+        CrabAhead(sonic, 2f);
+        Assert.IsTrue(Engine.RunUntil(() => Scoring.Instance.CurrentHeldRings < held, 30), "hit");
 
-        Assert.That(Scoring.Instance.CurrentHeldRings, Is.LessThan(held));
         Assert.IsTrue(sonic.Invincibility.Invincible);
         Assert.IsFalse(sonic.MainTrackMovementController.IsDeadState);
         Assert.IsTrue(Object.FindObjectOfType<RingExplosion>().GetComponent<ParticleSystem>().isPlaying);
     }
 
-    // J17: with no rings held a hit is fatal: the runner trips and the revive is offered.
+    // J15: the blue rings on the track fill the meter; with it full a double tap starts a dash that
+    // speeds the runner up, and the first character's dash attack smashes a crab ahead before the
+    // runner reaches it and pays rings; then the dash ends.
     [Test]
-    public void SoftHitWithNoRings_KillsTheRunner()
-    {
-        Character sonic = RunPastTheIntro();
-        Engine.Step(5);
-        Scoring.Instance.ResetCurrentHeldRings();
-
-        EnterTrigger(sonic, ObstacleAhead(sonic, ObstacleCollision.Density.Soft, 2f));
-        Engine.Step();
-
-        Assert.AreEqual("DeathTrip", sonic.StateText);
-        Assert.IsTrue(sonic.MainTrackMovementController.IsDeadState);
-    }
-
-    // J15: the blue rings on the track fill the meter; with it full a double tap starts a dash
-    // that speeds the runner up, then ends.
-    [Test]
-    public void BlueRingsFillTheDashMeter_DoubleTap_DashesThenEnds()
+    public void BlueRingsFillTheDashMeter_DoubleTap_DashSmashesTheCrabAheadThenEnds()
     {
         Character sonic = RunPastTheIntro();
         Assert.IsTrue(Engine.RunUntil(() => Dashing.Instance.GetChargeProgress() >= 1f, 60 * 180), "meter filled");
@@ -227,8 +199,16 @@ public class RunnerTests : GameTest
         Input.QueueTap(centre);
         Input.QueueTap(centre);
         Assert.IsTrue(Engine.RunUntil(() => Dashing.Instance.IsDashing, 20));
+        int held = Scoring.Instance.CurrentHeldRings;
+        long crabs = PlayerStats.Instance.GetStat(PlayerStats.Stat.CrabDestroyed_Run);
         Engine.Step(2);
         Assert.That(sonic.TrackRunner.CurrentModifiedSpeed, Is.EqualTo(sonic.TrackRunner.CurrentSpeed * sonic.DashingSpeedMultiplier).Within(0.01f));
+        Enemy crab = CrabAhead(sonic, 30f);
+
+        Assert.IsTrue(Engine.RunUntil(() => !crab.gameObject.activeSelf, 120), "crab smashed");
+        Assert.That(crab.transform.position.z - sonic.transform.position.z, Is.GreaterThan(5f));
+        Assert.AreEqual(crabs + 1, PlayerStats.Instance.GetStat(PlayerStats.Stat.CrabDestroyed_Run));
+        Assert.That(Scoring.Instance.CurrentHeldRings, Is.GreaterThanOrEqualTo(held + 5));
 
         Assert.IsTrue(Engine.RunUntil(() => !Dashing.Instance.IsDashing, (int)(sonic.DashDuration * 60) + 120));
         Assert.That(Dashing.Instance.GetChargeProgress(), Is.EqualTo(0f));

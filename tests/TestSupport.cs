@@ -130,23 +130,19 @@ public abstract class GameTest
     }
 
     /// <summary>
-    /// What the host's scenes leave to the track: an obstacle as a track segment holds one (the
-    /// obstacle and its collision part), placed in the runner's lane the distance ahead; its trigger.
+    /// The track's crab (Assets/Resources/Objects/EnemyCrab, from the object pool the track spawns it
+    /// from, by Enemy.Spawn as a segment spawns it), put in the runner's lane the distance ahead.
     /// </summary>
-    protected static Collider ObstacleAhead(Character runner, SonicDash.ObstacleCollision.Density density, float distance)
+    protected static SonicDash.Objects.Enemy CrabAhead(Character runner, float distance)
     {
-        Collider collider = null;
+        SonicDash.Objects.Enemy crab = null;
         Engine.Batch(() =>
         {
-            GameObject obstacle = new GameObject("Crate");
-            obstacle.transform.position = runner.transform.position + runner.transform.forward * distance;
-            GameObject collision = new GameObject("Collision");
-            collision.transform.SetParent(obstacle.transform, false);
-            collider = collision.AddComponent<BoxCollider>();
-            collider.isTrigger = true;
-            typeof(SonicDash.ObstacleCollision).GetField("m_density", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(collision.AddComponent<SonicDash.ObstacleCollision>(), density);
+            SonicDash.Objects.Enemy source = ((GameObject)Resources.Load("Objects/EnemyCrab")).GetComponent<SonicDash.Objects.Enemy>();
+            crab = SonicDash.Objects.Enemy.Spawn(source, SonicDash.Track.TrackResourcesManager.ObjectPools, runner.CurrentSegment.transform);
+            crab.transform.position = runner.transform.position + runner.transform.forward * distance;
         });
-        return collider;
+        return crab;
     }
 
     /// <summary>The game server stand-in on a free port, named to the game as GAME_SERVER_URL; stopped after the test.</summary>

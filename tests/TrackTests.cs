@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using NUnit.Framework;
 using SonicDash.Player;
 using SonicDash.Splines;
@@ -11,13 +10,6 @@ using UnityEngine;
 /// </summary>
 public class TrackTests : GameTest
 {
-    private readonly List<string> m_events = new List<string>();
-
-    private void Event_StartBankRings() { m_events.Add("StartBankRings"); }
-    private void Event_EnterTunnel() { m_events.Add("EnterTunnel"); }
-    private void Event_StartTeamSwap() { m_events.Add("StartTeamSwap"); }
-    private void Event_ExitTunnel() { m_events.Add("ExitTunnel"); }
-
     /// <summary>Launches the program; steps until the track InitialGameLoadComplete spawns is ready for the run.</summary>
     private static TracksManager BootToTheTrack()
     {
@@ -84,41 +76,5 @@ public class TrackTests : GameTest
         Assert.AreEqual(8, main.m_segments.Count);
         Assert.That(main.GetLastSegment().SegmentNumber, Is.GreaterThan(lastNumber));
         Assert.AreEqual(main.m_segments[0].EndPoints[1].Location.ToString(), main.m_segments[1].transform.position.ToString());
-    }
-
-    /// <summary>
-    /// With a team of two the junction timer brings a fork; the runner takes its left lane into
-    /// the tunnel, and once the swap has chosen, the tunnel exit leads out again.
-    /// </summary>
-    [Test]
-    public void JunctionSideLane_RaisesTunnelEventsInOrder()
-    {
-        Character sonic = StartRunPastTheTutorial();
-        CharacterLoader.Instance.SetCharacterToLoad(SonicDash.Constants.CharacterDefines.Type.Tails, 0);
-        foreach (string name in new[] { "StartBankRings", "EnterTunnel", "StartTeamSwap", "ExitTunnel" })
-        {
-            HLEventDispatch.RegisterInterest(name, this);
-        }
-        Track main = TracksManager.Instance.GetTrack(Track.Type.Main);
-
-        Assert.IsTrue(Engine.RunUntil(() => main.m_segments.Exists(s => s.IsFork()), 60 * 40));
-        // As the player does: the lane change at the fork (the side lanes before it hold the track's obstacles).
-        TrackSegment fork = main.m_segments.Find(s => s.IsFork());
-        Assert.IsTrue(Engine.RunUntil(() => main.m_segments.IndexOf(fork) - main.m_segments.IndexOf(sonic.CurrentSegment) <= 1, 60 * 20), "at the fork");
-        Swipe(Vector2.left);
-        Assert.IsTrue(Engine.RunUntil(() => m_events.Contains("StartTeamSwap"), 60 * 30));
-        CollectionAssert.AreEqual(new[] { "StartBankRings", "EnterTunnel", "StartTeamSwap" }, m_events);
-        Assert.AreEqual(TrackSegment.Type.Tunnel, sonic.CurrentSegment.SegmentType);
-
-        // The team swap holds the runner in the tunnel while the player picks; its part once a
-        // character is picked (Team.PerformTeamSwap): the zone change, the tunnel exit, the runner on.
-        Assert.IsTrue(Engine.RunUntil(() => sonic.MainTrackMovementController.TrackerPaused, 300));
-        HLEventDispatch.GenerateEvent("ChangeZone");
-        Assert.IsTrue(Engine.RunUntil(() => !TracksManager.Instance.IsLoading, 600));
-        Assert.AreEqual("Zone3", TrackResourcesManager.Instance.CurrentZoneID);
-        TracksManager.Instance.GenerateTunnelExit(sonic.TrackRunner.GetCurrentSegment(), false);
-        sonic.MainTrackMovementController.TrackerPaused = false;
-        Assert.IsTrue(Engine.RunUntil(() => m_events.Contains("ExitTunnel"), 60 * 30));
-        CollectionAssert.AreEqual(new[] { "StartBankRings", "EnterTunnel", "StartTeamSwap", "ExitTunnel" }, m_events);
     }
 }

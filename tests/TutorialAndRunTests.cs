@@ -27,16 +27,19 @@ public class TutorialAndRunTests : GameTest
     public void ListenToTheRun()
     {
         m_events.Clear();
-        foreach (string name in new[] { "CutsceneFinished", "StartTeamSwap", "TeamSwapCharacterSelected", "EndTeamSwap", "OnPlayerDeath", "OnRevive", "EndRunning" })
+        foreach (string name in new[] { "CutsceneFinished", "StartBankRings", "EnterTunnel", "StartTeamSwap", "TeamSwapCharacterSelected", "EndTeamSwap", "ExitTunnel", "OnPlayerDeath", "OnRevive", "EndRunning" })
         {
             HLEventDispatch.RegisterInterest(name, this, HLEventDispatch.Priority.Lowest);
         }
     }
 
     private void Event_CutsceneFinished() { m_events.Add("CutsceneFinished"); }
+    private void Event_StartBankRings() { m_events.Add("StartBankRings"); }
+    private void Event_EnterTunnel() { m_events.Add("EnterTunnel"); }
     private void Event_StartTeamSwap() { m_events.Add("StartTeamSwap"); }
     private void Event_TeamSwapCharacterSelected() { m_events.Add("TeamSwapCharacterSelected"); }
     private void Event_EndTeamSwap() { m_events.Add("EndTeamSwap"); }
+    private void Event_ExitTunnel() { m_events.Add("ExitTunnel"); }
     private void Event_OnPlayerDeath(PlayerStateWriter writer) { m_events.Add("OnPlayerDeath"); }
     private void Event_OnRevive() { m_events.Add("OnRevive"); }
     private void Event_EndRunning(PlayerStateWriter writer, string reason) { m_events.Add("EndRunning " + reason); }
@@ -100,8 +103,9 @@ public class TutorialAndRunTests : GameTest
         Assert.AreEqual("landing", MenuSystem.Instance.CurrentPage.Identifier);
     }
 
-    // J16: a team of two takes a junction's side lane into the tunnel; the player picks Tails on the
-    // switch page, and the swap ends with Tails running, input back and speed-up on again.
+    // J12 / J16: a team of two takes a junction's side lane into the tunnel (its rings banked); the
+    // player picks Tails on the switch page, the zone changes, and the swap ends with Tails running,
+    // input back and speed-up on again, out through the tunnel exit.
     [Test]
     public void TeamSwapAtAJunction_EndsWithTheNewRunnerInControl()
     {
@@ -128,6 +132,9 @@ public class TutorialAndRunTests : GameTest
         Assert.IsTrue(tails.EnableInput);
         Assert.IsTrue(tails.TrackRunner.IncreaseSpeed);
         Assert.AreEqual(Team.SwapState.None, Team.Instance.TeamSwapState);
+        Assert.AreEqual("Zone3", TrackResourcesManager.Instance.CurrentZoneID);
+        Assert.IsTrue(Engine.RunUntil(() => m_events.Contains("ExitTunnel"), 60 * 30), "ExitTunnel");
+        CollectionAssert.AreEqual(new[] { "StartBankRings", "EnterTunnel", "StartTeamSwap", "TeamSwapCharacterSelected", "EndTeamSwap", "ExitTunnel" }, m_events.Where(e => e != "CutsceneFinished"));
     }
 
     /// <summary>Steps until the tutorial's checkpoint has slowed the game to a stop for the gesture its page shows.</summary>
@@ -230,12 +237,12 @@ public class TutorialAndRunTests : GameTest
         Assert.That(gains, Is.All.Matches<int>(gain => gain % 2 == 0), string.Join(",", gains));
     }
 
-    /// <summary>With no rings held, runs the runner into a soft obstacle placed in its lane; steps until the revive dialog asks.</summary>
+    /// <summary>With no rings held, runs the runner into a crab put in its lane; steps until the revive dialog asks.</summary>
     private void DieAndWaitForTheReviveDialog(Character runner)
     {
-        Assert.IsTrue(Engine.RunUntil(() => runner.StateText == "Running" && !runner.Invincibility.Invincible && !runner.IsInShieldMode() && !Dashing.Instance.IsDashing, 60 * 20), "vulnerable");
+        Assert.IsTrue(Engine.RunUntil(() => runner.StateText == "Running" && runner.MainTrackMovementController.isVulnerabletoEnemies() && !runner.Invincibility.Invincible && !runner.IsInShieldMode() && !Dashing.Instance.IsDashing, 60 * 20), "vulnerable");
         Scoring.Instance.ResetCurrentHeldRings();
-        ObstacleAhead(runner, ObstacleCollision.Density.Soft, 1f);
+        CrabAhead(runner, 1f);
         Assert.IsTrue(Engine.RunUntil(() => DialogSystem.Instance.IsPageOpen(DialogPageIdentifier.revive), 60 * 6), "revive dialog");
     }
 
