@@ -87,9 +87,8 @@ public static class Program
             .FirstOrDefault(t => (t.Name == typeName || t.FullName == typeName) && typeof(Component).IsAssignableFrom(t));
         Component component = type == null ? null : UnityEngine.Object.FindObjectsOfType(type).Cast<Component>().FirstOrDefault(c => objectName == null || c.gameObject.name == objectName);
         MethodInfo method = type == null ? null : type.GetMethods(BindingFlags.Public | BindingFlags.Instance).FirstOrDefault(m => m.Name == methodName && m.GetParameters().Length == (argument == null ? 0 : 1));
-        if (type == typeof(AlleLorController) && Array.IndexOf(ScreenCommands.PaidContentMessages, methodName) >= 0)
+        if (type == typeof(AlleLorController) && ScreenCommands.RefusesPaidContent("tap", target, methodName))
         {
-            Console.WriteLine("tap: " + target + " refused: no store or ad network answers here, purchases and rewarded videos end unpaid");
             return true;
         }
         if (component == null || method == null)

@@ -95,13 +95,23 @@ public static class ScreenCommands
     /// The native messages that hand over paid or rewarded content: no store or ad network answers
     /// here, so purchases and rewarded videos end unpaid and a typed line can't say otherwise.
     /// </summary>
-    public static readonly string[] PaidContentMessages = { "ProvideContent", "FileIAPPurchase", "StoreRestoreComplete", "RewardedVideoEnded" };
+    private static readonly string[] s_paidContentMessages = { "ProvideContent", "FileIAPPurchase", "StoreRestoreComplete", "RewardedVideoEnded" };
+
+    /// <summary>True, saying so after the command's name, if the method is one of those messages.</summary>
+    public static bool RefusesPaidContent(string command, string target, string method)
+    {
+        if (Array.IndexOf(s_paidContentMessages, method) < 0)
+        {
+            return false;
+        }
+        Console.WriteLine(string.Format("{0}: {1} refused: no store or ad network answers here, purchases and rewarded videos end unpaid", command, target));
+        return true;
+    }
 
     private static void Send(string name, string method, string text)
     {
-        if (Array.IndexOf(PaidContentMessages, method) >= 0)
+        if (RefusesPaidContent("send", name + "." + method, method))
         {
-            Console.WriteLine(string.Format("send: {0}.{1} refused: no store or ad network answers here, purchases and rewarded videos end unpaid", name, method));
             return;
         }
         GameObject go = Find(name);
