@@ -13,7 +13,7 @@ using UnityEngine.UI;
 /// PERSISTENT_DATA_PATH, else ./persistent), loads the boot scene and steps frames at 60 per second,
 /// printing what the game logs. Lines on standard input stand in for the touch screen:
 ///   tap [Object/]Component.Method [argument]   calls that public handler on the live component (on that object), as its button would;
-///     where the screen holds a button or toggle wired to it, presses that control (nothing while it is hidden or not interactable)
+///     where the screen holds buttons or toggles wired to it, presses a live, interactable one (nothing while all are hidden or not interactable)
 ///   tap | swipe left|right|up|down | back   a touch, a swipe or the back key, for the game's input
 ///   background | foreground   the app sent to the background and back (OnApplicationFocus, OnApplicationPause)
 ///   press, drag, send, deeplink, look   one named control, the native side, what shows (ScreenCommands)
@@ -112,18 +112,19 @@ public static class Program
         return true;
     }
 
-    /// <summary>The button or toggle on the component's screen whose listener calls that handler (itself, or a listener wrapping it), if any.</summary>
+    /// <summary>The button or toggle on the component's screen whose listener calls that handler (itself, or a listener wrapping it), if any: a live, interactable one where there is one.</summary>
     private static Selectable Control(Component component, MethodInfo method)
     {
         FieldInfo listeners = typeof(UnityEventBase).GetField("m_runtimeCalls", BindingFlags.Instance | BindingFlags.NonPublic);
         Func<Delegate, bool> calls = null;
         calls = d => d.Target == (object)component && d.Method.Name == method.Name
             || d.Target != null && d.Target.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public).Any(f => f.GetValue(d.Target) is Delegate inner && calls(inner));
-        return component.transform.root.GetComponentsInChildren<Selectable>(true).FirstOrDefault(s =>
+        Selectable[] controls = component.transform.root.GetComponentsInChildren<Selectable>(true).Where(s =>
         {
             UnityEventBase onUse = s is Toggle toggle ? toggle.onValueChanged : s is Button button ? button.onClick : null;
             return onUse != null && listeners.GetValue(onUse) is List<Delegate> list && list.Any(calls);
-        });
+        }).ToArray();
+        return controls.FirstOrDefault(s => s.IsActive() && s.IsInteractable()) ?? controls.FirstOrDefault();
     }
 
     /// <summary>A typed argument as a button's event passes it: an enum value by name, else the text converted.</summary>

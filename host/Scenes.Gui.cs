@@ -100,7 +100,7 @@ public static partial class Scenes
         { "pause", content => MakeUI<RequestPause>("Pause Buttons", content) },
         { "menu_hud", MenuHudContent },
         { "inbox", content => ListContent(content, "Inbox Panel", "InboxBanner", typeof(InboxBanner), typeof(InboxPrizeIcon)) },
-        { "events", content => { Transform banner = ListContent(content, "Events Panel", "Event Banner", typeof(EventBanner), null).transform; Set(banner.GetComponent<EventBanner>(), "m_progressLabel", PercentageLabel(banner)); RankingLabels(banner.GetComponent<EventBanner>()); } },
+        { "events", content => EventBannerContent(ListContent(content, "Events Panel", "Event Banner", typeof(EventBanner), null).GetComponent<EventBanner>()) },
         { "results", ResultsContent },
         { "ingame_countdown", content => SelfClosing(content, OverlayPageIdentifier.ingame_countdown, 1f) },
         { "ingame_ringsbanked", content => SelfClosing(content, OverlayPageIdentifier.ingame_ringsbanked, 2f) },
@@ -129,6 +129,7 @@ public static partial class Scenes
         { "sprite_drop_dialog", (page, content) => DialogButton("Close Sprite Drop Button", content) },
         { "inbox_message", (page, content) => DialogButton("Close Message Button", content) },
         { "purchaseconfirmation", PurchaseConfirmationControls },
+        { "revive", ReviveControls },
         { "currency_shortfall", CurrencyShortfallControls },
         { "character_unpurchased", CharacterPurchaseControls },
         { "daily_login_bonus", DailyLoginBonusControls },
@@ -154,17 +155,24 @@ public static partial class Scenes
         }
     }
 
-    /// <summary>The menu bar's inbox and events buttons (`tap InboxButton/OpenMenuPage.OpenPage`).</summary>
+    /// <summary>The menu bar's inbox, events and store buttons (`press EventsButton`).</summary>
     private static void MenuHudContent(Transform content)
     {
-        Set(MakeUI<OpenMenuPage>("InboxButton", content), "m_pageToOpen", (MenuPageIdentifier)GuiList.IdentifierToCRC("inbox"));
-        Set(MakeUI<OpenMenuPage>("EventsButton", content), "m_pageToOpen", MenuPageIdentifier.events);
+        OpenerButton<OpenMenuPage>("InboxButton", content, (MenuPageIdentifier)GuiList.IdentifierToCRC("inbox"));
+        OpenerButton<OpenMenuPage>("EventsButton", content, MenuPageIdentifier.events);
         OpenerButton<OpenMenuPage>("StoreButton", content, (MenuPageIdentifier)GuiList.IdentifierToCRC("ring_store"));
     }
 
-    /// <summary>An event banner's ranking panel: the player's rank and the number of players, shown for a ranking event.</summary>
-    private static void RankingLabels(EventBanner banner)
+    /// <summary>
+    /// An event banner: its button opening its own event (a call named in the event's data, so each
+    /// copy of the banner opens its own), the progress panel with its percentage label, and the
+    /// ranking panel (the player's rank and the number of players); the banner shows the one its event's kind takes.
+    /// </summary>
+    private static void EventBannerContent(EventBanner banner)
     {
+        Persistent(banner.gameObject.AddComponent<UnityEngine.UI.Button>().onClick, banner, "ShowEventInfo");
+        GameObject progress = MakeUI("Progress", banner.transform);
+        Set(Set(banner, "m_progress", progress), "m_progressLabel", PercentageLabel(progress.transform));
         GameObject ranking = MakeUI("Ranking", banner.transform);
         Set(Set(Set(banner, "m_ranking", ranking), "m_rank", MakeUI<UnityEngine.UI.Text>("Rank", ranking.transform).gameObject), "m_total", MakeUI<UnityEngine.UI.Text>("Total", ranking.transform).gameObject);
     }
@@ -317,8 +325,9 @@ public static partial class Scenes
     /// <summary>
     /// The sprites page: the grid (its buttons copied from the grid button prefab: the item, its
     /// events and image; `tap SpriteSelectPage.OnInteractionButton N` picks cell N), the three team
-    /// slots' images, the upgrade and evolve buttons (the upgrade's price under it), the next
-    /// upgrade's text and the done button back to the landing page (hiding saves the slots).
+    /// slots' images, the upgrade and evolve buttons (the upgrade's price under it; each calls the
+    /// page's handler), the next upgrade's text and the done button back to the landing page
+    /// (hiding saves the slots).
     /// </summary>
     private static void SpriteSelectContent(Transform content)
     {
@@ -361,13 +370,16 @@ public static partial class Scenes
         Set(page, "m_evolveLevelButton", content.Find("Evolve Button").GetComponent<UnityEngine.UI.Button>());
         Set(page, "m_nextUpgradeObject", content.Find("Next Upgrade Text").GetComponent<UnityEngine.UI.Text>());
         Set(page, "m_nextUpgradeString", Lorsalio.Localisation.LanguageStringIdentifier.SPRITE_NEXT_UPGRADE);
+        content.Find("Upgrade Button").GetComponent<UnityEngine.UI.Button>().onClick.AddListener(sprites.OnUpgradeClicked);
+        content.Find("Evolve Button").GetComponent<UnityEngine.UI.Button>().onClick.AddListener(sprites.OnEvolveClicked);
     }
 
     /// <summary>
     /// The team page: the selected character's info, the three team slots (a portrait per
     /// character), the carousel of characters (each with its border button, its unlock price and
     /// its locked badge), the buy and upgrade buttons (each a price helper over its cost label), the
-    /// info and runners buttons, and the done button back to the landing page (hiding saves the team).
+    /// info and runners buttons (the page offers no handler for the info button: it stays out of
+    /// sight), and the done button back to the landing page (hiding saves the team).
     /// </summary>
     private static void CharacterSelectContent(Transform content)
     {
@@ -396,7 +408,7 @@ public static partial class Scenes
         Set(carousel, "m_carouselElements", elements);
         PriceHelper(MakeUI<UnityEngine.UI.Button>("Buy Button", content).transform, "Cost", string.Empty);
         PriceHelper(MakeUI<UnityEngine.UI.Button>("Upgrade Button", content).transform, "Cost", Vendor.Constants.CharacterUpgradeName);
-        MakeUI<UnityEngine.UI.Button>("Info Button", content);
+        MakeUI<UnityEngine.UI.Button>("Info Button", content).gameObject.SetActive(false);
         MakeUI<UnityEngine.UI.Button>("Show Runners Button", content);
         OpenPreviousMenuPage done = MakeUI<OpenPreviousMenuPage>("Done Button", content);
         done.gameObject.AddComponent<UnityEngine.UI.Button>().onClick.AddListener(done.OpenPage);
@@ -410,7 +422,7 @@ public static partial class Scenes
         Set(helper, "m_price", Set(new PropertyReference { target = MakeUI<UnityEngine.UI.Text>(label, holder) }, "m_propertyName", "text"));
     }
 
-    /// <summary>The team page's buttons and the labels its bindings show.</summary>
+    /// <summary>The team page's buttons (buy, upgrade and each character's, which puts it in the current slot, call the page's handlers) and the labels its bindings show.</summary>
     private static void CharacterSelectWiring(GuiPage page, Transform content)
     {
         Transform buy = content.Find("Buy Button"), upgrade = content.Find("Upgrade Button");
@@ -422,6 +434,13 @@ public static partial class Scenes
         Set(page, "m_abilityUpgradeCost", Set(new PropertyReference { target = upgrade.Find("Cost").GetComponent<UnityEngine.UI.Text>() }, "m_propertyName", "text"));
         Set(page, "m_infoButtonInteraction", content.Find("Info Button").GetComponent<UnityEngine.UI.Button>());
         Set(page, "m_showRunnersButton", content.Find("Show Runners Button").GetComponent<UnityEngine.UI.Button>());
+        buy.GetComponent<UnityEngine.UI.Button>().onClick.AddListener(((CharacterSelectPage)page).PurchaseCharacter);
+        upgrade.GetComponent<UnityEngine.UI.Button>().onClick.AddListener(((CharacterSelectPage)page).UpgradeAbilityLevel);
+        foreach (CharacterSelectionButton element in content.GetComponentsInChildren<CharacterSelectionButton>(true))
+        {
+            SonicDash.Constants.CharacterDefines.Type character = element.GetCharacter();
+            element.GetComponent<UnityEngine.UI.Button>().onClick.AddListener(() => ((CharacterSelectPage)page).AddToCurrentSlot(character));
+        }
     }
 
     /// <summary>
@@ -548,7 +567,7 @@ public static partial class Scenes
     /// <summary>
     /// The rest of the debug menu: the crash button's crasher (off until pressed), the test
     /// notification (the free sprite drop's), the smash mode hook, the frame rate readout, and two
-    /// pages, each shown by its tab: the status bar, hidden at start by its toggler, and the
+    /// pages, each shown by its tab: the status bar, hidden at start by its toggler (its tab flips it), and the
     /// abilities page (off in the scene; its buttons change the selected character and its level).
     /// </summary>
     private static void DebugMenuPages(Transform debugMenu)
@@ -565,8 +584,14 @@ public static partial class Scenes
         {
             Set(status, label, MakeUI<UnityEngine.UI.Text>(label, status.transform));
         }
-        status.gameObject.AddComponent<SonicDash.DebugToggle.DebugToggler>();
-        MakeUI<UnityEngine.UI.Button>("Status Tab", debugMenu).onClick.AddListener(() => status.gameObject.SetActive(true));
+        SonicDash.DebugToggle.DebugToggler toggler = status.gameObject.AddComponent<SonicDash.DebugToggle.DebugToggler>();
+        // The tab hides and shows the bar through its toggler, which shows again only a bar it hid while shown; the first show is the tab's own.
+        MakeUI<UnityEngine.UI.Button>("Status Tab", debugMenu).onClick.AddListener(() =>
+        {
+            bool show = !status.gameObject.activeSelf;
+            toggler.SetDebugObjectActive(show);
+            if (show && !status.gameObject.activeSelf) { status.gameObject.SetActive(true); }
+        });
         GameObject abilities = MakeUI("Abilities Page", debugMenu);
         abilities.SetActive(false);
         AbilitiesDebugHandler handler = abilities.AddComponent<AbilitiesDebugHandler>();

@@ -329,6 +329,8 @@ public static partial class Scenes
         MainTrackMovementControllerParameters movement = defaults.m_mainTrackMovementControllerParameters;
         movement.m_laneChangeRatio = Curve(0f, 0f, 0.25f, 1f);
         movement.m_laneChangeRatioRails = Curve(0f, 0f, 0.25f, 1f);
+        // A lane change on the rails hops from rail to rail: up 1 unit halfway across, down at the end.
+        movement.m_railsLaneChangeJumpHeight = Curve(0f, 0f, 0.5f, 1f, 1f, 0f);
         movement.m_jumpingHeight = Curve(0f, 0f, 0.3f, 1f, 0.6f, 0f);
         // A slam drops the runner at 30 units a second (half a second from a spring's apex).
         movement.m_slamSpeed = Curve(0f, 30f, 0.3f, 30f);

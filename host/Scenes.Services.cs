@@ -151,6 +151,15 @@ public static partial class Scenes
         ActionButton("Cancel Purchase Button", content, ((PurchaseDialog)page).CancelPurchase);
     }
 
+    /// <summary>The revive offer: revive for its price, by a video (shown while one is ready), and decline, its cancel button.</summary>
+    private static void ReviveControls(GuiPage page, Transform content)
+    {
+        ReviveDialog revive = (ReviveDialog)page;
+        ActionButton("Revive Button", content, revive.ReviveWithRings);
+        Set(revive, "m_videoButton", ActionButton("Video Revive Button", content, revive.ReviveWithVideo).gameObject);
+        ActionButton("Cancel Revive Button", content, revive.Decline);
+    }
+
     /// <summary>The shortfall offer: the red star ring and the money buy buttons (the page shows the one its product takes) and cancel.</summary>
     private static void CurrencyShortfallControls(GuiPage page, Transform content)
     {
@@ -250,15 +259,21 @@ public static partial class Scenes
         DialogButton("Cancel Sprite Button", content);
     }
 
-    /// <summary>The VIP dialog: its screens set as it shows, the offer's buy buttons (money, red star rings) and close.</summary>
+    /// <summary>
+    /// The VIP dialog: its screens set as it shows, the offer (advert) and the VIP's own (bought),
+    /// each with the buy buttons (money, red star rings), and close.
+    /// </summary>
     private static void VipControls(GuiPage page, Transform content)
     {
         VipMode vip = page.GetComponent<VipMode>();
         page.m_onShow.AddListener(vip.SetScreenState);
-        GameObject advert = MakeUI("Advert", content);
-        Set(Set(vip, "m_advertTriggers", advert), "m_boughtTriggers", MakeUI("Bought", content));
-        ActionButton("Buy VIP Button", advert.transform, vip.PurchaseVipModeMoney);
-        ActionButton("Buy VIP With Red Star Rings Button", advert.transform, vip.PurchaseVipModeRedStarRings);
+        GameObject advert = MakeUI("Advert", content), bought = MakeUI("Bought", content);
+        Set(Set(vip, "m_advertTriggers", advert), "m_boughtTriggers", bought);
+        foreach (GameObject screen in new[] { advert, bought })
+        {
+            ActionButton("Buy VIP Button", screen.transform, vip.PurchaseVipModeMoney);
+            ActionButton("Buy VIP With Red Star Rings Button", screen.transform, vip.PurchaseVipModeRedStarRings);
+        }
         DialogButton("Close VIP Button", content);
     }
 

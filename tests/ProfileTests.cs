@@ -30,8 +30,8 @@ public class ProfileTests : GameTest
         Assert.That(GlobalSettings.Instance.MusicVolume, Is.EqualTo(1f));
     }
 
-    // J20: sent to the background mid-run, the game saves the device totals (the property store);
-    // the profile totals come from the player state, which only the run's end writes.
+    // J20: sent to the background mid-run, the game saves the device totals (the property store)
+    // and the profile totals (the player state) as they stand.
     [Test]
     public void J20_PlayerStatsSurviveAFreshStartThroughThePropertyStore()
     {
@@ -42,7 +42,21 @@ public class ProfileTests : GameTest
 
         Relaunch();
         Assert.That(PlayerStats.Instance.GetStat(PlayerStats.Stat.RingsCollected_TotalDevice), Is.EqualTo(rings).And.GreaterThan(0));
-        Assert.That(PlayerStats.Instance.GetStat(PlayerStats.Stat.RingsCollected_TotalProfile), Is.EqualTo(0));
+        Assert.That(PlayerStats.Instance.GetStat(PlayerStats.Stat.RingsCollected_TotalProfile), Is.EqualTo(rings));
+    }
+
+    // J06: a launch that ends no run keeps its session and its time open in the profile: the quit writes them.
+    [Test]
+    public void J06_ALaunchWithNoRunKeepsItsSessionTotals()
+    {
+        Boot();
+        Engine.Step(120);
+        long open = PlayerStats.Instance.GetStat(PlayerStats.Stat.TimeGameOpen_TotalProfile);
+        Engine.Quit();
+
+        Relaunch();
+        Assert.That(PlayerStats.Instance.GetStat(PlayerStats.Stat.NumSessions_TotalProfile), Is.EqualTo(2));
+        Assert.That(PlayerStats.Instance.GetStat(PlayerStats.Stat.TimeGameOpen_TotalProfile), Is.GreaterThanOrEqualTo(open).And.GreaterThan(0));
     }
 
     // J20: a run's profile totals go into the player state with the run's end (the quit's writer),

@@ -264,7 +264,7 @@ public class TutorialAndRunTests : GameTest
         DieAndWaitForTheReviveDialog(sonic);
         Assert.Contains("OnPlayerDeath", m_events);
         ReviveDialog dialog = Object.FindObjectOfType<ReviveDialog>();
-        Assert.IsFalse(dialog.transform.Find("Content/m_videoButton").gameObject.activeSelf);
+        Assert.IsFalse(dialog.transform.Find("Content/Video Revive Button").gameObject.activeSelf);
         dialog.ReviveWithRings();
         Assert.IsTrue(Engine.RunUntil(() => m_events.Contains("OnRevive"), 120), "OnRevive");
         Assert.AreEqual(4, PlayerState.Instance.RedStarRings);

@@ -44,12 +44,28 @@ namespace SonicDash
         {
             if (paused)
             {
-                HLPropertyStore.Save();
+                SaveOnLeaving();
             }
         }
 
         void OnApplicationQuit()
         {
+            SaveOnLeaving();
+        }
+
+        /// <summary>
+        /// As the app leaves, the profile's totals (PlayerStats: sessions, time open, ...) go into the
+        /// player state, so a launch that ends no run keeps them too; then the property store is saved.
+        /// </summary>
+        private void SaveOnLeaving()
+        {
+            if (PlayerState.Instance != null && PlayerStats.Instance != null)
+            {
+                using (PlayerStateWriter writer = new PlayerStateWriter("SessionStats"))
+                {
+                    PlayerStats.Instance.WriteValuesToPlayerState(writer);
+                }
+            }
             HLPropertyStore.Save();
         }
 
