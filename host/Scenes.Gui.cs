@@ -366,12 +366,13 @@ public static partial class Scenes
         Set(page, "m_evolveEvolvedImage", content.Find("Evolve Evolved Image").GetComponent<SpriteImageSelector>());
         Set(page, "m_spriteGrid", content.Find("Sprite Grid").GetComponent<UnityEngine.UI.GridLayoutGroup>());
         sprites.m_spriteSlotImageSelectors = content.GetComponentsInChildren<SpriteSlotImageSelector>(true);
-        Set(page, "m_upgradeLevelButton", content.Find("Upgrade Button").GetComponent<UnityEngine.UI.Button>());
-        Set(page, "m_evolveLevelButton", content.Find("Evolve Button").GetComponent<UnityEngine.UI.Button>());
+        UnityEngine.UI.Button upgrade = content.Find("Upgrade Button").GetComponent<UnityEngine.UI.Button>(), evolve = content.Find("Evolve Button").GetComponent<UnityEngine.UI.Button>();
+        Set(page, "m_upgradeLevelButton", upgrade);
+        Set(page, "m_evolveLevelButton", evolve);
         Set(page, "m_nextUpgradeObject", content.Find("Next Upgrade Text").GetComponent<UnityEngine.UI.Text>());
         Set(page, "m_nextUpgradeString", Lorsalio.Localisation.LanguageStringIdentifier.SPRITE_NEXT_UPGRADE);
-        content.Find("Upgrade Button").GetComponent<UnityEngine.UI.Button>().onClick.AddListener(sprites.OnUpgradeClicked);
-        content.Find("Evolve Button").GetComponent<UnityEngine.UI.Button>().onClick.AddListener(sprites.OnEvolveClicked);
+        upgrade.onClick.AddListener(sprites.OnUpgradeClicked);
+        evolve.onClick.AddListener(sprites.OnEvolveClicked);
     }
 
     /// <summary>

@@ -55,7 +55,8 @@ namespace SonicDash
 
         /// <summary>
         /// As the app leaves, the profile's totals (PlayerStats: sessions, time open, ...) go into the
-        /// player state, so a launch that ends no run keeps them too; then the property store is saved.
+        /// player state, so a launch that ends no run keeps them too; the writer's transaction saves
+        /// the property store (saved directly while there is no profile yet).
         /// </summary>
         private void SaveOnLeaving()
         {
@@ -66,7 +67,10 @@ namespace SonicDash
                     PlayerStats.Instance.WriteValuesToPlayerState(writer);
                 }
             }
-            HLPropertyStore.Save();
+            else
+            {
+                HLPropertyStore.Save();
+            }
         }
 
         public void PostTransaction(PlayerStateWriter writer)
