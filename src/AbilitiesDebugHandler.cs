@@ -57,19 +57,22 @@ public class AbilitiesDebugHandler : MonoBehaviour
 
 	private void OnIncreaseCharClicked()
 	{
-		EnumUtilities.AdjustValue(m_selectedCharacter, 1);
+		m_selectedCharacter = EnumUtilities.AdjustValue(m_selectedCharacter, 1);
 		RefreshTextFields();
 	}
 
 	private void OnDecreaseCharClicked()
 	{
-		EnumUtilities.AdjustValue(m_selectedCharacter, -1);
 		// From Sonic, the selection wraps to the last enum value, taken as count minus one. This
 		// holds only while the values run 0..n-1.
 		if (m_selectedCharacter == CharacterDefines.Type.Sonic)
 		{
 			m_selectedCharacter = (CharacterDefines.Type)EnumUtilities.GetCount<CharacterDefines.Type>();
 			m_selectedCharacter--;
+		}
+		else
+		{
+			m_selectedCharacter = EnumUtilities.AdjustValue(m_selectedCharacter, -1);
 		}
 		RefreshTextFields();
 	}
