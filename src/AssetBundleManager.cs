@@ -72,13 +72,24 @@ public class AssetBundleManager : MonoSingleton<AssetBundleManager>
         if ( File.Exists( filePath ) )
         {
             XmlSerializer serializer = new XmlSerializer( typeof(AssetBundleDownloadStatus) );
-            FileStream file = new FileStream( filePath, FileMode.Open );
-            XmlReaderSettings settings = new XmlReaderSettings();
-            settings.XmlResolver = null;
-            XmlReader reader = XmlReader.Create( file, settings );
-            m_assetBundlesDownloadStatus = serializer.Deserialize( reader ) as AssetBundleDownloadStatus;
-            reader.Close();
-            file.Close();
+            using ( FileStream file = new FileStream( filePath, FileMode.Open ) )
+            {
+                XmlReaderSettings settings = new XmlReaderSettings();
+                settings.XmlResolver = null;
+                using ( XmlReader reader = XmlReader.Create( file, settings ) )
+                {
+                    try
+                    {
+                        m_assetBundlesDownloadStatus = serializer.Deserialize( reader ) as AssetBundleDownloadStatus;
+                    }
+                    catch ( InvalidOperationException )
+                    {
+                        return false;
+                    }
+                    reader.Close();
+                    file.Close();
+                }
+            }
             return true;
         }
         return false;
@@ -292,6 +303,10 @@ public class AssetBundleManager : MonoSingleton<AssetBundleManager>
             return new AssetBundleHandle(  assetBundleRef );
         }
         AssetBundleCatalog.AssetBundleData catalogData = GetCurrentCatalog().GetAssetBundleDataForBundleName( assetBundleName );
+        if ( catalogData == null )
+        {
+            return null;
+        }
 
         return LoadAssetBundle( catalogData );
     }
@@ -364,7 +379,7 @@ public class AssetBundleManager : MonoSingleton<AssetBundleManager>
                                                 m_assetBundlesDownloadStatus.GetCRCForBundle(assetBundleRef.m_assetBundleName).ToString("X"), 
                                                 localBundleData.CRC.ToString("X") )  );
                     assetBundleRef.m_isLatest = localBundleData.CRC == bundleData.CRC;
-                    MonoSingleton<AssetBundleManager>.Instance.StartCoroutine( PrepareBundle( assetBundleRef, localBundleData.CRC, false ) );
+                    yield return MonoSingleton<AssetBundleManager>.Instance.StartCoroutine( PrepareBundle( assetBundleRef, localBundleData.CRC, false ) );
                     yield break;
                 }
             }
@@ -376,7 +391,7 @@ public class AssetBundleManager : MonoSingleton<AssetBundleManager>
                                     m_assetBundlesDownloadStatus.GetCRCForBundle(assetBundleRef.m_assetBundleName).ToString("X"), 
                                     crcToLoad.ToString("X") )  );
         assetBundleRef.m_isLatest = crcToLoad == bundleData.CRC;
-        MonoSingleton<AssetBundleManager>.Instance.StartCoroutine( PrepareBundle( assetBundleRef, crcToLoad, false ) );
+        yield return MonoSingleton<AssetBundleManager>.Instance.StartCoroutine( PrepareBundle( assetBundleRef, crcToLoad, false ) );
     }
 
     static IEnumerator PrepareBundle( AssetBundleRef assetBundleRef, int crc, bool localCheckOnly )
@@ -675,6 +690,7 @@ public class AssetBundleManager : MonoSingleton<AssetBundleManager>
             m_assetBundleName = assetBundleRef.m_assetBundleName;
             m_version = assetBundleRef.m_version;
             m_crc = assetBundleRef.m_crc;
+            m_url = assetBundleRef.m_url;
             m_isLatest = assetBundleRef.m_isLatest;
             m_loadInProgress = assetBundleRef.m_loadInProgress;
             m_errorOccurred = assetBundleRef.m_errorOccurred;
