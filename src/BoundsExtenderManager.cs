@@ -6,7 +6,7 @@ using System.Collections.Generic;
 /// </summary>
 public class BoundsExtenderManager : MonoSingleton<BoundsExtenderManager> 
 {
-	public Queue<BoundsExtender> m_pendingExtenders;
+	public Queue<BoundsExtender> m_pendingExtenders = new Queue<BoundsExtender>();
 	public int m_numberToProcess = 10;
 
 	public BoundsExtenderManager()
@@ -15,8 +15,9 @@ public class BoundsExtenderManager : MonoSingleton<BoundsExtenderManager>
 
 	void Start () 
 	{
-		// The queue exists only after this Start, so AddExtender must not run before it.
-		m_pendingExtenders = new Queue<BoundsExtender>();
+		// The queue is created with the manager, so AddExtender may run before this Start.
+		if (m_pendingExtenders == null)
+			m_pendingExtenders = new Queue<BoundsExtender>();
 	}
 	
 	// In our preloading world, we cannot afford any significant performance drain :>
