@@ -85,6 +85,13 @@ namespace Lorsalio.Localisation
             
             string separator       = HLLanguage.Strings.GetString(m_separatorStringID);
             string decimalSeparator= HLLanguage.Strings.GetString(m_decimalSeparatorStringID);
+
+            if(separator == null || decimalSeparator == null)
+            {
+                // Strings not available yet, so build the formatter on a later call.
+                m_numberFormatter = null;
+                return;
+            }
             
             // A "*" in the strings stands for a space separator.
             if(separator == "*")
