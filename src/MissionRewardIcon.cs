@@ -65,6 +65,10 @@ public class MissionRewardIcon : MonoBehaviour
 		{
 			currentMission = MissionManager.Instance.GetNextMission(m_IsChainA);
 		}
+		if (m_boxTag != null)
+		{
+			m_boxTag.SetActive(false);
+		}
 		if (currentMission != null)
 		{
 			Reward prizeData = currentMission.GetComponent<Reward>();

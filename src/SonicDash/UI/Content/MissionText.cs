@@ -203,7 +203,11 @@ namespace SonicDash.UI.Content
 						break;
 				}
 				// The box tag applies to every text type, and shows only when a prize box gives
-				// more than one; a single box hides it.
+				// more than one; a single box or any other prize hides it.
+				if (m_boxTag != null)
+				{
+					m_boxTag.SetActive(false);
+				}
 				if (prizeData != null && PrizeBoxManager.Instance.IsProductPrizeBox(prizeData.ProductID) && m_boxTag != null)
 				{
 					m_boxTag.SetActive(prizeData.RewardInteger > 1);
