@@ -61,6 +61,8 @@ public class PauseSystem : MonoSingleton<PauseSystem>
 				if(m_unpausing != null)
 				{
 					StopCoroutine(m_unpausing);
+					m_unpausing = null;
+					IsUnpausing = false;
 				}
 				OverlaySystem.Instance.HidePage(OverlayPageIdentifier.ingame_countdown);
 				RequestPause(false);
