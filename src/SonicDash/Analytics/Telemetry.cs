@@ -160,7 +160,7 @@ namespace SonicDash.Analytics
         /// <summary>
         /// Builds the metrics order from team positions 1, 0, 2 rather than 0, 1, 2. Team position
         /// 1 always goes to index 0. If position 0 is None, position 2 moves up to index 1 and
-        /// index 2 is left as it was. For example, a team [Sonic, Tails, Amy] is stored as [Tails,
+        /// index 2 is set to None. For example, a team [Sonic, Tails, Amy] is stored as [Tails,
         /// Sonic, Amy].
         /// </summary>
         private void SetStartingCharactersInMetricsOrder()
@@ -173,6 +173,7 @@ namespace SonicDash.Analytics
             if (m_chars[1] == CharacterDefines.Type.None)
             {
                 m_chars[1] = Team.Instance.GetCharacterType(2);
+                m_chars[2] = CharacterDefines.Type.None;
             }
             else
             {
@@ -183,13 +184,15 @@ namespace SonicDash.Analytics
         /// <summary>
         /// Packs the run sprite slots into m_sprites in the order Slot1, Slot0, Slot2, moving
         /// filled slots forward over empty ones. For example, Slot1 empty, Slot0 = A and Slot2 = B
-        /// gives [A, B, previous value]. Index 2 is only written when all three slots are filled.
+        /// gives [A, B, null]. Indexes left unfilled are cleared to null.
         /// </summary>
         private void SetStartingSpritesInMetricsOrder()
         {
             // We try to keep the order of metrics fields (Sprite0, Sprite1, Sprite2) always the same for our analytics
             // To achieve the order, we set the right order of sprites once at the beginning of the run
             m_sprites[0] = SpriteInventory.Instance.GetSpriteInSlot((int)SpriteSlotDefines.RunSpriteSlot.Slot1);
+            m_sprites[1] = null;
+            m_sprites[2] = null;
             if (m_sprites[0] == null)
             {
                 m_sprites[0] = (SpriteInventory.Instance.GetSpriteInSlot((int)SpriteSlotDefines.RunSpriteSlot.Slot0));
@@ -1484,12 +1487,12 @@ namespace SonicDash.Analytics
             // Log upgrade metrics
             int characterUpgradesTotal = 0;
             int characterEvolvesTotal = 0;
-            // The evolve term uses previousLevel for every enum value, so the total is that term
-            // multiplied by the number of character types.
+            // The evolve term uses each character's own level.
             foreach (CharacterDefines.Type value in Enum.GetValues(typeof(CharacterDefines.Type)))
             {
-                characterUpgradesTotal += PlayerState.Instance.GetCharacterState(value).UpgradableLevel;
-                characterEvolvesTotal += (previousLevel >= abilityQuail2Level ? 2 : previousLevel >= abilityQuail1Level ? 1 : 0);
+                int valueLevel = PlayerState.Instance.GetCharacterState(value).UpgradableLevel;
+                characterUpgradesTotal += valueLevel;
+                characterEvolvesTotal += (valueLevel >= abilityQuail2Level ? 2 : valueLevel >= abilityQuail1Level ? 1 : 0);
             }
 
             VendorProduct product = MonoSingleton<Vendor>.Instance.GetProduct(vendorContext.ProductID);
