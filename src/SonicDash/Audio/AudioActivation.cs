@@ -84,6 +84,7 @@ namespace SonicDash.Audio
 						// trigger turns off.
 						if (m_audioSource.loop || m_stopOnDisable) {
 							m_audioSource.Stop ();
+							m_audioPaused = false;
 						}
 					} 
 				}
