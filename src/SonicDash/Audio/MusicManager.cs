@@ -150,7 +150,8 @@ namespace SonicDash.Audio
                 yield return null;
             }
             
-            yield return StartCoroutine(ChangeVolumeOfCurrentMusic(originalVolume, fadeTimeAfterDuration, 0f, 0f));
+            float musicSetting = GlobalSettings.Instance.MusicVolume;
+            yield return StartCoroutine(ChangeVolumeOfCurrentMusic(musicSetting > 0f ? originalVolume / musicSetting : 0f, fadeTimeAfterDuration, 0f, 0f));
         }
         
         void Start()
