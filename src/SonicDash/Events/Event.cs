@@ -388,7 +388,7 @@ namespace SonicDash.Events {
 					// the required character was last selected) plus anything banked by earlier
 					// character swaps. For example, stored progress 40, current 100 and banked 15
 					// gives a score of 75.
-					score = m_definition.Criteria.GetProgress() - m_storedProgress + m_storedScore;
+					score = (RequiredCharacter != CharacterDefines.Type.None && m_currentCharacterType != RequiredCharacter) ? m_storedScore : m_definition.Criteria.GetProgress() - m_storedProgress + m_storedScore;
 				}
 
 				// Attach event data
@@ -592,7 +592,7 @@ namespace SonicDash.Events {
 					// This uses the same formula as the score sent at the end of a run, so the
 					// estimate shown mid-run matches what will be submitted. It only applies while
 					// a run is in progress.
-					unsubmittedProgress = m_definition.Criteria.GetProgress() - m_storedProgress + m_storedScore;
+					unsubmittedProgress = (RequiredCharacter != CharacterDefines.Type.None && m_currentCharacterType != RequiredCharacter) ? m_storedScore : m_definition.Criteria.GetProgress() - m_storedProgress + m_storedScore;
 				}
 
 				// Add unsubmitted progress to the official input from server
@@ -823,9 +823,10 @@ namespace SonicDash.Events {
 			if (m_definition.RankingRewards != null)
 			{
 				int rewardIndex = 0;
-				// This counts the thresholds that the rank is at or past. Thresholds are expected
-				// in ascending order. For example, thresholds 1, 10, 50 and rank 12 give index 2.
-				for (; rewardIndex < m_definition.RankingRewards.Length && rank >= m_definition.RankingRewards[rewardIndex].Threshold; rewardIndex++);
+				// This counts the thresholds that the rank is past, so a rank equal to a threshold
+				// earns that threshold's reward. Thresholds are expected in ascending order. For
+				// example, thresholds 1, 10, 50 and rank 12 give index 2, and rank 10 gives index 1.
+				for (; rewardIndex < m_definition.RankingRewards.Length && rank > m_definition.RankingRewards[rewardIndex].Threshold; rewardIndex++);
 				return rewardIndex;
 			}
 
@@ -1032,7 +1033,7 @@ namespace SonicDash.Events {
 						if (localScore > leaderboardScore) {
 							m_leaderboard.UpdateScore(ServerDispatch.SafeLocalPlayerID, localScore, null);
 						}
-					} else {
+					} else if (localScore >= 0) {
 						m_leaderboard.UpdateScore(ServerDispatch.SafeLocalPlayerID, localScore, null);
 					}
 				}

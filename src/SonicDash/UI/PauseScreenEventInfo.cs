@@ -422,10 +422,10 @@ namespace SonicDash.UI {
                     Content.RankingEventEntryPicker picker = m_nextRewardPlayerRankingEntry.GetComponent<Content.RankingEventEntryPicker>();
                     if (picker != null)
                     {
-                        // Looks up the reward tier for the rank just above. A positive result n
-                        // shows the row at index Threshold - 1 of ranking reward n - 1; otherwise
-                        // the first row is shown.
-                        int nextReward = theEvent.CalcRewardIndexFromRank(rankToDisplay - 1);
+                        // Looks up the player's reward tier. A positive result n shows the row at
+                        // index Threshold - 1 of ranking reward n - 1, the last rank of the next
+                        // better tier; otherwise the first row is shown.
+                        int nextReward = theEvent.CalcRewardIndexFromRank(rankToDisplay);
                         if (nextReward > 0)
                         {
                             SonicDash.Events.EventReward reward = theEvent.GetRankingReward(nextReward - 1);
