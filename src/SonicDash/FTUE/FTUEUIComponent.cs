@@ -52,13 +52,19 @@ namespace SonicDash.FTUE
             HLEventDispatch.UnregisterAllInterests(this);
         }
 
+        private void OnDisable()
+        {
+            onDisable();
+        }
+
         // Sets state if game is activated between In Game and respawn character screen.
         protected void onDisable()
         {
-            if((m_ActiveOnKnucklesTutorial && FTUEManager.Instance.GetKnucklesTutorialActive()) ||
-               (m_ActiveIfReplayingGameplayTutorial && FTUEManager.Instance.GetIsReplayingTutorial()))
+            if(m_PropertyToModify != null &&
+               ((m_ActiveOnKnucklesTutorial && FTUEManager.Instance.GetKnucklesTutorialActive()) ||
+               (m_ActiveIfReplayingGameplayTutorial && FTUEManager.Instance.GetIsReplayingTutorial())))
             {
-                // Unity calls OnDisable, so this lowercase method is not run as a Unity message.
+                // Unity calls OnDisable, which forwards to this lowercase method.
                 m_PropertyToModify.Set(!m_ActivateDeactivate);
             }
         }
