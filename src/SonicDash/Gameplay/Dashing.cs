@@ -236,7 +236,7 @@ namespace SonicDash.Gameplay
                 if (IsForcedStopNeeded())
                 {
                     //pause dash
-                    m_dashPausedAt = m_dashCharge;
+                    m_dashPausedAt = Mathf.Max(m_dashCharge, 0);
 
                     //pause camera
                     CameraStateMachine.Instance.SetState(CameraStates.Following);
