@@ -220,6 +220,7 @@ namespace SonicDash
 		public void SetNotificationsEnabled(bool b)
 		{
 			notificationsEnabled = b;
+			m_notificationsEnabled = b;
 		}
 		
 		// Gets whether Kamcord is enabled.
