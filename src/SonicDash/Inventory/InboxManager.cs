@@ -168,6 +168,7 @@ namespace SonicDash.Inventory
 			// products are a single entry carrying the full quantity.
 			if (MonoSingleton<PrizeBoxManager>.Instance.IsProductPrizeBox(productId))
             {
+                inboxItem.SetRewardInteger(1);
                 for (int i = 0; i < quantity; ++i)
                 {
                     writer.PlayerState.AddToInbox(inboxItem);
