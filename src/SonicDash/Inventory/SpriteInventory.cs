@@ -59,10 +59,10 @@ namespace SonicDash.Inventory
             else if (spriteDefinition.Type == SpriteDefines.SpriteType.Consumable)
             {
                 ConsumableSprite sprite = SpriteDatabase.Instance.GetConsumableSprite(spriteDefinition);
-                SpriteBehaviour.SpriteBehaviour behaviour = sprite.GetComponent<SpriteBehaviour.SpriteBehaviour>();
+                SpriteBehaviour.SpriteBehaviour behaviour = sprite ? sprite.GetComponent<SpriteBehaviour.SpriteBehaviour>() : null;
 
-                // sprite is dereferenced on the line before this check, so a missing sprite fails
-                // earlier.
+                // sprite is only dereferenced when present, so a missing sprite gives no
+                // instance.
                 if (sprite)
                 {
                     return new ConsumableSpriteInstance(sprite,behaviour);
@@ -77,7 +77,7 @@ namespace SonicDash.Inventory
             {
                 //Get sprite with stats from the database
                 DurableSprite sprite = SpriteDatabase.Instance.GetDurableSprite(spriteDefinition);
-                SpriteBehaviour.SpriteBehaviour behaviour = sprite.GetComponent<SpriteBehaviour.SpriteBehaviour>();
+                SpriteBehaviour.SpriteBehaviour behaviour = sprite ? sprite.GetComponent<SpriteBehaviour.SpriteBehaviour>() : null;
 
                 if ( sprite )
                     return new DurableSpriteInstance(sprite, behaviour, spriteData);
