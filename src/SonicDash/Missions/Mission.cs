@@ -334,6 +334,7 @@ namespace SonicDash.Missions
         public void Reset()
         {
             m_Complete = false;
+            m_Skipped = false;
             m_progress = 0;
             m_secondaryProgress = 0;
             m_primaryProgressAtStart = 0;
