@@ -190,9 +190,9 @@ namespace SonicDash.Objects {
                     continue;
                 }
 
-                // Enemies with m_laneValid set are skipped, and so is any other lane unless lane
+                // Enemies without m_laneValid set are skipped, and so is any other lane unless lane
                 // is Any.
-                if (Enemy.s_enemyList[eID].m_trackObject.m_laneValid) {
+                if (!Enemy.s_enemyList[eID].m_trackObject.m_laneValid) {
                     continue;
                 }
 
@@ -242,12 +242,15 @@ namespace SonicDash.Objects {
         }
 
         /// <summary>
-        /// m_previousMovableWasMovingAwayFromCharater is never written in this file, so the moto
-        /// bug pass check depends only on the current movement state.
+        /// m_previousMovableWasMovingAwayFromCharater holds the previous frame's movement state, so
+        /// the moto bug pass check fires once when it starts moving away.
         /// </summary>
         void Update() {
             if (m_movable != null && !m_previousMovableWasMovingAwayFromCharater && m_movable.IsMovingAwayFromCharacter && m_kind == Kind.MotoBug) {
                 MonoSingleton<Team>.Instance.CurrentCharacter.AnimationController.PassedMotoBug();
+            }
+            if (m_movable != null) {
+                m_previousMovableWasMovingAwayFromCharater = m_movable.IsMovingAwayFromCharacter;
             }
 
             if (m_eAttack != null && !m_eAttack.gameObject.activeInHierarchy) {
