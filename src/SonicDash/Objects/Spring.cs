@@ -172,6 +172,11 @@ namespace SonicDash.Objects
 				return;
 			}
 
+			if( TimeDelta.Delta <= 0.0f )
+			{
+				return;
+			}
+
 			// Curve is sampled by elapsed time since the bounce, giving speed per unit of
 			// TimeDelta.Delta.
 			this.m_directionalBounceTime += TimeDelta.Independent;
