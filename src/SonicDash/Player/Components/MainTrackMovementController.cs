@@ -735,10 +735,9 @@ namespace SonicDash.Player.Components
 				if( collisionData.m_collider.transform.parent != null )
 				{
 					var trackObstacle = collisionData.m_collider.GetComponentInParent<TrackObstacle>();
-					// GetComponentInParent may return null for colliders without an obstacle,
-					// which this would dereference.
-					if(trackObstacle.m_type == TrackObstacle.Type.HalfHeightGapBlocker
-					  || trackObstacle.m_type == TrackObstacle.Type.HeightGapBlocker)
+					// GetComponentInParent may return null for colliders without an obstacle.
+					if(trackObstacle != null && (trackObstacle.m_type == TrackObstacle.Type.HalfHeightGapBlocker
+					  || trackObstacle.m_type == TrackObstacle.Type.HeightGapBlocker))
 					{
 						m_causeOfDeath=CauseOfDeath.DeathTallCollision;
 					}
@@ -2565,7 +2564,14 @@ namespace SonicDash.Player.Components
 					m_character.AnimationController.TriggerSlamEnd();
 
 					// Set the character back into roll mode and generate a queued that has landed
-					RollIfPossible();
+					if ( IsRollPossible() )
+					{
+						RollIfPossible();
+					}
+					else
+					{
+						m_stateMachine.SetState( State.Running, false );
+					}
 					HLEventDispatch.GenerateEvent( "OnGroundSlam" );
 					break;
 
