@@ -437,7 +437,7 @@ namespace SonicDash
 					// The trailing "_" stops a GenericStat from matching a longer name that shares
 					// its prefix. For example, "RingsCollected" does not match
 					// "RingsCollectedWithMagnet_Stage".
-					if (statToCheck.StartsWith(stat + "_"))
+					if (statToCheck.StartsWith(stat + "_", System.StringComparison.OrdinalIgnoreCase))
 					{
 						m_statsPeriodDependencies[i].Add(j);
 					}
