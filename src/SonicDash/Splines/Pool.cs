@@ -61,7 +61,7 @@ namespace SonicDash.Splines
 		public static void Add( GameObject poolObject, Spline spline, AnimationCurve curve )
 		{
 			// Lazily creates the pool GameObject so callers need not place one in the scene first.
-			if ( s_splinePool == null )
+			if ( s_poolObject == null )
 			{
 				InitialisePool();
 			}
