@@ -432,13 +432,14 @@ namespace SonicDash.Splines
             if (m_position.m_knotIndex < m_position.m_spline.KnotCount - 2)
             {
                 m_position.m_knotIndex++;
+                m_segmentDistance = 0.0f;
                 
                 // These need recalculating every time the curve changes
                 UpdateCurveControls();
                 
                 // Recalculate spline distance
                 float splineLength = 0.0f;
-                for(int i = 0; i < m_position.m_knotIndex - 2; i++)
+                for(int i = 0; i < m_position.m_knotIndex; i++)
                 {
                     splineLength += m_position.m_spline.Knots[i].Length;
                 }
@@ -450,6 +451,7 @@ namespace SonicDash.Splines
                 m_position.m_spline = nextSpline;
                 m_position.m_knotIndex = 0;
                 m_reverse = false;
+                UpdateCurveControls();
                 
                 GetCurrentSplineSegmentLength();
                 m_segmentDistance = 0.0f;
@@ -503,9 +505,12 @@ namespace SonicDash.Splines
                 }
                 else
                 {
-                    // The subtraction runs even on the last segment, so the leftover carries into
-                    // the next spline when a switch follows.
-                    m_segmentDistance -= l;
+                    // On the last segment the subtraction runs only when a next spline is given, so
+                    // the leftover carries into it.
+                    if (nextSpline != null || m_position.m_knotIndex < m_position.m_spline.KnotCount - 2)
+                    {
+                        m_segmentDistance -= l;
+                    }
                     if (m_position.m_knotIndex < m_position.m_spline.KnotCount - 2)
                     {
                         m_position.m_knotIndex++;
@@ -564,7 +569,7 @@ namespace SonicDash.Splines
                     }
                 }
                 
-                m_position.m_splineDistance = m_segmentDistance;
+                m_position.m_splineDistance = goingForward ? m_segmentDistance : m_position.m_spline.TotalLength - l + m_segmentDistance;
                 m_position.m_splineRatio = m_position.m_splineDistance/m_position.m_spline.TotalLength;
 
                 // The new spline's segment needs fresh controls before GetTransform runs.
