@@ -156,7 +156,7 @@ namespace SonicDash.Sprites
 				m_level += 1;
 				// Clamps to the last real level, Level15, so an upgrade at max level leaves the
 				// level unchanged instead of reaching LevelMax.
-				m_level = (DurableSprite.Level)(Math.Min( (int)m_level, EnumUtilities.GetCount<DurableSprite.Level>() - 1));
+				m_level = (DurableSprite.Level)(Math.Min( (int)m_level, (int)DurableSprite.Level.Level15));
 				if(OnChangedFunc != null)
 				{
 					// The save is written before XP is awarded, so the stored level already holds
