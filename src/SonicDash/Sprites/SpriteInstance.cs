@@ -49,13 +49,18 @@ namespace SonicDash.Sprites
 
 
         /// <summary>
-        /// Called when the in-game object is created; the effect object is not reset to match
+        /// Called when the in-game object is created; the effect object is set to match
         /// m_behaviourActive here.
         /// </summary>
         public void OnSpriteInstanceLoad(GameObject inGameInstance, ParticleSystem inGameActiveEffect)
         {
             m_inGameInstance = inGameInstance;
             m_inGameActiveEffect = inGameActiveEffect;
+
+            if(m_inGameInstance != null && m_inGameActiveEffect != null)
+            {
+                m_inGameActiveEffect.gameObject.SetActive(m_behaviourActive);
+            }
         }
 
 
