@@ -223,7 +223,7 @@ namespace SonicDash
 				// Walks down from the last segment, despawning only while the tail segment is a
 				// Tunnel, and stops at the first non-tunnel one. Because each despawn shortens the
 				// list, the loop index always points one past the current tail.
-				for(int i = m_segments.Count; i >= remaining; i--)
+				for(int i = m_segments.Count; i > remaining; i--)
 				{
 					if (m_segments[i-1].SegmentType != TrackSegment.Type.Tunnel)
 					{
