@@ -40,10 +40,9 @@ namespace SonicDash.Track
 
 			ScenicSegment toMoveToEnd = null;
 
-			if ( !changedZone )
+			if ( !changedZone && i >= 0 )
 			{
-				// Needs at least one type-0 piece already handed out; a counter of zero gives
-				// index -1 and throws.
+				// Only taken once at least one type-0 piece has been handed out.
 				toMoveToEnd = m_currentZoneAvailableSegments[ 0 ][ i ];
 			}
 
@@ -77,7 +76,7 @@ namespace SonicDash.Track
 
 			// Moves the last piece shown to the back so the same piece does not repeat straight
 			// after a reshuffle.
-			if ( !changedZone && m_currentZoneAvailableSegments[ 0 ][ 0 ] == toMoveToEnd )
+			if ( !changedZone && toMoveToEnd != null && m_currentZoneAvailableSegments[ 0 ][ 0 ] == toMoveToEnd )
 			{
 				// Remove and add to end
 				m_currentZoneAvailableSegments[ 0 ].RemoveAt( 0 );
