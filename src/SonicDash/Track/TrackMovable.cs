@@ -70,7 +70,10 @@ public class TrackMovable : MonoBehaviour
 	{
 		m_trackRunner = null;
 		m_active = false;
-		m_speedDescriptor.ResetProgress();
+		if( m_speedDescriptor != null )
+		{
+			m_speedDescriptor.ResetProgress();
+		}
 	}
 
 	/// <summary>
@@ -183,7 +186,7 @@ public class TrackMovable : MonoBehaviour
 	/// </summary>
 	void Event_ResetToOrigin( Matrix4x4 resetTransform )
 	{
-		if( gameObject.activeInHierarchy )
+		if( gameObject.activeInHierarchy && m_trackRunner != null )
 		{
 			m_trackRunner.RecalculatePosition( transform.position );
 		}
