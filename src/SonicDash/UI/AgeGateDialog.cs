@@ -195,9 +195,9 @@ namespace SonicDash.UI
 				if( m_ScrollMonth.ValueSet )
 					m_age = m_ScrollMonth.CurrentValue;
 
-				// The button is only ever enabled here, never disabled again.
-				if( m_age > 0 && m_Button != null )
-					m_Button.interactable = true;
+				// The button is enabled only while the age is above zero.
+				if( m_Button != null )
+					m_Button.interactable = m_age > 0;
 			}
 			else
 			{
@@ -213,8 +213,8 @@ namespace SonicDash.UI
 					
 					m_age = Age;
 					
-					if( m_age > 0 && m_Button != null )
-						m_Button.interactable = true;
+					if( m_Button != null )
+						m_Button.interactable = m_age > 0;
 				}
 			}
 		}
