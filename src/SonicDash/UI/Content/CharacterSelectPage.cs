@@ -88,7 +88,7 @@ namespace SonicDash.UI.Content
 
         CharacterDefines.Type[] m_characterSlots = new CharacterDefines.Type[3];
         /// <summary>
-        /// The team as it was when last saved, restored by DialogGeneralInformationConfirm.
+        /// The team as it was when last shown or saved, restored by DialogGeneralInformationConfirm.
         /// </summary>
         CharacterDefines.Type[] m_characterSlotAtStart = new CharacterDefines.Type[3];
         List<CharacterSlotSpecificContent> m_characterSlotSpecificContent = new List<CharacterSlotSpecificContent>();
@@ -461,6 +461,7 @@ namespace SonicDash.UI.Content
             {
                 m_characterSlots[i] = CharacterLoader.Instance.GetCharacterToLoad(i);
             }
+            m_characterSlots.CopyTo(m_characterSlotAtStart, 0);
 
             m_onShowCharacter.Invoke();
             
