@@ -164,9 +164,9 @@ namespace SonicDash.UI.Content
 					HLEventDispatch.GenerateEvent( "OnPauseXP", true);
 				}
 				// Prize boxes take no icon themselves; only their contents get one.
-				if( PrizeBoxManager.Instance.IsProductPrizeBox( prodID ) == false )
+				if( PrizeBoxManager.Instance.IsProductPrizeBox( prodID ) == false && prizeIndex < m_prizeIcons.Length )
 				{
-					// One icon per prize, so more prizes than icons overflows the array.
+					// One icon per prize; prizes beyond the available icons are not shown.
 					m_prizeIcons[ prizeIndex ].PrizeType = type;
 					if( type == PrizeManager.Type.Sprite )
 					{
