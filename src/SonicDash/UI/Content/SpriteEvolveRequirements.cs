@@ -105,6 +105,7 @@ namespace SonicDash.UI.Content
                                 }
                                 else
                                 {
+                                    m_evolveImages[i].gameObject.SetActive(true);
                                     m_evolveImages[i + 3].gameObject.SetActive(false);
                                 }
                             }
