@@ -895,7 +895,7 @@ namespace SonicDash.UI.Content
                 int spriteInventoryIndex = m_inventoryIndices[invIdx];
                 bool enable = true;
 
-                if (disable)
+                if (disable && spriteInventoryIndex >= 0)
                 {
                     SpriteInstance examinedInstance = SpriteInventory.Instance.GetSprite(spriteInventoryIndex);
 
@@ -1302,6 +1302,7 @@ namespace SonicDash.UI.Content
                 Transform child = m_spriteGrid.transform.GetChild(i);
                 Destroy(child.gameObject);
             }
+            m_spriteGrid.transform.DetachChildren();
         }
 
         void RebuildInventory()
@@ -1743,7 +1744,7 @@ namespace SonicDash.UI.Content
         {
             if (m_buildInventory)
             {
-                // Children destroyed during the frame are gone by LateUpdate, so the new grid
+                // Cleared children were detached from the grid, so the new grid
                 // items get sibling indices that match m_inventoryIndices.
                 BuildInventory();
                 // Re-selecting refreshes the info panel and selection event. If the sprite no
