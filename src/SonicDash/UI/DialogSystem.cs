@@ -78,7 +78,10 @@ namespace SonicDash.UI
             else
             {
                 m_pending = page;
-                CloseCurrent(false);
+                if (m_state != DialogSystem.State.ClosingPage)
+                {
+                    CloseCurrent(false);
+                }
             }
         }
 
