@@ -258,7 +258,7 @@ namespace SonicDash.UI {
                         playerRankIndex++;
                     belowRankIndex = playerRankIndex + 1;
                     if (playerRank == belowRankIndex + 1)
-                        playerRankIndex++;
+                        belowRankIndex++;
                 }
                 else if (estimatedRank >= numRankings)
                 {
@@ -276,7 +276,7 @@ namespace SonicDash.UI {
                     playerRankIndex = -1;
                     belowRankIndex = estimatedRank - 1;
                     if(playerRank == belowRankIndex + 1)
-                        playerRankIndex++;
+                        belowRankIndex++;
                 }
             }
 
@@ -395,7 +395,7 @@ namespace SonicDash.UI {
                                 }
                                 else
                                 {
-                                    picker.FakeEntry(theEvent, estimatedRank + 1, belowRankIndex);
+                                    picker.FakeEntry(theEvent, promote == 1 ? estimatedRank + 2 : estimatedRank + 1, belowRankIndex);
                                 }
                             }
                             else
