@@ -184,6 +184,11 @@ public class nwPrefabPool : MonoBehaviour
         PoolProperties poolProperties = m_poolProperties[poolIdentifier.Index];
 
         // Check if there is an object currently spawned, if so exit early.
+        if (poolContent.m_instanceState == null)
+        {
+            return;
+        }
+
         int spawnedIndex = poolContent.m_instanceState.FindIndex(delegate (PoolContent.InstanceState entry)
         {
             return (entry & PoolContent.InstanceState.Spawned) != 0;
@@ -261,8 +266,13 @@ public class nwPrefabPool : MonoBehaviour
     {
         PoolContent poolContent = m_poolContent[poolIdentifier.Index];
         int instanceCount = poolContent.m_instances.Count;
-        for (int instanceIndex = 0; instanceIndex < instanceCount; instanceIndex++)
+        for (int instanceIndex = instanceCount - 1; instanceIndex >= 0; instanceIndex--)
         {
+            if (instanceIndex >= poolContent.m_instances.Count)
+            {
+                continue;
+            }
+
             if ((poolContent.m_instanceState[instanceIndex] & PoolContent.InstanceState.Spawned) != 0)
             {
                 // 设置毁灭状态
@@ -278,7 +288,7 @@ public class nwPrefabPool : MonoBehaviour
         int poolCount = m_poolContent.Count;
         for (int poolIndex = 0; poolIndex < poolCount; poolIndex++)
         {
-            if (string.Compare(poolNameLower, m_poolProperties[poolIndex].m_poolName) != 0)
+            if (string.Compare(poolNameLower, m_poolProperties[poolIndex].m_poolName, System.StringComparison.OrdinalIgnoreCase) != 0)
             {
                 continue;
             }
@@ -427,6 +437,10 @@ public class nwPrefabPool : MonoBehaviour
     public SpawnState GetState(PoolIdentifier poolIdentifier, GameObject instance)
     {
         PoolContent poolContent = m_poolContent[poolIdentifier.Index];
+        if (poolContent.m_instances == null)
+        {
+            return SpawnState.Unknown;
+        }
 
         int instanceCount = poolContent.m_instances.Count;
         for (int instanceIndex = 0; instanceIndex < instanceCount; instanceIndex++)
@@ -814,11 +828,13 @@ public class nwPrefabPool : MonoBehaviour
         PoolContent poolContent = m_poolContent[poolIdentifier.Index];
         PoolProperties poolProperties = m_poolProperties[poolIdentifier.Index];
         poolContent.m_instanceState[instanceIndex] |= PoolContent.InstanceState.DelayedDespawning;
+        GameObject instance = poolContent.m_instances[instanceIndex];
 
         float timePassed = 0f;
         while (timePassed < despawnDelay)
         {
-            bool stillRequiresDespawn = (poolContent.m_instanceState[instanceIndex] & PoolContent.InstanceState.DelayedDespawning) != 0;
+            instanceIndex = poolContent.m_instances.IndexOf(instance);
+            bool stillRequiresDespawn = instanceIndex != -1 && (poolContent.m_instanceState[instanceIndex] & PoolContent.InstanceState.DelayedDespawning) != 0;
             if (stillRequiresDespawn == true)
             {
                 yield return null;
@@ -833,7 +849,11 @@ public class nwPrefabPool : MonoBehaviour
             timePassed += (ignoreTimeScale == true) ? m_independentDelta : Time.deltaTime;
         }
 
-        SetInstanceSpawnState(poolIdentifier, instanceIndex, false);
+        instanceIndex = poolContent.m_instances.IndexOf(instance);
+        if (instanceIndex != -1)
+        {
+            SetInstanceSpawnState(poolIdentifier, instanceIndex, false);
+        }
     }
 
     private IEnumerator DelayInstanceCulling(PoolIdentifier poolIdentifier)
