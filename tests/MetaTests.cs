@@ -1,3 +1,4 @@
+using System.Linq;
 using NUnit.Framework;
 using Lorsalio.Localisation;
 using SonicDash;
@@ -234,6 +235,10 @@ public class MetaTests : GameTest
         Assert.AreEqual(0, PlayerState.Instance.XP % 100);
         Assert.GreaterOrEqual(PlayerState.Instance.XPLevel, 1);
         Assert.AreEqual(PlayerState.Instance.XPLevel, levels.Count);
+
+        // Three boxes sent at once are three entries of one box each.
+        InboxManager.Instance.AddItem(LanguageStringIdentifier.INBOX_DEFAULT_TITLE, LanguageStringIdentifier.INBOX_DEFAULT_MESSAGE, Vendor.Constants.BronzeBoxProductName, 3);
+        Assert.AreEqual(new[] { 1, 1, 1 }, PlayerState.Instance.LocalInboxItems.Select(item => item.RewardInteger).ToArray());
     }
 
     #endregion

@@ -115,6 +115,26 @@ public class OnlineAndRunFlowTests : GameTest
         Assert.AreEqual("pause", MenuSystem.Instance.CurrentPage.Identifier);
     }
 
+    // Sent to the background while the resume countdown runs, the game pauses again and the pause
+    // page's quit still ends the run.
+    [Test]
+    public void BackgroundedDuringTheResumeCountdown_QuitStillEndsTheRun()
+    {
+        Boot();
+        StartRunAndRun(() => Live<SplashPage>().StartGame(), 10);
+        Live<PauseButton>().Press();
+        Engine.Step(30);
+        Live<RequestPause>().Unpause();
+        Engine.Step(30);
+        Assert.IsTrue(PauseSystem.Instance.IsUnpausing);
+
+        Engine.SendApplicationPause(true);
+        Engine.Step(10);
+        Assert.AreEqual("pause", MenuSystem.Instance.CurrentPage.Identifier);
+        Live<RequestPause>().Quit();
+        Assert.Contains("EndRunning Cancelled", m_events);
+    }
+
     // J19: the HUD shows in the run; after it the results page replaces it, its counters (started
     // as its show animation ends) run the distance bars, and Tails passing 1 km of total distance wins the first distance prize.
     [Test]
@@ -198,6 +218,8 @@ public class OnlineAndRunFlowTests : GameTest
         long score = run.GetUserScore(0);
         Assert.Greater(score, 10);
         Assert.AreEqual(ServerDispatch.SafeLocalPlayerID, run.GetPlayerId(0));
+        // Place 10, the first reward's threshold, earns that reward.
+        Assert.AreEqual(0, run.CalcRewardIndexFromRank(10));
         Assert.IsTrue(Engine.RunUntil(() => MenuSystem.Instance.CurrentPage is ResultsPage, 120));
         ((ResultsPage)MenuSystem.Instance.CurrentPage).GotoNextScreen();
         Assert.IsTrue(Engine.RunUntil(() => MenuSystem.Instance.CurrentPage is EventInfo, 120));
