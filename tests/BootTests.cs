@@ -8,7 +8,7 @@ using SonicDash.UI.Content;
 using UnityEngine;
 
 /// <summary>
-/// J01 boot and J10 start of a run, through the host's scene loader as the program runs them:
+/// Boot and start of a run, through the host's scene loader as the program runs them:
 /// the boot scene loads the others, then the landing page's start button.
 /// </summary>
 public class BootTests : GameTest
@@ -27,7 +27,7 @@ public class BootTests : GameTest
 
     private void Event_StartRunning() { m_startRunning++; }
 
-    // J01: the boot scene's EntryPoint loads every game scene, notifies the game and opens the landing page.
+    // The boot scene's EntryPoint loads every game scene, notifies the game and opens the landing page.
     [Test]
     public void Boot_LoadsTheScenesAndOpensTheLandingPage()
     {
@@ -40,7 +40,7 @@ public class BootTests : GameTest
         Assert.AreEqual("landing", MenuSystem.Instance.CurrentPage.Identifier);
     }
 
-    // J10: the start button leads through the swipe, the team and the track to StartRunning, and the runner moves on.
+    // The start button leads through the swipe, the team and the track to StartRunning, and the runner moves on.
     [Test]
     public void StartGame_StartsARunThatCoversDistance()
     {

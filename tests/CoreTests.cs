@@ -55,7 +55,7 @@ public class CoreTests : GameTest
         Assert.That(calls, Is.EqualTo(new[] { "high:5:ring", "normal:5:ring", "low:5:ring" }));
     }
 
-    // J40: an A/B test file made with EncryptABTest parses back to its entries.
+    // An A/B test file made with EncryptABTest parses back to its entries.
     [Test]
     public void ABTestFile_ParsesBackWhatWasEncrypted()
     {

@@ -5,8 +5,8 @@ using SonicDash.UI;
 using UnityEngine;
 
 /// <summary>
-/// J05: menus, dialogs, overlays and the back button, through the host's pages. (The dialog queue:
-/// TimedMetaTests' J24 refill, whose confirm dialog follows the tickets dialog.)
+/// Menus, dialogs, overlays and the back button, through the host's pages. (The dialog queue:
+/// TimedMetaTests' ticket refill, whose confirm dialog follows the tickets dialog.)
 /// </summary>
 public class GuiTests : GameTest
 {
@@ -24,7 +24,7 @@ public class GuiTests : GameTest
         return page.m_objectsToActivate[0].activeSelf;
     }
 
-    // J05: the menu bar's inbox button moves the menu stack on to the inbox, which offline opens the
+    // The menu bar's inbox button moves the menu stack on to the inbox, which offline opens the
     // "no internet" dialog; it offers only its positive button: the back key (pressing a live close
     // or cancel button) leaves it open, its button closes it, and the back key then leaves the inbox
     // for the landing page, with no quit prompt. The run's start closes the menu.

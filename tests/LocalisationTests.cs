@@ -4,7 +4,7 @@ using SonicDash.Sprites;
 using UnityEngine;
 
 /// <summary>
-/// J03 asset bundles and J04 localisation: the boot scene's loaders reading Assets/ (the resource
+/// Asset bundles and localisation: the boot scene's loaders reading Assets/ (the resource
 /// list, the local catalog, the English string table and sprite database bundles), in the game
 /// booted through the host's scenes.
 /// </summary>

@@ -12,8 +12,8 @@ using SonicDash.UI.Content;
 using UnityEngine;
 
 /// <summary>
-/// The meta game, booted through the host's scenes and reached from its pages and events: J25
-/// missions, J21 characters, J22 sprites, J27 prize boxes, J31 purchases, J35 achievements.
+/// The meta game, booted through the host's scenes and reached from its pages and events:
+/// missions, characters, sprites, prize boxes, purchases, achievements.
 /// </summary>
 public class MetaTests : GameTest
 {
@@ -35,7 +35,7 @@ public class MetaTests : GameTest
         }
     }
 
-    #region J25 missions
+    #region Missions
 
     /// <summary>The runner dies; from the results, past the team XP page, to the mission page, until its boxes are done.</summary>
     private static void EndRunToTheMissionPage()
@@ -49,10 +49,10 @@ public class MetaTests : GameTest
         Assert.IsTrue(Engine.RunUntil(() => GameObject.Find("Missions Next Button") != null, 600), "the mission boxes done");
     }
 
-    // J25: the run's distance (as Scoring adds it) meets chain A's first mission; on the mission
+    // The run's distance (as Scoring adds it) meets chain A's first mission; on the mission
     // page after the results its award puts its reward in the inbox and the chain moves on.
     [Test]
-    public void J25_AMissionMetInTheRunAwardsItsRewardToTheInbox_AndItsChainMovesOn()
+    public void AMissionMetInTheRunAwardsItsRewardToTheInbox_AndItsChainMovesOn()
     {
         StartRunPastTheTutorial();
         Mission first = MissionManager.Instance.GetCurrentMission(true);
@@ -68,10 +68,10 @@ public class MetaTests : GameTest
         Assert.AreEqual(1, PlayerState.Instance.LocalInboxItems[0].RewardInteger);
     }
 
-    // J25: a run short of its missions' targets awards nothing; chain B's mission (rings over
+    // A run short of its missions' targets awards nothing; chain B's mission (rings over
     // runs) keeps the run's count, so the next run needs only the rest.
     [Test]
-    public void J25_ARunShortOfTheTargetsAwardsNothing_AndAMultiRunMissionKeepsItsCount()
+    public void ARunShortOfTheTargetsAwardsNothing_AndAMultiRunMissionKeepsItsCount()
     {
         StartRunPastTheTutorial();
         Mission rings = MissionManager.Instance.GetCurrentMission(false);
@@ -94,7 +94,7 @@ public class MetaTests : GameTest
 
     #endregion
 
-    #region J21 characters and J31 purchases
+    #region Characters and purchases
 
     /// <summary>
     /// Past the tutorial, with the red star rings given: the landing page's centre slot opens the
@@ -114,19 +114,19 @@ public class MetaTests : GameTest
         Press("Buy Character Button");
     }
 
-    // J21: Tails bought from its purchase dialog for its 75 red star rings is unlocked.
+    // Tails bought from its purchase dialog for its 75 red star rings is unlocked.
     [Test]
-    public void J21_BuyingACharacterWithEnoughRedStarRingsUnlocksIt()
+    public void BuyingACharacterWithEnoughRedStarRingsUnlocksIt()
     {
         BuyTails(80);
         Assert.IsTrue(CharacterUnLocks.Instance.GetIsUnlocked(CharacterDefines.Type.Tails));
         Assert.AreEqual(5, PlayerState.Instance.RedStarRings);
     }
 
-    // J21 / J31: short of red star rings, the shortfall dialog offers the real-money pack; cancelled,
+    // Short of red star rings, the shortfall dialog offers the real-money pack; cancelled,
     // the purchase fails and spends nothing.
     [Test]
-    public void J21_BuyingACharacterShortOfRedStarRingsOffersAPack_CancelledItSpendsNothing()
+    public void BuyingACharacterShortOfRedStarRingsOffersAPack_CancelledItSpendsNothing()
     {
         BuyTails(20);
         Assert.IsInstanceOf<CurrencyShortfallDialog>(DialogSystem.Instance.CurrentPage);
@@ -138,10 +138,10 @@ public class MetaTests : GameTest
         Assert.IsTrue(Engine.RunUntil(() => DialogSystem.Instance.Empty, 300), "the dialog closed");
     }
 
-    // J21: the team page's ability upgrade takes the price its button lists and raises the first
+    // The team page's ability upgrade takes the price its button lists and raises the first
     // character's level; the confirmation names the character's new bonus.
     [Test]
-    public void J21_AnAbilityUpgradeTakesTheListedPriceAndRaisesTheLevel()
+    public void AnAbilityUpgradeTakesTheListedPriceAndRaisesTheLevel()
     {
         Boot();
         GiveRings(1500, 0);
@@ -157,12 +157,12 @@ public class MetaTests : GameTest
 
     #endregion
 
-    #region J22 sprites
+    #region Sprites
 
-    // J22: a durable sprite won as a prize, picked on the sprites page, evolved there for its
+    // A durable sprite won as a prize, picked on the sprites page, evolved there for its
     // level's upgrade price in rings, then sold from its pop-up for its level's ring value.
     [Test]
-    public void J22_ASpriteWonIsEvolvedAndSoldOnTheSpritesPage()
+    public void ASpriteWonIsEvolvedAndSoldOnTheSpritesPage()
     {
         Boot();
         SonicDash.FTUE.FTUEManager.Instance.SkipFTUETutorials();
@@ -188,9 +188,9 @@ public class MetaTests : GameTest
         Assert.AreEqual(0, SpriteInventory.Instance.GetNumSprites());
     }
 
-    // J22: the sprites page's add-slot pop-up's confirm buys the slot for its red star rings.
+    // The sprites page's add-slot pop-up's confirm buys the slot for its red star rings.
     [Test]
-    public void J22_TheAddSlotPopUpsConfirmBuysTheSlot()
+    public void TheAddSlotPopUpsConfirmBuysTheSlot()
     {
         Boot();
         SonicDash.FTUE.FTUEManager.Instance.SkipFTUETutorials();
@@ -207,7 +207,7 @@ public class MetaTests : GameTest
 
     #endregion
 
-    #region J27 prize boxes
+    #region Prize boxes
 
     /// <summary>Counts OnIncreaseXPLevel as the game's listeners (achievements) receive it.</summary>
     private sealed class XPLevelListener
@@ -217,10 +217,10 @@ public class MetaTests : GameTest
         private void Event_OnIncreaseXPLevel() { ++Count; }
     }
 
-    // J27: bronze boxes claimed from the inbox, each landing one of its prize sets at random,
+    // Bronze boxes claimed from the inbox, each landing one of its prize sets at random,
     // until its sprite set and its XP set have both landed; the XP raises the level.
     [Test]
-    public void J27_PrizeBoxesFromTheInboxLandTheirSpriteAndTheirXP_WhichRaisesTheLevel()
+    public void PrizeBoxesFromTheInboxLandTheirSpriteAndTheirXP_WhichRaisesTheLevel()
     {
         Boot();
         XPLevelListener levels = new XPLevelListener();
@@ -243,12 +243,12 @@ public class MetaTests : GameTest
 
     #endregion
 
-    #region J35 achievements
+    #region Achievements
 
-    // J35: unlocking a character (as a purchase does) completes the first-unlock achievement,
+    // Unlocking a character (as a purchase does) completes the first-unlock achievement,
     // saved to the profile by its object's name.
     [Test]
-    public void J35_UnlockingACharacterAwardsTheUnlockAchievement()
+    public void UnlockingACharacterAwardsTheUnlockAchievement()
     {
         Boot();
         Assert.AreEqual(0, AchievementsManager.Instance.CalcNumAchievementsUnlocked());

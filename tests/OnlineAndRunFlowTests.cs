@@ -12,7 +12,7 @@ using Lorsalio.Localisation;
 using Object = UnityEngine.Object;
 
 /// <summary>
-/// J18 pause, J19 in-run HUD and results, J23 live events, J26 inbox: each from where the player
+/// Pause, in-run HUD and results, live events, inbox: each from where the player
 /// starts it, in the game booted through the host's scene loader (with the game server stand-in
 /// for the online parts).
 /// </summary>
@@ -66,10 +66,10 @@ public class OnlineAndRunFlowTests : GameTest
         Assert.IsTrue(Engine.RunUntil(() => PlayerStats.Instance.GetStat(PlayerStats.Stat.DistanceRun_Run) >= metres, 3000), "distance");
     }
 
-    // J18: the HUD's pause button stops the run behind the pause page; resume counts down before
+    // The HUD's pause button stops the run behind the pause page; resume counts down before
     // play goes on; the pause page's quit ends the run as cancelled.
     [Test]
-    public void J18_PauseButton_ResumeCountdown_AndQuit()
+    public void PauseButton_ResumeCountdown_AndQuit()
     {
         Boot();
         StartRunAndRun(() => Live<SplashPage>().StartGame(), 10);
@@ -99,9 +99,9 @@ public class OnlineAndRunFlowTests : GameTest
         Assert.IsTrue(Engine.RunUntil(() => MenuSystem.Instance.CurrentPage is ResultsPage, 120));
     }
 
-    // J18: sent to the background mid-run, the game pauses itself with no quit option.
+    // Sent to the background mid-run, the game pauses itself with no quit option.
     [Test]
-    public void J18_BackgroundedMidRun_Pauses()
+    public void BackgroundedMidRun_Pauses()
     {
         Boot();
         StartRunAndRun(() => Live<SplashPage>().StartGame(), 5);
@@ -135,10 +135,10 @@ public class OnlineAndRunFlowTests : GameTest
         Assert.Contains("EndRunning Cancelled", m_events);
     }
 
-    // J19: the HUD shows in the run; after it the results page replaces it, its counters (started
+    // The HUD shows in the run; after it the results page replaces it, its counters (started
     // as its show animation ends) run the distance bars, and Tails passing 1 km of total distance wins the first distance prize.
     [Test]
-    public void J19_ResultsAfterARun_AwardTheDistancePrizePassed()
+    public void ResultsAfterARun_AwardTheDistancePrizePassed()
     {
         Boot();
         using (PlayerStateWriter writer = new PlayerStateWriter("Tails has run 990 m"))
@@ -169,10 +169,10 @@ public class OnlineAndRunFlowTests : GameTest
         Assert.IsTrue(Engine.RunUntil(() => MenuSystem.Instance.CurrentPage is SplashPage, 120));
     }
 
-    // J19 / J25: the run's start opens the info overlay and shows the run's missions; a mission met
+    // The run's start opens the info overlay and shows the run's missions; a mission met
     // in the run shows the info bar.
     [Test]
-    public void J19_TheRunOpensTheInfoOverlay_AndAMissionMetShowsItsBar()
+    public void TheRunOpensTheInfoOverlay_AndAMissionMetShowsItsBar()
     {
         Boot();
         SonicDash.FTUE.FTUEManager.Instance.SkipFTUETutorials();
@@ -185,11 +185,11 @@ public class OnlineAndRunFlowTests : GameTest
         Assert.IsTrue(Engine.RunUntil(() => GameObject.Find("Info Bar") != null, 60), "the info bar");
     }
 
-    // J23: an event from the server is listed, entered for a ticket and run; the run's score goes
+    // An event from the server is listed, entered for a ticket and run; the run's score goes
     // to the server, into the local leaderboard and, past a progress reward, brings its message,
     // taken as the event's milestone reward; the event's end brings the reward for the player's place.
     [Test]
-    public void J23_ServerEvent_EnteredRunAndScored_ReachesTheServerLeaderboard()
+    public void ServerEvent_EnteredRunAndScored_ReachesTheServerLeaderboard()
     {
         long now = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
         CTNetTypes.EventDef eventDef = new CTNetTypes.EventDef
@@ -243,11 +243,11 @@ public class OnlineAndRunFlowTests : GameTest
         Assert.IsTrue(StepUntil(() => run.LatestReward == "GoldRing"));
     }
 
-    // J08 / J26: a gift message posted to the player (CTNetPostMessage) is fetched at the next
+    // A gift message posted to the player (CTNetPostMessage) is fetched at the next
     // keep-alive; it and a local prize are listed on the inbox page, each claimed from its banner:
     // the prizes land, the items leave the inbox, and the claimed message stays gone.
     [Test]
-    public void J26_LocalAndServerItems_ListedClaimedAndGone()
+    public void LocalAndServerItems_ListedClaimedAndGone()
     {
         StartServer();
         BootOnline();
@@ -281,7 +281,7 @@ public class OnlineAndRunFlowTests : GameTest
         Assert.AreEqual(1, ServerDispatchMessages.Messages.Count);
     }
 
-    // J26: the inbox page finds the inbox icon on the info overlay, by its page number (48440092, INFO).
+    // The inbox page finds the inbox icon on the info overlay, by its page number (48440092, INFO).
     [Test]
     public void InboxIcon_IsTurnedOffAndOnOnTheInfoOverlay()
     {

@@ -8,7 +8,7 @@ using SonicDash.UI;
 using UnityEngine;
 
 /// <summary>
-/// J13 pickups and the track objects of J11, met as the program meets them: the host's scenes
+/// Pickups and the other track objects, met as the program meets them: the host's scenes
 /// boot, the landing page's start begins a run, and the main track's generator places the
 /// "Pickups" section (TrackTemplatesMain part 1: a magnet, a random power-up, a dash pad, a spring,
 /// a crab, then a gap in the right lane) among the others; the runner keeps to the middle lane and
@@ -47,7 +47,7 @@ public class PickupTests : GameTest
         return (float)PlayerStats.Instance.GetStat(stat);
     }
 
-    // J13: the magnet pickup starts the magnet: the Magnetizer pulls in the side lanes' rings, and
+    // The magnet pickup starts the magnet: the Magnetizer pulls in the side lanes' rings, and
     // the magnet ends when its time runs out (counted from the last magnet picked up: the random
     // power-up or the section's next pass may bring another).
     [Test]
@@ -69,7 +69,7 @@ public class PickupTests : GameTest
         Assert.That(Time.time - m_magnetActivatedAt, Is.EqualTo(CharacterDefaultParameters.Instance.m_characterParameters.m_magnetModeDuration).Within(0.1f));
     }
 
-    // J11/J14: a spring launches the runner in an arc to its apex height; it lands running further
+    // A spring launches the runner in an arc to its apex height; it lands running further
     // on, and the spring scores.
     [Test]
     public void Spring_LaunchesTheRunnerWhichLandsRunning()
@@ -92,7 +92,7 @@ public class PickupTests : GameTest
         Assert.That(sonic.CurrentSegment.SegmentNumber, Is.GreaterThan(springSegment));
     }
 
-    // J11: an ordinary run reaches grinding: the ground rails on the main track and, from a rail
+    // An ordinary run reaches grinding: the ground rails on the main track and, from a rail
     // spring, the Rails track raised above it; and an enerbeam power-up lifts the runner onto the
     // Enerbeam track. Each ends back running on the main track. (The sections come in a random
     // order; a launch that comes while another is up is hidden.)
@@ -112,7 +112,7 @@ public class PickupTests : GameTest
         Assert.AreEqual(0f, Stat(PlayerStats.Stat.Deaths_Run));
     }
 
-    // J11/J17: a swipe into the lane where the track stops: the runner runs into the gap and dies,
+    // A swipe into the lane where the track stops: the runner runs into the gap and dies,
     // and the run stops there while the revive is offered.
     [Test]
     public void SwipeIntoAGap_RunnerFallsAndTheRunStops()

@@ -4,12 +4,12 @@ using SonicDash;
 using UnityEngine;
 
 /// <summary>
-/// J06 / J20: the profile and the property store saved and loaded again in a fresh start.
+/// The profile and the property store saved and loaded again in a fresh start.
 /// </summary>
 public class ProfileTests : GameTest
 {
     [Test]
-    public void J06_NewProfileIsSetUp_AndAWritersChangeIsThereAfterAFreshStart()
+    public void NewProfileIsSetUp_AndAWritersChangeIsThereAfterAFreshStart()
     {
         Boot();
         Assert.That(PlayerState.Instance.ProfileAPIVersion, Is.EqualTo(1));
@@ -30,10 +30,10 @@ public class ProfileTests : GameTest
         Assert.That(GlobalSettings.Instance.MusicVolume, Is.EqualTo(1f));
     }
 
-    // J20: sent to the background mid-run, the game saves the device totals (the property store)
+    // Sent to the background mid-run, the game saves the device totals (the property store)
     // and the profile totals (the player state) as they stand.
     [Test]
-    public void J20_PlayerStatsSurviveAFreshStartThroughThePropertyStore()
+    public void PlayerStatsSurviveAFreshStartThroughThePropertyStore()
     {
         StartRunPastTheTutorial();
         Engine.Step(300);
@@ -45,9 +45,9 @@ public class ProfileTests : GameTest
         Assert.That(PlayerStats.Instance.GetStat(PlayerStats.Stat.RingsCollected_TotalProfile), Is.EqualTo(rings));
     }
 
-    // J06: a launch that ends no run keeps its session and its time open in the profile: the quit writes them.
+    // A launch that ends no run keeps its session and its time open in the profile: the quit writes them.
     [Test]
-    public void J06_ALaunchWithNoRunKeepsItsSessionTotals()
+    public void ALaunchWithNoRunKeepsItsSessionTotals()
     {
         Boot();
         Engine.Step(120);
@@ -59,10 +59,10 @@ public class ProfileTests : GameTest
         Assert.That(PlayerStats.Instance.GetStat(PlayerStats.Stat.TimeGameOpen_TotalProfile), Is.GreaterThanOrEqualTo(open).And.GreaterThan(0));
     }
 
-    // J20: a run's profile totals go into the player state with the run's end (the quit's writer),
+    // A run's profile totals go into the player state with the run's end (the quit's writer),
     // so the next launch has them.
     [Test]
-    public void J20_ARunsProfileTotalsAreThereOnTheNextLaunch()
+    public void ARunsProfileTotalsAreThereOnTheNextLaunch()
     {
         StartRunPastTheTutorial();
         Engine.Step(120);
@@ -74,9 +74,9 @@ public class ProfileTests : GameTest
         Assert.That(PlayerStats.Instance.GetStat(PlayerStats.Stat.DistanceRun_TotalProfile), Is.EqualTo(distance).And.GreaterThan(0));
     }
 
-    // J06: the app's quit saves the game: the rings of a run the app was closed in are counted on the next launch.
+    // The app's quit saves the game: the rings of a run the app was closed in are counted on the next launch.
     [Test]
-    public void J06_TheAppsQuitSavesTheGame()
+    public void TheAppsQuitSavesTheGame()
     {
         StartRunPastTheTutorial();
         Engine.Step(300);

@@ -11,7 +11,7 @@ using SonicDash.UI.Content;
 using UnityEngine;
 
 /// <summary>
-/// J10 run start, J11 runner movement, J14 scoring, J15 dash, J17 death: a run on the generated
+/// Run start, runner movement, scoring, dash, death: a run on the generated
 /// track, in the game booted through the host's scenes, started from the landing page by a player
 /// past the tutorials (the first character loaded from Resources by CharacterLoader).
 /// </summary>
@@ -50,7 +50,7 @@ public class RunnerTests : GameTest
         return sonic;
     }
 
-    // J10: a run quit leaves the track behind it; back on the landing page, the next start builds a
+    // A run quit leaves the track behind it; back on the landing page, the next start builds a
     // fresh one at the start line.
     [Test]
     public void StartAfterARunEnded_RunsOnAFreshTrack()
@@ -73,7 +73,7 @@ public class RunnerTests : GameTest
         Assert.IsFalse(GameFlow.Instance.HasQuitFromRun);
     }
 
-    // J11: on the generated track the runner moves forward at the SpeedDescriptor's speed.
+    // On the generated track the runner moves forward at the SpeedDescriptor's speed.
     [Test]
     public void Run_AdvancesAlongTheTrackAtTheDescriptorsSpeed()
     {
@@ -88,7 +88,7 @@ public class RunnerTests : GameTest
         Assert.AreEqual("Running", sonic.StateText);
     }
 
-    // J11: a left swipe moves the runner one lane left over the next frames.
+    // A left swipe moves the runner one lane left over the next frames.
     [Test]
     public void SwipeLeft_MovesOneLaneLeftOverTheNextFrames()
     {
@@ -114,7 +114,7 @@ public class RunnerTests : GameTest
         Assert.AreEqual(TrackPiece.Lane.Left, sonic.TrackRunner.GetTargetLane());
     }
 
-    // J11: an up swipe jumps: the runner rises along the jump curve, falls, and lands running.
+    // An up swipe jumps: the runner rises along the jump curve, falls, and lands running.
     [Test]
     public void SwipeUp_JumpsAndLandsBackOnTheTrack()
     {
@@ -153,7 +153,7 @@ public class RunnerTests : GameTest
         Assert.IsTrue(sonic.MainTrackMovementController.IsRolling);
     }
 
-    // J14: distance and rings add score; a second ring within the combo window raises the combo.
+    // Distance and rings add score; a second ring within the combo window raises the combo.
     [Test]
     public void RingsAndDistance_AddScore_AndRingsInARowRaiseTheCombo()
     {
@@ -168,7 +168,7 @@ public class RunnerTests : GameTest
         Assert.That(PlayerStats.Instance.GetStat(PlayerStats.Stat.DistanceRun_Run), Is.GreaterThan(0));
     }
 
-    // J17: a crab hit with rings held scatters them and the runner runs on.
+    // A crab hit with rings held scatters them and the runner runs on.
     [Test]
     public void SoftHitWithRings_ScattersThemAndRunsOn()
     {
@@ -184,7 +184,7 @@ public class RunnerTests : GameTest
         Assert.IsTrue(Object.FindObjectOfType<RingExplosion>().GetComponent<ParticleSystem>().isPlaying);
     }
 
-    // J15: the blue rings on the track fill the meter; with it full a double tap starts a dash that
+    // The blue rings on the track fill the meter; with it full a double tap starts a dash that
     // speeds the runner up, and the first character's dash attack smashes a crab ahead before the
     // runner reaches it and pays rings; then the dash ends.
     [Test]

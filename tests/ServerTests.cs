@@ -2,7 +2,7 @@ using NUnit.Framework;
 using SonicDash;
 
 /// <summary>
-/// J07: the server session against the game server stand-in (stubs/GameServer), started on a free
+/// The server session against the game server stand-in (stubs/GameServer), started on a free
 /// port and named to the game through GAME_SERVER_URL, in the game booted through the host's scenes.
 /// </summary>
 public class ServerTests : GameTest
@@ -14,7 +14,7 @@ public class ServerTests : GameTest
     }
 
     [Test]
-    public void J07_NewDeviceLogsIn_AndKeepAliveRenewsTheToken()
+    public void NewDeviceLogsIn_AndKeepAliveRenewsTheToken()
     {
         Boot();
         Assert.That(StepUntil(ServerDispatch.IsServerOnline), Is.True, ServerDispatch.GetDebugStatusString());

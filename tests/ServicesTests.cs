@@ -14,8 +14,8 @@ using SonicDash.UI.Content;
 using UnityEngine;
 
 /// <summary>
-/// J36 age gate, J37 settings and audio, J34 deep links, J33 telemetry, J09 native bridge, J32 ads,
-/// J31 real-money purchase, J02 device tiers: each on the game booted through the host's scene
+/// Age gate, settings and audio, deep links, telemetry, native bridge, ads,
+/// real-money purchase, device tiers: each on the game booted through the host's scene
 /// loader, driven as the program's typed commands drive it (ScreenCommands: press, drag, send).
 /// </summary>
 public class ServicesTests : GameTest
@@ -80,10 +80,10 @@ public class ServicesTests : GameTest
         Engine.Step(2);
     }
 
-    // J36: the settings page's age button opens the age gate; a birth date picked on its pickers
+    // The settings page's age button opens the age gate; a birth date picked on its pickers
     // gives an age under 13, which is stored, and GlobalSettings turns the notifications off.
     [Test]
-    public void J36_AnAgeUnder13PickedAtTheGateIsStoredAndTurnsTheNotificationsOff()
+    public void AnAgeUnder13PickedAtTheGateIsStoredAndTurnsTheNotificationsOff()
     {
         Launch();
         Type("press Settings Button");
@@ -105,10 +105,10 @@ public class ServicesTests : GameTest
         Assert.AreEqual(1, m_events.Raised.FindAll(e => e == "PlayersAgeSet").Count, "one per confirm");
     }
 
-    // J36 error path: once an age is stored it cannot be changed again within the cooldown: the
+    // Error path: once an age is stored it cannot be changed again within the cooldown: the
     // settings page's age button follows AgeLimitHelper.CanChangeAge and no longer opens the gate.
     [Test]
-    public void J36_TheAgeCannotBeChangedAgainWithinTheCooldown()
+    public void TheAgeCannotBeChangedAgainWithinTheCooldown()
     {
         Launch();
         Type("press Settings Button");
@@ -124,10 +124,10 @@ public class ServicesTests : GameTest
         Assert.IsTrue(DialogSystem.Instance.Empty);
     }
 
-    // J37: the menu music plays from the boot; the settings toggles change GlobalSettings and the
+    // The menu music plays from the boot; the settings toggles change GlobalSettings and the
     // profile, and a fresh launch keeps them; the run's start plays the zone's opening clip.
     [Test]
-    public void J37_SettingsTogglesSurviveARelaunch_AndTheMusicFollowsTheBootAndTheRun()
+    public void SettingsTogglesSurviveARelaunch_AndTheMusicFollowsTheBootAndTheRun()
     {
         Launch();
         Assert.AreEqual("MenuMusic", Music.clip.name);
@@ -154,10 +154,10 @@ public class ServicesTests : GameTest
         Assert.IsFalse(Music.loop);
     }
 
-    // J34: this build has no notification service, so the boot handles none and opens the landing
+    // This build has no notification service, so the boot handles none and opens the landing
     // page; a deep link's GoToPage then opens its page once the tutorial is over.
     [Test]
-    public void J34_ADeepLinksGoToPageOpensThatPage()
+    public void ADeepLinksGoToPageOpensThatPage()
     {
         Launch();
         Assert.AreEqual("landing", MenuSystem.Instance.CurrentPage.Identifier);
@@ -169,12 +169,12 @@ public class ServicesTests : GameTest
         Assert.IsInstanceOf<SettingsPage>(MenuSystem.Instance.CurrentPage);
     }
 
-    // J33: each event Telemetry builds reaches AlleLor.Analytics, whose Android call this build
+    // Each event Telemetry builds reaches AlleLor.Analytics, whose Android call this build
     // lacks (AndroidJavaException, caught there): session info and boot time at the boot's end, an
     // in-app purchase the store delivers, a character upgrade, a stage's end when the runner leaves
     // a tunnel.
     [Test]
-    public void J33_TelemetryHandsItsEventsToAnalytics()
+    public void TelemetryHandsItsEventsToAnalytics()
     {
         List<string> sent = new List<string>();
         EventHandler<System.Runtime.ExceptionServices.FirstChanceExceptionEventArgs> watch = (sender, e) =>
@@ -214,11 +214,11 @@ public class ServicesTests : GameTest
         }
     }
 
-    // J09: the bridge starts the store, ads and tracking on boot and the store in game, and the
+    // The bridge starts the store, ads and tracking on boot and the store in game, and the
     // native side's messages by name become the game's events (a failed payment; content the store
     // delivers); a typed line that would deliver content is refused.
     [Test]
-    public void J09_TheNativeBridgeStartsAndTurnsNativeMessagesIntoEvents()
+    public void TheNativeBridgeStartsAndTurnsNativeMessagesIntoEvents()
     {
         Launch();
         CollectionAssert.IsSubsetOf(new[] { "LorsalioPlugIns_InitialisedOnBoot", "LorsalioPlugIns_InitialisedOnGame" }, m_events.Raised);
@@ -237,9 +237,9 @@ public class ServicesTests : GameTest
         Assert.AreEqual(100, PlayerState.Instance.RedStarRings);
     }
 
-    // J32: with no ad network the vendor answers no ad: a ticket paid by a video is refused at once.
+    // With no ad network the vendor answers no ad: a ticket paid by a video is refused at once.
     [Test]
-    public void J32_WithNoAdNetworkATicketPaidByAVideoIsRefused()
+    public void WithNoAdNetworkATicketPaidByAVideoIsRefused()
     {
         Launch();
         int tickets = PlayerState.Instance.Tickets;
@@ -250,12 +250,12 @@ public class ServicesTests : GameTest
         Assert.AreEqual(tickets, PlayerState.Instance.Tickets);
     }
 
-    // J31: a real-money pack on this desktop build, from the ring store's pack button: the currency
+    // A real-money pack on this desktop build, from the ring store's pack button: the currency
     // shop asks for confirmation, the purchase blocker shows while the store is asked, the store
     // (non-Android) takes no payment, and after the vendor's 10 s wait the purchase ends unpaid with
     // nothing granted.
     [Test]
-    public void J31_ARealMoneyPackEndsUnpaidAfterTheStoresWait()
+    public void ARealMoneyPackEndsUnpaidAfterTheStoresWait()
     {
         Launch();
         Type("press StoreButton");
@@ -270,11 +270,11 @@ public class ServicesTests : GameTest
         Assert.AreEqual(0, PlayerState.Instance.Rings);
     }
 
-    // J02: on a device with a low shader level the boot picks the low tier (its features, quality
+    // On a device with a low shader level the boot picks the low tier (its features, quality
     // level, shader LOD, 30 frames a second, the camera's draw distance). The time scaler's pause:
-    // J18's pause button test.
+    // the pause button's test in OnlineAndRunFlowTests.
     [Test]
-    public void J02_ALowEndDeviceGetsTheLowTier()
+    public void ALowEndDeviceGetsTheLowTier()
     {
         int shaderLevel = SystemInfo.graphicsShaderLevel, quality = QualitySettings.GetQualityLevel(), lod = Shader.globalMaximumLOD;
         SystemInfo.graphicsShaderLevel = 20;

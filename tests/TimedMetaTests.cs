@@ -13,8 +13,8 @@ using UnityEngine.UI;
 using EventInfo = SonicDash.UI.Content.EventInfo;
 
 /// <summary>
-/// The timed meta jobs, through the host's scenes as the program runs them: J28 daily login bonus
-/// (and issue 12's debug login yesterday), J24 tickets, J29 free sprite drop, J30 VIP. Day and hour
+/// The timed meta jobs, through the host's scenes as the program runs them: daily login bonus
+/// (and the debug menu's login yesterday), tickets, free sprite drop, VIP. Day and hour
 /// spans pass through the code's own means: the debug login yesterday, the sprite drop's
 /// DecreaseSpriteDropTime, and the saved refresh / subscription times set back through a writer.
 /// </summary>
@@ -83,11 +83,11 @@ public class TimedMetaTests : GameTest
         }
     }
 
-    #region J28 daily login bonus
+    #region Daily login bonus
 
-    // J28: a new player's first bonus shows once the tutorial is skipped; day 1's rewards go to the inbox.
+    // A new player's first bonus shows once the tutorial is skipped; day 1's rewards go to the inbox.
     [Test]
-    public void J28_TodaysBonusIsClaimedIntoTheInbox()
+    public void TodaysBonusIsClaimedIntoTheInbox()
     {
         BootOnlinePastTheTutorial();
 
@@ -97,9 +97,9 @@ public class TimedMetaTests : GameTest
         Assert.AreEqual(1, PlayerState.Instance.LastClaimedDay);
     }
 
-    // J28 error path: launched again the same day, the next day's bonus is not yet due.
+    // Error path: launched again the same day, the next day's bonus is not yet due.
     [Test]
-    public void J28_TheNextBonusIsNotDueTheSameDay()
+    public void TheNextBonusIsNotDueTheSameDay()
     {
         BootOnlinePastTheTutorial();
         ShowAndClaimDailyBonus();
@@ -110,9 +110,9 @@ public class TimedMetaTests : GameTest
         Assert.AreEqual(1, PlayerState.Instance.LastClaimedDay);
     }
 
-    // J28 error path: with no server time (no server reached) the clock is untrusted and no bonus is due.
+    // Error path: with no server time (no server reached) the clock is untrusted and no bonus is due.
     [Test]
-    public void J28_WithoutTheServersTimeNoBonusIsDue()
+    public void WithoutTheServersTimeNoBonusIsDue()
     {
         BootPastTheTutorial();
 
@@ -120,10 +120,10 @@ public class TimedMetaTests : GameTest
         Assert.AreEqual(0, PlayerState.Instance.LastClaimedDay);
     }
 
-    // Issue 12: the debug menu's "login yesterday" saves yesterday as the claim date, so on the next
+    // The debug menu's "login yesterday" saves yesterday as the claim date, so on the next
     // launch the day has changed and day 2's bonus is claimed.
     [Test]
-    public void Issue12_DebugLoginYesterdayLetsTheNextDaysBonusBeClaimed()
+    public void DebugLoginYesterdayLetsTheNextDaysBonusBeClaimed()
     {
         BootOnlinePastTheTutorial();
         ShowAndClaimDailyBonus();
@@ -138,13 +138,13 @@ public class TimedMetaTests : GameTest
 
     #endregion
 
-    #region J24 tickets
+    #region Tickets
 
     private const float c_ticketRefreshSeconds = 420f;
 
-    // J24: one ticket per refresh time passed, up to the cap; the tickets dialog refills the rest for red star rings.
+    // One ticket per refresh time passed, up to the cap; the tickets dialog refills the rest for red star rings.
     [Test]
-    public void J24_TicketsRefillOnePerIntervalToTheCap_AndTheDialogBuysTheRest()
+    public void TicketsRefillOnePerIntervalToTheCap_AndTheDialogBuysTheRest()
     {
         BootPastTheTutorial();
         Assert.AreEqual(1, PlayerState.Instance.Tickets);
@@ -185,9 +185,9 @@ public class TimedMetaTests : GameTest
         return EventInfo.Instance;
     }
 
-    // J24: the event page's start spends the event's ticket and starts the run (the event from the game server stand-in).
+    // The event page's start spends the event's ticket and starts the run (the event from the game server stand-in).
     [Test]
-    public void J24_RunningAnEventSpendsATicket()
+    public void RunningAnEventSpendsATicket()
     {
         EventInfo page = EventPage();
         int started = 0;
@@ -207,9 +207,9 @@ public class TimedMetaTests : GameTest
         public void Event_StartRunning() { m_onStart(); }
     }
 
-    // J24 error path: with no ticket left the event cannot run; its start opens the tickets dialog instead.
+    // Error path: with no ticket left the event cannot run; its start opens the tickets dialog instead.
     [Test]
-    public void J24_WithNoTicketsLeftTheEventCannotRun()
+    public void WithNoTicketsLeftTheEventCannotRun()
     {
         EventInfo page = EventPage();
         SaveTime(ps => ps.SetTickets(0));
@@ -224,13 +224,13 @@ public class TimedMetaTests : GameTest
 
     #endregion
 
-    #region J29 free sprite drop
+    #region Free sprite drop
 
-    // J29: the sprite drop page offers its free open only when the drop's time has passed: then its
+    // The sprite drop page offers its free open only when the drop's time has passed: then its
     // inbox item appears and the open gives the sprite; buying the next drop early costs more the
     // more time is left.
     [Test]
-    public void J29_TheTimedDropReachesTheInbox_AndBuyingEarlyCostsByTheTimeLeft()
+    public void TheTimedDropReachesTheInbox_AndBuyingEarlyCostsByTheTimeLeft()
     {
         BootOnlinePastTheTutorial();
         SpriteDropManager drops = SpriteDropManager.Instance;
@@ -263,12 +263,12 @@ public class TimedMetaTests : GameTest
 
     #endregion
 
-    #region J30 VIP
+    #region VIP
 
-    // J30: VIP bought on its dialog stacks its hours and fills the raised ticket cap; it ends when its time has run out,
+    // VIP bought on its dialog stacks its hours and fills the raised ticket cap; it ends when its time has run out,
     // and bought again after that it lasts only its own hours.
     [Test]
-    public void J30_VipStacksAndFillsTheRaisedTicketCap_AndEndsWhenItsTimeRunsOut()
+    public void VipStacksAndFillsTheRaisedTicketCap_AndEndsWhenItsTimeRunsOut()
     {
         BootPastTheTutorial();
         SaveTime(ps => ps.AddFreeRedStarRings(150));
@@ -300,9 +300,9 @@ public class TimedMetaTests : GameTest
         Assert.That(VipManager.Instance.GetRemainingVIPTimeInSeconds(), Is.InRange(3500, 3600), "after it ended, a new hour from now");
     }
 
-    // J30: on the next launch a VIP player's raised ticket cap holds when the next ticket is due.
+    // On the next launch a VIP player's raised ticket cap holds when the next ticket is due.
     [Test]
-    public void J30_VipTicketsAreKeptOnTheNextLaunch()
+    public void VipTicketsAreKeptOnTheNextLaunch()
     {
         BootPastTheTutorial();
         SaveTime(ps => ps.AddFreeRedStarRings(50));

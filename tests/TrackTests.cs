@@ -5,7 +5,7 @@ using SonicDash.Track;
 using UnityEngine;
 
 /// <summary>
-/// J12 track generation and J13 rings: the s_tracks scene (Assets/Scenes/s_tracks.json) over the
+/// Track generation and rings: the s_tracks scene (Assets/Scenes/s_tracks.json) over the
 /// template bundles and zone data under Assets/, in the game booted through the host's scenes.
 /// </summary>
 public class TrackTests : GameTest

@@ -16,7 +16,7 @@ using UnityEngine;
 using UnityEngine.UI;
 
 /// <summary>
-/// J38 first-time tutorial, J39 debug menu, J16 team swap, J17 death and revive, J22 a sprite in a run: each through the
+/// First-time tutorial, debug menu, team swap, death and revive, a sprite in a run: each through the
 /// host's scenes as the program boots them, started where the player starts it.
 /// </summary>
 public class TutorialAndRunTests : GameTest
@@ -51,7 +51,7 @@ public class TutorialAndRunTests : GameTest
         Engine.Step();
     }
 
-    // J39: each debug button changes what it names; this build has no ad to show; the crash button wakes its crasher; the reset wipes the profile.
+    // Each debug button changes what it names; this build has no ad to show; the crash button wakes its crasher; the reset wipes the profile.
     [Test]
     public void DebugMenuButtons_ChangeWhatTheyName()
     {
@@ -84,7 +84,7 @@ public class TutorialAndRunTests : GameTest
         Assert.IsFalse(CharacterUnLocks.Instance.GetIsUnlocked(CharacterDefines.Type.Tails));
     }
 
-    // J05: the back key on the landing (hub) page asks whether to leave the game, in the string
+    // The back key on the landing (hub) page asks whether to leave the game, in the string
     // table's words; pressed again, it declines (the dialog's cancel button) and the landing page stays.
     [Test]
     public void BackOnTheLandingPage_AsksToLeaveTheGame()
@@ -103,7 +103,7 @@ public class TutorialAndRunTests : GameTest
         Assert.AreEqual("landing", MenuSystem.Instance.CurrentPage.Identifier);
     }
 
-    // J12 / J16: a team of two takes a junction's side lane into the tunnel (its rings banked); the
+    // A team of two takes a junction's side lane into the tunnel (its rings banked); the
     // player picks Tails on the switch page, the zone changes, and the swap ends with Tails running,
     // input back and speed-up on again, out through the tunnel exit.
     [Test]
@@ -143,7 +143,7 @@ public class TutorialAndRunTests : GameTest
         Assert.IsTrue(Engine.RunUntil(() => OverlaySystem.Instance.IsOpen(gesture) && Time.timeScale == 0f, 60 * 20), gesture.ToString());
     }
 
-    // J38: a new profile starts in FTUE_Start with its pointer shown and the controls locked; the
+    // A new profile starts in FTUE_Start with its pointer shown and the controls locked; the
     // tutorial track's triggers teach left and right (each hint closed and the step logged at its
     // checkpoint), and its end checkpoint frees the controls; the first run's FTUE mission, met past
     // that end, ends the run and is awarded on the missions page after the results and the team XP
@@ -182,7 +182,7 @@ public class TutorialAndRunTests : GameTest
         Assert.IsTrue(FTUEManager.Instance.IsTutorialComplete && PlayerState.Instance.GameplayTutorialComplete != 0);
     }
 
-    // J38: the landing page's skip ends the tutorial at FTUE_Final (pointer hidden, controls free);
+    // The landing page's skip ends the tutorial at FTUE_Final (pointer hidden, controls free);
     // the settings' replay brings the tutorial track back, and finishing it marks it complete again.
     [Test]
     public void SkipThenReplayTutorial_RunsTheTutorialTrackAgainToItsEnd()
@@ -204,7 +204,7 @@ public class TutorialAndRunTests : GameTest
         Assert.IsFalse(FTUEManager.Instance.GetIsReplayingTutorial());
     }
 
-    // J22: the sprite picked and equipped on the sprites page (the first cell: the double-rings
+    // The sprite picked and equipped on the sprites page (the first cell: the double-rings
     // sprite) is loaded at the run's start, its effect kept beside the runner, and every ring the
     // runner collects counts twice.
     [Test]
@@ -246,7 +246,7 @@ public class TutorialAndRunTests : GameTest
         Assert.IsTrue(Engine.RunUntil(() => DialogSystem.Instance.IsPageOpen(DialogPageIdentifier.revive), 60 * 6), "revive dialog");
     }
 
-    // J17: a fatal hit raises OnPlayerDeath and opens the revive dialog (no video offered on this
+    // A fatal hit raises OnPlayerDeath and opens the revive dialog (no video offered on this
     // build); paying the revive's red star rings raises OnRevive and runs on; declining the next
     // death's revive kills the runner and ends the run.
     [Test]
@@ -281,7 +281,7 @@ public class TutorialAndRunTests : GameTest
         Assert.IsFalse(sonic.IsAlive);
     }
 
-    // J17: short of red star rings, the revive's shortfall offer shows while the revive waits;
+    // Short of red star rings, the revive's shortfall offer shows while the revive waits;
     // declined, the revive is asked again.
     [Test]
     public void ReviveShortOfRedStarRings_OffersThemWhileTheReviveWaits()
