@@ -61,7 +61,7 @@ internal class CTNetCheckName
             yield break;
         }
 
-        if (request.response.status != 200)
+        if (request.response.status != CTNetStatusCode.HTTP_OK)
         {
             callback(0x20000000 + request.response.status, null);
             yield break;
@@ -84,7 +84,7 @@ internal class CTNetCheckName
             yield break;
         }
 
-        if (status == 0)
+        if (status == CTNet.STATUS_SUCCESS)
         {
             // return typed response
             CheckNameResponse postResponse = CheckNameResponse.fromObject(serializedObject);

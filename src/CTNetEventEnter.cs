@@ -60,7 +60,7 @@ internal class CTNetEventEnter
 			yield break;
 		}
 
-		if (request.response.status != 200)
+		if (request.response.status != CTNetStatusCode.HTTP_OK)
 		{
 			callback(0x20000000 + request.response.status, null);
 			yield break;
@@ -83,7 +83,7 @@ internal class CTNetEventEnter
 			yield break;
 		}
 
-		if (status == 0)
+		if (status == CTNet.STATUS_SUCCESS)
 		{
 			// return typed response
 			EventEnterResponse postResponse = EventEnterResponse.fromObject(serializedObject);

@@ -43,7 +43,7 @@ internal class CTNetGetEvents
 			yield break;
 		}
 
-		if (request.response.status != 200)
+		if (request.response.status != CTNetStatusCode.HTTP_OK)
 		{
 			callback(0x20000000 + request.response.status, null);
 			yield break;
@@ -66,7 +66,7 @@ internal class CTNetGetEvents
 			yield break;
 		}
 
-		if (status == 0)
+		if (status == CTNet.STATUS_SUCCESS)
 		{
 			// return typed response
 			EventsFetchResponse getEventsResponse = EventsFetchResponse.fromObject(serializedObject);

@@ -36,7 +36,7 @@ class CTNetGetMessages {
 			callback(CTNet.CLIENT_EXCEPTION + CTNetConstants.CLIENT_NO_RESPONSE, null);
 			yield break;
 		}
-		if(request.response.status != 200) {
+		if(request.response.status != CTNetStatusCode.HTTP_OK) {
 			// A 404, for example, is reported as NETWORK_EXCEPTION + 404 with a null value.
 			callback(CTNet.NETWORK_EXCEPTION + request.response.status, null);
 			yield break;

@@ -45,7 +45,7 @@ class CTNetKeepAlive {
 			callback(CTNet.CLIENT_EXCEPTION + CTNetConstants.CLIENT_NO_RESPONSE, null);
 			yield break;
 		}
-		if(request.response.status != 200) {
+		if(request.response.status != CTNetStatusCode.HTTP_OK) {
 			callback(CTNet.NETWORK_EXCEPTION + request.response.status, null);
 			yield break;
 		}

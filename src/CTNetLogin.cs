@@ -56,7 +56,7 @@ class CTNetLogin {
 			callback(CTNet.CLIENT_EXCEPTION + CTNetConstants.CLIENT_NO_RESPONSE, null);
 			yield break;
 		}
-		if(request.response.status != 200) {
+		if(request.response.status != CTNetStatusCode.HTTP_OK) {
 			callback(CTNet.NETWORK_EXCEPTION + request.response.status, null);
 			yield break;
 		}
@@ -132,7 +132,7 @@ class CTNetLogin {
 			callback(CTNet.CLIENT_EXCEPTION + CTNetConstants.CLIENT_NO_RESPONSE, null);
 			yield break;
 		}
-		if(loginRequestPost.response.status != 200) {
+		if(loginRequestPost.response.status != CTNetStatusCode.HTTP_OK) {
 			callback(CTNet.NETWORK_EXCEPTION + loginRequestPost.response.status, null);
 			yield break;
 		}

@@ -83,7 +83,7 @@ internal class CTNetPostPNSToken
 
 		////////////////////////////////////////////////////////////////////////
 		// Handle HTTP errors.
-		if ( request.response.status != 200 )
+		if ( request.response.status != CTNetStatusCode.HTTP_OK )
 		{
 			// HTTP error.
 			callback( ( int )CTNetStatus.HTTPError + request.response.status, null );

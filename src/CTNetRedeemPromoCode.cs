@@ -63,7 +63,7 @@ internal class CTNetRedeemPromoCode
 
 		////////////////////////////////////////////////////////////////////////
 		// Handle HTTP errors.
-		if ( request.response.status != 200 )
+		if ( request.response.status != CTNetStatusCode.HTTP_OK )
 		{
 			// HTTP error.
 			callback( ( int )CTNetStatus.HTTPError + request.response.status, null );

@@ -102,7 +102,7 @@ public class ServerDispatchEvents : MonoSingleton<ServerDispatchEvents>
 
     void GetEventsCallback(int status, System.Object value)
     {
-        if (status == 0)
+        if (status == CTNet.STATUS_SUCCESS)
         {
 			CTNetTypes.EventsFetchResponse resultEvents = value as CTNetTypes.EventsFetchResponse;
 
@@ -201,7 +201,7 @@ public class ServerDispatchEvents : MonoSingleton<ServerDispatchEvents>
 
     void EventDataCallback(int status, System.Object value)
     {
-        if (status == 0)
+        if (status == CTNet.STATUS_SUCCESS)
         {
             CTNetTypes.EventDataResponse eventDataRes = value as CTNetTypes.EventDataResponse;
 
