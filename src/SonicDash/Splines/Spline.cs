@@ -91,7 +91,7 @@ namespace SonicDash.Splines
 				adjustment /= 2;
 
 				if (spline.Knots[knot].GetLUTValue(searchindex) <= t && spline.Knots[knot].GetLUTValue(searchindex+1) > t)
-					return searchindex / 128f;
+					return searchindex / (float)Knot.numDiv;
 
 				if (spline.Knots[knot].GetLUTValue(searchindex) < t)
 					searchindex += adjustment;
@@ -447,7 +447,7 @@ namespace SonicDash.Splines
 		Vector3 PointOnSegmentUsingLinearTime(Knot segmentStartKnot, Bezier.BezierControls curveControls, float t)
 		{
 			// convert t to node
-			float divisionf = t * 128f;
+			float divisionf = t * Knot.numDiv;
 			// The segment t is mapped onto 128 table divisions. For example, t = 0.3 gives 38.4,
 			// so entries 38 and 39 are blended with a fraction of 0.4.
 			int division0 = (int)divisionf;

@@ -90,8 +90,8 @@ namespace SonicDash.UI.Content
         {
             // Distances are held in metres and the prize manager works in kilometres, e.g. 3500 m
             // becomes level 3, and its answer is scaled back by 1000.
-            m_barStartFrom = DistancePrizeManager.Instance.CalcNextDistancePrizeLevelStart((int)(m_currentDistance / 1000)) * m_kToKiometers;
-            m_nextDistanceThreshold = DistancePrizeManager.Instance.CalcNextDistancePrizeLevel((int)(m_currentDistance / 1000)) * m_kToKiometers;
+            m_barStartFrom = DistancePrizeManager.Instance.CalcNextDistancePrizeLevelStart((int)(m_currentDistance / m_kToKiometers)) * m_kToKiometers;
+            m_nextDistanceThreshold = DistancePrizeManager.Instance.CalcNextDistancePrizeLevel((int)(m_currentDistance / m_kToKiometers)) * m_kToKiometers;
             
             // Metres per second needed to sweep this prize band in m_counterDuration seconds.
             m_progressIncrement = (m_nextDistanceThreshold - m_barStartFrom) / m_counterDuration;
@@ -152,7 +152,7 @@ namespace SonicDash.UI.Content
                     {
                         // Metres shown as kilometres to one decimal, e.g. 3450 becomes "3.5" under
                         // the current culture.
-                        float value = m_currentDistance / 1000;
+                        float value = m_currentDistance / m_kToKiometers;
                         m_progressValue.Set(value.ToString("F1"));
                     }
                 }
