@@ -118,17 +118,17 @@ internal class CTNet
 		}
 		try
 		{
-			string text = UnityEngine.Application.persistentDataPath + m_dumpFile;
-			using (StreamWriter streamWriter = new StreamWriter(text, append: false))
+			string path = UnityEngine.Application.persistentDataPath + m_dumpFile;
+			using (StreamWriter streamWriter = new StreamWriter(path, append: false))
 			{
 				streamWriter.WriteLine("Log started at " + DateTime.Now.ToLongTimeString());
 				streamWriter.WriteLine("BaseURL: " + ServerURLs.MainServer);
 				streamWriter.Close();
 			}
-			string text2 = UnityEngine.Application.persistentDataPath + "/json/";
-			if (!Directory.Exists(text2))
+			string jsonFolder = UnityEngine.Application.persistentDataPath + "/json/";
+			if (!Directory.Exists(jsonFolder))
 			{
-				Directory.CreateDirectory(text2);
+				Directory.CreateDirectory(jsonFolder);
 			}
 		}
 		catch (Exception)
@@ -149,8 +149,8 @@ internal class CTNet
 			{
 				// The op tag replaces the start of the '=' rule, so every header line has the
 				// rule's width.
-				string text = $"[{Op}] ";
-				streamWriter.WriteLine("\n" + text + "=========================================================================".Substring(text.Length));
+				string header = $"[{Op}] ";
+				streamWriter.WriteLine("\n" + header + "=========================================================================".Substring(header.Length));
 				streamWriter.WriteLine(jsonText);
 				streamWriter.Close();
 			}
@@ -197,28 +197,28 @@ internal class CTNet
 
 	public static HLNetHTTPRequest CreatePostRequest(string url, string jsonString, bool authHeader)
 	{
-		bool flag = false;
+		bool isCompressed = false;
 		int length = jsonString.Length;
-		jsonString = HLNetCrypto.Encode(jsonString, out flag);
-		Dictionary<string, string> dictionary = new Dictionary<string, string>();
+		jsonString = HLNetCrypto.Encode(jsonString, out isCompressed);
+		Dictionary<string, string> headers = new Dictionary<string, string>();
 		if (authHeader)
 		{
-			dictionary["HL-Auth"] = AuthenticationToken;
+			headers["HL-Auth"] = AuthenticationToken;
 		}
-		// HL-Ctrl carries the length from before encoding and is sent only when Encode sets its
-		// flag.
-		if (flag)
+		// HL-Ctrl carries the length from before encoding and is sent only when Encode sets
+		// isCompressed.
+		if (isCompressed)
 		{
-			dictionary["HL-Ctrl"] = length.ToString();
+			headers["HL-Ctrl"] = length.ToString();
 		}
-		return HLNetHTTPRequest.CreatePostRequest(url, jsonString, dictionary);
+		return HLNetHTTPRequest.CreatePostRequest(url, jsonString, headers);
 	}
 
 	public static HLNetHTTPRequest CreateGetRequest(string url)
 	{
-		Dictionary<string, string> dictionary = new Dictionary<string, string>();
+		Dictionary<string, string> headers = new Dictionary<string, string>();
 		// GET requests always carry HL-Auth.
-		dictionary["HL-Auth"] = AuthenticationToken;
-		return HLNetHTTPRequest.CreateGetRequest(url, dictionary);
+		headers["HL-Auth"] = AuthenticationToken;
+		return HLNetHTTPRequest.CreateGetRequest(url, headers);
 	}
 }

@@ -15,9 +15,9 @@ public class IntroCutscene : MonoSingleton<IntroCutscene>
 
     private void Event_StartRunning()
     {
-        GameObject gameObject = (UnityEngine.Object.Instantiate(this.m_cutscenePrefab.gameObject) as GameObject);
-        Cutscene component = gameObject.GetComponent<Cutscene>();
-        component.Play(this.m_shortVersion);
+        GameObject cutsceneObject = (UnityEngine.Object.Instantiate(this.m_cutscenePrefab.gameObject) as GameObject);
+        Cutscene cutscene = cutsceneObject.GetComponent<Cutscene>();
+        cutscene.Play(this.m_shortVersion);
 
         // Set after the first Play, so every later run in this instance gets the short version.
         this.m_shortVersion = true;

@@ -602,13 +602,13 @@ public class nwPrefabPool : MonoBehaviour
 
         // 加载
         GameObject prefab = poolProperties.m_prefab;
-        GameObject gameObject = Instantiate(prefab) as GameObject;
-        gameObject.transform.parent = this.transform;
-        gameObject.gameObject.SetActive(false);
+        GameObject instance = Instantiate(prefab) as GameObject;
+        instance.transform.parent = this.transform;
+        instance.SetActive(false);
         string poolName = string.Format("{0} (via '{1}')", poolProperties.m_poolName, name);
-        gameObject.gameObject.name = poolName;
+        instance.name = poolName;
 
-        poolContent.m_instances.Add(gameObject);
+        poolContent.m_instances.Add(instance);
         poolContent.m_birthTime.Add(0);
         poolContent.m_instanceState.Add(0);
 

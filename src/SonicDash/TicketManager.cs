@@ -133,13 +133,12 @@ namespace SonicDash
 			if (PlayerState.Instance.Tickets < MaxPlayerTickets && PlayerState.Instance.TicketNotificationEnabled)
 			{
 				TimeSpan timeSpan = GetTimeUntilNextTicket();
-				int num = Math.Max(MaxPlayerTickets - PlayerState.Instance.Tickets - 1, 0);
-				timeSpan += TimeSpan.FromSeconds(num * m_ticketRefreshTime);
+				int furtherMissingTickets = Math.Max(MaxPlayerTickets - PlayerState.Instance.Tickets - 1, 0);
+				timeSpan += TimeSpan.FromSeconds(furtherMissingTickets * m_ticketRefreshTime);
 				DateTime fireDate = DateTime.Now.Add(timeSpan);
-				Dictionary<string, string> dictionary = new Dictionary<string, string>();
-				dictionary.Add("action", "GoToPage");
-				dictionary.Add("pageName", "events");
-				Dictionary<string, string> actionAndParams = dictionary;
+				Dictionary<string, string> actionAndParams = new Dictionary<string, string>();
+				actionAndParams.Add("action", "GoToPage");
+				actionAndParams.Add("pageName", "events");
 				MonoSingleton<NotificationManager>.Instance.ScheduleNotification(HLLanguage.Strings.GetString(LanguageStringIdentifier.NOTIFICATION_TICKETS_REFILLED), fireDate, NotificationManager.NotificationType.TicketsRefilled, string.Empty, actionAndParams);
 			}
 		}
@@ -164,16 +163,16 @@ namespace SonicDash
 			if (lastTicketRefresh.CompareTo(DateTime.MinValue) != 0)
 			{
 				TimeSpan timeSpan = DateTime.Now.Subtract(lastTicketRefresh);
-				float num = (float)timeSpan.TotalSeconds;
-				if (num > m_ticketRefreshTime)
+				float secondsSinceRefresh = (float)timeSpan.TotalSeconds;
+				if (secondsSinceRefresh > m_ticketRefreshTime)
 				{
 					// Only whole intervals are credited, and the base moves forward by exactly
 					// those, so the rest carries over. With 1000 s elapsed at 420 s, 2 tickets are
 					// added, the base moves 840 s and 160 s stay counted.
-					int num2 = (int)(num / m_ticketRefreshTime);
-					float num3 = (float)num2 * m_ticketRefreshTime;
-					lastTicketRefresh = lastTicketRefresh.AddSeconds(num3);
-					AddRefreshedTickets(lastTicketRefresh, num2);
+					int refreshesDue = (int)(secondsSinceRefresh / m_ticketRefreshTime);
+					float secondsCredited = refreshesDue * m_ticketRefreshTime;
+					lastTicketRefresh = lastTicketRefresh.AddSeconds(secondsCredited);
+					AddRefreshedTickets(lastTicketRefresh, refreshesDue);
 				}
 			}
 			else
@@ -186,21 +185,21 @@ namespace SonicDash
 			if (PlayerState.Instance.NumTicketAdsUsed > 0)
 			{
 				DateTime lastWatchedTicketAd = PlayerState.Instance.LastWatchedTicketAd;
-				bool flag = false;
+				bool resetAdCount = false;
 				if (lastWatchedTicketAd.CompareTo(DateTime.MinValue) == 0)
 				{
-					flag = true;
+					resetAdCount = true;
 				}
 				else
 				{
-					TimeSpan timeSpan2 = DateTime.Now.Subtract(lastWatchedTicketAd);
-					float num4 = (float)timeSpan2.TotalHours;
-					if (num4 > m_advertTimeLimitInHours)
+					TimeSpan sinceLastAd = DateTime.Now.Subtract(lastWatchedTicketAd);
+					float hoursSinceLastAd = (float)sinceLastAd.TotalHours;
+					if (hoursSinceLastAd > m_advertTimeLimitInHours)
 					{
-						flag = true;
+						resetAdCount = true;
 					}
 				}
-				if (flag)
+				if (resetAdCount)
 				{
 					using (PlayerStateWriter playerStateWriter = new PlayerStateWriter("ResetEventTicketsAdCount"))
 					{
@@ -226,12 +225,12 @@ namespace SonicDash
 
 		private void AddRefreshedTickets(DateTime lastUpdate, int newTickets)
 		{
-			int num = PlayerState.Instance.Tickets + newTickets;
+			int tickets = PlayerState.Instance.Tickets + newTickets;
 			// Clamped so timed refills never push the count above the cap.
-			num = Mathf.Clamp(num, 0, MaxPlayerTickets);
+			tickets = Mathf.Clamp(tickets, 0, MaxPlayerTickets);
 			using (PlayerStateWriter playerStateWriter = new PlayerStateWriter("AddRefreshedTickets"))
 			{
-				playerStateWriter.PlayerState.SetTickets(num);
+				playerStateWriter.PlayerState.SetTickets(tickets);
 				playerStateWriter.PlayerState.SetLastTicketRefresh(lastUpdate);
 			}
 			RefreshNotification();

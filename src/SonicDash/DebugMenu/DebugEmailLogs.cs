@@ -35,11 +35,10 @@ namespace SonicDash.DebugMenu
 		private void EmailLogs()
 		{
 			string subject = MyEscapeURL("SonicBoom IDs and Logs");
-			string text = MyEscapeURL(string.Format("Player ID: {0}\nDevice ID: {1}\n\n", ServerDispatch.SafeLocalPlayerID.ToString(), AlleLor.Utils.GetDeviceId()));
-			string text2 = MyEscapeURL("SAVE FILE: \n" + HLPropertyStore.GetSaveFileAsWholeString());
-			string text3 = MyEscapeURL("\nCTNet LOG: \n" + CTNet.GetLogFileAsWholeString());
-			string text4 = "mailto:" + m_emailAddress + "?subject=" + subject + "&body=" + text + text2 + text3;
-			Application.OpenURL(text4);
+			string ids = MyEscapeURL(string.Format("Player ID: {0}\nDevice ID: {1}\n\n", ServerDispatch.SafeLocalPlayerID.ToString(), AlleLor.Utils.GetDeviceId()));
+			string saveFile = MyEscapeURL("SAVE FILE: \n" + HLPropertyStore.GetSaveFileAsWholeString());
+			string netLog = MyEscapeURL("\nCTNet LOG: \n" + CTNet.GetLogFileAsWholeString());
+			Application.OpenURL("mailto:" + m_emailAddress + "?subject=" + subject + "&body=" + ids + saveFile + netLog);
 		}
 	}
 }

@@ -37,11 +37,11 @@ namespace SonicDash.Gameplay
             Objects.Enemy.GetEnemyWithinDistance(MonoSingleton<Team>.Instance.CurrentCharacter.CurrentPosition, m_affectDistance, out enemies);
             // Seconds per unit of distance. With the defaults of 1 s over 15 units, an enemy 6
             // units away dies after 0.4 s. m_affectDistance must not be zero.
-            float speedPerUnit = m_affectWaveTime / m_affectDistance;
+            float secondsPerUnit = m_affectWaveTime / m_affectDistance;
             for (int i = 0; i < enemies.Count; i++)
             {
                 float distance = (enemies[i].transform.position - MonoSingleton<Team>.Instance.CurrentCharacter.CurrentPosition).magnitude;
-                float timeToKill = distance * speedPerUnit;
+                float timeToKill = distance * secondsPerUnit;
                 StartCoroutine(KillEnemy(enemies[i], timeToKill, m_effectToSpawn));
             }
         }

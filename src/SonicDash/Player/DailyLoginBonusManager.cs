@@ -75,15 +75,15 @@ namespace SonicDash.Player
 				}
 			}
 			m_bonusClaimedToday = true;
-			int num = PlayerState.Instance.LastClaimedDay + 1;
-			if (num >= m_dailyLoginBonuses.Count)
+			int claimedDay = PlayerState.Instance.LastClaimedDay + 1;
+			if (claimedDay >= m_dailyLoginBonuses.Count)
 			{
-				num = 0;
+				claimedDay = 0;
 			}
 			using (PlayerStateWriter playerStateWriter = new PlayerStateWriter("DailyLoginBonusClaimBonus"))
 			{
 				HLDateTime currentTime = HLTime.GetCurrentTime();
-				playerStateWriter.PlayerState.SetLastClaimDetails(num, currentTime);
+				playerStateWriter.PlayerState.SetLastClaimDetails(claimedDay, currentTime);
 			}
 		}
 
@@ -119,18 +119,18 @@ namespace SonicDash.Player
 		/// </summary>
 		public string[] GetRewardProductIdsForDay(int claimDay)
 		{
-			int num = claimDay - 1;
-			if (num < 0 || num >= m_dailyLoginBonuses.Count)
+			int dayIndex = claimDay - 1;
+			if (dayIndex < 0 || dayIndex >= m_dailyLoginBonuses.Count)
 			{
 				return null;
 			}
-			int num2 = m_dailyLoginBonuses[num].Rewards.Length;
-			string[] array = new string[num2];
-			for (int i = 0; i < num2; i++)
+			int rewardCount = m_dailyLoginBonuses[dayIndex].Rewards.Length;
+			string[] productIds = new string[rewardCount];
+			for (int i = 0; i < rewardCount; i++)
 			{
-				array[i] = m_dailyLoginBonuses[num].Rewards[i].ProductID;
+				productIds[i] = m_dailyLoginBonuses[dayIndex].Rewards[i].ProductID;
 			}
-			return array;
+			return productIds;
 		}
 
 		/// <summary>
@@ -138,15 +138,15 @@ namespace SonicDash.Player
 		/// </summary>
 		public int[] GetDailyPrizeTotals()
 		{
-			int[] array = new int[m_dailyLoginBonuses.Count];
+			int[] totals = new int[m_dailyLoginBonuses.Count];
 			for (int i = 0; i < m_dailyLoginBonuses.Count; i++)
 			{
 				if (m_dailyLoginBonuses[i].Rewards.Length > 0)
 				{
-					array[i] = m_dailyLoginBonuses[i].Rewards[0].RewardInteger;
+					totals[i] = m_dailyLoginBonuses[i].Rewards[0].RewardInteger;
 				}
 			}
-			return array;
+			return totals;
 		}
 
 		public void Debug_FakeLoginYesterday()

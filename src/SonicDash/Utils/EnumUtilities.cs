@@ -10,16 +10,14 @@ namespace SonicDash.Utils
 		/// </summary>
 		public static T AdjustValue<T>(T initialValue, int adjustBy) where T : struct, IConvertible
 		{
-			Array names = Enum.GetNames(typeof(T));
-			int length = names.Length;
-			T val = initialValue;
-			int num = (int)(object)val;
-			num = (num + adjustBy) % length;
-			if (num < 0)
+			int length = Enum.GetNames(typeof(T)).Length;
+			int index = (int)(object)initialValue;
+			index = (index + adjustBy) % length;
+			if (index < 0)
 			{
-				num += length;
+				index += length;
 			}
-			return (T)(object)num;
+			return (T)(object)index;
 		}
 
 		public static void AdjustValue<T>(ref T enumValue, int adjustBy) where T : struct, IConvertible

@@ -214,14 +214,14 @@ namespace SonicDash.Player.Components
 		public void Update(float timeDelta, float speedMultiplier)
 		{
 			CurrentSpeed = m_movementSpeedDescriptor.GetSpeed();
-			float distance = CurrentSpeed * speedMultiplier * m_parameters.m_enerbeamSpeedMultiplier;
+			float beamSpeed = CurrentSpeed * speedMultiplier * m_parameters.m_enerbeamSpeedMultiplier;
 			if (m_beamTracker != null && m_beamTracker.Valid)
 			{
 				if (m_beamTracker.NextSpline == null)
 				{
 					m_beamTracker.FindNextSpline(m_parentTrack);
 				}
-				bool reachedEnd = m_beamTracker.Tracker.AdvanceAlongSpline(distance, m_beamTracker.NextSpline);
+				bool reachedEnd = m_beamTracker.Tracker.AdvanceAlongSpline(beamSpeed, m_beamTracker.NextSpline);
 				m_beamTracker.Tracker.GetTransform(ref m_beamTracker.m_position, ref m_beamTracker.m_orientation);
 				// When no next segment exists the ride ends: the tutorial is completed, the
 				// animation leaves the beam and "EnerbeamFinished" is sent, skipping the position

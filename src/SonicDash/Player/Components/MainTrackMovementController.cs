@@ -2299,20 +2299,20 @@ namespace SonicDash.Player.Components
 			{
 				// Check in front of the player first for anything that
 				// might have spawned in late.
-				GameObject gameObject = GetClosestObjectToRollUnder( m_playerTransform.forward, 90.0f );
-				if ( gameObject != null )
+				GameObject obstacle = GetClosestObjectToRollUnder( m_playerTransform.forward, 90.0f );
+				if ( obstacle != null )
 				{
 					// Found something in front so lets track that.
-					m_rollUnderAssistObstacle = gameObject;
+					m_rollUnderAssistObstacle = obstacle;
 				}
 				else
 				{
 					// Look behind us.
-					gameObject = GetClosestObjectToRollUnder( -m_playerTransform.forward, 90.0f );
-					if ( gameObject != null )
+					obstacle = GetClosestObjectToRollUnder( -m_playerTransform.forward, 90.0f );
+					if ( obstacle != null )
 					{
 						// Found something behind so lets track that.
-						m_rollUnderAssistObstacle = gameObject;
+						m_rollUnderAssistObstacle = obstacle;
 					}
 					else
 					{
