@@ -98,7 +98,7 @@ public class DialogSpriteInventory : MonoBehaviour
 		if(m_spriteConfirmationLabel != null)
 		{
 			// The confirmation label must carry an HLLocalisedString, or the next line throws.
-			Lorsalio.Localisation.HLLocalisedString localis = m_spriteConfirmationLabel.target.gameObject.GetComponent<Lorsalio.Localisation.HLLocalisedString>() as Lorsalio.Localisation.HLLocalisedString;
+			Lorsalio.Localisation.HLLocalisedString localis = m_spriteConfirmationLabel.target.gameObject.GetComponent<Lorsalio.Localisation.HLLocalisedString>();
 			localis.FormatStringOnStart(m_price);
 		}
 

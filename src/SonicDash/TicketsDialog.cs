@@ -99,7 +99,7 @@ namespace SonicDash
 							// first build the next ticket time string
 							string addon = "\n" + waitTime.Minutes.ToString("0") + " : " + waitTime.Seconds.ToString("00");
 
-							HLLocalisedString localisedScript = m_nextTicket.target.gameObject.GetComponent<HLLocalisedString>() as HLLocalisedString;
+							HLLocalisedString localisedScript = m_nextTicket.target.gameObject.GetComponent<HLLocalisedString>();
 							localisedScript.FormatString(addon);
 						}
 
@@ -230,7 +230,7 @@ namespace SonicDash
 						if (m_localisedString == null)
 						{
 							// Cached on first use; m_buyTicketsText needs an HLLocalisedString.
-							m_localisedString = m_buyTicketsText.target.gameObject.GetComponent<HLLocalisedString>() as HLLocalisedString;
+							m_localisedString = m_buyTicketsText.target.gameObject.GetComponent<HLLocalisedString>();
 						}
 						m_localisedString.FormatString(ticketsNeeded.ToString());
 					}

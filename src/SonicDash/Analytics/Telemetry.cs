@@ -1404,7 +1404,7 @@ namespace SonicDash.Analytics
             {
                 for (int i = 0; i < spritesUsed.Length; i++)
                 {
-                    SpriteInstance sprInst = (SpriteInstance)spritesUsed[i];
+                    SpriteInstance sprInst = spritesUsed[i];
                     if (sprInst != null)
                     {
                         // Pipes go between entries only, so names and levels stay aligned with one

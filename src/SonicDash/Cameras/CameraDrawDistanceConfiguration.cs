@@ -19,7 +19,7 @@ namespace SonicDash.Cameras
 		// The device types this configuration applies to.
 		[SerializeField, BitMaskNonFlags(typeof(SupportedDevices.Type))]
 		public BitFlags32 m_supportedDevices = 
-			(BitFlags32)BitFlags32.AllSelectedNonFlags<SupportedDevices.Type>();
+			BitFlags32.AllSelectedNonFlags<SupportedDevices.Type>();
 
 		/// <summary>
 		/// One distance per layer, 32 entries, matching Unity's layer count. In Unity a distance of

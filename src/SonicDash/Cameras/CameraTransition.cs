@@ -32,7 +32,7 @@ namespace SonicDash.Cameras
 		/// state until it is narrowed in the inspector.
 		/// </summary>
 		[SerializeField, BitMaskNonFlags(typeof(CameraStates))]
-		private BitFlags32 m_validTransitionSources = (BitFlags32)BitFlags32.AllSelectedNonFlags<CameraStates>();
+		private BitFlags32 m_validTransitionSources = BitFlags32.AllSelectedNonFlags<CameraStates>();
 		
 		// Check for the current camera state, to see if we can transition properly.
 		public bool IsValidForTransitionFrom(CameraStates state)

@@ -294,7 +294,7 @@ namespace SonicDash.Gameplay
             // Squared so it can be compared with sqrMagnitude without a square root.
             float dist2 = graceDistance * graceDistance;
 
-            TrackSegment currentSegment = character.CurrentSegment as TrackSegment;
+            TrackSegment currentSegment = character.CurrentSegment;
             if(currentSegment == null)
             {
                 return false;
@@ -350,7 +350,7 @@ namespace SonicDash.Gameplay
         private bool CanStartDashingAndClearRequestIfNeeded()
         {
             Character character = Team.Instance.CurrentCharacter;
-            TrackSegment currentSegment = character.CurrentSegment as TrackSegment;
+            TrackSegment currentSegment = character.CurrentSegment;
             TrackPiece anchor = currentSegment.GetPiece(character.CurrentLane.GetValueOrDefault());
 
             //busy turning
@@ -392,7 +392,7 @@ namespace SonicDash.Gameplay
         {
             Character character = Team.Instance.CurrentCharacter;
 
-            TrackSegment currentSegment = character.CurrentSegment as TrackSegment;
+            TrackSegment currentSegment = character.CurrentSegment;
             TrackPiece anchor = currentSegment.GetPiece(character.CurrentLane.GetValueOrDefault());
 
             if (anchor.PieceType == TrackPiece.Type.Tunnel

@@ -313,18 +313,18 @@ namespace SonicDash.Player
             if (advert)
             {
                 return Vendor.Instance.CanPurchaseWithIncentivisedAd()
-                && ((long)PlayerStats.Instance.GetStat(PlayerStats.Stat.FreeVideoRevive_Run) < CurrentCharacter.MaxNumAdRevives)
-                && !((long)PlayerStats.Instance.GetStat(PlayerStats.Stat.PaidRevive_Run) > 0); // redundant but left for extra safety
+                && (PlayerStats.Instance.GetStat(PlayerStats.Stat.FreeVideoRevive_Run) < CurrentCharacter.MaxNumAdRevives)
+                && !(PlayerStats.Instance.GetStat(PlayerStats.Stat.PaidRevive_Run) > 0); // redundant but left for extra safety
             }
             else
             {
-                return ((long)PlayerStats.Instance.GetStat(PlayerStats.Stat.PaidRevive_Run) < CurrentCharacter.MaxNumRevives);
+                return (PlayerStats.Instance.GetStat(PlayerStats.Stat.PaidRevive_Run) < CurrentCharacter.MaxNumRevives);
             }
         }
 
         public bool CanVipRevive()
         {            
-            return ((long)PlayerStats.Instance.GetStat(PlayerStats.Stat.FreeVIPRevive_Run) < VipManager.Instance.CurrentVipFreeRevives);
+            return (PlayerStats.Instance.GetStat(PlayerStats.Stat.FreeVIPRevive_Run) < VipManager.Instance.CurrentVipFreeRevives);
         }
 
         public void CompletePaidRevive(VendorProduct.ProductCost.Type type, int cost)

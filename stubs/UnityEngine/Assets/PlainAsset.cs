@@ -80,7 +80,7 @@ namespace UnityEngine
         {
             if (o == null || type == null || type.IsInstanceOfType(o)) { return o; }
             GameObject go = o as GameObject;
-            if (go != null && (typeof(Component).IsAssignableFrom(type) || type.IsInterface)) { return go.GetComponent(type) as Object; }
+            if (go != null && (typeof(Component).IsAssignableFrom(type) || type.IsInterface)) { return go.GetComponent(type); }
             Component c = o as Component;
             if (c != null && type == typeof(GameObject)) { return c.gameObject; }
             return null;

@@ -6,7 +6,7 @@ namespace UnityEngine
 {
     public class ScriptableObject : Object
     {
-        public ScriptableObject() { Engine.Register((Object)this); }
+        public ScriptableObject() { Engine.Register(this); }
 
         public static T CreateInstance<T>() where T : ScriptableObject { return (T)CreateInstance(typeof(T)); }
 

@@ -44,7 +44,7 @@ namespace UnityEngine.Events
             switch (m_Mode)
             {
                 case PersistentListenerMode.Void: args = new object[0]; break;
-                case PersistentListenerMode.Object: args = new object[] { (Object)m_Arguments.m_ObjectArgument ? m_Arguments.m_ObjectArgument : null }; break;
+                case PersistentListenerMode.Object: args = new object[] { m_Arguments.m_ObjectArgument ? m_Arguments.m_ObjectArgument : null }; break;
                 case PersistentListenerMode.Int: args = new object[] { m_Arguments.m_IntArgument }; break;
                 case PersistentListenerMode.Float: args = new object[] { m_Arguments.m_FloatArgument }; break;
                 case PersistentListenerMode.String: args = new object[] { m_Arguments.m_StringArgument ?? string.Empty }; break;

@@ -50,10 +50,10 @@ namespace SonicDash.UI.Content
 		[DefaultPropertyValue( "No Active Event" )]
 		public string CurrentEvent { get { return EventsController.Instance.GetEnrolledEventTitle(); } set {}}
 		
-		[DefaultPropertyValue( (int)61765 )]
+		[DefaultPropertyValue( 61765 )]
 		public int CurrentRings { get { return Scoring.Instance.CurrentHeldRings; } set {}}
 		
-		[DefaultPropertyValue( (int)123 )]
+		[DefaultPropertyValue( 123 )]
 		public int CurrentRedStarRings 
 		{ 
 			get
