@@ -51,11 +51,9 @@ public class HLNetCrypto
 
         if (header != null && header.Length > 0) {
             byte[] uncompressed = GZipStream.UncompressBuffer(clearBytes);
-            string text = System.Text.Encoding.UTF8.GetString (uncompressed);
-            return text;			
+            return System.Text.Encoding.UTF8.GetString (uncompressed);
         } else {
-            string text = System.Text.Encoding.UTF8.GetString (clearBytes);
-            return text;
+            return System.Text.Encoding.UTF8.GetString (clearBytes);
         }
     }
 

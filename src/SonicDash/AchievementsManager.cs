@@ -37,8 +37,7 @@ namespace SonicDash
             if (index >= 0 && index < GetNumAchievements())
             {
                 Transform t = gameObject.transform.GetChild(index);
-                Achievement a = t.GetComponent<Achievement>();
-                return a;
+                return t.GetComponent<Achievement>();
             }
 
             return null;
