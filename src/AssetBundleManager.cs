@@ -86,8 +86,6 @@ public class AssetBundleManager : MonoSingleton<AssetBundleManager>
                     {
                         return false;
                     }
-                    reader.Close();
-                    file.Close();
                 }
             }
             return true;

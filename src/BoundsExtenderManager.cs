@@ -6,6 +6,7 @@ using System.Collections.Generic;
 /// </summary>
 public class BoundsExtenderManager : MonoSingleton<BoundsExtenderManager> 
 {
+	// The queue is created with the manager, so AddExtender may run before the manager's Start.
 	public Queue<BoundsExtender> m_pendingExtenders = new Queue<BoundsExtender>();
 	public int m_numberToProcess = 10;
 
@@ -13,13 +14,6 @@ public class BoundsExtenderManager : MonoSingleton<BoundsExtenderManager>
 	{
 	}
 
-	void Start () 
-	{
-		// The queue is created with the manager, so AddExtender may run before this Start.
-		if (m_pendingExtenders == null)
-			m_pendingExtenders = new Queue<BoundsExtender>();
-	}
-	
 	// In our preloading world, we cannot afford any significant performance drain :>
 	public void AddExtender(BoundsExtender extender)
 	{

@@ -388,7 +388,7 @@ namespace SonicDash.Events {
 					// the required character was last selected) plus anything banked by earlier
 					// character swaps. For example, stored progress 40, current 100 and banked 15
 					// gives a score of 75.
-					score = (RequiredCharacter != CharacterDefines.Type.None && m_currentCharacterType != RequiredCharacter) ? m_storedScore : m_definition.Criteria.GetProgress() - m_storedProgress + m_storedScore;
+					score = RunScore;
 				}
 
 				// Attach event data
@@ -581,6 +581,15 @@ namespace SonicDash.Events {
 			return Math.Min(100.0f, ((float)ProgressEstimate / (float)m_definition.Target) * 100.0f);
 		}
 
+		/// <summary>
+		/// The criteria progress gained this run with the required character (if any) plus what
+		/// earlier swaps banked; while another character runs, only the banked part counts.
+		/// </summary>
+		private long RunScore
+		{
+			get { return (RequiredCharacter != CharacterDefines.Type.None && m_currentCharacterType != RequiredCharacter) ? m_storedScore : m_definition.Criteria.GetProgress() - m_storedProgress + m_storedScore; }
+		}
+
 		private long ProgressEstimate
 		{
 			get
@@ -592,7 +601,7 @@ namespace SonicDash.Events {
 					// This uses the same formula as the score sent at the end of a run, so the
 					// estimate shown mid-run matches what will be submitted. It only applies while
 					// a run is in progress.
-					unsubmittedProgress = (RequiredCharacter != CharacterDefines.Type.None && m_currentCharacterType != RequiredCharacter) ? m_storedScore : m_definition.Criteria.GetProgress() - m_storedProgress + m_storedScore;
+					unsubmittedProgress = RunScore;
 				}
 
 				// Add unsubmitted progress to the official input from server
