@@ -56,4 +56,16 @@ public class BootTests : GameTest
         Assert.Greater(Team.Instance.CurrentCharacter.transform.position.z, start + 10f);
         Assert.Greater(PlayerStats.Instance.GetStat(PlayerStats.Stat.DistanceRun_Run), 0);
     }
+
+    // The run's first stage is counted for the character running it, Knuckles too.
+    [Test]
+    public void StartGame_CountsTheFirstStageForTheRunner()
+    {
+        Boot();
+        CharacterLoader.Instance.SetCharacterToLoad(SonicDash.Constants.CharacterDefines.Type.Knuckles, 1);
+        StartRun();
+
+        Assert.AreEqual(SonicDash.Constants.CharacterDefines.Type.Knuckles, Team.Instance.CurrentCharacterType);
+        Assert.AreEqual(1, PlayerStats.Instance.GetStatForCharacter(PlayerStats.Stat.Stages_Run, SonicDash.Constants.CharacterDefines.Type.Knuckles));
+    }
 }

@@ -212,11 +212,7 @@ namespace SonicDash
 			Stages_Run,
 			Sonic_Stages_Run,
 			Tails_Stages_Run,
-			/// <summary>
-			/// This name begins with "Knucles_", so it matches no character type prefix and is not
-			/// found by prefix matching on "Stages_".
-			/// </summary>
-			Knucles_Stages_Run,
+			Knuckles_Stages_Run,
 			Amy_Stages_Run,
 			Sticks_Stages_Run,
 			Junctions_Run,
