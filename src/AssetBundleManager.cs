@@ -494,6 +494,7 @@ public class AssetBundleManager : MonoSingleton<AssetBundleManager>
                         if (!string.IsNullOrEmpty(assetBundleRef.m_www.error))
                         {
                             Log(assetBundleRef.ResourcePath + "failed: " + assetBundleRef.m_www.error);
+                            assetBundleRef.m_errorOccurred = true;
                         }
                         else
                         {
@@ -532,6 +533,7 @@ public class AssetBundleManager : MonoSingleton<AssetBundleManager>
                         if (!string.IsNullOrEmpty(assetBundleRef.m_www.error))
                         {
                             Log(assetBundleRef.ResourcePath + "failed: " + assetBundleRef.m_www.error);
+                            assetBundleRef.m_errorOccurred = true;
                         }
                         else
                         {

@@ -43,4 +43,18 @@ public class LocalisationTests : GameTest
         Assert.IsFalse(handle.IsReady);
         Assert.IsNull(handle.Asset);
     }
+
+    // A bundle whose packaged file can't be read is not taken as ready (nor its version saved).
+    [Test]
+    public void Load_PackagedFileMissing_LeavesTheBundleNotReady()
+    {
+        Boot();
+
+        AssetBundleManager.AssetBundleRef missing = new AssetBundleManager.AssetBundleRef("Missing") { m_loadSource = AssetBundleManager.AssetBundleRef.LoadSource.Package };
+        AssetBundleManager.Instance.StartCoroutine(AssetBundleManager.Load(missing));
+        Engine.Step(30);
+
+        Assert.IsFalse(missing.IsLoaded);
+        Assert.IsFalse(missing.IsReady);
+    }
 }
