@@ -146,16 +146,15 @@ namespace Lorsalio.Localisation
         }
 
         /// <summary>
-        /// The locale must be calculated before CalculateLanguage reads it for English and
-        /// Portuguese, but here it is calculated after, so the first language pick sees the default
-        /// locale.
+        /// The locale is calculated first, as CalculateLanguage reads it for English and
+        /// Portuguese.
         /// </summary>
         void Awake()
         {
             HLLanguage.State = this;
 
-            CurrentLanguage = CalculateLanguage();
             CurrentLocale = CalculateLocale();
+            CurrentLanguage = CalculateLanguage();
 
             CurrentLanguage = ValidateSelectedLanguage( CurrentLanguage );
             CurrentLocale = ValidateSelectedLocale( CurrentLocale );
