@@ -69,17 +69,20 @@ public struct BitFlags32
     }
 
     /// <summary>
-    /// The mask of the n-th set bit (from 0, lowest bit first), or 0 if fewer bits are set.
+    /// The mask of the first n set bits (lowest bit first): 0 for n = 0, every set bit once n
+    /// reaches their number.
     /// </summary>
     public int getMaskFromNthSetBit(int n)
     {
-        for (int bit = 0; bit < 32; ++bit)
+        int mask = 0;
+        for (int bit = 0; bit < 32 && n > 0; ++bit)
         {
-            if ((m_value & (1 << bit)) != 0 && n-- == 0)
+            if ((m_value & (1 << bit)) != 0)
             {
-                return 1 << bit;
+                mask |= 1 << bit;
+                n--;
             }
         }
-        return 0;
+        return mask;
     }
 }

@@ -501,11 +501,10 @@ namespace SonicDash.Track
 			// Upper bound is exclusive, so the index runs from 0 to numSetBits; with 3 themes it
 			// is 0 to 3.
 			int randomThemesIndex = Random.Range(0, numSetBits+1);
-			int mask = m_possibleThemes.getMaskFromNthSetBit(randomThemesIndex);	// get the selected theme mask for easy sections checking
 
-			// Overwritten with 0, so the index test below only matches when no theme is set, but
-			// the mask from the random pick still filters sections.
+			// Overwritten with 0, so the index test below only matches when no theme is set.
 			randomThemesIndex = 0;	// set for on 0, as we always want all segments now, but when more famillies are implemented we can do that here
+			int mask = m_possibleThemes.getMaskFromNthSetBit(randomThemesIndex);	// get the selected theme mask for easy sections checking
 
 			log("Selected Theme Index : " + randomThemesIndex);
 
